@@ -1,0 +1,30 @@
+namespace Collision
+{
+	public struct GridSearchEndParamater
+	{
+		public GridSearchEndParamaterMode Mode;
+		public float CenterX;
+		public float CenterY;
+		public float RadiusMin;
+		public float RadiusMax;
+		public int Size;
+		public int Type;
+	}
+
+	public enum GridSearchEndParamaterMode
+	{
+		Square = 0,
+		Circle = 1,
+		Type = 2,
+		FreeSpace = 3,
+	}
+
+	public struct GridSearchStartParamater
+	{
+		public GridSearchStartExtentionMode ExtentionMode;
+		public GridSearchStartIgnoreHit IgnoreHit;
+		public float CenterX;
+		public float CenterY;
+		public int Size;
+	}
+}

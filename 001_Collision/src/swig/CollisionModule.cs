@@ -1,0 +1,9 @@
+namespace Collision.swig
+{
+    public class CollisionModule
+    {
+        public CollisionModule()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Net.Sockets;
+
+namespace ConnectLayer
+{
+    public abstract class TransportTcp : Transporter
+    {
+    }
+}

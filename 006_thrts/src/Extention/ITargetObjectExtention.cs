@@ -1,0 +1,13 @@
+namespace thrts.Extention
+{
+	/// <summary>
+	/// ITargetObject で使える拡張メソッドです。
+	/// </summary>
+	internal static class ITargetObjectExtention
+	{
+		public static long GetTargetID( this ITargetObject target )
+		{
+			return (((long)target.KindID) << 32) + target.UniqueID;
+		}
+	}
+}

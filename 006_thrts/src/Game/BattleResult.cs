@@ -1,0 +1,18 @@
+using observer;
+using thrts.GameCommon;
+using thrts.Script;
+using thrtsLib.GameProgress;
+using Setting_ReaderWriter;
+
+namespace thrts.Game
+{
+    class BattleResult
+    {
+        public int Winner { get; private set; }
+
+        public BattleResult(int winner)
+        {
+            this.Winner = winner;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace thrts.Game
+{
+    /// <summary>
+    /// 建物が何かしているか
+    /// </summary>
+    enum BuildingAction
+    {
+        Free,
+        Attack,
+    }
+}

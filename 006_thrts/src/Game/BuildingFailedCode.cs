@@ -1,0 +1,12 @@
+namespace thrts.Game
+{
+    enum BuildingFailedCode
+    {
+        None,
+        OutOfArea,
+        OutOfFieldOfVision,
+        NotFlat,
+        HasObstacle,
+        NotOnResource,
+    }
+}

@@ -1,0 +1,10 @@
+namespace thrts.Game
+{
+    enum BuildingStatus
+    {
+        None,
+        ConstructionPlanned,
+        UnderConstruction,
+        Build,
+    }
+}

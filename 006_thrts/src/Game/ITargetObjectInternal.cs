@@ -1,0 +1,15 @@
+#define RELEASEMODE // リリースモード規定値
+
+using System.Reflection.Emit;
+using System.Runtime.Remoting;
+using umw.Extentions;
+using umw;
+
+namespace thrts.Game
+{
+    //オブジェクトに対する関数をまとめたインターフェイス
+    interface ITargetObjectInternal
+    {
+        Point2D MaptipPos { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace thrts.Game
+{
+    public enum PointMessageType
+    {
+        Warning,
+        Research,
+        Move,
+        Flare,
+    }
+}

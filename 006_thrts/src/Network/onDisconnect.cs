@@ -1,0 +1,5 @@
+namespace thrts.Network
+{
+    public delegate void OnDisconnectNetwork();
+    public delegate void OnQuitNetwork();
+}

@@ -1,0 +1,11 @@
+namespace thrts.Scene
+{
+    // VS選択
+    enum VSSelectFrom
+    {
+        Offline,
+
+        IPAddress,
+        Lobby,
+    }
+}
