@@ -310,6 +310,7 @@ namespace ConnectLayer {
 		}
 	}
 
+#if OLD_DATATYPE // an older copy of DataType: the build uses the current one in TransQueue.cs
 	/// <summary>
 	/// Dataに格納できる型
 	/// </summary>
@@ -323,6 +324,7 @@ namespace ConnectLayer {
 		/// <summary> RTT測定用</summary>
 		RTT,
 	};
+#endif
 	/// <summary>
 	/// 転送するデータのすべての基底となるクラスです。
 	/// データを格納するBufferで基礎的なデータ型を定義しています。

@@ -36,6 +36,7 @@ namespace ConnectLayer {
         DetachClient,
         StartWait,
         RecoverReady,
+        RecoverEnd,
     }
 
     public enum ServerState {
@@ -50,7 +51,9 @@ namespace ConnectLayer {
     public enum ClientState {
         Disconnect,
         Connecting,
-        Connected
+        Connected,
+        CONNECTED = Connected,
+        DISCONNECTED = Disconnect
     }
 
     public delegate void OnAddClient(int id);
@@ -79,6 +82,7 @@ namespace ConnectLayer {
     public enum TransType {
         Broadcast,
         Unicast,
+        TO_OTHERS = Broadcast,
     }
 
 

@@ -781,6 +781,19 @@ namespace ConnectLayer
             }
             return resultDic;
         }
+        /// <summary>
+        /// リンクしているクライアントを文字列で取得する。
+        /// </summary>
+        /// <returns></returns>
+        public List<string> GetLinkedClientsToString()
+        {
+            List<string> result = new List<string>();
+            foreach (var k in GetClientIDs())
+            {
+                result.Add("id = " + k.Key.ToString() + " : " + new IPAddress(k.Value).ToString());
+            }
+            return result;
+        }
         public void ResetReceivedBuffers()
         {
             lock (client)
