@@ -1,0 +1,9 @@
+namespace thrts
+{
+    /// <summary>
+    /// 画像エフェクトです。
+    /// </summary>
+    public interface ITextureEffect : IEffectCommon
+    {
+    }
+}
