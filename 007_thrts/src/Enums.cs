@@ -33,7 +33,10 @@ namespace thrts
         /// </summary>
         WorkAt = 0,
         Sacrifice = 1,
-        Pointing = 2
+        Pointing = 2,
+        // ゲーム側の呼び名（建築者がその場で建てる／建物に取り込まれて消える）
+        Normal = WorkAt,
+        Consume = Sacrifice
     }
 
     public enum BulletAttackType : int
@@ -45,7 +48,8 @@ namespace thrts
     public enum BulletCollisionType : int
     {
         Circle = 0,
-        Square = 1
+        Square = 1,
+        Rectangle = Square
     }
 
     /// <summary>
@@ -55,7 +59,11 @@ namespace thrts
     {
         Once = 0,
         Pierce = 1,
-        Multi = 2
+        Multi = 2,
+        // ゲーム側の呼び名（0:first時のみ 1:同じ物はヒットしない 2:同じ物はAgain間隔でヒット）
+        First = Once,
+        Penetrate = Pierce,
+        Again = Multi
     }
 
     /// <summary>
@@ -65,7 +73,13 @@ namespace thrts
     {
         Earth = 0,
         Sky = 1,
-        Both = 2
+        Both = 2,
+        // ゲーム側の呼び名（地上か、空か、両方か）
+        Ground = Earth,
+        Lowed = Earth,
+        Air = Sky,
+        All = Both,
+        Any = Both
     }
 
     /// <summary>
@@ -74,7 +88,10 @@ namespace thrts
     public enum BulletType : int
     {
         ShortRange = 0,
-        LongRange = 1
+        LongRange = 1,
+        // 建物に駐留したユニットの射程補正での呼び名
+        Straight = ShortRange,
+        Parabola = LongRange
     }
 
     public enum ButtonEffectAroundTargetType : int
@@ -100,7 +117,26 @@ namespace thrts
         SelectPlace = 6,
         SelectObjectOrPlace = 7,
         Bomb = 8,
-        Dummy = 9
+        Dummy = 9,
+        // ゲーム側（UI・ネットワーク）の呼び名
+        Unit = Normal,
+        Building = CreateUnit,
+        Order = CreateUnit,
+        Create = CreateBuilding,
+        ObjectTarget = SelectEnemy,
+        ObjectTargetAlly = SelectFriend,
+        SelectUnitBuilding = SelectObject,
+        PositionTarget = SelectPlace,
+        ObjectOrPositionTarget = SelectObjectOrPlace,
+        Nop = Dummy,
+        Info = Dummy,
+        Passive = Dummy,
+        Blank = Dummy,
+        // 上のどれとも意味の重ならないゲーム側の種類
+        ObjectTargetAllyBuildingOnly = 10,
+        Toggle = 11,
+        SelectAll = 12,
+        CreateMove = 13
     }
 
     /// <summary>
@@ -116,7 +152,12 @@ namespace thrts
         _1 = 1,
         _2 = 2,
         _3 = 3,
-        _4 = 4
+        _4 = 4,
+        // 5×5の外にある個別のボタン位置
+        Indivisual5 = 5,
+        Indivisual6 = 6,
+        // 選択中オブジェクト一覧（メインウィンドウ）に並ぶボタン
+        MainWindow_From = 7
     }
 
     /// <summary>
@@ -131,7 +172,8 @@ namespace thrts
         Easy = 1,
         Normal = 2,
         Hard = 3,
-        Lunatic = 4
+        Lunatic = 4,
+        聡い = Normal
     }
 
     /// <summary>
@@ -161,7 +203,11 @@ namespace thrts
         /// </summary>
         SlidinFromRight = 0,
         SlidinFromLeft = 1,
-        FadeIn = 2
+        FadeIn = 2,
+        // CutinActorでの呼び名
+        FromRight = SlidinFromRight,
+        FromLeft = SlidinFromLeft,
+        FromCenter = FadeIn
     }
 
     /// <summary>
@@ -171,7 +217,10 @@ namespace thrts
     {
         Normal = 0,
         Win = 1,
-        Lose = 2
+        Lose = 2,
+        // 勝ち負けが決まっていない状態
+        Alive = Normal,
+        Neutral = Normal
     }
 
     /// <summary>
@@ -182,6 +231,18 @@ namespace thrts
         TouchGround = 0,
         Fly = 1,
         ToTouchGround = 2,
-        ToFly = 3
+        ToFly = 3,
+        // ゲーム側の呼び名（地上→離陸中→飛行→着陸中→地上）
+        Ground = TouchGround,
+        Landed = TouchGround,
+        NotFlying = TouchGround,
+        Flying = Fly,
+        FLYING = Fly,
+        High = Fly,
+        Landing = ToTouchGround,
+        LANDING = ToTouchGround,
+        Low = ToTouchGround,
+        TakingOff = ToFly,
+        Under = ToFly
     }
 }

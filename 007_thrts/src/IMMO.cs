@@ -16,5 +16,11 @@ namespace thrts {
 		Coop,
 		VS,
 		Single,
+		// ゲーム側の呼び名
+		CPU = Single,
+		Twitter = Story,
+		Vs2 = VS,
+		Double = VS,
+		Vs4 = Coop,
 	}
 }

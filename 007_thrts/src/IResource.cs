@@ -6,6 +6,7 @@ namespace thrts
 	{
 		None = 0,
 		Water = 1,
+		Cloth = 2,
 		Clay = 3,
 		Hero = 4,
 		Structure = 5

@@ -9,6 +9,12 @@ namespace thrts
 		Right,
 		Back,
 		Back2,
+		// StoryUIでの呼び名
+		LeftCenter = Left,
+		Center = Front,
+		RightCenter = Right,
+		OnMessage = Back,
+		OnMessageLeft = Back2,
 	}
 
 	public interface IStoryUI

@@ -22,7 +22,8 @@ namespace thrts
 		/// IUnit.SetPrivilegeModeか、
 		/// AbilityManager.SetPrivilegeModeを使用する。
 		/// </summary>
-		Privilege
+		Privilege,
+		PrivilegeMode = Privilege
 	}
 
 	public interface IUnit : ITargetObject

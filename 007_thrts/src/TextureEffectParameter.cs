@@ -55,6 +55,10 @@ namespace thrts
         {
             Stop,
             Loop,
+            OneShot = Stop,
+            ONE = Stop,
+            LOOP = Loop,
+            LoopRight = Loop,
         }
         /// <summary /> クローンを返す。
         public TextureAnimation Clone()
