@@ -136,7 +136,7 @@ public class GridMap : IDisposable
         /// </summary>
         /// <returns>Returns <c>false</c> if the buffer is to small</returns>
         public unsafe bool DoFindPath(ref GridSearchAttribute attribute, ref GridSearchStartParameter startParameter, ref GridSearchEndParameter endParameter, int maxNode,
-            ref PathFindingResultType result, Point[] points, out int pointCount)
+            ref PathFindingResultType result, Point[] points, ref int pointCount)
         {
             if (points == null) throw new ArgumentNullException();
 

@@ -1,8 +1,8 @@
 namespace Collision
 {
-	public struct GridSearchEndParamater
+	public struct GridSearchEndParameter
 	{
-		public GridSearchEndParamaterMode Mode;
+		public GridSearchEndParameterMode Mode;
 		public float CenterX;
 		public float CenterY;
 		public float RadiusMin;
@@ -11,7 +11,7 @@ namespace Collision
 		public int Type;
 	}
 
-	public enum GridSearchEndParamaterMode
+	public enum GridSearchEndParameterMode
 	{
 		Square = 0,
 		Circle = 1,
@@ -19,7 +19,7 @@ namespace Collision
 		FreeSpace = 3,
 	}
 
-	public struct GridSearchStartParamater
+	public struct GridSearchStartParameter
 	{
 		public GridSearchStartExtentionMode ExtentionMode;
 		public GridSearchStartIgnoreHit IgnoreHit;

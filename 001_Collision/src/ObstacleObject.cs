@@ -42,7 +42,7 @@ namespace Collision
             colObject = new CollisionObjectCircle(colMap, (width + height) / 4, typegroup, typemask);
             colObject.UserData = this;
 
-            obstacleObject = new Collision.swig.ObstacleObject(gridMap.SwigObject, colMap.SwigObject, colObject.SwigObject, size, width, height, typegroup, typemask);
+            obstacleObject = new Collision.swig.ObstacleObject(gridMap.SwigObject, colMap.SwigObject, (swig.CollisionObjectCircle)colObject.SwigObject, size, width, height, typegroup, typemask);
 
             IsDisposed = false;
         }

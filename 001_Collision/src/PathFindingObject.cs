@@ -153,9 +153,9 @@ namespace Collision
             pathfindingObject.Stop();
         }
 
-        public void MoveWithOffset(float posX, float posY, float offsetX, float offsetY, int remainingTime = 0)
+        public void MoveWithOffset(float posX, float posY, float offsetX, float offsetY, int threadNo = 0)
         {
-            pathfindingObject.MoveWithOffset(posX, posY, offsetX, offsetY, remainingTime);
+            pathfindingObject.MoveWithOffset(posX, posY, offsetX, offsetY, threadNo);
         }
 
         public void Move(float posX, float posY, float radiusMin, float radiusMax, int remainingTime = 0)
@@ -163,33 +163,33 @@ namespace Collision
             pathfindingObject.Move(posX, posY, radiusMin, radiusMax, remainingTime);
         }
 
-        public void Move(ObstacleObject target, float radiusMin, float radiusMax, bool usingShort = false, int remainingTime = 0)
+        public void Move(ObstacleObject target, float radiusMin, float radiusMax, bool isCircle = false, int threadNo = 0)
         {
             if (target.obstacleObject == null) throw new Exception("target.obstacleObject is null");
             if (target != null)
             {
-                pathfindingObject.Move(target.obstacleObject, radiusMin, radiusMax, usingShort, remainingTime);
+                pathfindingObject.Move(target.obstacleObject, radiusMin, radiusMax, isCircle, threadNo);
             }
             else
             {
                 swig.ObstacleObject obb = null;
-                pathfindingObject.Move(obb, radiusMin, radiusMax, usingShort, remainingTime);
+                pathfindingObject.Move(obb, radiusMin, radiusMax, isCircle, threadNo);
             }
         }
 
-        public void Move(PathFindingObject target, float radiusMin, float radiusMax, bool usingShort = false, int remainingTime = 0)
+        public void Move(PathFindingObject target, float radiusMin, float radiusMax, bool isCircle = false, int threadNo = 0)
         {
             if (target == null) throw new Exception("target is null");
             if (target.pathfindingObject == null) throw new Exception("target.pathfindingObject is null");
             if (pathfindingObject == null) throw new Exception("pathfindingObject is null");
             if (target != null)
             {
-                pathfindingObject.Move(target.pathfindingObject, radiusMin, radiusMax, usingShort, remainingTime);
+                pathfindingObject.Move(target.pathfindingObject, radiusMin, radiusMax, isCircle, threadNo);
             }
             else
             {
                 swig.PathFindingObject pfObject = null;
-                pathfindingObject.Move(pfObject, radiusMin, radiusMax, usingShort, remainingTime);
+                pathfindingObject.Move(pfObject, radiusMin, radiusMax, isCircle, threadNo);
             }
         }
 
