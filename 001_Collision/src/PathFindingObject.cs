@@ -51,7 +51,7 @@ namespace Collision
             get { return (Team)pathfindingObject.GetMyTeam(); }
             set { pathfindingObject.SetMyTeam((eTeam)value); }
         }
-        public int TeamIndex { get; private set; }
+        public int TeamIndex { get { return pathfindingObject.TeamIndex; } }
         public Team TeamMask
         {
             get { return (Team)pathfindingObject.GetTeamMask(); }

@@ -29,7 +29,7 @@ internal class NativePathFindingObject {
   public IntPtr Self;
   public readonly int Size;
   public ushort StayedGroup;
-  public bool Jump, ThroughOthers, IsShortPathPerfect = true, IsLongPathExhausted = true;
+  public bool Jump, ThroughOthers, IsShortPathPerfect = true, IsLongPathExhausted = true, IsDisposed;
   public float Velocity, Angle;
   public int TeamIndex, State, TimeAfterPathFinding, PathNow, PathCount;
   public int LongPathPointNow { get { return PathNow; } set { PathNow = value; } }
@@ -157,6 +157,7 @@ internal class NativePathFindingObject {
 
   public void Dispose() {
     Free();
+    IsDisposed = true;
     if (Circle != null) Circle.Agent = null;
   }
 
@@ -258,7 +259,7 @@ internal class NativePathFindingObject {
 
   public void Update() {
     if (State == (int)PathFindingObjectState.Idle || order == Order.None) return;
-    if ((order == Order.Obstacle && targetObstacle.IsDisposed) || (order == Order.Agent && targetAgent.Circle == null)) { Free(); return; }
+    if ((order == Order.Obstacle && targetObstacle.IsDisposed) || (order == Order.Agent && targetAgent.IsDisposed)) { Free(); return; }
     if (remainingTime > 0 && --remainingTime == 0) { Stop(); return; }
     if (order == Order.Agent && TimeAfterPathFinding > 15 && Grid != null) {
       float dx = targetAgent.X - pathGoalX, dy = targetAgent.Y - pathGoalY;
