@@ -27,8 +27,8 @@ internal class GridSearch {
 
   private readonly int width, height;
   private readonly int[] cost, parent, seen, closed;
-  private readonly List<Node> heap = new List<Node>();
-  private int searchId, sequence;
+  private Node[] heap = new Node[1024];
+  private int heapCount, searchId, sequence;
 
   /// <summary>Cells taken from the open list by the last search.</summary>
   public int Expanded { get; private set; }
@@ -52,12 +52,13 @@ internal class GridSearch {
 
   /// <summary>
   /// Searches from the start cells (taken as they are) to a cell that passes goal, stepping only on
-  /// cells that pass free. The estimate is the octile distance to (targetX, targetY), none when
-  /// targetX is negative.
+  /// free cells: those whose block bits miss teamBit, or that forced marks. The estimate is the
+  /// octile distance to (targetX, targetY), none when targetX is negative; goal is asked only of
+  /// cells whose estimate is at most goalEstimate.
   /// </summary>
-  public PathFindingResultType Run(IList<int> starts, CellTest free, CellTest goal, int targetX, int targetY, int maxNode, out int goalCell) {
+  public PathFindingResultType Run(IList<int> starts, byte[] block, int teamBit, bool[] forced, CellTest goal, int targetX, int targetY, int maxNode, out int goalCell, int goalEstimate = int.MaxValue) {
     searchId++;
-    heap.Clear();
+    heapCount = 0;
     sequence = 0;
     Expanded = 0;
     goalCell = -1;
@@ -70,38 +71,43 @@ internal class GridSearch {
       parent[start] = -1;
       Push(start, 0, Estimate(start, targetX, targetY));
     }
-    while (heap.Count > 0) {
+    while (heapCount > 0) {
       Node node = Pop();
-      if (closed[node.Cell] == searchId) continue;
-      closed[node.Cell] = searchId;
-      if (node.H < bestH || (node.H == bestH && cost[node.Cell] < bestCost)) {
+      int cell = node.Cell;
+      if (closed[cell] == searchId) continue;
+      closed[cell] = searchId;
+      if (node.H < bestH || (node.H == bestH && cost[cell] < bestCost)) {
         bestH = node.H;
-        bestCost = cost[node.Cell];
-        BestCell = node.Cell;
+        bestCost = cost[cell];
+        BestCell = cell;
       }
-      if (goal(node.Cell)) {
-        goalCell = node.Cell;
+      if (node.H <= goalEstimate && goal(cell)) {
+        goalCell = cell;
         return PathFindingResultType.Found;
       }
       if (Expanded >= maxNode) return PathFindingResultType.OverMaxNode;
       Expanded++;
-      int x = node.Cell % width, y = node.Cell / width;
+      int x = cell % width, y = cell / width;
       for (int i = 0; i < 8; i++) {
         int nx = x + stepX[i], ny = y + stepY[i];
         if (nx < 0 || ny < 0 || nx >= width || ny >= height) continue;
         int next = ny * width + nx;
-        if (closed[next] == searchId || !free(next)) continue;
-        if (i >= 4 && (!free(y * width + nx) || !free(ny * width + x))) continue;
-        int nextCost = cost[node.Cell] + (i >= 4 ? 14 : 10);
+        if (closed[next] == searchId || !Free(block, teamBit, forced, next)) continue;
+        if (i >= 4 && (!Free(block, teamBit, forced, y * width + nx) || !Free(block, teamBit, forced, ny * width + x))) continue;
+        int nextCost = cost[cell] + (i >= 4 ? 14 : 10);
         if (seen[next] == searchId && cost[next] <= nextCost) continue;
         seen[next] = searchId;
         cost[next] = nextCost;
-        parent[next] = node.Cell;
+        parent[next] = cell;
         int h = Estimate(next, targetX, targetY);
         Push(next, nextCost + h, h);
       }
     }
     return PathFindingResultType.NotFound;
+  }
+
+  private static bool Free(byte[] block, int teamBit, bool[] forced, int cell) {
+    return (block[cell] & teamBit) == 0 || (forced != null && forced[cell]);
   }
 
   private int Estimate(int cell, int targetX, int targetY) {
@@ -124,8 +130,9 @@ internal class GridSearch {
   }
 
   private void Push(int cell, int f, int h) {
-    heap.Add(new Node { F = f, H = h, Sequence = sequence++, Cell = cell });
-    int i = heap.Count - 1;
+    if (heapCount == heap.Length) Array.Resize(ref heap, heap.Length * 2);
+    heap[heapCount] = new Node { F = f, H = h, Sequence = sequence++, Cell = cell };
+    int i = heapCount++;
     while (i > 0) {
       int up = (i - 1) / 2;
       if (!heap[i].Before(heap[up])) break;
@@ -136,13 +143,12 @@ internal class GridSearch {
 
   private Node Pop() {
     Node top = heap[0];
-    heap[0] = heap[heap.Count - 1];
-    heap.RemoveAt(heap.Count - 1);
+    heap[0] = heap[--heapCount];
     int i = 0;
     while (true) {
       int left = i * 2 + 1, right = left + 1, least = i;
-      if (left < heap.Count && heap[left].Before(heap[least])) least = left;
-      if (right < heap.Count && heap[right].Before(heap[least])) least = right;
+      if (left < heapCount && heap[left].Before(heap[least])) least = left;
+      if (right < heapCount && heap[right].Before(heap[least])) least = right;
       if (least == i) break;
       Node swap = heap[i]; heap[i] = heap[least]; heap[least] = swap;
       i = least;

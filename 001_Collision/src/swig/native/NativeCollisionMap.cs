@@ -122,6 +122,13 @@ internal class NativeCollisionObject {
   }
 
   /// <summary>
+  /// The radius of a circle around the position that holds the whole object.
+  /// </summary>
+  public float BoundingRadius {
+    get { return Type == ObjectType.Circle ? Radius : (float)Math.Sqrt(Width * Width + Height * Height) * 0.5f; }
+  }
+
+  /// <summary>
   /// Distance from a point to the object's outline, negative inside.
   /// </summary>
   public float SignedDistance(float px, float py) {

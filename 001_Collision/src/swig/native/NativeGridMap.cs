@@ -146,18 +146,21 @@ internal class NativeGridMap {
   }
 
   /// <summary>
-  /// Free for the team, and, for a thickness above 1, with the whole thickness x thickness block
-  /// around the cell free.
+  /// The block bits of a layer for a thickness: above 1, a cell takes the bits of the whole
+  /// thickness x thickness block around it (off the map blocks all).
   /// </summary>
-  public bool IsFree(NativeGridLayer layer, int teamBit, int cell, int thickness) {
-    if (thickness <= 1) return (layer.Block[cell] & teamBit) == 0;
-    int x0 = cell % Width - (thickness - 1) / 2, y0 = cell / Width - (thickness - 1) / 2;
-    for (int y = y0; y < y0 + thickness; y++) {
-      for (int x = x0; x < x0 + thickness; x++) {
-        if (!Inside(x, y) || (layer.Block[y * Width + x] & teamBit) != 0) return false;
+  private byte[] Thicken(byte[] block, int thickness) {
+    if (thickness <= 1) return block;
+    var result = new byte[block.Length];
+    for (int cell = 0; cell < block.Length; cell++) {
+      int x0 = cell % Width - (thickness - 1) / 2, y0 = cell / Width - (thickness - 1) / 2;
+      for (int y = y0; y < y0 + thickness; y++) {
+        for (int x = x0; x < x0 + thickness; x++) {
+          result[cell] |= Inside(x, y) ? block[y * Width + x] : (byte)0xFF;
+        }
       }
     }
-    return true;
+    return result;
   }
 
   public void Update() {
@@ -245,7 +248,8 @@ internal class NativeGridMap {
   public void DoFindPath(ref GridSearchAttribute attribute, ref GridSearchStartParameter start, ref GridSearchEndParameter end, int maxNode, int thickness) {
     var layer = Layer(attribute.Jump > 0);
     int teamBit = TeamBit(attribute.TeamIndex);
-    GridSearch.CellTest free = cell => IsFree(layer, teamBit, cell, thickness);
+    byte[] block = Thicken(layer.Block, thickness);
+    GridSearch.CellTest free = cell => (block[cell] & teamBit) == 0;
     layer.ResultCount = 0;
 
     FootprintCells(start.CenterX, start.CenterY, start.Size, starts);
@@ -287,19 +291,19 @@ internal class NativeGridMap {
         break;
       default: {
         targetX = -1;
-        var block = new List<int>();
+        var space = new List<int>();
         goal = cell => {
           if (!free(cell)) return false;
           int size = Math.Max(endParameter.Size, 1);
-          FootprintCells(CellCentre(cell % Width), CellCentre(cell / Width), size, block);
-          return block.Count == size * size && block.TrueForAll(c => free(c));
+          FootprintCells(CellCentre(cell % Width), CellCentre(cell / Width), size, space);
+          return space.Count == size * size && space.TrueForAll(c => free(c));
         };
         break;
       }
     }
 
     int goalCell;
-    layer.ResultType = Search.Run(starts, free, goal, targetX, targetY, maxNode <= 0 ? int.MaxValue : maxNode, out goalCell);
+    layer.ResultType = Search.Run(starts, block, teamBit, null, goal, targetX, targetY, maxNode <= 0 ? int.MaxValue : maxNode, out goalCell);
     if (layer.ResultType != PathFindingResultType.Found) return;
     Search.Trace(goalCell, cells);
     layer.ResultCount = cells.Count;
@@ -372,7 +376,7 @@ internal class NativeSelectorMap {
   private readonly int teamBit;
   private readonly bool ally;
   private int[] labels;
-  private bool[] startMark, endMark;
+  private bool[] forcedMark, endMark;
   private readonly List<int> starts = new List<int>(), ends = new List<int>(), cells = new List<int>();
   private readonly NativeBuffer results = new NativeBuffer(8 * 64);
   public bool Dirty = true;
@@ -454,19 +458,19 @@ internal class NativeSelectorMap {
     ResultCount = 0;
     Succeed = false;
     int count = grid.Width * grid.Height;
-    if (startMark == null) { startMark = new bool[count]; endMark = new bool[count]; }
+    if (forcedMark == null) { forcedMark = new bool[count]; endMark = new bool[count]; }
     Cells(startX, startY, startSize, starts);
     Cells(endX, endY, endSize, ends);
     if (!forcedStart) starts.RemoveAll(cell => labels[cell] == 0);
     if (!forcedEnd) ends.RemoveAll(cell => labels[cell] == 0);
     if (starts.Count == 0 || ends.Count == 0) return;
     if (!forcedStart && !forcedEnd && !starts.Exists(s => ends.Exists(e => labels[e] == labels[s]))) return;
-    foreach (int cell in starts) startMark[cell] = true;
-    foreach (int cell in ends) endMark[cell] = true;
+    foreach (int cell in starts) forcedMark[cell] = true;
+    foreach (int cell in ends) forcedMark[cell] = endMark[cell] = true;
     int goalCell;
-    var result = grid.Search.Run(starts, cell => labels[cell] != 0 || startMark[cell] || endMark[cell], cell => endMark[cell], endX, endY, int.MaxValue, out goalCell);
-    foreach (int cell in starts) startMark[cell] = false;
-    foreach (int cell in ends) endMark[cell] = false;
+    var result = grid.Search.Run(starts, ally ? layer.AllyBlock : layer.Block, teamBit, forcedMark, cell => endMark[cell], endX, endY, int.MaxValue, out goalCell);
+    foreach (int cell in starts) forcedMark[cell] = false;
+    foreach (int cell in ends) forcedMark[cell] = endMark[cell] = false;
     Succeed = result == PathFindingResultType.Found;
     grid.Search.Trace(Succeed ? goalCell : grid.Search.BestCell, cells);
     ResultCount = cells.Count;

@@ -5,9 +5,9 @@
  * (A* to the cells near the target, straightened where the line between points stays on free
  * cells), and each Update steps Velocity along it. A step that would run into another object the
  * circle's own filter hits is shortened, then turned aside by growing angles; an idle unit in the
- * way is pushed; ThroughOthers lets it pass other units. The order ends (state Idle) when the gap
- * to the target lies in the radius range, when the remaining time runs out, or when the unit makes
- * no way for a while. Everything runs on the caller's thread in a fixed order.
+ * way is pushed (straight on or to a side); ThroughOthers lets it pass other units. The order ends
+ * (state Idle) when the gap to the target lies in the radius range, when the remaining time runs
+ * out, or when the unit makes no way for a while (longer while other units hold it back). Everything runs on the caller's thread in a fixed order.
  */
 namespace Collision.swig {
 
@@ -21,7 +21,7 @@ internal class NativePathFindingObject {
   private static readonly float[] turnCos = { 0.9238795f, 0.9238795f, 0.7071068f, 0.7071068f, 0.3826834f, 0.3826834f, 0f, 0f };
   private static readonly float[] turnSin = { 0.3826834f, -0.3826834f, 0.7071068f, -0.7071068f, 0.9238795f, -0.9238795f, 1f, -1f };
   private const int StuckLimit = 30;
-  private const int SearchLimit = 6000;
+  private const int SearchLimit = 16384;
 
   public NativeGridMap Grid;
   public NativeCollisionMap Map;
@@ -41,6 +41,8 @@ internal class NativePathFindingObject {
   private NativePathFindingObject targetAgent;
   private bool usingShort, pathRequested;
   private int remainingTime, stuckTime;
+  /// <summary>The last step was held back by another unit (that waits longer before giving up).</summary>
+  private bool blockedByMoving;
   private float pathGoalX, pathGoalY;
   private readonly List<float> path = new List<float>();
   private readonly List<int> cells = new List<int>();
@@ -219,9 +221,10 @@ internal class NativePathFindingObject {
     starts.Clear();
     starts.Add(sy * width + sx);
     float reach = radiusMax + Grid.GridLength * 0.5f;
+    float targetExtent = order == Order.Obstacle ? (targetObstacle.Width + targetObstacle.Height) * 0.5f : order == Order.Agent ? targetAgent.Circle.Radius : 0f;
     int goalCell;
-    var result = Grid.Search.Run(starts, CellFree, cell => CellFree(cell) && Gap(Grid.CellCentre(cell % width), Grid.CellCentre(cell / width)) <= reach,
-        Grid.CellOf(tx), Grid.CellOf(ty), SearchLimit, out goalCell);
+    var result = Grid.Search.Run(starts, Grid.Layer(Jump).Block, NativeGridMap.TeamBit(TeamIndex), null, cell => CellFree(cell) && Gap(Grid.CellCentre(cell % width), Grid.CellCentre(cell / width)) <= reach,
+        Grid.CellOf(tx), Grid.CellOf(ty), SearchLimit, out goalCell, 14 * (int)(reach / Grid.GridLength + targetExtent / Grid.GridLength + 2f));
     int end = result == PathFindingResultType.Found ? goalCell : Grid.Search.BestCell;
     if (end < 0 || end == starts[0]) return;
     Grid.Search.Trace(end, cells);
@@ -306,7 +309,7 @@ internal class NativePathFindingObject {
     if (movedX * movedX + movedY * movedY < step * step * 0.01f) {
       stuckTime++;
       if (stuckTime == StuckLimit / 2) pathRequested = true;
-      if (stuckTime >= StuckLimit) Stop();
+      if (stuckTime >= (blockedByMoving ? StuckLimit * 8 : StuckLimit)) Stop();
     } else {
       stuckTime = 0;
     }
@@ -319,12 +322,15 @@ internal class NativePathFindingObject {
   private void Steer(float ux, float uy, float step) {
     NativeCollisionObject blocker;
     IsShortPathPerfect = true;
+    blockedByMoving = false;
     if (TryStep(ux * step, uy * step, out blocker)) return;
-    if (blocker != null && blocker.Agent != null && blocker.Agent.State == (int)PathFindingObjectState.Idle) {
-      NativeCollisionObject ignored;
-      blocker.Agent.TryStep(ux * step, uy * step, out ignored);
-      if (TryStep(ux * step, uy * step, out blocker)) return;
+    if (blocker != null && blocker.Agent != null && blocker.Agent != this && blocker.Agent.State == (int)PathFindingObjectState.Idle) {
+      var idle = blocker.Agent;
+      if (idle.Shove(ux * step, uy * step, 2, true) || idle.Shove(-uy * step, ux * step, 2, true) || idle.Shove(uy * step, -ux * step, 2, true)) {
+        if (TryStep(ux * step, uy * step, out blocker)) return;
+      }
     }
+    blockedByMoving = blocker != null && blocker.Agent != null && blocker.Agent != this;
     IsShortPathPerfect = false;
     float low = 0f, high = step;
     for (int i = 0; i < 5; i++) {
@@ -355,16 +361,24 @@ internal class NativePathFindingObject {
   /// (without pushing further).
   /// </summary>
   public bool TryMove(float vx, float vy, bool push) {
+    return Shove(vx, vy, push ? 1 : 0, false);
+  }
+
+  /// <summary>
+  /// Moves by (vx, vy), first moving the units in the way the same way, they in turn moving theirs,
+  /// down to depth levels (only idle ones when onlyIdle).
+  /// </summary>
+  private bool Shove(float vx, float vy, int depth, bool onlyIdle) {
     NativeCollisionObject blocker;
     if (TryStep(vx, vy, out blocker)) return true;
-    if (!push) return false;
+    if (depth == 0 || Map == null) return false;
     bool pushed = false;
     var attribute = Attribute();
     var query = new QueryShape { Kind = QueryKind.Circle, X = X + vx, Y = Y + vy, Radius = Circle.Radius };
     foreach (var other in Map.Objects.ToArray()) {
       if (other == Circle || other.Agent == null || !other.Matches(ref attribute) || !other.Overlaps(ref query)) continue;
-      NativeCollisionObject ignored;
-      pushed |= other.Agent.TryStep(vx, vy, out ignored);
+      if (onlyIdle && other.Agent.State != (int)PathFindingObjectState.Idle) continue;
+      pushed |= other.Agent.Shove(vx, vy, depth - 1, onlyIdle);
     }
     return pushed && TryStep(vx, vy, out blocker);
   }
@@ -393,6 +407,8 @@ internal class NativePathFindingObject {
     foreach (var other in Map.Objects) {
       if (other == Circle || !other.Matches(ref attribute)) continue;
       if (ThroughOthers && other.Agent != null) continue;
+      float reach = radius + other.BoundingRadius;
+      if (Math.Abs(other.X - x) >= reach || Math.Abs(other.Y - y) >= reach) continue;
       float after = other.SignedDistance(x, y);
       if (after >= radius) continue;
       float before = other.SignedDistance(X, Y);
