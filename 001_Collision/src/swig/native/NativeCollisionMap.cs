@@ -3,8 +3,11 @@
  * and rotated-rectangle objects in the order they were added, and queries (point, line with an
  * optional thickness, circle, rotated rectangle) that test every object the attribute lets through.
  * GetHit queries fill a hit list of the objects' user data (the GCHandles the public
- * CollisionObject stores) that the proxies read back as a count and an array pointer. Queries scan
- * the live list, so a moved object is found at once and Update has nothing to re-index.
+ * CollisionObject stores) that the proxies read back as a count and an array pointer. The map is
+ * cut into 64 x 64 buckets; an object is filed in the buckets its bounding circle covers and is
+ * filed again whenever it moves or changes size, so a query finds moved objects at once and Update
+ * has nothing to re-index. A query tests the objects of the buckets it covers in the order they
+ * were made, so its answer never depends on bucket or hash order.
  */
 namespace Collision.swig {
 
@@ -100,10 +103,16 @@ internal static class Geometry {
 }
 
 internal class NativeCollisionObject {
+  private static int serials;
+
   public NativeCollisionMap Map;
   public ObjectType Type;
   public IntPtr Self;
-  public float X, Y, Radius, Width, Height, Rotation;
+  /// <summary>The order objects were made in, the order queries test them in.</summary>
+  public readonly int Serial;
+  /// <summary>The buckets the object is filed in (x0, y0, x1, y1), and the last query that met it.</summary>
+  public int BucketX0, BucketY0, BucketX1 = -1, BucketY1 = -1, QueryStamp;
+  private float x, y, radius, width, height, rotation;
   public bool Hit;
   public int Team = (int)eTeam.TeamAll, TeamMask = (int)eTeam.TeamAll;
   public ushort TypeGroup, TypeMask;
@@ -117,8 +126,20 @@ internal class NativeCollisionObject {
     Type = type;
     TypeGroup = typeGroup;
     TypeMask = typeMask;
+    Serial = System.Threading.Interlocked.Increment(ref serials);
     Self = NativeHandles.Add(this);
     if (map != null) map.Add(this);
+  }
+
+  public float X { get { return x; } set { x = value; Refile(); } }
+  public float Y { get { return y; } set { y = value; Refile(); } }
+  public float Radius { get { return radius; } set { radius = value; Refile(); } }
+  public float Width { get { return width; } set { width = value; Refile(); } }
+  public float Height { get { return height; } set { height = value; Refile(); } }
+  public float Rotation { get { return rotation; } set { rotation = value; } }
+
+  private void Refile() {
+    if (Map != null) Map.File(this);
   }
 
   /// <summary>
@@ -187,16 +208,23 @@ internal class NativeCollisionObject {
 }
 
 internal class NativeCollisionMap {
+  private const int BucketCount = 64;
+
   public readonly float SideLength;
   public readonly byte LayerCount;
   public IntPtr Self;
   public readonly List<NativeCollisionObject> Objects = new List<NativeCollisionObject>();
+  private readonly float bucketLength;
+  private readonly List<NativeCollisionObject>[] buckets = new List<NativeCollisionObject>[BucketCount * BucketCount];
   private readonly List<NativeCollisionObject> hits = new List<NativeCollisionObject>();
   private readonly NativeBuffer hitBuffer = new NativeBuffer(IntPtr.Size * 64);
+  private int queryStamp;
 
   public NativeCollisionMap(float sideLength, byte layerCount) {
     SideLength = sideLength;
     LayerCount = layerCount;
+    bucketLength = Math.Max(sideLength, 1f) / BucketCount;
+    for (int i = 0; i < buckets.Length; i++) buckets[i] = new List<NativeCollisionObject>();
     Self = NativeHandles.Add(this);
   }
 
@@ -205,24 +233,98 @@ internal class NativeCollisionMap {
     if (value.Map != null) value.Map.Remove(value);
     value.Map = this;
     Objects.Add(value);
+    File(value);
     return true;
   }
 
   public bool Remove(NativeCollisionObject value) {
     if (value == null || value.Map != this) return false;
     Objects.Remove(value);
+    Unfile(value);
     value.Map = null;
     return true;
   }
 
   public bool Clear() {
-    foreach (var value in Objects) value.Map = null;
+    foreach (var value in Objects) {
+      Unfile(value);
+      value.Map = null;
+    }
     Objects.Clear();
     return true;
   }
 
+  private int Bucket(float position) {
+    return Math.Max(0, Math.Min(BucketCount - 1, (int)Math.Floor(position / bucketLength)));
+  }
+
+  /// <summary>
+  /// Files the object in the buckets its bounding circle covers (those at the edge hold what lies
+  /// off the map).
+  /// </summary>
+  public void File(NativeCollisionObject value) {
+    float reach = value.BoundingRadius;
+    int x0 = Bucket(value.X - reach), y0 = Bucket(value.Y - reach), x1 = Bucket(value.X + reach), y1 = Bucket(value.Y + reach);
+    if (x0 == value.BucketX0 && y0 == value.BucketY0 && x1 == value.BucketX1 && y1 == value.BucketY1) return;
+    Unfile(value);
+    value.BucketX0 = x0; value.BucketY0 = y0; value.BucketX1 = x1; value.BucketY1 = y1;
+    for (int by = y0; by <= y1; by++) {
+      for (int bx = x0; bx <= x1; bx++) buckets[by * BucketCount + bx].Add(value);
+    }
+  }
+
+  private void Unfile(NativeCollisionObject value) {
+    for (int by = value.BucketY0; by <= value.BucketY1; by++) {
+      for (int bx = value.BucketX0; bx <= value.BucketX1; bx++) buckets[by * BucketCount + bx].Remove(value);
+    }
+    value.BucketX1 = value.BucketY1 = -1;
+  }
+
+  /// <summary>
+  /// The objects filed in the buckets that the box (x0, y0)-(x1, y1) covers, in the order they
+  /// were made.
+  /// </summary>
+  public void Candidates(float x0, float y0, float x1, float y1, List<NativeCollisionObject> result) {
+    result.Clear();
+    queryStamp++;
+    int bx0 = Bucket(x0), by0 = Bucket(y0), bx1 = Bucket(x1), by1 = Bucket(y1);
+    for (int by = by0; by <= by1; by++) {
+      for (int bx = bx0; bx <= bx1; bx++) {
+        foreach (var value in buckets[by * BucketCount + bx]) {
+          if (value.QueryStamp == queryStamp) continue;
+          value.QueryStamp = queryStamp;
+          result.Add(value);
+        }
+      }
+    }
+    result.Sort((a, b) => a.Serial.CompareTo(b.Serial));
+  }
+
+  private void Candidates(ref QueryShape query, List<NativeCollisionObject> result) {
+    float reach, x0, y0, x1, y1;
+    switch (query.Kind) {
+      case QueryKind.Line:
+        reach = query.Radius;
+        x0 = Math.Min(query.X, query.EndX); x1 = Math.Max(query.X, query.EndX);
+        y0 = Math.Min(query.Y, query.EndY); y1 = Math.Max(query.Y, query.EndY);
+        break;
+      case QueryKind.Rectangle:
+        reach = (float)Math.Sqrt(query.HalfWidth * query.HalfWidth + query.HalfHeight * query.HalfHeight);
+        x0 = x1 = query.X; y0 = y1 = query.Y;
+        break;
+      default:
+        reach = query.Radius;
+        x0 = x1 = query.X; y0 = y1 = query.Y;
+        break;
+    }
+    Candidates(x0 - reach, y0 - reach, x1 + reach, y1 + reach, result);
+  }
+
+  private readonly List<NativeCollisionObject> candidates = new List<NativeCollisionObject>();
+
   public bool IsHit(ref QueryShape query, ref CollisionObjectAttribute attribute) {
-    foreach (var value in Objects) {
+    Candidates(ref query, candidates);
+    foreach (var value in candidates) {
       if (value.Matches(ref attribute) && value.Overlaps(ref query)) return true;
     }
     return false;
@@ -230,7 +332,8 @@ internal class NativeCollisionMap {
 
   public void GetHit(ref QueryShape query, ref CollisionObjectAttribute attribute) {
     hits.Clear();
-    foreach (var value in Objects) {
+    Candidates(ref query, candidates);
+    foreach (var value in candidates) {
       if (value.Matches(ref attribute) && value.Overlaps(ref query)) hits.Add(value);
     }
     hitBuffer.Ensure(hits.Count * IntPtr.Size);

@@ -47,6 +47,7 @@ internal class NativePathFindingObject {
   private readonly List<float> path = new List<float>();
   private readonly List<int> cells = new List<int>();
   private readonly List<int> starts = new List<int>();
+  private readonly List<NativeCollisionObject> near = new List<NativeCollisionObject>();
 
   public NativePathFindingObject(NativeGridMap grid, NativeCollisionMap map, NativeCollisionObject circle, int size, float radius, ushort typeGroup, ushort typeMask, ushort stayedGroup) {
     Grid = grid;
@@ -375,7 +376,9 @@ internal class NativePathFindingObject {
     bool pushed = false;
     var attribute = Attribute();
     var query = new QueryShape { Kind = QueryKind.Circle, X = X + vx, Y = Y + vy, Radius = Circle.Radius };
-    foreach (var other in Map.Objects.ToArray()) {
+    var near = new List<NativeCollisionObject>();
+    Map.Candidates(query.X - query.Radius, query.Y - query.Radius, query.X + query.Radius, query.Y + query.Radius, near);
+    foreach (var other in near) {
       if (other == Circle || other.Agent == null || !other.Matches(ref attribute) || !other.Overlaps(ref query)) continue;
       if (onlyIdle && other.Agent.State != (int)PathFindingObjectState.Idle) continue;
       pushed |= other.Agent.Shove(vx, vy, depth - 1, onlyIdle);
@@ -388,7 +391,7 @@ internal class NativePathFindingObject {
   }
 
   /// <summary>
-  /// The first object (in map order) that the circle at (x, y) would run into, or null. An object
+  /// The first object (in the order made) that the circle at (x, y) would run into, or null. An object
   /// already overlapped does not hold the circle back from moving out of it; a blocked cell of the
   /// grid (other than the one the unit stands on) holds it back like an object (the circle itself
   /// is returned); so does the edge of the map.
@@ -404,7 +407,8 @@ internal class NativePathFindingObject {
       if (cell != Grid.CellOf(Y) * Grid.Width + Grid.CellOf(X) && !CellFree(cell)) return Circle;
     }
     var attribute = Attribute();
-    foreach (var other in Map.Objects) {
+    Map.Candidates(Math.Min(x, X) - radius, Math.Min(y, Y) - radius, Math.Max(x, X) + radius, Math.Max(y, Y) + radius, near);
+    foreach (var other in near) {
       if (other == Circle || !other.Matches(ref attribute)) continue;
       if (ThroughOthers && other.Agent != null) continue;
       float reach = radius + other.BoundingRadius;
