@@ -1,7 +1,7 @@
 /*
  * The missions started from the menus: the one-on-one battle that VS COM (and the online lounge
- * and auto-match) offer, the single mission of the mission list, and the developer's three test
- * missions.
+ * and auto-match) offer, the two-on-two one, the single mission of the mission list, and the
+ * developer's three test missions.
  */
 using thrts;
 using LotusCraft.Common;
@@ -18,6 +18,20 @@ namespace LotusCraft
             Name = "1 vs 1";
             Description = "ふたつの勢力が戦います。相手の建物をすべて壊した方の勝ちです。";
             Mode = MissionMode.VS;
+        }
+    }
+
+    /// <summary>
+    /// Two against two on the plain map (the developer's IP-address screen names it).
+    /// </summary>
+    public class LotusCraft2v2MissionForMultiplayer : BattleMission
+    {
+        public LotusCraft2v2MissionForMultiplayer()
+        {
+            Name = "2 vs 2";
+            Description = "ふたりずつのチームで戦います。相手チームの建物をすべて壊した方の勝ちです。";
+            Mode = MissionMode.VS;
+            TheNumberOfMaximumSelectablePlayersInTeam = 2;
         }
     }
 }
