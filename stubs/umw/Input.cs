@@ -62,3 +62,211 @@ namespace umw
         Release = 3, Released = 3, RELEASE = 3, PushedUp = 3, Pull = 3, Pop = 3, Up = 3, LockUp = 3, Frees = 3,
     }
 }
+
+namespace umw
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+
+    /// <summary>The input of the current frame, taken from the events file (UMW_EVENTS), one event a
+    /// line: "&lt;frame&gt; &lt;event&gt; &lt;arguments&gt;", frames counted from 0, '#' starts a comment.
+    /// Events: keydown K, keyup K, key K (down, up the next frame), move X Y,
+    /// mousedown B [X Y], mouseup B [X Y], click B X Y (down, up the next frame), text CHARACTERS
+    /// (typed into the input method while it is enabled); K is a KeyCode name, B left, right or wheel.
+    /// A push within half a second of the last push of the same key or button is a double click.</summary>
+    static class Input
+    {
+        static readonly SortedDictionary<int, List<Action>> events = new SortedDictionary<int, List<Action>>();
+        static readonly bool[] keys = new bool[256], keysBefore = new bool[256], keysDoubleClicked = new bool[256];
+        static readonly int[] keysPushedAt = Enumerable.Repeat(int.MinValue / 2, 256).ToArray();
+        static readonly bool[] buttons = new bool[3], buttonsBefore = new bool[3], buttonsDoubleClicked = new bool[3];
+        static readonly int[] buttonsPushedAt = Enumerable.Repeat(int.MinValue / 2, 3).ToArray();
+        internal static Point2D MousePosition;
+
+        internal static void Load(string path)
+        {
+            events.Clear();
+            if (string.IsNullOrEmpty(path)) return;
+            int lineNumber = 0;
+            foreach (var rawLine in File.ReadAllLines(path))
+            {
+                lineNumber++;
+                string line = rawLine.Trim();
+                if (line == "" || line.StartsWith("#")) continue;
+                var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                try
+                {
+                    int frame = int.Parse(words[0]);
+                    switch (words[1])
+                    {
+                        case "keydown": At(frame, SetKey(words[2], true)); break;
+                        case "keyup": At(frame, SetKey(words[2], false)); break;
+                        case "key": At(frame, SetKey(words[2], true)); At(frame + 1, SetKey(words[2], false)); break;
+                        case "move": At(frame, Move(words[2], words[3])); break;
+                        case "mousedown":
+                        case "mouseup":
+                            if (words.Length > 3) At(frame, Move(words[3], words[4]));
+                            At(frame, SetButton(words[2], words[1] == "mousedown"));
+                            break;
+                        case "click":
+                            At(frame, Move(words[3], words[4]));
+                            At(frame, SetButton(words[2], true));
+                            At(frame + 1, SetButton(words[2], false));
+                            break;
+                        case "text":
+                            string text = line.Substring(line.IndexOf("text", words[0].Length, StringComparison.Ordinal) + 5);
+                            At(frame, () => { if (InputMethod.Enable) InputMethod.Text += text; });
+                            break;
+                        default: throw new FormatException("unknown event " + words[1]);
+                    }
+                }
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+                {
+                    throw new FormatException(path + ":" + lineNumber + ": " + e.Message, e);
+                }
+            }
+        }
+
+        static void At(int frame, Action action)
+        {
+            List<Action> list;
+            if (!events.TryGetValue(frame, out list)) events[frame] = list = new List<Action>();
+            list.Add(action);
+        }
+
+        static Action SetKey(string name, bool down)
+        {
+            var key = (KeyCode)Enum.Parse(typeof(KeyCode), name);
+            return () => keys[(byte)key] = down;
+        }
+
+        static Action SetButton(string name, bool down)
+        {
+            int button = Array.IndexOf(new[] { "left", "right", "wheel" }, name);
+            if (button < 0) throw new FormatException("unknown button " + name);
+            return () => buttons[button] = down;
+        }
+
+        static Action Move(string x, string y)
+        {
+            var position = new Point2D(int.Parse(x), int.Parse(y));
+            return () => MousePosition = position;
+        }
+
+        /// <summary>Keeps the last frame's state for the edges, then applies this frame's events.</summary>
+        internal static void NextFrame(int frame)
+        {
+            Array.Copy(keys, keysBefore, keys.Length);
+            Array.Copy(buttons, buttonsBefore, buttons.Length);
+            List<Action> list;
+            if (events.TryGetValue(frame, out list)) foreach (var action in list) action();
+            int doubleClickFrames = Math.Max(1, Core.TargetFPS / 2);
+            for (int i = 0; i < keys.Length; i++)
+                keysDoubleClicked[i] = Pushed(keys, keysBefore, keysPushedAt, i, frame, doubleClickFrames);
+            for (int i = 0; i < buttons.Length; i++)
+                buttonsDoubleClicked[i] = Pushed(buttons, buttonsBefore, buttonsPushedAt, i, frame, doubleClickFrames);
+            AsyncInput.Record();
+        }
+
+        static bool Pushed(bool[] now, bool[] before, int[] pushedAt, int i, int frame, int doubleClickFrames)
+        {
+            if (!now[i] || before[i]) return false;
+            bool doubled = frame - pushedAt[i] <= doubleClickFrames;
+            pushedAt[i] = doubled ? int.MinValue / 2 : frame;
+            return doubled;
+        }
+
+        internal static KeyState Key(KeyCode key)
+        {
+            byte i = (byte)key;
+            return keys[i] ? (keysBefore[i] ? KeyState.Hold : KeyState.Push) : (keysBefore[i] ? KeyState.OnUp : KeyState.KeyUp);
+        }
+
+        internal static bool KeyDoubleClicked(KeyCode key) { return keysDoubleClicked[(byte)key]; }
+
+        internal static MouseState Button(int i)
+        {
+            return buttons[i] ? (buttonsBefore[i] ? MouseState.Hold : MouseState.Push) : (buttonsBefore[i] ? MouseState.Release : MouseState.Free);
+        }
+
+        internal static bool ButtonDoubleClicked(int i) { return buttonsDoubleClicked[i]; }
+    }
+
+    public static class Keyborad
+    {
+        public static KeyState GetState(KeyCode key) { return Input.Key(key); }
+        public static bool DoubleClicked(KeyCode key) { return Input.KeyDoubleClicked(key); }
+    }
+
+    public static class Mouse
+    {
+        public static MouseState LeftState { get { return Input.Button(0); } }
+        public static MouseState RightState { get { return Input.Button(1); } }
+        public static MouseState WheelState { get { return Input.Button(2); } }
+        public static Point2D Position { get { return Input.MousePosition; } }
+    }
+
+    /// <summary>One frame's input as AsyncInput collects it.</summary>
+    public class AsyncInputState
+    {
+        public MouseState MouseLeftState { get; internal set; }
+        public MouseState MouseRightState { get; internal set; }
+        public MouseState MouseWheelState { get; internal set; }
+        public bool DoubleClickedLeft { get; internal set; }
+        public Point2D MousePosition { get; internal set; }
+        /// <summary>Indexed by (byte)KeyCode.</summary>
+        public KeyState[] KeyStates { get; internal set; }
+        public bool[] KeyDoubleClicked { get; internal set; }
+    }
+
+    /// <summary>Between Start and End, keeps each frame's input until GetInputs takes it.</summary>
+    public static class AsyncInput
+    {
+        static readonly List<AsyncInputState> inputs = new List<AsyncInputState>();
+        static bool started;
+
+        public static void Start() { started = true; }
+
+        public static void End()
+        {
+            started = false;
+            inputs.Clear();
+        }
+
+        public static AsyncInputState[] GetInputs()
+        {
+            var result = inputs.ToArray();
+            inputs.Clear();
+            return result;
+        }
+
+        internal static void Record()
+        {
+            if (!started) return;
+            inputs.Add(new AsyncInputState
+            {
+                MouseLeftState = Mouse.LeftState,
+                MouseRightState = Mouse.RightState,
+                MouseWheelState = Mouse.WheelState,
+                DoubleClickedLeft = Input.ButtonDoubleClicked(0),
+                MousePosition = Mouse.Position,
+                KeyStates = Enumerable.Range(0, 256).Select(i => Keyborad.GetState((KeyCode)i)).ToArray(),
+                KeyDoubleClicked = Enumerable.Range(0, 256).Select(i => Keyborad.DoubleClicked((KeyCode)i)).ToArray(),
+            });
+        }
+    }
+
+    /// <summary>The text input (IME). Headless there is no composition: typed text arrives whole.</summary>
+    public static class InputMethod
+    {
+        static string text = "";
+
+        public static string Text { get { return text; } set { text = value ?? ""; } }
+        public static bool Enable { get; set; }
+        public static bool IsComposing { get { return false; } }
+        public static bool IsOpenedCandidate() { return false; }
+        public static void SetIMEStatus(bool on) { }
+    }
+}
