@@ -31,6 +31,8 @@ namespace umw
         public Vector2D CenterOffset;
         public CenterPosition CenterPosition { get; set; }
         public int DrawingPriority { get; set; }
+        /// <summary>The update order among the scene's actors (then the order they were added).</summary>
+        public int Priority { get; set; }
         public float Angle { get; set; }
         public bool IsShown { get; set; } = true;
         public bool IsUpdated { get; set; } = true;
@@ -113,11 +115,11 @@ namespace umw
         }
 
         public void DrawText(Vector2D position, Vector2D offset, CenterPosition center, string text, int fontSize, Color color, Font font, int priority) { Core.TextDrawn(text); }
-        public void DrawText(Vector2D position, string text, Font font, CenterPosition center = CenterPosition.UpperLeft, int priority = 0) { Core.TextDrawn(text); }
-        public void DrawText(Vector2D position, string text, Font font, CenterPosition center, Color? fontColor, int fontSize, int drawingPriority) { Core.TextDrawn(text); }
+        public void DrawText(Vector2D position, string text, Font font, CenterPosition center = CenterPosition.UpperLeft, int drawingPriority = 0, Vector2D? offset = null, int? fontSize = null, Color? fontColor = null) { Core.TextDrawn(text); }
 
         public void DrawRectangle(Vector2D pos, Vector2D rotateCenter, CenterPosition center, float rotate, Vector2D scale, RectF srcRect, Texture texture, Color color, AlphaBlend alpha, int priority) { }
         public void DrawRectangle(Vector2D pos, Vector2D rotateCenter, CenterPosition center, float rotate, Vector2D scale, RectF srcRect, Texture texture, Color[] color, AlphaBlend alpha, int priority) { }
+        public void DrawRectangle(Vector2D pos, Texture texture, RectF? srcRect, CenterPosition center, float rotate, Vector2D? scale, Vector2D? rotateCenter, Color[] color, AlphaBlend alpha, int priority) { }
     }
 
     public class Actor2DSprite : Actor2D

@@ -90,7 +90,8 @@ namespace umw
 
         internal override void UpdateActors()
         {
-            foreach (var actor in actors.ToArray()) if (actor.IsAlive && IsAlive) actor.Step();
+            foreach (var actor in actors.OrderBy(a => a.Priority).ThenBy(a => a.Order).ToArray())
+                if (actor.IsAlive && IsAlive) actor.Step();
             actors.RemoveAll(a => !a.IsAlive);
         }
 
@@ -107,11 +108,11 @@ namespace umw
         }
 
         public void DrawText(Vector2D position, Vector2D offset, CenterPosition center, string text, int fontSize, Color color, Font font, int priority) { Core.TextDrawn(text); }
-        public void DrawText(Vector2D position, string text, Font font, CenterPosition center = CenterPosition.UpperLeft, int priority = 0) { Core.TextDrawn(text); }
-        public void DrawText(Vector2D position, string text, Font font, CenterPosition center, Color? fontColor, int fontSize, int drawingPriority) { Core.TextDrawn(text); }
+        public void DrawText(Vector2D position, string text, Font font, CenterPosition center = CenterPosition.UpperLeft, int drawingPriority = 0, Vector2D? offset = null, int? fontSize = null, Color? fontColor = null) { Core.TextDrawn(text); }
 
         public void DrawRectangle(Vector2D pos, Vector2D rotateCenter, CenterPosition center, float rotate, Vector2D scale, RectF srcRect, Texture texture, Color color, AlphaBlend alpha, int priority) { }
         public void DrawRectangle(Vector2D pos, Vector2D rotateCenter, CenterPosition center, float rotate, Vector2D scale, RectF srcRect, Texture texture, Color[] color, AlphaBlend alpha, int priority) { }
+        public void DrawRectangle(Vector2D pos, Texture texture, int priority, Vector2D? rotateCenter, CenterPosition center, float rotate, Vector2D? scale, RectF srcRect, Color[] color, AlphaBlend alpha) { }
 
         public void DrawLine(Vector2D a, Vector2D b, Color colorA, Color colorB, int width, AlphaBlend alpha, int priority) { }
     }
