@@ -131,9 +131,12 @@ namespace umw
 
     public class Actor2DText : Actor2D
     {
+        int fontSize = -1;
+
         public string Text { get; set; } = "";
         public Font Font { get; set; }
-        public int FontSize { get; set; }
+        /// <summary>The size the text is drawn at; until set, the font's own size.</summary>
+        public int FontSize { get { return fontSize >= 0 ? fontSize : Font != null ? Font.FontSize : 0; } set { fontSize = value; } }
 
         protected override void DrawActor() { Core.TextDrawn(Text); }
     }
@@ -144,6 +147,7 @@ namespace umw
     {
         static Actor2DInputMethod editing;
         string text = "";
+        int fontSize = -1;
 
         public Point2D TextBoxSize;
         public Color TextBoxBackgroundColor = Color.Black;
@@ -154,7 +158,8 @@ namespace umw
         public bool DoAlwaysShowsCursor { get; set; } = true;
         public int TextMergin { get; set; }
         public Font Font { get; set; }
-        public int FontSize { get; set; }
+        /// <summary>The size the text is drawn at; until set, the font's own size.</summary>
+        public int FontSize { get { return fontSize >= 0 ? fontSize : Font != null ? Font.FontSize : 0; } set { fontSize = value; } }
 
         public string Text
         {
