@@ -55,7 +55,9 @@ namespace umw
             string tracePath = Environment.GetEnvironmentVariable("UMW_TRACE");
             if (!string.IsNullOrEmpty(tracePath) && trace == null) trace = new StreamWriter(tracePath, false) { AutoFlush = true };
             Input.Load(Environment.GetEnvironmentVariable("UMW_EVENTS"));
-            clock.Start();
+            clock.Restart();
+            nextFrameAt = 0;
+            Frame = 0;
             exitRequested = false;
             IsInitialized = true;
             return true;

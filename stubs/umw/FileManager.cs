@@ -76,6 +76,7 @@ namespace umw
             foreach (var part in path.Substring(Path.IsPathRooted(path) ? current.Length : 0).Split(Path.DirectorySeparatorChar))
             {
                 if (part == "" || part == ".") continue;
+                if (part == "..") { current = Path.Combine(current, part); continue; }
                 if (!Directory.Exists(current)) return null;
                 string next = Directory.EnumerateFileSystemEntries(current)
                     .FirstOrDefault(e => string.Equals(Path.GetFileName(e), part, StringComparison.OrdinalIgnoreCase));

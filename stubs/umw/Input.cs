@@ -80,14 +80,18 @@ namespace umw
     {
         static readonly SortedDictionary<int, List<Action>> events = new SortedDictionary<int, List<Action>>();
         static readonly bool[] keys = new bool[256], keysBefore = new bool[256], keysDoubleClicked = new bool[256];
-        static readonly int[] keysPushedAt = Enumerable.Repeat(int.MinValue / 2, 256).ToArray();
+        static readonly int[] keysPushedAt = new int[256];
         static readonly bool[] buttons = new bool[3], buttonsBefore = new bool[3], buttonsDoubleClicked = new bool[3];
-        static readonly int[] buttonsPushedAt = Enumerable.Repeat(int.MinValue / 2, 3).ToArray();
+        static readonly int[] buttonsPushedAt = new int[3];
         internal static Point2D MousePosition;
 
         internal static void Load(string path)
         {
             events.Clear();
+            foreach (var array in new[] { keys, keysBefore, keysDoubleClicked, buttons, buttonsBefore, buttonsDoubleClicked }) Array.Clear(array, 0, array.Length);
+            for (int i = 0; i < keysPushedAt.Length; i++) keysPushedAt[i] = int.MinValue / 2;
+            for (int i = 0; i < buttonsPushedAt.Length; i++) buttonsPushedAt[i] = int.MinValue / 2;
+            MousePosition = new Point2D();
             if (string.IsNullOrEmpty(path)) return;
             int lineNumber = 0;
             foreach (var rawLine in File.ReadAllLines(path))
