@@ -8,12 +8,9 @@ namespace umw
         public float X, Y;
         public Vector2D(float x, float y) { X = x; Y = y; }
         public static readonly Vector2D Zero = new Vector2D(0, 0);
-        public float Length { get { return (float)Math.Sqrt(X * X + Y * Y); } }
         public static Vector2D operator +(Vector2D a, Vector2D b) { return new Vector2D(a.X + b.X, a.Y + b.Y); }
         public static Vector2D operator -(Vector2D a, Vector2D b) { return new Vector2D(a.X - b.X, a.Y - b.Y); }
-        public static Vector2D operator -(Vector2D a) { return new Vector2D(-a.X, -a.Y); }
         public static Vector2D operator *(Vector2D a, float s) { return new Vector2D(a.X * s, a.Y * s); }
-        public static Vector2D operator *(float s, Vector2D a) { return new Vector2D(a.X * s, a.Y * s); }
         public static Vector2D operator /(Vector2D a, float s) { return new Vector2D(a.X / s, a.Y / s); }
         public static bool operator ==(Vector2D a, Vector2D b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Vector2D a, Vector2D b) { return !(a == b); }
@@ -27,7 +24,6 @@ namespace umw
     {
         public float X, Y, Z;
         public Vector3D(float x, float y, float z) { X = x; Y = y; Z = z; }
-        public static readonly Vector3D Zero = new Vector3D(0, 0, 0);
         public float Length { get { return (float)Math.Sqrt(X * X + Y * Y + Z * Z); } }
         public void Normalize()
         {
@@ -46,9 +42,7 @@ namespace umw
         }
         public static Vector3D operator +(Vector3D a, Vector3D b) { return new Vector3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
         public static Vector3D operator -(Vector3D a, Vector3D b) { return new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
-        public static Vector3D operator -(Vector3D a) { return new Vector3D(-a.X, -a.Y, -a.Z); }
         public static Vector3D operator *(Vector3D a, float s) { return new Vector3D(a.X * s, a.Y * s, a.Z * s); }
-        public static Vector3D operator *(float s, Vector3D a) { return new Vector3D(a.X * s, a.Y * s, a.Z * s); }
         public static Vector3D operator /(Vector3D a, float s) { return new Vector3D(a.X / s, a.Y / s, a.Z / s); }
         public static bool operator ==(Vector3D a, Vector3D b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
         public static bool operator !=(Vector3D a, Vector3D b) { return !(a == b); }
@@ -62,8 +56,6 @@ namespace umw
     {
         public int X, Y;
         public Point2D(int x, int y) { X = x; Y = y; }
-        public static Point2D operator +(Point2D a, Point2D b) { return new Point2D(a.X + b.X, a.Y + b.Y); }
-        public static Point2D operator -(Point2D a, Point2D b) { return new Point2D(a.X - b.X, a.Y - b.Y); }
         public static bool operator ==(Point2D a, Point2D b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Point2D a, Point2D b) { return !(a == b); }
         public bool Equals(Point2D o) { return this == o; }
@@ -72,18 +64,13 @@ namespace umw
         public override string ToString() { return "(" + X + ", " + Y + ")"; }
     }
 
-    public struct Point3D : IEquatable<Point3D>
+    public struct Point3D
     {
         public int X, Y, Z;
         public Point3D(int x, int y, int z) { X = x; Y = y; Z = z; }
-        public static bool operator ==(Point3D a, Point3D b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
-        public static bool operator !=(Point3D a, Point3D b) { return !(a == b); }
-        public bool Equals(Point3D o) { return this == o; }
-        public override bool Equals(object o) { return o is Point3D && this == (Point3D)o; }
-        public override int GetHashCode() { return (X * 397 ^ Y) * 397 ^ Z; }
     }
 
-    public struct Color : IEquatable<Color>
+    public struct Color
     {
         public float R, G, B, A;
         public Color(float r, float g, float b, float a) { R = r; G = g; B = b; A = a; }
@@ -95,37 +82,22 @@ namespace umw
         public static Color Blue { get { return new Color(0, 0, 1, 1); } }
         public static Color Gray { get { return new Color(0.5f, 0.5f, 0.5f, 1); } }
         public static Color LightGray { get { return new Color(0.75f, 0.75f, 0.75f, 1); } }
-        public static bool operator ==(Color a, Color b) { return a.R == b.R && a.G == b.G && a.B == b.B && a.A == b.A; }
-        public static bool operator !=(Color a, Color b) { return !(a == b); }
-        public bool Equals(Color o) { return this == o; }
-        public override bool Equals(object o) { return o is Color && this == (Color)o; }
-        public override int GetHashCode() { return ((R.GetHashCode() * 397 ^ G.GetHashCode()) * 397 ^ B.GetHashCode()) * 397 ^ A.GetHashCode(); }
     }
 
-    public struct RectF : IEquatable<RectF>
+    public struct RectF
     {
         public float X, Y, Width, Height;
         public RectF(float x, float y, float width, float height) { X = x; Y = y; Width = width; Height = height; }
         /// <summary>Left and top edges inside, right and bottom edges outside.</summary>
         public bool Contains(float x, float y) { return X <= x && x < X + Width && Y <= y && y < Y + Height; }
-        public static bool operator ==(RectF a, RectF b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
-        public static bool operator !=(RectF a, RectF b) { return !(a == b); }
-        public bool Equals(RectF o) { return this == o; }
-        public override bool Equals(object o) { return o is RectF && this == (RectF)o; }
-        public override int GetHashCode() { return ((X.GetHashCode() * 397 ^ Y.GetHashCode()) * 397 ^ Width.GetHashCode()) * 397 ^ Height.GetHashCode(); }
     }
 
-    public struct RectI : IEquatable<RectI>
+    public struct RectI
     {
         public int X, Y, Width, Height;
         public RectI(int x, int y, int width, int height) { X = x; Y = y; Width = width; Height = height; }
         /// <summary>Left and top edges inside, right and bottom edges outside.</summary>
         public bool Contains(int x, int y) { return X <= x && x < X + Width && Y <= y && y < Y + Height; }
-        public static bool operator ==(RectI a, RectI b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
-        public static bool operator !=(RectI a, RectI b) { return !(a == b); }
-        public bool Equals(RectI o) { return this == o; }
-        public override bool Equals(object o) { return o is RectI && this == (RectI)o; }
-        public override int GetHashCode() { return ((X * 397 ^ Y) * 397 ^ Width) * 397 ^ Height; }
     }
 
     /// <summary>A 4x4 matrix in row-vector style (a point is the row (x, y, z, 1) times the matrix).</summary>
