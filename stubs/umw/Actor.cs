@@ -213,11 +213,14 @@ namespace umw
             };
         }
 
-        /// <summary>A cubic from 0 to 1 with the start and end slopes the enums carry.</summary>
+        /// <summary>A cubic from 0 to 1 whose slopes at the ends are 2 to the power (in tenths) the
+        /// enums carry, slowed by a positive start or a negative end; kept at most 2 so that it never
+        /// overshoots.</summary>
         static float Ease(EasingStart start, EasingEnd end, int count, int max)
         {
             if (max <= 0 || count >= max) return 1;
-            float t = (float)count / max, s0 = (int)start / 10f, s1 = (int)end / 10f;
+            float t = (float)count / max;
+            float s0 = (float)Math.Min(2, Math.Pow(2, -(int)start / 10.0)), s1 = (float)Math.Min(2, Math.Pow(2, (int)end / 10.0));
             return (s0 + s1 - 2) * t * t * t + (3 - 2 * s0 - s1) * t * t + s0 * t;
         }
     }

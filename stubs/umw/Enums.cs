@@ -27,21 +27,26 @@ namespace umw
         RightDown = 8,
     }
 
-    /// <summary>The slope of an easing curve at its start, in tenths (0 starts slowly, 10 is linear,
-    /// 20 starts fast).</summary>
+    /// <summary>How an easing curve starts, as a power in tenths: 0 is linear, above 0 starts slowly,
+    /// below 0 starts fast (the code also casts numbers to it).</summary>
     public enum EasingStart
     {
-        StartSlowly1 = 0, In = 0, InSine = 0, Slow = 0,
-        Liner = 10, LinerStart = 10, Constant = 10, Start_As_Straight = 10, Start = 10, Power10 = 10, Five = 10,
-        StartFast3 = 20, Decay = 20,
+        Liner = 0, LinerStart = 0, Constant = 0, Start_As_Straight = 0, Start = 0,
+        Power10 = 10, StartSlowly1 = 10, In = 10, InSine = 10, Slow = 10,
+        Five = 50,
+        StartFast3 = -30, Decay = -30,
     }
 
-    /// <summary>The slope of an easing curve at its end, in tenths (0 ends slowly, 10 is linear).</summary>
+    /// <summary>How an easing curve ends, as a power in tenths: 0 is linear, below 0 ends slowly,
+    /// above 0 ends fast (PowerMinus40 is -40; the code also casts numbers to it).</summary>
     public enum EasingEnd
     {
-        EndSlow3 = 0, EndSlowly3 = 0, EndSlowly4 = 0, Out = 0, End_As_EaseOut = 0, Quint = 0,
-        PowerMinus30 = 0, PowerMinus40 = 0, FastSweet = 0,
-        Liner = 10, LinerEnd = 10, LinerFastStart = 10, Constant = 10, Power0 = 10, End = 10, InSine = 10,
+        Liner = 0, LinerEnd = 0, LinerFastStart = 0, Constant = 0, Power0 = 0, End = 0,
+        Out = -10, End_As_EaseOut = -10,
+        EndSlow3 = -30, EndSlowly3 = -30, PowerMinus30 = -30,
+        EndSlowly4 = -40, PowerMinus40 = -40,
+        Quint = -50,
+        InSine = 10, FastSweet = 10,
     }
 
     public enum Actor2DReasonForVanished { CalledBeVanished, SceneVanished }
