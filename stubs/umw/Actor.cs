@@ -2,6 +2,7 @@
 // Drawing is not done; the text an actor or a scene draws goes to the trace (see Core.cs).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace umw
 {
@@ -284,7 +285,8 @@ namespace umw
         }
     }
 
-    /// <summary>A named UI image with its place; LoadTexture loads it (blank when missing).</summary>
+    /// <summary>A named UI image with its place. LoadTexture loads its path as given, else with .dds, else
+    /// with .png (blank when none is there).</summary>
     public class UIElement
     {
         public UIElement(string name, string texturePath, Vector2D position, CenterPosition centerPosition)
@@ -301,6 +303,10 @@ namespace umw
         public Vector2D Position;
         public CenterPosition CenterPosition { get; set; }
 
-        public void LoadTexture() { Texture = GraphicsManager.CreateTexture(TexturePath); }
+        public void LoadTexture()
+        {
+            string path = new[] { TexturePath, TexturePath + ".dds", TexturePath + ".png" }.FirstOrDefault(FileManager.Exists);
+            Texture = GraphicsManager.CreateTexture(path ?? TexturePath);
+        }
     }
 }
