@@ -65,7 +65,7 @@ namespace umw
 
         public static void FinalizeCore()
         {
-            foreach (var scene in scenes.ToArray()) scene.Destruct(false);
+            foreach (var scene in scenes.Where(s => s.IsAlive).ToArray()) scene.Destruct(false);
             scenes.Clear();
             if (trace != null) { trace.Dispose(); trace = null; }
             IsInitialized = false;

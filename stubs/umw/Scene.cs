@@ -7,7 +7,8 @@ namespace umw
 {
     /// <summary>What Scene2D and Scene3D share. Core.AddScene calls OnStart at once; each frame a live
     /// scene runs OnFirstUpdate (first frame only), OnUpdating, its actors, OnUpdated, then OnDraw.
-    /// BeVanished makes it dead at once; OnVanish and OnDestruct follow at the end of the update.</summary>
+    /// BeVanished makes it dead at once; OnVanish and OnDestruct follow at the end of its update, or at
+    /// once when it is not updating. Core.FinalizeCore runs OnDestruct of the scenes still alive.</summary>
     public abstract class SceneBase
     {
         bool started, vanishing, updating;
