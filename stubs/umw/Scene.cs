@@ -169,7 +169,8 @@ namespace umw
         public void RemoveObject(Object3D item) { }
         public Effect CreateEffect(string path, bool loop) { return new Effect(); }
         public EffectHandle PlayEffect(Effect effect) { return new EffectHandle(); }
-        public int GetEffectRestInstanceCount() { return 0; }
+        /// <summary>Room for more effect instances: nothing is played here, so all of it.</summary>
+        public int GetEffectRestInstanceCount() { return int.MaxValue; }
         public void SetAmbient(Color sky, Color ground) { }
         public void SetDirectionLight(Vector3D direction, Color color) { }
         public void SetSSAOParameters(float a, float b, float c, float d, float e) { }
