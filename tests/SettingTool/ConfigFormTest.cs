@@ -111,7 +111,12 @@ namespace Tests.SettingTool
                 Find<Button>(form, "button3").PerformClick();
             }
 
-            Assert.True(XNode.DeepEquals(SettingRoot.GetDefaultSetting().GetXElement(), ReadConfig().GetXElement()));
+            var defaults = SettingRoot.GetDefaultSetting();
+            var read = ReadConfig();
+            // The form stores the chat icon under its image folder.
+            Assert.Equal(defaults.BasicSetting.WholeSetting.IconPath, read.BasicSetting.WholeSetting.IconPath.Split('\\').Last());
+            read.BasicSetting.WholeSetting.IconPath = defaults.BasicSetting.WholeSetting.IconPath;
+            Assert.True(XNode.DeepEquals(defaults.GetXElement(), read.GetXElement()));
         }
 
         [Fact]
