@@ -60,19 +60,19 @@ namespace PrivoRix
 			State = UpdateState.None;
 
 			privKeyXml+="<RSAKeyValue>";
-			privKeyXml+="<Modulus>YOUR_PRIVATE_KEY_MODULUS</Modulus>";
+			privKeyXml+="<Modulus>pvFr6uPjC++Kfx75rC0LrShexsbh3LSBk39KA0QNz29/afaPnBh/DKs/MHjZYcU978S21/t22kCvctSbUnDfzaLvwNxGqZhZDKNBxIbTQqmy+F1PgMH8QFFKttm/BG/FBKEK+gYP6wK8r/hozxDAOnhJGn7oaiplg+3Our6D7PJukVC3X3ujPZtPvZLT4O0ePRdyYSXXeS1FMx4P+BnKP39Ysog09TZv/UXhcvKZD3AGTMrlbu7KlGhge2ynIqSkHzTDWjtwChoYyT+87ucJVkD+e8HEzefJScbccLhzFh30SlgF1VHTdv/vm2lqqCq0WF81E1yKShDW3InXl9+r/Q==</Modulus>";
 			privKeyXml+="<Exponent>AQAB</Exponent>";
-			privKeyXml+="<P>YOUR_PRIVATE_KEY_P</P>";
-			privKeyXml+="<Q>YOUR_PRIVATE_KEY_Q</Q>";
-			privKeyXml+="<DP>YOUR_PRIVATE_KEY_DP</DP>";
-			privKeyXml+="<DQ>YOUR_PRIVATE_KEY_DQ</DQ>";
-			privKeyXml+="<InverseQ>YOUR_PRIVATE_KEY_INVERSEQ</InverseQ>";
-			privKeyXml+="<D>YOUR_PRIVATE_KEY_D</D>";
+			privKeyXml+="<P>vvBX9ENnb7AKD17MCA3vMG2Snp0MjMwPj947LoTTTjmaoBvbSCMBc9RueqB/A0t1u+x6GvHtl2ZPjYumQlYWseu8pihXNOczuSRBbesGap9t5G1v4wfew1FMXnimXobc3SVtfPwXROz4pRqacae1ItaMsMR8drKK1pzD3OnwKds=</P>";
+			privKeyXml+="<Q>39Pq59tQo5k9Gpg8mYPSX3eHs/pCrHB86b5QsBCjz/TSRFB5U36XGpok2UNfZZ2MwSCdj7uJrKndaS6MKZUm7wx803Xqbws+NvTaH2WRrxEMbconjFeIQme4MV9D7U+XadfiTZMKx1Vd0NPsTGtPO344JlEwDEXq5bb79mgbxQc=</Q>";
+			privKeyXml+="<DP>dVVap0b4fEDQnctiVBzD/J2I+SGHQcpwUbd95MNI2ow5geQ8Z2LjlJtZXM/d3Vd0vQu/qWk72MrNXi0P+TnP7nvvzKeDl4XwWfh2oKZJpiHctP+vPvNqJ9qAtJktm28CsH88fg6n+fopfcQQXoFxpTv07vd/iK2E9gcVsV6s7/s=</DP>";
+			privKeyXml+="<DQ>IkB+yR5ht7dih2hWlbN7hQp4pM0eWN8Z7ncmR9s0BkXTy4p5FpLfsr11+B18QsOaX4+LLQyo49hWvprV7iMaAyjpDT8VMgsJaUWM/5L+eUjlmwN9i9d1TZwrrrqCXZV5eUQFKJPg6WIh6iwUFBmz1Unac9qmvKoSaTbYVfvWjA8=</DQ>";
+			privKeyXml+="<InverseQ>LTv0A8DBjhT3eqIKFhLN2mZIYRscKCBILsB6WkuRPYJ9dI1G5i5VmCd3caQVO44VfE+BcVfDXtiV2VPgDbEJimZMmNzEhq6E8aToqHw1HIPcJrtmtshg9h9aadaLiqzg/HzxdI8QBtceW3RLDD/me8LMf9i64KNlDpawjlpiswU=</InverseQ>";
+			privKeyXml+="<D>ENkQgRYaldvI6Gdh3yR0pzcJyZnMtY9p/E6+U3IMysB/5VvCxogaWlb1+5hWp+1WANqjcUyphAE/M6GNQ1as333wIFCauQbtBb98Ja9Nps6lhzczjNUG9h6+IZH8GyCEi6ENEIqIFLmj/UZenXcdT0lQZ2IjZoN810GquWH8wm7TKeiaFgEmiAvt/Al6Zk8JAIxFJwOH2KqJoVqDrWapYtev8F3IvY2Tc+lFLAlniplHXqxh46CCbNnqJFwSGddFlCuMF3JwTHrmEFC2lY111g8k14RGNu67zeIuBMXZZC1llf6crMqpmgD4jKAbtrm1uItdrPqU4oF6vg9VOw7RaQ==</D>";
 			privKeyXml+="</RSAKeyValue>";
 			
 
 			pubKeyXml+="<RSAKeyValue>";
-			pubKeyXml+="<Modulus>mcXeGO/CcN54TquG4Dv7df+CNj++3P1okEdO2ZSfPvYrDW43QkKFTRth0wx8+335LZXqkQqJJOsVZC6NxKWmTpXMMmOzUeqCJzSmyOQRjFPVh7aEZv7M/oZluJIcOTm3YAdeK5xWk7xDUXlklvxiwN1y/ryuXND/kR8ySNKZyTJjsrDYPVs/vyIVj7UMxEY6j2XM2o0nt/10tVVPXw6JFmGp9yhlHfPkdo2N5mTmiiEtouIUVKpjQ7txAJN2K4ADlpPYjWGNJlLX8Lax1FfKHPaGgOOCisqCwRIflLW63pczLWnchwMEp0XDSALK9x9hIOZcUL+qfrBsS2wpnV/2OQ==</Modulus>";
+			pubKeyXml+="<Modulus>gVeUZke/U9x1aMjJndt3Co3e307815os6zQf+j3vt6Obg5J6/JhnStFKDXbfq+b9KPgrbAUv9afomW/RsoXhoi9nKFb8rySVLscHZ2Pi2Aa8yoaXJLuwhmiH/4qvfYD/003ZorMPPEuLQ4psXMkgDKtr960bXNGC+LbRmLcXxVVYujptkvPU3Ae+XjKuw9H7ZYe4vt5qPxLcmy691lUIzPW5/SdauACsO64F0U/lhlGdhcGzeq1ZIrS1kxEtiSXdqpPsTCBQuMwWfWgYO+sNi+ccseIcWtmgBEC52dNloCHQ0A1NN32mBZzHYOe5QfIEj+KRv2y2O9k6x0hG7dZSBw==</Modulus>";
 			pubKeyXml+="<Exponent>AQAB</Exponent>";
 			pubKeyXml+="</RSAKeyValue>";
 
@@ -199,6 +199,10 @@ namespace PrivoRix
                 }
                 
             }
+            catch (PlatformNotSupportedException)
+            {
+                // no Windows access rules under Mono: writing the patch shows whether the folder can be written
+            }
             catch (Exception e)
             {
                 Console.WriteLine("フォルダのチェックに失敗しました");
@@ -231,13 +235,20 @@ namespace PrivoRix
         private string[] thrtsRelatedProcess = { "thrts", "thrtsSettingTool", "thrtsMapEditor" };
 		
 		
-		private String infoUrlBase = @"https://info1.patchserver.example/patches/";
+		private String infoUrlBase = ServerUrl(@"https://info1.patchserver.example/patches/");
 		private string[] infoUrls = 
 		{
-			@"https://info1.patchserver.example/",
-			@"https://info2.patchserver.example/"
+			ServerUrl(@"https://info1.patchserver.example/"),
+			ServerUrl(@"https://info2.patchserver.example/")
 		};
-		private String dataUrlBase = @"http://data.patchserver.example/patches/";
+		private String dataUrlBase = ServerUrl(@"http://data.patchserver.example/patches/");
+
+		// THRTS_SERVER (a base URL such as http://127.0.0.1:18080/) takes the place of the scheme and host; the path stays
+		private static String ServerUrl(String url)
+		{
+			var server = Environment.GetEnvironmentVariable("THRTS_SERVER");
+			return String.IsNullOrEmpty(server) ? url : server.TrimEnd('/') + new Uri(url).AbsolutePath;
+		}
 		private WebClient downloadClient;
 
 
