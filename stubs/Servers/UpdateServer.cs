@@ -2,8 +2,7 @@
 //   POST /checkVersion.php                          -> the version it is set to (--version), four digits
 //   GET  /patches/DalteNiaUpdateInfo_{version}.dat  -> the update information (011's UpdateInfo), encrypted and signed in the update format
 //   GET  /patches/DalteNiaUpdateData_{version}.dat  -> the package: --update-folder zipped, encrypted and signed in the update format
-// --require-version names the version the package needs first (empty by default); --tamper-package changes one byte
-// of the package after its hash went into the update information.
+// --tamper-package changes one byte of the package after its hash went into the update information.
 using System;
 using System.IO;
 using System.Net;
@@ -40,7 +39,6 @@ namespace StandInServers
 
 			var updateInfo = new UpdateInfo();
 			updateInfo.Version = Version;
-			updateInfo.RequireVersion = options.Get("--require-version");
 			updateInfo.DataCryptoKeyXml = packageCrypt.ToXmlString(true);
 			updateInfo.DataSignKeyXml = packageSign.ToXmlString(false);
 			updateInfo.UpdateDataURL = PackageName;
