@@ -258,6 +258,8 @@ namespace PrivoRix
 
 		private bool FetchUpdateInfo(String version = null)
 		{
+			if (version == null)
+				return false;
 			State = UpdateState.FetchInfo;
 			downloadClient = new WebClient();
 			downloadClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(downloadProgressChanged);
@@ -267,8 +269,6 @@ namespace PrivoRix
 			
 			//非同期でWebClientに指定したURLのデータを取得する処理を呼び出しています.
 
-			if (version == null)
-				return false;
 			UpdateInfoUrl = infoUrlBase + "DalteNiaUpdateInfo_" + version  + ".dat";
 			downloadClient.DownloadDataAsync(new Uri(UpdateInfoUrl));
 			return true;
