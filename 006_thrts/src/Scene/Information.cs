@@ -7,7 +7,7 @@ namespace thrts.Scene
 {
     class Information
     {
-        public static string InformationAddress = "http://product-info.example/InformationProduct.txt";
+        public static string InformationAddress = thrts.Network.ServerAddress.Resolve("http://product-info.example/InformationProduct.txt");
         public static string InformationText = String.Empty;
 
         private static WebClient versionClient = null;

@@ -18,7 +18,7 @@ namespace thrts.Network.Hasse
 {
     public class Match
     {
-        const string baseurl = "http://match.example/php/match/";
+        static readonly string baseurl = ServerAddress.Resolve("http://match.example/php/match/");
         public static readonly Match instance = new Match();
 
         public string username { get; set; }

@@ -13,7 +13,7 @@ namespace thrts.Network.Laura
 {
     class UpdateChecker
     {
-        private const string url = "https://update.example/checkVersion.php";
+        private static readonly string url = ServerAddress.Resolve("https://update.example/checkVersion.php");
 
         public static readonly string[] UpdaterFiles = { "PrivoRix.exe", "Ionic.Zip.dll", "UpdateDataExpander.dll" };
         private static string updaterDir = "updater\\";
