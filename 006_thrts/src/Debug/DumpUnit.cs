@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using umw;
 using thrts.Game;
-using thrts.Utl;
 using thrts.Network;
 using System.IO;
 

@@ -7,7 +7,6 @@ using System.IO;
 namespace thrts.Network
 {
     using umw;
-    using thrtsDLL;
     using thrts.Game;
     using thrts.Extention;
     

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using thrts.Extention;
-using thrts.Manager;
 
 namespace thrts.Network
 {

@@ -11,6 +11,7 @@ using thrts.Network.Hasse;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
 	class AutoMatch : Scene2D
 	{
 		#region FLASHWINFO

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 
 namespace thrts.Scene {
+	using Utl = thrts.Game.Utls;
 	/// <summary>
 	/// 開発用タイトルシーンです
 	/// </summary>

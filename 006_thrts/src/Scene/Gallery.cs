@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using umw;
-using thrtsDLL;
 using thrts.Actor;
 
 namespace thrts.Scene
 {
+    using Utl = thrts.Game.Utls;
     class Gallery : Scene2D
     {
         #region Gallery.Imageクラス

@@ -1,6 +1,5 @@
 using System;
 using umw;
-using thrts.Utl;
 
 namespace thrts.Scene
 {
@@ -14,7 +13,7 @@ namespace thrts.Scene
         public override void OnFirstUpdate()
         {
 
-            logo = Utl.Utl.LoadTextureDDSorPNG("System/Logo" + Core.DisplaySize.X);
+            logo = Game.Utls.LoadTextureDDSorPNG("System/Logo" + Core.DisplaySize.X);
 
             if (!FileManager.Exists("BGM/Logo.ogg"))
             {

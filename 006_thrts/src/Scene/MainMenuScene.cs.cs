@@ -1,10 +1,8 @@
 using System.Windows.Forms;
 using umw;
-using umw.UI;
 using thrts.Actor;
 using thrts.Game;
 using thrts.Network;
-using Setting;
 
 namespace thrts.Scene
 {

@@ -9,6 +9,7 @@ using HasseMatch = thrts.Network.Hasse.Match;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
 	class OnlineLounge : Scene2D
 	{
 		enum EnterCode

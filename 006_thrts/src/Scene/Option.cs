@@ -7,6 +7,7 @@ using umw;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
 	// タイトルで、オプションボタンを押したとき
     class Option : Scene2D
     {

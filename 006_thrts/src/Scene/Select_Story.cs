@@ -4,6 +4,7 @@ using umw;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
 	class Select_Story : Scene2D
 	{
 		readonly Texture background;

@@ -5,6 +5,7 @@ using thrts.Actor;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
 	class SoundRoom : Scene2D
 	{
 		Font font;

@@ -8,6 +8,7 @@ using System.Reflection;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
 	class Title : Scene2D
 	{
 		//メインシーン部分

@@ -4,6 +4,7 @@ using System.Linq;
 
 namespace thrts.Scene
 {
+    using Utl = thrts.Game.Utls;
     internal abstract partial class VSSelect : umw.Scene2D
     {
         #region コマンドの実行

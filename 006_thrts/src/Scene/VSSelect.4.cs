@@ -8,6 +8,7 @@ using umw;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
 	abstract partial class VSSelect
 	{
 		partial class SceneSelectingFactions : Scene
@@ -120,23 +121,23 @@ namespace thrts.Scene
                         string COMDifficulty = SaveBattleConfig.ComDifficulty;
                         if (COMDifficulty == "Practice")
                         {
-                            parent.AddCommand(parent.GenerateCommand_ChangeComDifficulty(thrts.Script.COMDifficulty.Practice));
+                            parent.AddCommand(parent.GenerateCommand_ChangeComDifficulty(thrts.COMDifficulty.Practice));
                         }
                         else if (COMDifficulty == "Easy")
                         {
-                            parent.AddCommand(parent.GenerateCommand_ChangeComDifficulty(thrts.Script.COMDifficulty.Easy));
+                            parent.AddCommand(parent.GenerateCommand_ChangeComDifficulty(thrts.COMDifficulty.Easy));
                         }
                         else if (COMDifficulty == "Normal")
                         {
-                            parent.AddCommand(parent.GenerateCommand_ChangeComDifficulty(thrts.Script.COMDifficulty.Normal));
+                            parent.AddCommand(parent.GenerateCommand_ChangeComDifficulty(thrts.COMDifficulty.Normal));
                         }
                         else if (COMDifficulty == "Hard")
                         {
-                            parent.AddCommand(parent.GenerateCommand_ChangeComDifficulty(thrts.Script.COMDifficulty.Hard));
+                            parent.AddCommand(parent.GenerateCommand_ChangeComDifficulty(thrts.COMDifficulty.Hard));
                         }
                         else if (COMDifficulty == "Lunatic")
                         {
-                            parent.AddCommand(parent.GenerateCommand_ChangeComDifficulty(thrts.Script.COMDifficulty.Lunatic));
+                            parent.AddCommand(parent.GenerateCommand_ChangeComDifficulty(thrts.COMDifficulty.Lunatic));
                         }
                     }
 
@@ -357,16 +358,16 @@ namespace thrts.Scene
                     button.ColorOver = umw.Color.Red;
                     button.Update += actor =>
                     {
-                        COMDifficulty COMDifficulty = thrts.Script.COMDifficulty.Easy;
+                        COMDifficulty COMDifficulty = thrts.COMDifficulty.Easy;
                         if (parent.initParam.Players.Count > 0)
                         {
                             COMDifficulty = parent.initParam.Players[0].COMDifficulty;
                         }
-                        if (COMDifficulty == thrts.Script.COMDifficulty.Practice) { button.Text = "Practice"; }
-                        else if (COMDifficulty == thrts.Script.COMDifficulty.Easy) { button.Text = "Easy"; }
-                        else if (COMDifficulty == thrts.Script.COMDifficulty.Normal) { button.Text = "Normal"; }
-                        else if (COMDifficulty == thrts.Script.COMDifficulty.Hard) { button.Text = "Hard"; }
-                        else if (COMDifficulty == thrts.Script.COMDifficulty.Lunatic) { button.Text = "Lunatic"; }
+                        if (COMDifficulty == thrts.COMDifficulty.Practice) { button.Text = "Practice"; }
+                        else if (COMDifficulty == thrts.COMDifficulty.Easy) { button.Text = "Easy"; }
+                        else if (COMDifficulty == thrts.COMDifficulty.Normal) { button.Text = "Normal"; }
+                        else if (COMDifficulty == thrts.COMDifficulty.Hard) { button.Text = "Hard"; }
+                        else if (COMDifficulty == thrts.COMDifficulty.Lunatic) { button.Text = "Lunatic"; }
                         if (parent.IsOnline) { button.Enabled = false; }
                     };
                     button.MouseDown += () =>

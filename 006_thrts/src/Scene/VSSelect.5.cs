@@ -5,6 +5,7 @@ using umw;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
 	// オンライン対戦時、対人待機シーン
 	abstract partial class VSSelect : Scene2D
 	{		
@@ -231,7 +232,7 @@ namespace thrts.Scene
 										if( info.UserID == self.UserID || 
 											(info.IsCom && selfTeam == info.Team) )
 										{
-											var s = new SceneSelectBomb( this, info.UserID , Parent.selectableBombs );
+											var s = new SelectBomb( this, info.UserID , Parent.selectableBombs );
 											SetChildSceneToButton(s);
 											Core.AddScene( s );
 											

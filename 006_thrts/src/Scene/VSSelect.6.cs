@@ -1,23 +1,16 @@
+using System;
 using System.Collections.Generic;
 using System.Threading;
 using umw;
-using umw.Extensions;
 using System.Collections;
 using System.Security.Cryptography;
 using thrts.Script;
 using thrts.Game;
 using thrts.Network;
 using ConnectionFailedReason = thrts.Network.Hasse.TestConnectResult.FailedReason;
-using System.BufferedString;
-using thrts.UI;
-using thrts.Utility;
 
 namespace thrts.Scene
 {
-    using Com = SR.string_SelectMenu.Com;
-    using Map = SR.string_SelectMenu.Map;
-    using Human = SR.string_SelectMenu.Human;
-    using None = SR.string_SelectMenu.None;
 
     /// <summary>
     /// VS対戦モードの選択を行うシーンの基本クラスです。
@@ -238,6 +231,10 @@ namespace thrts.Scene
             /// インスタンスの初期化を待機中
             /// </summary>
             WaitingToInitialize,
+            /// <summary>
+            /// 初期化通信待ち (WaitingToInitialize の別名)
+            /// </summary>
+            Initializing = WaitingToInitialize,
 
             /// <summary>
             /// 自分の情報を送信中

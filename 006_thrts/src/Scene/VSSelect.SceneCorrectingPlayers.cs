@@ -4,10 +4,11 @@ using System.Linq;
 
 using umw;
 using thrts.Actor;
-using thrts.Game.InitializeParameter;
+using static thrts.Game.InitializeParameter;
 
 namespace thrts.Scene
 {
+    using Utl = thrts.Game.Utls;
     abstract partial class VSSelect : Scene2D
     {
         /// <summary>

@@ -10,6 +10,7 @@ using umw;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
 	internal abstract partial class VSSelect : Scene2D
 	{
 		public ControlState State { get; private set; } = ControlState.WaitingToInitialize;
@@ -47,7 +48,6 @@ namespace thrts.Scene
 
 		public abstract bool SentBuffer(byte[] buffer);
 		public abstract bool UpdateNetwork();
-		public abstract bool ReceiveBuffer();
 		public abstract int GetSelfID();
 		public abstract int GetHostID();
 		public abstract void ExportPlayerID(BufferExporter exporter);
@@ -545,15 +545,6 @@ namespace thrts.Scene
 					}
 				}
 			}
-		}
-
-		public enum ControlState
-		{
-			WaitingToInitialize,        //初期化通信待状態
-			SendSelfPersonalData,       //自分情報送信状態
-			CollectingPlayers,
-			SelectingFactions,          //人とマップを選択
-			StartingGame,               //ゲーム開始状態
 		}
 	}
 }

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using Hasse.Toriaezu;
 using thrts.Actor;
 using umw;
 
 namespace thrts.Scene
 {
+    using Utl = thrts.Game.Utls;
     /// <summary>
     /// このファイルはバトルシーンの勢力選択画面処理のスクリプトです。
     /// クリックイベントとか、必要なアクターの用意とかはここでします。

@@ -10,6 +10,7 @@ using thrts.Network;
 
 namespace thrts.Scene
 {
+    using Utl = thrts.Game.Utls;
     /// <summary>
     /// 通信待ち画面
     /// </summary>

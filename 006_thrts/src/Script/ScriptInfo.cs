@@ -1,8 +1,6 @@
 using System;
 using System.Reflection;
-using thrts.Manager;
 using umw;
-using Hasse;
 using Twitterizer;
 
 namespace thrts.Script

@@ -11,7 +11,7 @@ namespace thrts.Network.Hasse
 {
     public class Account
     {
-        static readonly string baseurl = ServerAddress.Resolve("http://match.example/php/account/");
+        static readonly string baseurl = ServerAddress.Resolve("http://match.example/php/match/");
         static readonly Account instance = new Account();
 
         Core core = Core.Instance;

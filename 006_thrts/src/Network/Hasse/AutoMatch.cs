@@ -9,7 +9,7 @@ namespace thrts.Network.Hasse
 {
     public class AutoMatch
     {
-        static readonly string baseurl = ServerAddress.Resolve("http://match.example/php/automatch/");
+        static readonly string baseurl = ServerAddress.Resolve("http://match.example/php/match/");
         static readonly AutoMatch instance = new AutoMatch();
 
         Core core = Core.Instance;
@@ -32,7 +32,7 @@ namespace thrts.Network.Hasse
             {
                 return;
             }
-            core.Post(baseurl + "enter.php", "enterAutoMatch", Core.GetUinxTime(DateTime.UtcNow).ToString("x16"));
+            core.Post(baseurl + "enter_automatch.php", "enterAutoMatch", Core.GetUinxTime(DateTime.UtcNow).ToString("x16"));
         }
 
         public void Leave()
@@ -41,7 +41,7 @@ namespace thrts.Network.Hasse
             {
                 return;
             }
-            core.Post(baseurl + "leave.php", "leaveAutoMatch", Core.GetUinxTime(DateTime.UtcNow).ToString("x16"));
+            core.Post(baseurl + "leave_automatch.php", "leaveAutoMatch", Core.GetUinxTime(DateTime.UtcNow).ToString("x16"));
         }
 
         public string Check()
@@ -50,7 +50,7 @@ namespace thrts.Network.Hasse
             {
                 return null;
             }
-            return core.Post(baseurl + "check.php", "checkAutoMatch", Core.GetUinxTime(DateTime.UtcNow).ToString("x16"));
+            return core.Post(baseurl + "check_automatch.php", "checkAutoMatch", Core.GetUinxTime(DateTime.UtcNow).ToString("x16"));
         }
 
         public int GetWaits()
@@ -59,7 +59,7 @@ namespace thrts.Network.Hasse
             {
                 return -1;
             }
-            return int.Parse(core.Post(baseurl + "waits.php", "waitsAutoMatch", string.Empty));
+            return int.Parse(core.Post(baseurl + "waits_automatch.php", "waitsAutoMatch", string.Empty));
         }
     }
 }

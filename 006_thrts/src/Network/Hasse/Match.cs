@@ -11,7 +11,6 @@ using System.Windows.Forms;
 
 using thrts.Game;
 using thrts.Scene;
-using thrts.FileSelect;
 
 
 namespace thrts.Network.Hasse
