@@ -1,0 +1,26 @@
+/*
+ * What a building button command carries to NetworkCommandExecutor.ExecButton: the buildings it is given to,
+ * and, as the button needs, the faction and the tip to build on, the position, or the target.
+ */
+using System.Collections.Generic;
+
+namespace thrts.Network
+{
+    class NetworkBuildingButtonCommandArgs
+    {
+        public IEnumerable<int> BuildingID { get; private set; }
+        public byte FactionID { get; private set; }
+        public Point2D Point { get; private set; }
+        public umw.Vector2D Position { get; private set; }
+        public RowTargetID RowTargetID { get; private set; }
+
+        public NetworkBuildingButtonCommandArgs(IEnumerable<int> buildingID, byte? factionID = null, Point2D? point = null, umw.Vector2D? position = null, RowTargetID? rowTargetID = null)
+        {
+            this.BuildingID = buildingID;
+            this.FactionID = factionID ?? 0;
+            this.Point = point ?? new Point2D();
+            this.Position = position ?? new umw.Vector2D();
+            this.RowTargetID = rowTargetID ?? new RowTargetID();
+        }
+    }
+}
