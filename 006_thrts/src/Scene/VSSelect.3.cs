@@ -10,7 +10,7 @@ namespace thrts.Scene
         #region コマンドの実行
 
         /// <summary>ゲームのステートをSelectingFactionsに以降させます。</summary>
-        private void ExecuteCommand_MoveToSelectingFanctions(int id, umw.net.BufferImporter importer)
+        private void ExecuteCommand_MoveToSelectingFanctions(int id, BufferImporter importer)
         {
             if (id == this.GetHostID() && this.HasReadyToSelectFactions()) //ホストによるリクエストで、リクエストの内容が妥当なら
             {
@@ -40,8 +40,8 @@ namespace thrts.Scene
         /// <summary>勢力変更完了送信コマンドを作成します。</summary>
         private Byte[] GenerateCommand_MoveToStartingGame()
         {
-            umw.net.BufferExporter exporter = new umw.net.BufferExporter();
-            exporter.Export((Int32)thrts.Game.InGameCommands.MoveToStartingGame);//gameに返答するコマンドであることを示します
+            BufferExporter exporter = new BufferExporter();
+            exporter.Export((Int32)VSSelect.Command.MoveToStartingGame);//gameに返答するコマンドであることを示します
 
             if (this.GetHostID() == this.GetSelfID())
             {
@@ -57,7 +57,7 @@ namespace thrts.Scene
         /// <summary>勢力変更完了送信コマンドを実行(処理)します。</summary>
         /// <param name="id"></param>
         /// <param name="importer"></param>
-        private void ExecuteCommand_MoveToStartingGame(int id, umw.net.BufferImporter importer)
+        private void ExecuteCommand_MoveToStartingGame(int id, BufferImporter importer)
         {
             if (this.State != ControlState.SelectingFactions || id != this.GetHostID())
             {
@@ -81,8 +81,8 @@ namespace thrts.Scene
         /// <returns></returns>
         private Byte[] GenerateCommand_SendMessageForAll(string message)
         {
-            umw.net.BufferExporter exporter = new umw.net.BufferExporter();
-            exporter.Export((Int32)thrts.Game.InGameCommands.SendMessageForAll);//gameに返答するコマンドであることを示します
+            BufferExporter exporter = new BufferExporter();
+            exporter.Export((Int32)VSSelect.Command.SendMessageForAll);//gameに返答するコマンドであることを示します
             thrts.Game.InitializeParameter.PlayerInformation player = this.initParam.Players.Where(
                 a => a.IsEnable && a.UserID == this.GetSelfID()).First();
             exporter.Export(player.Name);
@@ -92,7 +92,7 @@ namespace thrts.Scene
 
         /// <summary>送られてきたメッセージを実行します。</summary>
         /// <returns></returns>
-        private void ExecuteCommand_SendMessageForAll(int id, umw.net.BufferImporter importer)
+        private void ExecuteCommand_SendMessageForAll(int id, BufferImporter importer)
         {
             string name = importer.ImportAsString();
             string message = importer.ImportAsString();
@@ -114,14 +114,14 @@ namespace thrts.Scene
         /// <summary>COM難易度切り替えのコマンドを作成します。</summary>
         private Byte[] GenerateCommand_ChangeComDifficulty(COMDifficulty difficulty)
         {
-            umw.net.BufferExporter exporter = new umw.net.BufferExporter();
-            exporter.Export((Int32)thrts.Game.InGameCommands.ChangeComDifficulty);//gameに返答するコマンドであることを示します
+            BufferExporter exporter = new BufferExporter();
+            exporter.Export((Int32)VSSelect.Command.ChangeCOMDifficulty);//gameに返答するコマンドであることを示します
             exporter.Export((Int32)difficulty);
             return exporter.GetBuffer();
         }
 
         /// <summary>送られてきたCOMの難易度調整コマンドを実行します。</summary>
-        private void ExecuteCommand_ChangeComDifficulty(int id, umw.net.BufferImporter importer)
+        private void ExecuteCommand_ChangeComDifficulty(int id, BufferImporter importer)
         {
             int difficultyint = importer.ImportAsInt();
             if (id != this.GetHostID())
@@ -271,6 +271,9 @@ namespace thrts.Scene
             private umw.StaticSound clickSound;
 
             private int readyTime = int.MaxValue;
+
+            /// <summary>プレイヤー収集中に表示するメッセージ</summary>
+            private string systemmessage = string.Empty;
 
             List<PlayerActors> playerActors;
 
@@ -459,9 +462,7 @@ namespace thrts.Scene
                         actorReadyButton.CenterPosition = umw.CenterPosition.TopLeft;
                         actorReadyButton.MouseDown += () =>
                         {
-                            var exporter = new umw.net.BufferExporter();
-                            exporter.Export((Int32)thrts.Game.InGameCommands.Ready);
-                            this.Parent.RequestExecuteCommand(exporter.GetBuffer());
+                            this.Parent.AddCommand(this.Parent.GenerateCommand_ChangeReadyToSelectFactions());
                         };
 
                         actorReadyButton.DescriptionFont = this.font;
@@ -549,7 +550,7 @@ namespace thrts.Scene
                     {
                         if (parent.IsHost())
                         {
-                            ((thrts.Actor.TextButtonActor)act).ColorNormal = parent.initParam.AllowUsingCheatCode ? umw.Color.Red : umw.Color.White;
+                            ((thrts.Actor.TextButtonActor)act).ColorNormal = parent.initParam.EnableCheat ? umw.Color.Red : umw.Color.White;
                         }
                         else
                         {
@@ -558,9 +559,7 @@ namespace thrts.Scene
                     };
                     actor.MouseDown += () =>
                         {
-                            var exporter = new umw.net.BufferExporter();
-                            exporter.Export((Int32)thrts.Game.InGameCommands.AllowUsingCheatCode);
-                            this.Parent.RequestExecuteCommand(exporter.GetBuffer());
+                            if (!this.Parent.initParam.EnableCheat) this.Parent.AddCommand(this.Parent.GenerateCommand_ChangeEnableCheat());
                         };
                     this.AddActor(actor);
                 }
@@ -576,7 +575,7 @@ namespace thrts.Scene
                     {
                         if (parent.IsHost())
                         {
-                            ((thrts.Actor.TextButtonActor)act).ColorNormal = parent.initParam.AllowUsingCheatCode ? umw.Color.White : umw.Color.Red;
+                            ((thrts.Actor.TextButtonActor)act).ColorNormal = parent.initParam.EnableCheat ? umw.Color.White : umw.Color.Red;
                         }
                         else
                         {
@@ -585,9 +584,7 @@ namespace thrts.Scene
                     };
                     actor.MouseDown += () =>
                         {
-                            var exporter = new umw.net.BufferExporter();
-                            exporter.Export((Int32)thrts.Game.InGameCommands.DenyUsingCheatCode);
-                            this.Parent.RequestExecuteCommand(exporter.GetBuffer());
+                            if (this.Parent.initParam.EnableCheat) this.Parent.AddCommand(this.Parent.GenerateCommand_ChangeEnableCheat());
                         };
                     this.AddActor(actor);
                 }
@@ -648,9 +645,7 @@ namespace thrts.Scene
                         };
                     actor.MouseDown += () =>
                         {
-                            var exporter = new umw.net.BufferExporter();
-                            exporter.Export((Int32)thrts.Game.InGameCommands.AllowSaveReplay);
-                            this.Parent.RequestExecuteCommand(exporter.GetBuffer());
+                            this.Parent.saveReplay = true;
                         };
                     this.AddActor(actor);
                 }
@@ -676,9 +671,7 @@ namespace thrts.Scene
                         };
                     actor.MouseDown += () =>
                         {
-                            var exporter = new umw.net.BufferExporter();
-                            exporter.Export((Int32)thrts.Game.InGameCommands.DenySaveReplay);
-                            this.Parent.RequestExecuteCommand(exporter.GetBuffer());
+                            this.Parent.saveReplay = false;
                         };
                     this.AddActor(actor);
                 }
@@ -715,14 +708,7 @@ namespace thrts.Scene
                             // ゲーム開始後もメッセージを受け取れたり受け取れなかったり
                             if (this.Parent.State != ControlState.CollectingPlayers)
                             {
-                                if (this.Parent.ObserverSkipTurnMessaging)
-                                {
-                                    ((umw.Actor2DText)act).Text = this.Parent.messageList.GetMessageTextIfHasObservers(this.Parent.initParam.Players);
-                                }
-                                else
-                                {
-                                    ((umw.Actor2DText)act).Text = this.Parent.messageList.GetMessageText();
-                                }
+                                ((umw.Actor2DText)act).Text = this.Parent.messageList.GetMessageText();
                             }
                             else
                             {
@@ -781,6 +767,32 @@ namespace thrts.Scene
                     });
                 this.AddActor(overScene);
                 this.SetButtonEnabled(false);
+            }
+
+            /// <summary>
+            /// 設定ボタンの表示を更新する。保存する/保存しないはリプレイ保存の状態で色を、
+            /// COMレベルは難易度の名前を表示し、ホストだけが押せる。
+            /// </summary>
+            private void THRTSTextButtonActorUpdate(VSSelect parent, thrts.Actor.TextButtonActor act)
+            {
+                if (act.Text == "保存する")
+                {
+                    act.ColorNormal = parent.saveReplay ? umw.Color.White : umw.Color.Gray;
+                }
+                else if (act.Text == "保存しない")
+                {
+                    act.ColorNormal = parent.saveReplay ? umw.Color.Gray : umw.Color.White;
+                }
+                else
+                {
+                    COMDifficulty difficulty = parent.initParam.Players.Count > 0 ? parent.initParam.Players[0].COMDifficulty : COMDifficulty.Easy;
+                    if (difficulty == COMDifficulty.Practice) { act.Text = "Practice"; }
+                    else if (difficulty == COMDifficulty.Easy) { act.Text = "Easy"; }
+                    else if (difficulty == COMDifficulty.Normal) { act.Text = "Normal"; }
+                    else if (difficulty == COMDifficulty.Hard) { act.Text = "Hard"; }
+                    else if (difficulty == COMDifficulty.Lunatic) { act.Text = "Lunatic"; }
+                    act.Enabled = parent.IsHost();
+                }
             }
 
             private void ShowPlayerList(VSSelect parent, string dispSize)

@@ -128,6 +128,17 @@ namespace thrts.Scene
                 }
 
             }
+
+            /// <summary>発言を "[名前] : 内容" の行にして返す</summary>
+            public string GetMessageText()
+            {
+                var text = new System.Text.StringBuilder();
+                foreach (Message message in messages)
+                {
+                    text.AppendLine("[" + message.Name + "] : " + message.Content);
+                }
+                return text.ToString();
+            }
         }
 
         class Message
