@@ -15,6 +15,7 @@ namespace StandInServers
 
 			// path prefix -> handler: one line per server
 			server.Handle(new UpdateServer(options), "/checkVersion.php", "/patches/");
+			server.Handle(new MatchServer(options), "/php/match/", "/InformationProduct.txt");
 
 			server.Start();
 			Console.WriteLine("Stand-in servers listening on " + server.BaseUrl + " (Ctrl+C to stop)");
