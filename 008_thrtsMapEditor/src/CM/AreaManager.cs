@@ -77,7 +77,7 @@ namespace thrtsMapEditor.CM
             
             if (core.SelectedTab != Core.Tab.Area) return;
             
-            if(core.Area.SelectedTab == AreaEditor.Tab.KeepoutArea)
+            if(core.Area.SelectedTab == AreaEditor.Tab.Keepout)
             {
                 foreach (var p in KeepoutArea)
                 {

@@ -101,8 +101,8 @@ namespace thrtsMapEditor.CM
 
                 if (core.MapData.Terrain != null && SelectedBuildingInAddTab != null)
                 {
-                    Point2D mousePosition;
-                    if (core.CoreScene.GetTileLatticePointFromScreenPosition(new Point2D(d.X, d.Y), out mousePosition))
+                    Point2D mousePosition = new Point2D();
+                    if (core.CoreScene.GetTileLatticePointFromScreenPosition(new Point2D(d.X, d.Y), ref mousePosition))
                     {
                         foreach (var pos in Utls.GetSymmetryPoints(core, mousePosition).Concat(new[] { mousePosition }))
                         {

@@ -284,7 +284,7 @@ namespace thrtsMapEditor.CM
 
             List<FactionParameter> factions = new List<FactionParameter>();
             factions.Add(new FactionParameter(null));
-            foreach (var f in Script.Cache.FactionParameterInstance)
+            foreach (var f in thrts.Script.Cache.FactionParameterInstance)
             {
                 factions.Add(new FactionParameter(f.Create()));
             }
@@ -353,7 +353,7 @@ namespace thrtsMapEditor.CM
 
             this.SetEvents();
 
-            this.New(16, MapKind.THREE_PLAYER);
+            this.New(16, MapKind.Hakurei);
 
             return true;
         }

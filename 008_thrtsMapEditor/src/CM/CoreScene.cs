@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using thrts.GameCommon;
 using umw;
-using umw.Scene3D;
 
 namespace thrtsMapEditor.CM
 {

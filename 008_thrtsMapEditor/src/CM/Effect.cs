@@ -1,6 +1,8 @@
 using thrts;
 using thrts.GameCommon;
 using umw;
+using Vector2D = umw.Vector2D;
+using Vector3D = umw.Vector3D;
 
 
 namespace thrtsMapEditor.CM
