@@ -149,6 +149,16 @@ namespace TestMod
             core.Terrain.Layer.EditMode = 1;
             core.SetEvents();
             Drag(400, 300, 400, 300);
+            core.Terrain.Layer.EditMode = 4;
+            core.SetEvents();
+            Drag(250, 300, 250, 300);
+
+            core.Terrain.SelectedTab = TerrainEditor.Tab.Material;
+            core.SetEvents();
+            core.Terrain.Material.Target = 1;
+            core.Terrain.Material.Size = 2;
+            core.Terrain.Material.Value = 200;
+            Drag(400, 300, 420, 300);
 
             core.SelectedTab = Core.Tab.Unit;
             core.Unit.SelectedTab = UnitEditor.Tab.Add;
@@ -231,11 +241,14 @@ namespace TestMod
             var tile = TileAt(400, 300);
             EditMap();
 
-            // The brush (3 x 3) raised the picked tiles to layer 2, and their mirror images.
+            // The brush (3 x 3) raised the picked tiles to layer 2 (4 levels), and their mirror images;
+            // then ramps (one level over their layer) went on 3 x 3 tiles sharing one tile with them,
+            // and on their mirror images.
             var heights = core.MapData.Terrain.GetLayerHeights();
             Assert.Equal(4, heights[tile.X + tile.Y * 32]);
             Assert.Equal(4, heights[(32 - tile.X) + tile.Y * 32]);
-            Assert.Equal(18, heights.Count(h => h == 4));
+            Assert.Equal(16, heights.Count(h => h == 4));
+            Assert.Equal(18, heights.Count(h => h % 2 == 1));
             // Symmetry placed each unit, building, resource and obstacle twice; the effect once.
             var units = core.UnitManager.Units.ToArray();
             Assert.Equal(2, units.Length);
