@@ -2,6 +2,7 @@
 // Drawing is not done; the text an actor or a scene draws goes to the trace (see Core.cs).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace umw
 {
@@ -31,6 +32,8 @@ namespace umw
         public Vector2D CenterOffset;
         public CenterPosition CenterPosition { get; set; }
         public int DrawingPriority { get; set; }
+        /// <summary>The update order among the scene's actors (then the order they were added).</summary>
+        public int Priority { get; set; }
         public float Angle { get; set; }
         public bool IsShown { get; set; } = true;
         public bool IsUpdated { get; set; } = true;
@@ -113,11 +116,11 @@ namespace umw
         }
 
         public void DrawText(Vector2D position, Vector2D offset, CenterPosition center, string text, int fontSize, Color color, Font font, int priority) { Core.TextDrawn(text); }
-        public void DrawText(Vector2D position, string text, Font font, CenterPosition center = CenterPosition.UpperLeft, int priority = 0) { Core.TextDrawn(text); }
-        public void DrawText(Vector2D position, string text, Font font, CenterPosition center, Color? fontColor, int fontSize, int drawingPriority) { Core.TextDrawn(text); }
+        public void DrawText(Vector2D position, string text, Font font, CenterPosition center = CenterPosition.UpperLeft, int drawingPriority = 0, Vector2D? offset = null, int? fontSize = null, Color? fontColor = null) { Core.TextDrawn(text); }
 
         public void DrawRectangle(Vector2D pos, Vector2D rotateCenter, CenterPosition center, float rotate, Vector2D scale, RectF srcRect, Texture texture, Color color, AlphaBlend alpha, int priority) { }
         public void DrawRectangle(Vector2D pos, Vector2D rotateCenter, CenterPosition center, float rotate, Vector2D scale, RectF srcRect, Texture texture, Color[] color, AlphaBlend alpha, int priority) { }
+        public void DrawRectangle(Vector2D pos, Texture texture, RectF? srcRect, CenterPosition center, float rotate, Vector2D? scale, Vector2D? rotateCenter, Color[] color, AlphaBlend alpha, int priority) { }
     }
 
     public class Actor2DSprite : Actor2D
@@ -129,9 +132,12 @@ namespace umw
 
     public class Actor2DText : Actor2D
     {
+        int fontSize = -1;
+
         public string Text { get; set; } = "";
         public Font Font { get; set; }
-        public int FontSize { get; set; }
+        /// <summary>The size the text is drawn at; until set, the font's own size.</summary>
+        public int FontSize { get { return fontSize >= 0 ? fontSize : Font != null ? Font.FontSize : 0; } set { fontSize = value; } }
 
         protected override void DrawActor() { Core.TextDrawn(Text); }
     }
@@ -142,6 +148,7 @@ namespace umw
     {
         static Actor2DInputMethod editing;
         string text = "";
+        int fontSize = -1;
 
         public Point2D TextBoxSize;
         public Color TextBoxBackgroundColor = Color.Black;
@@ -152,7 +159,8 @@ namespace umw
         public bool DoAlwaysShowsCursor { get; set; } = true;
         public int TextMergin { get; set; }
         public Font Font { get; set; }
-        public int FontSize { get; set; }
+        /// <summary>The size the text is drawn at; until set, the font's own size.</summary>
+        public int FontSize { get { return fontSize >= 0 ? fontSize : Font != null ? Font.FontSize : 0; } set { fontSize = value; } }
 
         public string Text
         {
@@ -206,11 +214,14 @@ namespace umw
             };
         }
 
-        /// <summary>A cubic from 0 to 1 with the start and end slopes the enums carry.</summary>
+        /// <summary>A cubic from 0 to 1 whose slopes at the ends are 2 to the power (in tenths) the
+        /// enums carry, slowed by a positive start or a negative end; kept at most 2 so that it never
+        /// overshoots.</summary>
         static float Ease(EasingStart start, EasingEnd end, int count, int max)
         {
             if (max <= 0 || count >= max) return 1;
-            float t = (float)count / max, s0 = (int)start / 10f, s1 = (int)end / 10f;
+            float t = (float)count / max;
+            float s0 = (float)Math.Min(2, Math.Pow(2, -(int)start / 10.0)), s1 = (float)Math.Min(2, Math.Pow(2, (int)end / 10.0));
             return (s0 + s1 - 2) * t * t * t + (3 - 2 * s0 - s1) * t * t + s0 * t;
         }
     }
@@ -274,7 +285,8 @@ namespace umw
         }
     }
 
-    /// <summary>A named UI image with its place; LoadTexture loads it (blank when missing).</summary>
+    /// <summary>A named UI image with its place. LoadTexture loads its path as given, else with .dds, else
+    /// with .png (blank when none is there).</summary>
     public class UIElement
     {
         public UIElement(string name, string texturePath, Vector2D position, CenterPosition centerPosition)
@@ -291,6 +303,10 @@ namespace umw
         public Vector2D Position;
         public CenterPosition CenterPosition { get; set; }
 
-        public void LoadTexture() { Texture = GraphicsManager.CreateTexture(TexturePath); }
+        public void LoadTexture()
+        {
+            string path = new[] { TexturePath, TexturePath + ".dds", TexturePath + ".png" }.FirstOrDefault(FileManager.Exists);
+            Texture = GraphicsManager.CreateTexture(path ?? TexturePath);
+        }
     }
 }

@@ -55,7 +55,9 @@ namespace umw
             string tracePath = Environment.GetEnvironmentVariable("UMW_TRACE");
             if (!string.IsNullOrEmpty(tracePath) && trace == null) trace = new StreamWriter(tracePath, false) { AutoFlush = true };
             Input.Load(Environment.GetEnvironmentVariable("UMW_EVENTS"));
-            clock.Start();
+            clock.Restart();
+            nextFrameAt = 0;
+            Frame = 0;
             exitRequested = false;
             IsInitialized = true;
             return true;
@@ -63,7 +65,7 @@ namespace umw
 
         public static void FinalizeCore()
         {
-            foreach (var scene in scenes.ToArray()) scene.Destruct(false);
+            foreach (var scene in scenes.Where(s => s.IsAlive).ToArray()) scene.Destruct(false);
             scenes.Clear();
             if (trace != null) { trace.Dispose(); trace = null; }
             IsInitialized = false;

@@ -7,7 +7,8 @@ namespace umw
 {
     /// <summary>What Scene2D and Scene3D share. Core.AddScene calls OnStart at once; each frame a live
     /// scene runs OnFirstUpdate (first frame only), OnUpdating, its actors, OnUpdated, then OnDraw.
-    /// BeVanished makes it dead at once; OnVanish and OnDestruct follow at the end of the update.</summary>
+    /// BeVanished makes it dead at once; OnVanish and OnDestruct follow at the end of its update, or at
+    /// once when it is not updating. Core.FinalizeCore runs OnDestruct of the scenes still alive.</summary>
     public abstract class SceneBase
     {
         bool started, vanishing, updating;
@@ -90,7 +91,8 @@ namespace umw
 
         internal override void UpdateActors()
         {
-            foreach (var actor in actors.ToArray()) if (actor.IsAlive && IsAlive) actor.Step();
+            foreach (var actor in actors.OrderBy(a => a.Priority).ThenBy(a => a.Order).ToArray())
+                if (actor.IsAlive && IsAlive) actor.Step();
             actors.RemoveAll(a => !a.IsAlive);
         }
 
@@ -107,11 +109,11 @@ namespace umw
         }
 
         public void DrawText(Vector2D position, Vector2D offset, CenterPosition center, string text, int fontSize, Color color, Font font, int priority) { Core.TextDrawn(text); }
-        public void DrawText(Vector2D position, string text, Font font, CenterPosition center = CenterPosition.UpperLeft, int priority = 0) { Core.TextDrawn(text); }
-        public void DrawText(Vector2D position, string text, Font font, CenterPosition center, Color? fontColor, int fontSize, int drawingPriority) { Core.TextDrawn(text); }
+        public void DrawText(Vector2D position, string text, Font font, CenterPosition center = CenterPosition.UpperLeft, int drawingPriority = 0, Vector2D? offset = null, int? fontSize = null, Color? fontColor = null) { Core.TextDrawn(text); }
 
         public void DrawRectangle(Vector2D pos, Vector2D rotateCenter, CenterPosition center, float rotate, Vector2D scale, RectF srcRect, Texture texture, Color color, AlphaBlend alpha, int priority) { }
         public void DrawRectangle(Vector2D pos, Vector2D rotateCenter, CenterPosition center, float rotate, Vector2D scale, RectF srcRect, Texture texture, Color[] color, AlphaBlend alpha, int priority) { }
+        public void DrawRectangle(Vector2D pos, Texture texture, int priority, Vector2D? rotateCenter, CenterPosition center, float rotate, Vector2D? scale, RectF srcRect, Color[] color, AlphaBlend alpha) { }
 
         public void DrawLine(Vector2D a, Vector2D b, Color colorA, Color colorB, int width, AlphaBlend alpha, int priority) { }
     }
@@ -167,7 +169,8 @@ namespace umw
         public void RemoveObject(Object3D item) { }
         public Effect CreateEffect(string path, bool loop) { return new Effect(); }
         public EffectHandle PlayEffect(Effect effect) { return new EffectHandle(); }
-        public int GetEffectRestInstanceCount() { return 0; }
+        /// <summary>Room for more effect instances: nothing is played here, so all of it.</summary>
+        public int GetEffectRestInstanceCount() { return int.MaxValue; }
         public void SetAmbient(Color sky, Color ground) { }
         public void SetDirectionLight(Vector3D direction, Color color) { }
         public void SetSSAOParameters(float a, float b, float c, float d, float e) { }

@@ -7,5 +7,8 @@ namespace thrts.Scene
 
         IPAddress,
         Lobby,
+
+        // 指定なし (接続シーンでは受け付けない)
+        None,
     }
 }
