@@ -10,7 +10,7 @@ namespace thrts
 	using System.IO;
 	using System.Linq;
 	using thrts.Script;
-	using pelvodex;
+	using EnumerableExtentionsForNeetpia;
 
 	public class VersionDefault
 	{

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using NeetPia.Linq;
+using EnumerableExtentionsForNeetpia;
 using thrts.Extention;
 using thrts.Game;
 using umw;

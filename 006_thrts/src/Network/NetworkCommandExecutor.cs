@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 using thrts.Game;
 using thrts.Extention;
-using System.Linq.EnumerableExtentionsForNeetpia;
+using EnumerableExtentionsForNeetpia;
 
 namespace thrts.Network
 {
