@@ -8,10 +8,14 @@ namespace thrts.Game
 	{
 		ObstacleObject collision;
 
+		/// <summary>建物を置ける(がけ、水没ゾーンの)レイヤ1のエリアかどうか</summary>
+		public bool Layer1 { get; private set; }
+
 		public KeepoutArea( World world, float x, float y, float length, bool layer1, bool toSky )
 		{
 			ushort collisionMask = 0;
 			ushort collisionLabel = 0;
+			this.Layer1 = layer1;
 
 			if ( layer1 )
 			{

@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+
+namespace System.Linq
+{
+	/// <summary>
+	/// シーケンスの補助メソッド (ForEach, IsEmpty, IsSingle, ExceptNull, StartWith, EndWith, ToSequence)。
+	/// System.Linq に置くので、using System.Linq のあるファイルからそのまま使えます。
+	/// </summary>
+	internal static class EnumerableExtentionsForNeetpia
+	{
+		/// <summary>各要素に action を実行します。</summary>
+		public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+		{
+			foreach (var item in source)
+			{
+				action(item);
+			}
+		}
+
+		/// <summary>要素がひとつもなければ true。</summary>
+		public static bool IsEmpty<T>(this IEnumerable<T> source)
+		{
+			return !source.Any();
+		}
+
+		/// <summary>条件を満たす要素がひとつもなければ true。</summary>
+		public static bool IsEmpty<T>(this IEnumerable<T> source, Func<T, bool> predicate)
+		{
+			return !source.Any(predicate);
+		}
+
+		/// <summary>要素がちょうどひとつなら true。</summary>
+		public static bool IsSingle<T>(this IEnumerable<T> source)
+		{
+			return source.Take(2).Count() == 1;
+		}
+
+		/// <summary>条件を満たす要素がちょうどひとつなら true。</summary>
+		public static bool IsSingle<T>(this IEnumerable<T> source, Func<T, bool> predicate)
+		{
+			return source.Where(predicate).Take(2).Count() == 1;
+		}
+
+		/// <summary>null の要素を除きます。</summary>
+		public static IEnumerable<T> ExceptNull<T>(this IEnumerable<T> source)
+		{
+			return source.Where(a => a != null);
+		}
+
+		/// <summary>先頭に要素を付け足します。</summary>
+		public static IEnumerable<T> StartWith<T>(this IEnumerable<T> source, params T[] values)
+		{
+			return values.Concat(source);
+		}
+
+		/// <summary>末尾に要素を付け足します。</summary>
+		public static IEnumerable<T> EndWith<T>(this IEnumerable<T> source, params T[] values)
+		{
+			return source.Concat(values);
+		}
+
+		/// <summary>ひとつの値を要素ひとつのシーケンスにします。</summary>
+		public static IEnumerable<T> ToSequence<T>(this T value)
+		{
+			yield return value;
+		}
+	}
+}
