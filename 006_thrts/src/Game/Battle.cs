@@ -3,24 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using umw;
-using observer;
-using thrts.NonCommandNetwork;
-using thrts.EventArg;
 using thrts.Script;
 using thrts.GameCommon;
 using thrts.Network;
-using thrts.Panel;
-using thrts.Device;
-using thrts.NonCommandNetwork;
-using thrts.Panel.MainPanel;
-using thrtsDLL;
-using thrtsLib.NonCommandNetwork;
-using thrtsLib.ResourceContainer;
-using thrts.NonCommandNetwork.Buffered;
-using thrtsLib.GameProgress.GameWorld;
-using thrtsLib.Script;
-using thrtsLib.EnemyRecognition;
-using thrtsLib;
 
 namespace thrts.Game
 {

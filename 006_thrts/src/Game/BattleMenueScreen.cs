@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using umw;
-using EnumerableExtentionsForNeetpia;
 using thrts.Network;
-using libNetTrans;
 using thrts.Extention;
 
 namespace thrts.Game {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using umw;
 using thrts.Scene;
-using thrts.UI.Parts;
 using thrts.Network;
 
 namespace thrts.Game

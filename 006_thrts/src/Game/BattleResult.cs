@@ -1,7 +1,5 @@
-using observer;
 using thrts.GameCommon;
 using thrts.Script;
-using thrtsLib.GameProgress;
 using Setting_ReaderWriter;
 
 namespace thrts.Game

@@ -1,9 +1,5 @@
 using umw;
-using thrts.Action;
-using Actor;
 using Collision;
-using thrts.Manager;
-using Hasse;
 
 namespace thrts.Game
 {

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using umw;
-using thrts.Manager;
 using thrts.Extention;
 using System.Drawing;
-using Hasse;
 
 namespace thrts.Game
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using umw;
-using thrts.EffectFrontEnd;
 
 namespace thrts.Game
 {

@@ -215,7 +215,7 @@ namespace thrts.Game
             }
         }
 
-        public umw.ITextureEffect CreateTextureEffect(string parameter, Vector3D pos, IFaction belongto = null)
+        public ITextureEffect CreateTextureEffect(string parameter, Vector3D pos, IFaction belongto = null)
         {
             TextureEffectParameterValue parameterValue;
             this.World.TextureEffectParameters.TryGetValue(parameter, out parameterValue);
@@ -238,7 +238,7 @@ namespace thrts.Game
             return textureEffect;
         }
 
-        public umw.ITextureEffect CreateTextureEffect(string parameter, Vector3D pos, Vector3D velocity, IFaction belongto = null)
+        public ITextureEffect CreateTextureEffect(string parameter, Vector3D pos, Vector3D velocity, IFaction belongto = null)
         {
             TextureEffectParameterValue parameterValue;
             this.World.TextureEffectParameters.TryGetValue(parameter, out parameterValue);
@@ -261,12 +261,12 @@ namespace thrts.Game
             return textureEffect;
         }
 
-        public umw.IEffect CreateEffect(string parameter, umw.IFaction faction, Vector3D pos, umw.IFaction belongto = null)
+        public IEffect CreateEffect(string parameter, IFaction faction, Vector3D pos, IFaction belongto = null)
         {
             return CreateEffect(parameter, pos, belongto);
         }
 
-        public umw.IEffect CreateEffect(string parameter, Vector3D pos, umw.IFaction belongto = null)
+        public IEffect CreateEffect(string parameter, Vector3D pos, IFaction belongto = null)
         {
             var paramValue = this.World.GetEffectParameter(parameter);
 
@@ -289,12 +289,12 @@ namespace thrts.Game
             return effect;
         }
 
-        public umw.IModelEffect CreateModelEffect(string parameter, umw.IFaction faction, Vector3D pos, umw.IFaction belongto = null)
+        public IModelEffect CreateModelEffect(string parameter, IFaction faction, Vector3D pos, IFaction belongto = null)
         {
             return CreateModelEffect(parameter, pos, belongto);
         }
 
-        public umw.IModelEffect CreateModelEffect(string parameter, Vector3D pos, umw.IFaction belongto = null)
+        public IModelEffect CreateModelEffect(string parameter, Vector3D pos, IFaction belongto = null)
         {
             ModelEffectParameterValue parameterValue;
             this.World.ModelEffectParameters.TryGetValue(parameter, out parameterValue);
@@ -318,7 +318,7 @@ namespace thrts.Game
             return effect;
         }
 
-        public void DrawLine(Vector3D startPos, umw.Color startColor, Vector3D endPos, umw.Color endColor, umw.AlphaBlend alphaBlend)
+        public void DrawLine(Vector3D startPos, Color startColor, Vector3D endPos, Color endColor, AlphaBlend alphaBlend)
         {
             Line line = new Line();
 
@@ -340,7 +340,7 @@ namespace thrts.Game
             line.EndColor.B = endColor.B;
             line.EndColor.A = endColor.A;
 
-            line.AlphaBlend = alphaBlend;
+            line.AlphaBlend = (umw.AlphaBlend)alphaBlend;
             lines.Add(line);
         }
 

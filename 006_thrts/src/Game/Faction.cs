@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using umw;
 using thrts.Script;
-using thrts.Device;
 using System.Collections;
 using Collision;
 

@@ -4,8 +4,6 @@ namespace thrts.Game
 
     using System.Collections.Generic;
     using System.Linq;
-    using thrts.Collision;
-    using thrts.EnumFlag;
     using umw;
     using umw.Def;
 

@@ -1,9 +1,7 @@
 using umw;
 using Collision;
 using thrts.Network;
-using thrts.Manager;
 using thrts.Extention;
-using Hasse;
 
 namespace thrts.Game
 {
@@ -13,11 +11,11 @@ namespace thrts.Game
 		{
 		}
 
-		public void Update( Actor.CursorActor cursor )
+		public void Update( CursorActor cursor )
 		{
 		}
 
-		public void DrawRectArea( Actor.CursorActor cursor, umw.RectI recti )
+		public void DrawRectArea( CursorActor cursor, umw.RectI recti )
 		{
 		}
 

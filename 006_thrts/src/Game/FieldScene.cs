@@ -6,7 +6,7 @@ namespace thrts.Game
     using thrts.Extention;
     using Collision;
     using umw;
-    using umw.Scene3D;
+
 
     internal class FieldScene : FieldSceneBase
     {

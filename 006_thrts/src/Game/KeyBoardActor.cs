@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using umw;
-using EnumerableExtentionsForNeetpia;
 using thrts.Network;
 using thrts.Extention;
 

@@ -1,5 +1,4 @@
 using thrts.GameCommon;
-using UMWLib;
 
 namespace thrts.Game
 {

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 
 namespace thrts.Game
 {
-    using thrtsDLL;
     using Setting_ReaderWriter;
 
     internal class NeetButtonParameter : SystemButtonParameter<IUnit>
@@ -19,7 +18,7 @@ namespace thrts.Game
                     break;
             }
 
-            this.PushButtonEvent = delegate(thrtsDLL.IUnit u)
+            this.PushButtonEvent = delegate(IUnit u)
             {
                 var faction = (Faction)u.Faction;
                 faction.FactionStatus.ChangeNextNeetFarmer();

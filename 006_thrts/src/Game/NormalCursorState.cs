@@ -2,9 +2,7 @@ using System;
 using umw;
 using Collision;
 using thrts.Network;
-using thrts.Manager;
 using thrts.Extention;
-using Hasse;
 
 namespace thrts.Game
 {
@@ -24,7 +22,7 @@ namespace thrts.Game
 			uiScene.MoveScreenPosition( delta );
 		}
 
-		public void Update( Actor.CursorActor cursor )
+		public void Update( CursorActor cursor )
 		{
 			if ( ( cursor.MouseInfo.LeftState == MouseState.Down || cursor.MouseInfo.WheelState == MouseState.Down || cursor.MouseInfo.RightState == MouseState.Down ) )
 			{
@@ -34,7 +32,7 @@ namespace thrts.Game
 				cursor.Color = umw.Color.White;
 		}
 
-		public void DrawRectArea( Actor.CursorActor cursor, umw.RectI recti )
+		public void DrawRectArea( CursorActor cursor, umw.RectI recti )
 		{
 			cursor.Scene.DrawLine(
 				new umw.Vector2D( recti.X, recti.Y ),

@@ -1,4 +1,3 @@
-using umw=UMatrix.World;
 
 namespace thrts.Game
 {

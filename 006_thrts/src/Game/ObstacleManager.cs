@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using thrts.Drawing;
-using thrts.Serialization;
 
 namespace thrts.Game
 {

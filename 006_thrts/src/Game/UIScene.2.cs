@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using InvalidChecker;
 using thrts.Extention;
 using thrts.Game.Reactive;
 using thrts.GameCommon;
 using umw;
-using Hasse;
 
 namespace thrts.Game
 {

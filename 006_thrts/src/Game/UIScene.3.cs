@@ -2,18 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using umw;
-using mupen.system;
 using System.Xml.Linq;
-using Settings;
-using umwCli;
-using thrtsDLL;
 using thrts.Network;
-using ModIO;
 using System.IO;
 using System.Windows.Forms;
-using ReflectionCache;
-using EnumerableExtentionsForNeetpia;
-using thrtsDllForExpand;
 
 namespace thrts.Game
 {

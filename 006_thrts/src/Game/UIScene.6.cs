@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Hasse;
-using Hasse.Collection;
-using Hasse.Map;
 using Setting_ReaderWriter;
 using thrts.Extention;
 using thrts.Network;
-using thrts.Tool;
 using umw;
 using Size = System.Drawing.Size;
 

@@ -6,7 +6,6 @@ namespace thrts.Game {
     using System.Reactive.Linq;
     using System.Reactive.Subjects;
 
-    using Hasse.System;
 
     using thrts.Extention;
     using thrts.Game.Reactive;
@@ -17,10 +16,7 @@ namespace thrts.Game {
     using System.ComponentModel;
 
     using Setting_ReaderWriter;
-    using Hasse.System.Collections.Generic;
 
-    using AttackAndDefence;
-    using UserInputType = AttackAndDefence.UserInputType;
 
     /// <summary>
     /// UIのシーンです。

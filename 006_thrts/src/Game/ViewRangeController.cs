@@ -1,5 +1,4 @@
 using umw;
-using UMSquareException;
 namespace thrts.Game
 {
 	/// <summary>
