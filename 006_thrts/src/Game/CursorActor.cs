@@ -115,7 +115,7 @@ namespace thrts.Game
                 foreach (var line in HelpText.Text.Reverse())
                 {
                     y -= HelpText.Font.FontSize + HelpText.UpperMargin;
-                    Scene.DrawText(new umw.Vector2D(Position.X + HelpText.LowerLeftPosition.X + HelpText.Margin, y), line.ToString(), HelpText.Font, CenterPosition.UpperLeft, DrawingPriority);
+                    Scene.DrawText(new umw.Vector2D(Position.X + HelpText.LowerLeftPosition.X + HelpText.Margin, y), line.ToString(), HelpText.Font, umw.CenterPosition.UpperLeft, DrawingPriority);
                 }
             }
         }

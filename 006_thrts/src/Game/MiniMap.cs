@@ -152,7 +152,7 @@ namespace thrts.Game
             .ToArray();
             for (int i = 0; i < corners.Length; i++)
             {
-                world.UIScene.DrawLine(corners[i], corners[(i + 1) % corners.Length], Color.White, Color.White, 1, AlphaBlend.Alpha, priority);
+                world.UIScene.DrawLine(corners[i], corners[(i + 1) % corners.Length], Color.White, Color.White, 1, umw.AlphaBlend.Alpha, priority);
             }
         }
     }

@@ -162,9 +162,9 @@ namespace thrts.Game
                 .Concat(FocusedQueue().Select(a => a.Item1.Button.Parameter.Texture == null ? null : Tuple.Create(a.Item1.Button.Position, a.Item1.Button.Parameter.Texture)))
                 .Where(a => a != null))
             {
-                DrawRectangle(new umw.Vector2D(button.Item1.X, button.Item1.Y), umw.Vector2D.Zero, CenterPosition.UpperLeft, 0,
+                DrawRectangle(new umw.Vector2D(button.Item1.X, button.Item1.Y), umw.Vector2D.Zero, umw.CenterPosition.UpperLeft, 0,
                     new umw.Vector2D(1, 1), new umw.RectF(0, 0, button.Item2.Size.X, button.Item2.Size.Y), button.Item2,
-                    umw.Color.White, AlphaBlend.Alpha, DrawingPriority);
+                    umw.Color.White, umw.AlphaBlend.Alpha, DrawingPriority);
             }
         }
     }

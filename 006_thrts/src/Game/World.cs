@@ -149,7 +149,7 @@ namespace thrts.Game
             var slots = CreateFactions(initializeParameter);
 
             FieldScene = new FieldScene(this, Scene3DShaderFlags.None);
-            MiniMap = new MiniMap();
+            MiniMap = new MiniMap(this);
             UnitManager_ = new UnitManager(this);
             BuildingManager_ = new BuildingManager(this);
             BulletManager_ = new BulletManager(this);
