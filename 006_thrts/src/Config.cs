@@ -57,7 +57,7 @@ namespace thrts
                 // リサイズ失敗してたら実行してないものとする
                 if (Core.IsInitialized)
                 {
-					Core.Resize( _ == Resolution.Resolution_800 ? new Point2D( 800, 600 ) : new Point2D( 1280, 720 ) );
+					Core.Resize( _ == Resolution.Resolution_800 ? new umw.Point2D( 800, 600 ) : new umw.Point2D( 1280, 720 ) );
                 }
             };
 

@@ -364,7 +364,7 @@ namespace thrts
 
             try
             {
-                if (!Core.Initialize("とうほう☆ストラテジー ～LotusCraft～ SecondSeason！　2.23", new Point2D(windowWidth, windowHeight), false))
+                if (!Core.Initialize("とうほう☆ストラテジー ～LotusCraft～ SecondSeason！　2.23", new umw.Point2D(windowWidth, windowHeight), false))
                 {
                     MessageBox.Show("初期化に失敗しました。コンポーネントが揃ってるか、動作環境を満たしているかチェックをお願いします。\n最新のDirectXがインストールされていないケースが非常に多いです。DirectX EndUserRuntimeのインストールをお願いします。");
                     return;

@@ -66,7 +66,7 @@ namespace thrts
 			if (type == null)
 				return false;
 
-			if (!umw.Core.Initialize("とうほう☆ストラテジー テスト", new Point2D(width, height), false))
+			if (!umw.Core.Initialize("とうほう☆ストラテジー テスト", new umw.Point2D(width, height), false))
 			{
 				MessageBox.Show("初期化に失敗しました。");
 				return false;

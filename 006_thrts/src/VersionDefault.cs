@@ -10,6 +10,7 @@ namespace thrts
 	using System.IO;
 	using System.Linq;
 	using thrts.Script;
+	using umw;
 	using EnumerableExtentionsForNeetpia;
 
 	public class VersionDefault

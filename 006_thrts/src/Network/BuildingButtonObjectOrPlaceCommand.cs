@@ -13,6 +13,7 @@ using umw;
 
 namespace thrts.Network
 {
+    using umw;
     class BuildingButtonObjectOrPlaceCommand : BuildingCommandBase
     {
         public int ButtonID { get; private set; }

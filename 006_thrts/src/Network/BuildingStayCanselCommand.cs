@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using thrts.Game;
 using thrts.Extention;
+using EnumerableExtentionsForNeetpia;
 using System.IO;
 
 namespace thrts.Network

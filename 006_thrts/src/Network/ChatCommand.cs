@@ -10,6 +10,7 @@ using umw;
 
 namespace thrts.Network
 {
+    using umw;
     class ChatCommand : NetworkCommandBase
     {
         #region 静的フィールド

@@ -9,6 +9,7 @@ using umw;
 
 namespace thrts.Network
 {
+	using umw;
 	internal class FlareCommand : NetworkCommandBase
 	{
 		public override CommandType CommandType

@@ -9,6 +9,7 @@ using umw;
 
 namespace thrts.Network
 {
+    using umw;
     class UnitButtonObjectOrPlaceCommand : UnitCommandBase
     {
         public int ButtonID { get; private set; }

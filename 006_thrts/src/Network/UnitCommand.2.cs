@@ -7,6 +7,7 @@ namespace thrts.Network
     using umw;
     using thrts.Game;
     using thrts.Extention;
+using EnumerableExtentionsForNeetpia;
 
     class UnitStayCanselCommand : UnitCommandBase
     {

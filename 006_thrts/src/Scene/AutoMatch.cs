@@ -12,6 +12,7 @@ using thrts.Network.Hasse;
 namespace thrts.Scene
 {
 	using Utl = thrts.Game.Utls;
+	using umw;
 	class AutoMatch : Scene2D
 	{
 		#region FLASHWINFO

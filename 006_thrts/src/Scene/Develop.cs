@@ -3,6 +3,7 @@ using System.Linq;
 
 namespace thrts.Scene {
 	using Utl = thrts.Game.Utls;
+	using umw;
 	/// <summary>
 	/// 開発用タイトルシーンです
 	/// </summary>

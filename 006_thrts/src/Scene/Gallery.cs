@@ -8,6 +8,7 @@ using thrts.Actor;
 namespace thrts.Scene
 {
     using Utl = thrts.Game.Utls;
+    using umw;
     class Gallery : Scene2D
     {
         #region Gallery.Imageクラス

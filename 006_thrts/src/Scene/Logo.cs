@@ -3,6 +3,7 @@ using umw;
 
 namespace thrts.Scene
 {
+    using umw;
     class Logo : Scene2D
     {
         private Texture logo;

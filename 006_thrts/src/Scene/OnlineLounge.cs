@@ -10,6 +10,7 @@ using HasseMatch = thrts.Network.Hasse.Match;
 namespace thrts.Scene
 {
 	using Utl = thrts.Game.Utls;
+	using umw;
 	class OnlineLounge : Scene2D
 	{
 		enum EnterCode

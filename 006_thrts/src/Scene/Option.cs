@@ -8,6 +8,7 @@ using umw;
 namespace thrts.Scene
 {
 	using Utl = thrts.Game.Utls;
+	using umw;
 	// タイトルで、オプションボタンを押したとき
     class Option : Scene2D
     {

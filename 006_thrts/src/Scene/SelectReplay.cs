@@ -5,6 +5,7 @@ using System.Linq;
 namespace thrts.Scene
 {
 	using Utl = thrts.Game.Utls;
+	using umw;
 	// ファイル名リスト保持用
 	internal class replayList {
 		public umw.Actor2DText filename;

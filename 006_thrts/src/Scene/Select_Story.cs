@@ -5,6 +5,7 @@ using umw;
 namespace thrts.Scene
 {
 	using Utl = thrts.Game.Utls;
+	using umw;
 	class Select_Story : Scene2D
 	{
 		readonly Texture background;

@@ -6,6 +6,7 @@ using thrts.Actor;
 namespace thrts.Scene
 {
 	using Utl = thrts.Game.Utls;
+	using umw;
 	class SoundRoom : Scene2D
 	{
 		Font font;

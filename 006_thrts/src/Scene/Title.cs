@@ -9,6 +9,7 @@ using System.Reflection;
 namespace thrts.Scene
 {
 	using Utl = thrts.Game.Utls;
+	using umw;
 	class Title : Scene2D
 	{
 		//メインシーン部分

@@ -11,6 +11,7 @@ using umw;
 
 namespace thrts.Scene
 {
+    using umw;
     /// <summary>
     /// フェーズ管理クラス
     /// </summary>

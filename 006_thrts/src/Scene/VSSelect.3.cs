@@ -5,6 +5,7 @@ using System.Linq;
 namespace thrts.Scene
 {
     using Utl = thrts.Game.Utls;
+    using umw;
     internal abstract partial class VSSelect : umw.Scene2D
     {
         #region コマンドの実行

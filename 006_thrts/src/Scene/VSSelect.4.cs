@@ -9,6 +9,7 @@ using umw;
 namespace thrts.Scene
 {
 	using Utl = thrts.Game.Utls;
+	using umw;
 	abstract partial class VSSelect
 	{
 		partial class SceneSelectingFactions : Scene

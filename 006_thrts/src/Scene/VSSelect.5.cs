@@ -6,6 +6,7 @@ using umw;
 namespace thrts.Scene
 {
 	using Utl = thrts.Game.Utls;
+	using umw;
 	// オンライン対戦時、対人待機シーン
 	abstract partial class VSSelect : Scene2D
 	{		

@@ -11,6 +11,7 @@ using ConnectionFailedReason = thrts.Network.Hasse.TestConnectResult.FailedReaso
 
 namespace thrts.Scene
 {
+    using umw;
 
     /// <summary>
     /// VS対戦モードの選択を行うシーンの基本クラスです。

@@ -2,6 +2,7 @@ using umw;
 
 namespace thrts.Scene
 {
+    using umw;
     abstract partial class VSSelect : Scene2D
     {
         /// <summary>

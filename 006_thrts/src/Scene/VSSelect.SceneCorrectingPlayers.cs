@@ -9,6 +9,7 @@ using static thrts.Game.InitializeParameter;
 namespace thrts.Scene
 {
     using Utl = thrts.Game.Utls;
+    using umw;
     abstract partial class VSSelect : Scene2D
     {
         /// <summary>

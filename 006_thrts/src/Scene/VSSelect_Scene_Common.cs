@@ -4,6 +4,7 @@ using umw;
 
 namespace thrts.Scene
 {
+    using umw;
     /// <summary>
     /// このファイルはバトル処理でしか使わない処理のスクリプトです。
     /// </summary>

@@ -9,6 +9,7 @@ using umw;
 namespace thrts.Scene
 {
     using Utl = thrts.Game.Utls;
+    using umw;
     /// <summary>
     /// このファイルはバトルシーンの勢力選択画面処理のスクリプトです。
     /// クリックイベントとか、必要なアクターの用意とかはここでします。

@@ -11,6 +11,7 @@ using thrts.Network;
 namespace thrts.Scene
 {
     using Utl = thrts.Game.Utls;
+    using umw;
     /// <summary>
     /// 通信待ち画面
     /// </summary>
