@@ -9,6 +9,11 @@ namespace thrts.Scene
             private Font font14;
             private Font font;
             private StaticSound clickSound;
+
+            // The COM button's label state (VSSelect.5.cs): nothing in this version sets them,
+            // so the button reads "  ---".
+            private int comC;
+            private int comBombC;
         }
     }
 }

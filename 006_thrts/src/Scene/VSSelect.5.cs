@@ -51,7 +51,7 @@ namespace thrts.Scene
 
 			void AddSelectFactionButton( VSSelect parent )
 			{
-				string dispSize = DisplaySize.X.ToString();
+				string dispSize = Core.DisplaySize.X.ToString();
 
 				var team0 = Parent.initParam.Players.Where( a => a.IsEnable && !a.IsObserver && a.Team == 0 );
 				var team1 = Parent.initParam.Players.Where( a => a.IsEnable && !a.IsObserver && a.Team == 1 );
@@ -75,7 +75,7 @@ namespace thrts.Scene
 					float baseY = 0;
 					if( outteam == 0 )
 					{
-						if( DisplaySize.X == 1280 )
+						if( Core.DisplaySize.X == 1280 )
 						{
 							baseX = 165;
 							baseY = 135;
@@ -86,7 +86,7 @@ namespace thrts.Scene
 							baseY = 111;
 						}
 					}
-					else if( DisplaySize.X == 1280 )
+					else if( Core.DisplaySize.X == 1280 )
 					{
 						baseX = 896;
 						baseY = 135;
@@ -106,14 +106,14 @@ namespace thrts.Scene
 						btn.CenterPosition = CenterPosition.UpperLeft;
 						btn.DrawingPriority = 30;
 
-						if( DisplaySize.X == 1280 )
+						if( Core.DisplaySize.X == 1280 )
 						{
-							btn.Position.X = baseX + 5 + DisplaySize.X;
+							btn.Position.X = baseX + 5 + Core.DisplaySize.X;
 							btn.Position.Y = baseY + 30;
 						}
 						else
 						{
-							btn.Position.X = baseX + 8 + DisplaySize.X;
+							btn.Position.X = baseX + 8 + Core.DisplaySize.X;
 							btn.Position.Y = baseY + 28;
 						}
 						if( outteam == 0 )
@@ -183,7 +183,7 @@ namespace thrts.Scene
 								var btnb = new thrts.Actor.ImageButtonActor( bimg, bimg );
 								btnb.CenterPosition = CenterPosition.UpperLeft;
 								btnb.DrawingPriority = 31;
-								if( DisplaySize.X == 1280 )
+								if( Core.DisplaySize.X == 1280 )
 								{
 									btnb.Position.X = btn.Position.X + 156;
 									btnb.Position.Y = btn.Position.Y - 12 + i * 38;
@@ -233,7 +233,7 @@ namespace thrts.Scene
 										if( info.UserID == self.UserID || 
 											(info.IsCom && selfTeam == info.Team) )
 										{
-											var s = new SelectBomb( this, info.UserID , Parent.selectableBombs );
+											var s = new SelectBomb( this, info.UserID , index );
 											SetChildSceneToButton(s);
 											Core.AddScene( s );
 											
@@ -255,7 +255,7 @@ namespace thrts.Scene
 						comB.Font = font14;
 						comB.Text = "";
 
-						comB.Position.X = baseX + 10 + DisplaySize.X;
+						comB.Position.X = baseX + 10 + Core.DisplaySize.X;
 						comB.Position.Y = baseY + 25; 
 						if( outteam == 0 )
 						{
@@ -317,7 +317,7 @@ namespace thrts.Scene
 					}
 
 					BackGround.CenterPosition = CenterPosition.UpperLeft;
-					BackGround.Position.X = baseX + DisplaySize.X;
+					BackGround.Position.X = baseX + Core.DisplaySize.X;
 					BackGround.Position.Y = baseY + ind * 150;
 					BackGround.DrawingPriority = 10;
 					BackGround.AddMover( Actor2DMover.EasePositionTo( new Vector2D( baseX, BackGround.Position.Y ), EasingStart.LinerStart, EasingEnd.LinerFastStart ), 0, 15, null );
@@ -327,7 +327,7 @@ namespace thrts.Scene
 						var name = new Actor2DText();
 						name.Text = info.Name;
 						name.Font = font;
-						name.Position.X = baseX + 5 + DisplaySize.X;
+						name.Position.X = baseX + 5 + Core.DisplaySize.X;
 						name.Position.Y = baseY + ind * 150 + 5;
 						name.CenterPosition = CenterPosition.UpperLeft;
 						
@@ -391,7 +391,7 @@ namespace thrts.Scene
 				if( Parent.IsOnline )
 				{
 					int x,y;
-					if( DisplaySize.X == 1280 )
+					if( Core.DisplaySize.X == 1280 )
 					{
 						x = 560;
 						y = 83;
@@ -419,7 +419,7 @@ namespace thrts.Scene
 
 				var BlackCurtain = new Actor2DSprite();
 				
-				BlackCurtain.Src = new RectF( 0, 0, DisplaySize.X, DisplaySize.Y );
+				BlackCurtain.Src = new RectF( 0, 0, Core.DisplaySize.X, Core.DisplaySize.Y );
 				BlackCurtain.CenterPosition = CenterPosition.UpperLeft;
 				BlackCurtain.Color = Color.Black;
 				BlackCurtain.Color.A = 0;
