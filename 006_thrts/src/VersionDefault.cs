@@ -11,7 +11,6 @@ namespace thrts
 	using System.Linq;
 	using thrts.Script;
 	using umw;
-	using EnumerableExtentionsForNeetpia;
 
 	public class VersionDefault
 	{

@@ -5,7 +5,6 @@ using System.Text;
 using System.IO;
 using System.Windows.Forms;
 using thrts.Extention;
-using EnumerableExtentionsForNeetpia;
 using thrts.Game;
 
 namespace thrts.Network

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using thrts.Game;
 using thrts.Extention;
-using EnumerableExtentionsForNeetpia;
 using System.IO;
 
 namespace thrts.Network

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using thrts.Game;
 using thrts.Extention;
-using EnumerableExtentionsForNeetpia;
 
 namespace thrts.Network
 {

@@ -7,7 +7,6 @@ namespace thrts.Network
     using umw;
     using thrts.Game;
     using thrts.Extention;
-using EnumerableExtentionsForNeetpia;
 
     class UnitStayCanselCommand : UnitCommandBase
     {
