@@ -10,6 +10,6 @@ namespace thrts.Game
     //オブジェクトに対する関数をまとめたインターフェイス
     interface ITargetObjectInternal
     {
-        Point2D MaptipPos { get; }
+        umw.Point2D MaptipPos { get; }
     }
 }

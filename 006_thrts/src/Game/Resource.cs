@@ -9,7 +9,7 @@ namespace thrts.Game
     {
         ModelObject3D modelObject;
         public Texture Thumbnail { get; private set; }
-        public Point2D MaptipPos { get; private set; }
+        public umw.Point2D MaptipPos { get; private set; }
         public World World_ { get; private set; }
         public IWorld World { get { return this.World_; } }
         public IFaction Faction { get; private set; }

@@ -152,17 +152,17 @@ namespace thrts.Game {
 			}
 		}
 
-		public void AppendChatLogMessage(string iconPath, string playerName, Game.Color playerNameColor, string text, Game.Color textColor) {
+		public void AppendChatLogMessage(string iconPath, string playerName, thrts.Color playerNameColor, string text, thrts.Color textColor) {
 			if (scene is UIScene) {
 				var uiScene = scene as UIScene;
 				uiScene.AppendChatLogMessage(iconPath, playerName, new Color(playerNameColor.R, playerNameColor.G, playerNameColor.B, playerNameColor.A), text, new Color(textColor.R, textColor.G, textColor.B, textColor.A));
 			}
 		}
 
-		public void JumpScreenPosition(Game.Vector3D fieldPosition) {
+		public void JumpScreenPosition(thrts.Vector3D fieldPosition) {
 			var uiScene = scene as UIScene;
 			if (uiScene != null) {
-				var screenPos = Game.Utl.MapPostoScreenPos(fieldPosition);
+				var screenPos = thrts.Utl.MapPostoScreenPos(fieldPosition);
 				uiScene.JumpScreenPosition(new Point2D((int)(screenPos.X - Core.DisplaySize.X / 2), (int)(screenPos.Y - Core.DisplaySize.Y / 2)));
 			}
 		}

@@ -9,6 +9,12 @@ using Size = System.Drawing.Size;
 
 namespace thrts.Game
 {
+    using AlphaBlend = umw.AlphaBlend;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using RectF = umw.RectF;
+    using Vector2D = umw.Vector2D;
+
     sealed partial class UIScene : Scene2D
     {
         NetworkCommandBase ButtonEventIfNeedCore<IBomb>(ButtonCoreMember<IBomb> button, Bomb bomb, bool isAppend)

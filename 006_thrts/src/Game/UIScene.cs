@@ -12,6 +12,7 @@ namespace thrts.Game {
     using thrts.Network;
 
     using umw;
+    using Font = umw.Font;
 
     using System.ComponentModel;
 

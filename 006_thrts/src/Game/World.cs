@@ -323,7 +323,7 @@ namespace thrts.Game
                 yield return o;
             }
 
-            foreach (var key in new[] { "Cutin", "Warning", "ChooseUnit", "Flare" })
+            foreach (var key in new[] { "Chat", "ChooseUnit", "Click", "Clock", "Cutin", "FailedClick", "Flare", "Gong", "Warning" })
             {
                 InternalSoundEffect[key] = umw.SoundManager.CreateStaticSound("System/SoundEffect/" + key + ".wav", 4, 1.0f, false);
             }
