@@ -6,6 +6,11 @@ using thrts.Network;
 using thrts.Extention;
 
 namespace thrts.Game {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using RectF = umw.RectF;
     class TextButton {
         public Vector2D Position { get; set; }
         public RectF Rectangle { get; set; }

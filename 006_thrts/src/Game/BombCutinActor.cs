@@ -3,6 +3,11 @@ using Collision;
 
 namespace thrts.Game
 {
+	using Vector2D = umw.Vector2D;
+	using CenterPosition = umw.CenterPosition;
+	using Color = umw.Color;
+	using AlphaBlend = umw.AlphaBlend;
+	using RectF = umw.RectF;
 	class BombCutinActor : Actor2D
 	{
 		Vector2D pos = new Vector2D( 0, 0 ), scale = new Vector2D( 1, 1 );

@@ -1,6 +1,10 @@
 using umw;
 
 namespace thrts.Game {
+	using Vector2D = umw.Vector2D;
+	using CenterPosition = umw.CenterPosition;
+	using AlphaBlend = umw.AlphaBlend;
+	using RectF = umw.RectF;
 	using System.Collections.Generic;
 	using System.Linq;
 

@@ -66,8 +66,8 @@ namespace thrts.Game
             CursorState = new NormalCursorState(scene);
             DisableReactangleSelectArea = new umw.Point2D(4, 4);
             MouseInfo = new MouseInfo(MouseState.Free, MouseState.Free, MouseState.Free, 0, false, new Point2D(), new Point2D());
-            HelpText = new PopupText(new List<ColorTextLine>(), new thrts.Color(0, 0, 0, 0.6f), new umw.Vector2D(16, 0),
-                new thrts.RectF(0, 0, 240, 0), scene.UIFont, 15, 4);
+            HelpText = new PopupText(new List<ColorTextLine>(), new umw.Color(0, 0, 0, 0.6f), new umw.Vector2D(16, 0),
+                new RectF(0, 0, 240, 0), scene.UIFont, 15, 4);
         }
 
         public void SetMouseInfo(MouseInfo mouseInfo)

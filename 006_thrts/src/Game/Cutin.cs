@@ -6,6 +6,11 @@ using System.Windows.Forms;
 
 namespace thrts.Game
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using RectF = umw.RectF;
     class CutinActor : Actor2D
     {
         private Cutin cutin;
@@ -148,11 +153,11 @@ namespace thrts.Game
 
         public AlphaBlend AlphaBlendBackground
         {
-            get { return cutin.BackgroundAlphaBlend; }
+            get { return (AlphaBlend)cutin.BackgroundAlphaBlend; }
         }
         public AlphaBlend AlphaBlendForeground
         {
-            get { return cutin.ForegroundAlphaBlend; }
+            get { return (AlphaBlend)cutin.ForegroundAlphaBlend; }
         }
 
         public float BackgroundBlack

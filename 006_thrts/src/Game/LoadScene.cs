@@ -6,6 +6,11 @@ using thrts.Scene;
 
 namespace thrts.Game
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using RectF = umw.RectF;
     /// <summary>
     /// ゲーム開始前のロード用のシーンです。微小スレッドが動いている間、このシーンを描画します。
     /// </summary>
@@ -104,7 +109,7 @@ namespace thrts.Game
         {
             base.OnFirstUpdate();
 
-            this.loadTexture = Utl.LoadTextureDDSorPNG("System/Loading/loading");
+            this.loadTexture = Utls.LoadTextureDDSorPNG("System/Loading/loading");
 
             if (mission.Mode == MissionMode.Twitter)
             {
@@ -263,18 +268,18 @@ namespace thrts.Game
             /// <summary>
             /// 白色画像(半透明の白色画像を描画することで背景半透明を表現しています)
             /// </summary>
-            Texture white = Utl.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/" + Core.DisplaySize.X + "/workforce_white_m");
+            Texture white = Utls.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/" + Core.DisplaySize.X + "/workforce_white_m");
 
             /// <summary>
             /// ランダム本国の画像
             /// </summary>
-            Texture randomFaction = Utl.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/" + Core.DisplaySize.X + "/workforce_random_m");
+            Texture randomFaction = Utls.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/" + Core.DisplaySize.X + "/workforce_random_m");
 
 
             /// <summary>
             /// ランダムボムの画像
             /// </summary>
-            Texture randomBomb = Utl.LoadTextureDDSorPNG("System/Bomb/bomb_random");
+            Texture randomBomb = Utls.LoadTextureDDSorPNG("System/Bomb/bomb_random");
 
             /// <summary>
             /// ボムの画像
@@ -290,7 +295,7 @@ namespace thrts.Game
                 foreach (Bomb item in faction.Bombs)
                 {
                     if (item != null)
-                        this.bombNameToImage.Add(item.Parameter.GetType().FullName, Utl.LoadTextureDDSorPNG(item.Parameter.ImageOnSelection));
+                        this.bombNameToImage.Add(item.Parameter.GetType().FullName, Utls.LoadTextureDDSorPNG(item.Parameter.ImageOnSelection));
                 }
             }
 
@@ -314,11 +319,11 @@ namespace thrts.Game
                 {
                     if (Core.DisplaySize.X == 1280)
                     {
-                        this.factionImg = Utl.LoadTextureDDSorPNG(faction.Parameter.ImageOnSelection1280);
+                        this.factionImg = Utls.LoadTextureDDSorPNG(faction.Parameter.ImageOnSelection1280);
                     }
                     else
                     {
-                        this.factionImg = Utl.LoadTextureDDSorPNG(faction.Parameter.ImageOnSelection800);
+                        this.factionImg = Utls.LoadTextureDDSorPNG(faction.Parameter.ImageOnSelection800);
                     }
                 }
 
@@ -358,7 +363,7 @@ namespace thrts.Game
                     if (team == 0)
                     {
                         //左端チームのとき
-                        Texture frame_Left = Utl.LoadTextureDDSorPNG("System\\BattleSetting\\SelectWorkforce\\" + Core.DisplaySize.X + "\\window_player");
+                        Texture frame_Left = Utls.LoadTextureDDSorPNG("System\\BattleSetting\\SelectWorkforce\\" + Core.DisplaySize.X + "\\window_player");
                         DrawRectangle(new Vector2D(40, 40 + 160 * indexInTeam), frame_Left, null, CenterPosition.LeftUp, 0, null, null, new Color[] { Color.White, Color.White, Color.White, Color.White }, AlphaBlend.Transparent, 5);
 
                         //ボム画像描画
@@ -412,7 +417,7 @@ namespace thrts.Game
                     if (team == 1)
                     {
                         //右端チームのとき
-                        Texture frame_Right = Utl.LoadTextureDDSorPNG("System\\BattleSetting\\SelectWorkforce\\" + Core.DisplaySize.X + "\\window_player");
+                        Texture frame_Right = Utls.LoadTextureDDSorPNG("System\\BattleSetting\\SelectWorkforce\\" + Core.DisplaySize.X + "\\window_player");
                         DrawRectangle(new Vector2D(Core.DisplaySize.X - 260, 40 + 160 * indexInTeam), frame_Right, null, CenterPosition.LeftUp, 0, null, null, new Color[] { Color.White, Color.White, Color.White, Color.White }, AlphaBlend.Transparent, 5);
 
                         //ボム画像描画

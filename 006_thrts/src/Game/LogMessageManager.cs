@@ -4,12 +4,17 @@ using System.Linq;
 using umw;
 namespace thrts.Game
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using RectF = umw.RectF;
     class LogMessageElement
     {
         public ColorTextLine Text { get; private set; }
         public LogMessageElement(string text, umw.Color textColor)
         {
-            Text = new ColorTextLine(new ColorText(text, new thrts.Game.Color(textColor.R, textColor.G, textColor.B, textColor.A)));
+            Text = new ColorTextLine(new ColorText(text, new thrts.Color(textColor.R, textColor.G, textColor.B, textColor.A)));
         }
         public LogMessageElement( ColorTextLine colorTextLine)
         {
@@ -41,7 +46,7 @@ namespace thrts.Game
             text.Split(new[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries)
                 .ForEach(line =>
                 {
-                    EnqueueMessageLine(new ColorTextLine(new ColorText(line, new thrts.Game.Color(color.R, color.G, color.B, color.A))));
+                    EnqueueMessageLine(new ColorTextLine(new ColorText(line, new thrts.Color(color.R, color.G, color.B, color.A))));
                     return;
                 });
         }

@@ -6,6 +6,11 @@ using umw;
 
 namespace thrts.Game
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using RectF = umw.RectF;
     /// <summary>
     /// 文字を表示します。
     /// </summary>

@@ -4,6 +4,11 @@ using System.Linq;
 using umw;
 namespace thrts.Game
 {
+	using Vector2D = umw.Vector2D;
+	using CenterPosition = umw.CenterPosition;
+	using Color = umw.Color;
+	using AlphaBlend = umw.AlphaBlend;
+	using RectF = umw.RectF;
 	internal class MilitaryPowerBar : Actor2D
 	{
 		private World world;

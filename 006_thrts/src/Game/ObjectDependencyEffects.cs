@@ -30,12 +30,12 @@ namespace thrts.Game
 
 		public System.Collections.Generic.IEnumerable<object> Load()
 		{
-			intermediateLine = thrts.Utls.LoadTextureDDSorPNG( "System/Effect/IntermediateLine" );
-			flyingLine = thrts.Utls.LoadTextureDDSorPNG( "System/Effect/FlyingLine" );
-			targetPoint = thrts.Utls.LoadTextureDDSorPNG( "System/Effect/TargetPoint" );
+			intermediateLine = Utls.LoadTextureDDSorPNG( "System/Effect/IntermediateLine" );
+			flyingLine = Utls.LoadTextureDDSorPNG( "System/Effect/FlyingLine" );
+			targetPoint = Utls.LoadTextureDDSorPNG( "System/Effect/TargetPoint" );
 
-			da = thrts.Utls.LoadTextureDDSorPNG( "System/Effect/da_images" );
-			fire = thrts.Utls.LoadTextureDDSorPNG( "System/Effect/Fire" );
+			da = Utls.LoadTextureDDSorPNG( "System/Effect/da_images" );
+			fire = Utls.LoadTextureDDSorPNG( "System/Effect/Fire" );
 
 			da_free = new TextureAnimation();
 			da_free.Width = 24;
@@ -46,9 +46,9 @@ namespace thrts.Game
 			da_free.HasDirection = false;
 			da_free.Count.X = 8;
 			da_free.Count.Y = 1;
-			da_free.CenterPosition = CenterPosition.CENTER_CENTER;
-			da_free.Center = new umw.Point2D( 24 / 2, 24 / 2 );
-			da_free.AlphaBlend = AlphaBlend.ALPHABLEND_ENABLE;
+			da_free.CenterPosition = CenterPosition.MiddleMiddle;
+			da_free.Center = new Point2D( 24 / 2, 24 / 2 );
+			da_free.AlphaBlend = AlphaBlend.Blend;
 
 			da_alcohol = new TextureAnimation();
 			da_alcohol.Width = 32;
@@ -59,9 +59,9 @@ namespace thrts.Game
 			da_alcohol.HasDirection = false;
 			da_alcohol.Count.X = 1;
 			da_alcohol.Count.Y = 1;
-			da_alcohol.CenterPosition = CenterPosition.CENTER_CENTER;
-			da_alcohol.Center = new umw.Point2D( 32 / 2, 32 / 2 );
-			da_alcohol.AlphaBlend = AlphaBlend.ALPHABLEND_ENABLE;
+			da_alcohol.CenterPosition = CenterPosition.MiddleMiddle;
+			da_alcohol.Center = new Point2D( 32 / 2, 32 / 2 );
+			da_alcohol.AlphaBlend = AlphaBlend.Blend;
 			da_alcohol.Offset.X = 96;
 			da_alcohol.Offset.Y = 32;
 
@@ -74,9 +74,9 @@ namespace thrts.Game
 			da_reiryoku.HasDirection = false;
 			da_reiryoku.Count.X = 1;
 			da_reiryoku.Count.Y = 1;
-			da_reiryoku.CenterPosition = CenterPosition.CENTER_CENTER;
-			da_reiryoku.Center = new umw.Point2D( 32 / 2, 32 / 2 );
-			da_reiryoku.AlphaBlend = AlphaBlend.ALPHABLEND_ENABLE;
+			da_reiryoku.CenterPosition = CenterPosition.MiddleMiddle;
+			da_reiryoku.Center = new Point2D( 32 / 2, 32 / 2 );
+			da_reiryoku.AlphaBlend = AlphaBlend.Blend;
 			da_reiryoku.Offset.X = 128;
 			da_reiryoku.Offset.Y = 32;
 
@@ -89,9 +89,9 @@ namespace thrts.Game
 			da_building.HasDirection = false;
 			da_building.Count.X = 1;
 			da_building.Count.Y = 1;
-			da_building.CenterPosition = CenterPosition.CENTER_CENTER;
-			da_building.Center = new umw.Point2D( 32 / 2, 32 / 2 );
-			da_building.AlphaBlend = AlphaBlend.ALPHABLEND_ENABLE;
+			da_building.CenterPosition = CenterPosition.MiddleMiddle;
+			da_building.Center = new Point2D( 32 / 2, 32 / 2 );
+			da_building.AlphaBlend = AlphaBlend.Blend;
 			da_building.Offset.X = 160;
 			da_building.Offset.Y = 32;
 
@@ -104,9 +104,9 @@ namespace thrts.Game
 			fireAnimation.HasDirection = false;
 			fireAnimation.Count.X = 8;
 			fireAnimation.Count.Y = 4;
-			fireAnimation.CenterPosition = CenterPosition.CENTER_BOTTOM;
-			fireAnimation.Center = new umw.Point2D( 0, -3 );
-			fireAnimation.AlphaBlend = AlphaBlend.ALPHABLEND_EFFECT;
+			fireAnimation.CenterPosition = CenterPosition.LowerMiddle;
+			fireAnimation.Center = new Point2D( 0, -3 );
+			fireAnimation.AlphaBlend = AlphaBlend.Add;
 
 			yield return 0;
 		}

@@ -13,6 +13,8 @@ using umw;
 
 namespace thrts.Game
 {
+    using Color = umw.Color;
+    using RectF = umw.RectF;
     /// <summary>
     /// ポップアップ表示される色付きテキストクラス
     /// </summary>

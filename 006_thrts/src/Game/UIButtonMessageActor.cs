@@ -5,6 +5,11 @@ using umw;
 
 namespace thrts.Game
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using RectF = umw.RectF;
     class UIButtonMessageActor : Actor2D
     {
         PopupText popupTextStyle;

@@ -4,6 +4,8 @@ using Setting_ReaderWriter;
 
 namespace thrts.Game
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
     /// <summary>
     /// ゲーム中のUIの定義を行うクラス
     /// </summary>

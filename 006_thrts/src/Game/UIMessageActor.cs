@@ -6,6 +6,11 @@ using thrts.Extention;
 
 namespace thrts.Game
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using RectF = umw.RectF;
     class UIMessageActor : Actor2D
     {
         private readonly LinkedList<IEnumerable<ColorTextLine>> appendList;

@@ -339,7 +339,7 @@ namespace thrts.Game
             uiSelectionTextureContainer = new UISelectionTextureContainer();
             uiSelectionTextureContainer.Load().Last();
             statusPanel.Load().LastOrDefault();
-            shortcutTextures = enableKeycodes.ToDictionary(key => key, key => Scene.Utl.LoadTextureDDSorPNG(@"System/UI/Shortcut/resize/Shortcut_" + key.ToString()));
+            shortcutTextures = enableKeycodes.ToDictionary(key => key, key => Utls.LoadTextureDDSorPNG(@"System/UI/Shortcut/resize/Shortcut_" + key.ToString()));
 
             AddActor(statusPanel);
 

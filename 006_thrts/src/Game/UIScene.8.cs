@@ -6,6 +6,11 @@ using thrts.Network;
 
 namespace thrts.Game
 {
+	using Vector2D = umw.Vector2D;
+	using CenterPosition = umw.CenterPosition;
+	using Color = umw.Color;
+	using AlphaBlend = umw.AlphaBlend;
+	using RectF = umw.RectF;
 	sealed partial class UIScene : Scene2D
 	{
 		public void DrawTeams()
