@@ -2627,7 +2627,7 @@ namespace thrts.Game
             }
 
             umw.Color bright = umw.Color.White;
-            Color factionColor = Setting.Define.Colors[Faction.Index];
+            Color factionColor = Define.Colors[Faction.Index];
             umw.Color color = new umw.Color((float)factionColor.R, (float)factionColor.G, (float)factionColor.B, (float)factionColor.A);
             if (State == BuildingStatus.ConstructionPlanned && World.Factions[World.UIScene.CurrentPlayerID] == this.Faction)
             {

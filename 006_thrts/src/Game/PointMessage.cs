@@ -3,6 +3,11 @@ using umw;
 
 namespace thrts.Game
 {
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using RectF = umw.RectF;
     /// <summary>
     /// ミニマップ上に表示するポイントメッセージを扱います
     /// </summary>

@@ -6,5 +6,6 @@ namespace thrts.Game
         Research,
         Move,
         Flare,
+        Worker,
     }
 }

@@ -6,6 +6,12 @@ using Collision;
 
 namespace thrts.GameCommon
 {
+    using RectF = umw.RectF;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using Vector2D = umw.Vector2D;
+    using Vector3D = umw.Vector3D;
 	/// <summary>
 	/// フィールドのシーンの基本
 	/// 色付きボックス、色付き線、スプライトの描画にはこのクラスを落としてください
@@ -66,7 +72,7 @@ namespace thrts.GameCommon
             this.GridMapSky = new GridMap(256, 256, 32.0f);
             this.CollisionMapSky = new CollisionMap(256 * 32.0f, 7); 
 
-            if (Setting.Config.Instance.ConfigRoot.BasicSetting.GraphicSetting.UseFrameSkip == true)
+            if (Config.Instance.ConfigRoot.BasicSetting.GraphicSetting.UseFrameSkip == true)
             {
                 this.DeltaFrame = 4.0f;
             }
@@ -452,7 +458,7 @@ namespace thrts.GameCommon
             var ta = new TextureAnimation();
             ta.Width = 8;
             ta.Height = 8;
-            ta.CenterPosition = CenterPosition.Center;
+            ta.CenterPosition = (thrts.CenterPosition)CenterPosition.Center;
             ta.FrameCount = 1;
             ta.FrameTime = 1;
             ta.Count = new Point2D(1, 1);
@@ -522,7 +528,7 @@ namespace thrts.GameCommon
             var ta = new TextureAnimation();
             ta.Width = texture.Size.X;
             ta.Height = texture.Size.Y;
-            ta.CenterPosition = CenterPosition.Center;
+            ta.CenterPosition = (thrts.CenterPosition)CenterPosition.Center;
             ta.FrameCount = 1;
             ta.FrameTime = 1;
             ta.Count = new Point2D(1, 1);
@@ -767,7 +773,7 @@ namespace thrts.GameCommon
                 out vUL, out vUR, out vLL, out vLR, out src);
 
             this.spR_bullet.DrawPolygon(ref vUL, ref vUR, ref vLL, ref vLR,
-                 ref color, ref src, texture, false, false, animation.AlphaBlend);
+                 ref color, ref src, texture, false, false, (AlphaBlend)animation.AlphaBlend);
         }
 
         /// <summary>
@@ -791,7 +797,7 @@ namespace thrts.GameCommon
                     out vUL, out vUR, out vLL, out vLR, out src);
                 this.spR_groundEffect.DrawPolygon(ref vUL, ref vUR, ref vLL, ref vLR,
                     ref color, ref src, texture,
-                    true, false, animation.AlphaBlend);
+                    true, false, (AlphaBlend)animation.AlphaBlend);
             }
             else
             {
@@ -799,7 +805,7 @@ namespace thrts.GameCommon
                     out vUL, out vUR, out vLL, out vLR, out src);
                 this.spR_effect.DrawPolygon(ref vUL, ref vUR, ref vLL, ref vLR,
                     ref color, ref src, texture,
-                    true, false, animation.AlphaBlend);
+                    true, false, (AlphaBlend)animation.AlphaBlend);
             }
         }
 
@@ -838,47 +844,47 @@ namespace thrts.GameCommon
             float py = 0;
             float dpx = 0;
             float dpy = 0;
-            if (animation.CenterPosition == CenterPosition.LeftUp)
+            if ((CenterPosition)animation.CenterPosition == CenterPosition.LeftUp)
             {
                 px = src.Width - center.X;
                 py = center.Y;
             }
-            else if (animation.CenterPosition == CenterPosition.Up)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Up)
             {
                 px = src.Width - center.X - src.Width * 0.5f;
                 py = center.Y;
             }
-            else if (animation.CenterPosition == CenterPosition.RightUp)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.RightUp)
             {
                 px = src.Width - center.X - src.Width * 1;
                 py = center.Y;
             }
-            else if (animation.CenterPosition == CenterPosition.Left)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Left)
             {
                 px = src.Width - center.X;
                 py = center.Y + src.Height * 0.5f;
             }
-            else if (animation.CenterPosition == CenterPosition.Center)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Center)
             {
                 px = src.Width - center.X - src.Width * 0.5f;
                 py = center.Y + src.Height * 0.5f;
             }
-            else if (animation.CenterPosition == CenterPosition.Right)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Right)
             {
                 px = src.Width - center.X - src.Width * 1;
                 py = center.Y + src.Height * 0.5f;
             }
-            else if (animation.CenterPosition == CenterPosition.LeftDown)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.LeftDown)
             {
                 px = src.Width - center.X;
                 py = center.Y + src.Height * 1;
             }
-            else if (animation.CenterPosition == CenterPosition.Down)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Down)
             {
                 px = src.Width - center.X - src.Width * 0.5f;
                 py = center.Y + src.Height * 1;
             }
-            else if (animation.CenterPosition == CenterPosition.RightDown)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.RightDown)
             {
                 px = src.Width - center.X - src.Width * 1;
                 py = center.Y + src.Height * 1;
@@ -932,7 +938,7 @@ namespace thrts.GameCommon
 
                 this.spR_groundEffect.DrawPolygon(ref vUL, ref vUR, ref vLL, ref vLR,
                     ref color, ref src, texture,
-                    true, false, animation.AlphaBlend);
+                    true, false, (AlphaBlend)animation.AlphaBlend);
             }
             else
             {
@@ -974,7 +980,7 @@ namespace thrts.GameCommon
 
                 this.spR_effect.DrawPolygon(ref vUL, ref vUR, ref vLL, ref vLR,
                     ref color, ref src, texture,
-                    true, false, animation.AlphaBlend);
+                    true, false, (AlphaBlend)animation.AlphaBlend);
             }
         }
 
@@ -1017,47 +1023,47 @@ namespace thrts.GameCommon
             float py = 0;
             float dpx = 0;
             float dpy = 0;
-            if (animation.CenterPosition == CenterPosition.LeftUp)
+            if ((CenterPosition)animation.CenterPosition == CenterPosition.LeftUp)
             {
                 px = src.Width - center.X;
                 py = center.Y;
             }
-            else if (animation.CenterPosition == CenterPosition.Up)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Up)
             {
                 px = src.Width - center.X - src.Width * 0.5f;
                 py = center.Y;
             }
-            else if (animation.CenterPosition == CenterPosition.RightUp)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.RightUp)
             {
                 px = src.Width - center.X - src.Width * 1;
                 py = center.Y;
             }
-            else if (animation.CenterPosition == CenterPosition.Left)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Left)
             {
                 px = src.Width - center.X;
                 py = center.Y + src.Height * 0.5f;
             }
-            else if (animation.CenterPosition == CenterPosition.Center)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Center)
             {
                 px = src.Width - center.X - src.Width * 0.5f;
                 py = center.Y + src.Height * 0.5f;
             }
-            else if (animation.CenterPosition == CenterPosition.Right)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Right)
             {
                 px = src.Width - center.X - src.Width * 1;
                 py = center.Y + src.Height * 0.5f;
             }
-            else if (animation.CenterPosition == CenterPosition.LeftDown)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.LeftDown)
             {
                 px = src.Width - center.X;
                 py = center.Y + src.Height * 1;
             }
-            else if (animation.CenterPosition == CenterPosition.Down)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Down)
             {
                 px = src.Width - center.X - src.Width * 0.5f;
                 py = center.Y + src.Height * 1;
             }
-            else if (animation.CenterPosition == CenterPosition.RightDown)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.RightDown)
             {
                 px = src.Width - center.X - src.Width * 1;
                 py = center.Y + src.Height * 1;
@@ -1130,47 +1136,47 @@ namespace thrts.GameCommon
             float py = 0;
             float dpx = 0;
             float dpy = 0;
-            if (animation.CenterPosition == CenterPosition.LeftUp)
+            if ((CenterPosition)animation.CenterPosition == CenterPosition.LeftUp)
             {
                 px = src.Width - center.X;
                 py = center.Y;
             }
-            else if (animation.CenterPosition == CenterPosition.Up)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Up)
             {
                 px = src.Width - center.X - src.Width * 0.5f;
                 py = center.Y;
             }
-            else if (animation.CenterPosition == CenterPosition.RightUp)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.RightUp)
             {
                 px = src.Width - center.X - src.Width * 1;
                 py = center.Y;
             }
-            else if (animation.CenterPosition == CenterPosition.Left)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Left)
             {
                 px = src.Width - center.X;
                 py = center.Y + src.Height * 0.5f;
             }
-            else if (animation.CenterPosition == CenterPosition.Center)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Center)
             {
                 px = src.Width - center.X - src.Width * 0.5f;
                 py = center.Y + src.Height * 0.5f;
             }
-            else if (animation.CenterPosition == CenterPosition.Right)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Right)
             {
                 px = src.Width - center.X - src.Width * 1;
                 py = center.Y + src.Height * 0.5f;
             }
-            else if (animation.CenterPosition == CenterPosition.LeftDown)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.LeftDown)
             {
                 px = src.Width - center.X;
                 py = center.Y + src.Height * 1;
             }
-            else if (animation.CenterPosition == CenterPosition.Down)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.Down)
             {
                 px = src.Width - center.X - src.Width * 0.5f;
                 py = center.Y + src.Height * 1;
             }
-            else if (animation.CenterPosition == CenterPosition.RightDown)
+            else if ((CenterPosition)animation.CenterPosition == CenterPosition.RightDown)
             {
                 px = src.Width - center.X - src.Width * 1;
                 py = center.Y + src.Height * 1;
