@@ -6,6 +6,11 @@ using umw;
 
 namespace thrts.Actor
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using RectF = umw.RectF;
     class DebugWindowActor : Actor2D
     {
         public Font Font { get; set; }

@@ -14,6 +14,11 @@ using umw.Extention;
 
 namespace thrts.Actor
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using RectF = umw.RectF;
     class ImageButtonActor : Actor2DSprite
     {
 

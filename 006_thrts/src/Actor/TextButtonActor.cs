@@ -15,6 +15,11 @@ using umw;
 
 namespace thrts.Actor
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using RectF = umw.RectF;
     /// <summary>
     /// 文字列で表示されたボタン
     /// </summary>

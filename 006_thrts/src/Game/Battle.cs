@@ -9,6 +9,7 @@ using thrts.Network;
 
 namespace thrts.Game
 {
+    using Point2D = umw.Point2D;
     /// <summary>
     /// RealtimeSceneからUIと各マネージャーの処理をなくしたもの
     /// </summary>

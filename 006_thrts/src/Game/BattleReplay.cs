@@ -9,6 +9,7 @@ using thrts.Game;
 
 namespace thrts.Game
 {
+	using Point2D = umw.Point2D;
 	// 通常の対戦とはそもそもの成立過程が違う
 	internal class BattleReplay : Battle
 	{

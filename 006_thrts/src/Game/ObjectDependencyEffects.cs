@@ -1,6 +1,7 @@
 
 namespace thrts.Game
 {
+	using Vector3D = umw.Vector3D;
 	class ObjectDependencyEffects
 	{
 		public World World
@@ -299,7 +300,7 @@ namespace thrts.Game
 						}
 						else
 						{
-							umw.Vector2D p = item.TargetPosition;
+							var p = item.TargetPosition;
 							dest.X = p.X;
 							dest.Y = p.Y;
 							dest.Z = this.GetHeight( p.X, p.Y ) + 4;

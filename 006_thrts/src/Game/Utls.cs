@@ -68,10 +68,10 @@ namespace thrts.Game
 			return (int)screenY + (int)(height / RootThreeDividedTwo) + 80;
 		}
 
-		private static Vector2D drawCenterPosition;
-		private static Vector2D drawScale;
-		private static RectF drawRect;
-		public static void DrawTextureAnimation(Scene2D target, TextureAnimation animation, umw.Texture texture, int time, ref Vector2D pos, int drawPriority, umw.Color color, int direction = 0 )
+		private static umw.Vector2D drawCenterPosition;
+		private static umw.Vector2D drawScale;
+		private static umw.RectF drawRect;
+		public static void DrawTextureAnimation(Scene2D target, TextureAnimation animation, umw.Texture texture, int time, ref umw.Vector2D pos, int drawPriority, umw.Color color, int direction = 0 )
 		{
 			drawCenterPosition.X = animation.Center.X;
 			drawCenterPosition.Y = animation.Center.Y;
@@ -104,7 +104,7 @@ namespace thrts.Game
 			drawRect.Width = animation.Width;
 			drawRect.Height = animation.Height;
 
-			target.DrawRectangle(pos, drawCenterPosition, animation.CenterPosition, 0, drawScale, drawRect, texture, color, animation.AlphaBlend, drawPriority);
+			target.DrawRectangle(pos, drawCenterPosition, (umw.CenterPosition)animation.CenterPosition, 0, drawScale, drawRect, texture, color, (umw.AlphaBlend)animation.AlphaBlend, drawPriority);
 		}
 
 		/// <summary>
