@@ -614,7 +614,7 @@ namespace thrts.Game
         {
             if (this.State == BuildingStatus.ConstructionPlanned)
             {
-                Model3D model = this.World.GetFactionModel(Parameter.ConstructionPlannedObjectPath, Faction);
+                umw.Model3D model = this.World.GetFactionModel(Parameter.ConstructionPlannedObjectPath, Faction);
                 if (model != null)
                 {
                     this.modelObject = GraphicsManager.CreateModelObject3D(model);
@@ -632,7 +632,7 @@ namespace thrts.Game
             }
             else if (this.Progress < 100)
             {
-                Model3D model = this.World.GetFactionModel(Parameter.BuildingObjectPath, Faction);
+                umw.Model3D model = this.World.GetFactionModel(Parameter.BuildingObjectPath, Faction);
                 if (model != null)
                 {
                     this.modelObject = GraphicsManager.CreateModelObject3D(model);
@@ -652,7 +652,7 @@ namespace thrts.Game
             }
             else
             {
-                Model3D model = this.World.GetFactionModel(Parameter.ObjectPath, Faction);
+                umw.Model3D model = this.World.GetFactionModel(Parameter.ObjectPath, Faction);
                 if (model != null)
                 {
                     this.modelObject = GraphicsManager.CreateModelObject3D(model);
@@ -766,7 +766,7 @@ namespace thrts.Game
         {
             var holder = TryGetButtonParameterHolder(column, row);
             if (holder == null) return null;
-            return holder.Current;
+            return holder.Current.Parameter;
         }
 
         #region Resource Production

@@ -182,12 +182,12 @@ namespace thrts.Game
             {
                 const float margin = 40.0f;
                 bool drawStart = true, drawEnd = true;
-                float startDrawPosX, startDrawPosY; umw.Utl.MapPostoScreenPos(out startDrawPosX, out startDrawPosY, l.StartPos.X, l.StartPos.Z, l.StartPos.Y);
+                float startDrawPosX, startDrawPosY; Utl.MapPostoScreenPos(out startDrawPosX, out startDrawPosY, l.StartPos.X, l.StartPos.Z, l.StartPos.Y);
                 var sdpx = startDrawPosX - this.World.UIScene.ViewStatus.ScreenPosition.X;
                 var sdpy = startDrawPosY - this.World.UIScene.ViewStatus.ScreenPosition.Y;
                 if (sdpx < -margin || sdpx > ScreenConfiguration.ScreenWidth + margin || sdpy < -margin || sdpy > ScreenConfiguration.ScreenHeight + margin) { drawStart = false; }
 
-                float endDrawPosX, endDrawPosY; umw.Utl.MapPostoScreenPos(out endDrawPosX, out endDrawPosY, l.EndPos.X, l.EndPos.Z, l.EndPos.Y);
+                float endDrawPosX, endDrawPosY; Utl.MapPostoScreenPos(out endDrawPosX, out endDrawPosY, l.EndPos.X, l.EndPos.Z, l.EndPos.Y);
                 var edpx = endDrawPosX - this.World.UIScene.ViewStatus.ScreenPosition.X;
                 var edpy = endDrawPosY - this.World.UIScene.ViewStatus.ScreenPosition.Y;
                 if (edpx < -margin || edpx > ScreenConfiguration.ScreenWidth + margin || edpy < -margin || edpy > ScreenConfiguration.ScreenHeight + margin) { drawEnd = false; }

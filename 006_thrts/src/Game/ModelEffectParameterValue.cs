@@ -6,7 +6,7 @@ namespace thrts.Game
 	internal class ModelEffectParameterValue
 	{
 		public ModelEffectParameter Parameter { get; private set; }
-		public Model3D Model { get; private set; }
+		public umw.Model3D Model { get; private set; }
 
 		public ModelEffectParameterValue( ModelEffectParameter parameter )
 		{

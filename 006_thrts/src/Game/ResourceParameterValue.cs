@@ -24,7 +24,7 @@ namespace thrts.Game
         /// <summary>
         /// オブジェクトのモデルを取得します。
         /// </summary>
-        public Model3D Model { get; private set; }
+        public umw.Model3D Model { get; private set; }
         static int resourceKindID = 0x08000000;
 
         /// <summary>

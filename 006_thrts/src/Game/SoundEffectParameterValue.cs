@@ -43,7 +43,7 @@ namespace thrts.Game
 		{
 			if (this.Parameter.Path != null)
 			{
-				this.Sound = SoundManager.CreateStaticSound(this.Parameter.Path, this.Parameter.Count, this.Parameter.Volume, false);
+				this.Sound = umw.SoundManager.CreateStaticSound(this.Parameter.Path, this.Parameter.Count, this.Parameter.Volume, false);
 
 				if (this.Sound == null)
 				{

@@ -27,7 +27,7 @@ namespace thrts.Game
             : base(parent)
         {
             this.Position = new umw.Vector2D(position.X, position.Y);
-            this.Size = size;
+            this.Size = new thrts.Size(size.Width, size.Height);
         }
 
         int Columns { get { return Math.Max(1, Size.Width / Math.Max(1, buttonSize.X)); } }

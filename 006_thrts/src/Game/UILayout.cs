@@ -6,6 +6,7 @@ using thrts.Extention;
 
 namespace thrts.Game
 {
+    using RectI = umw.RectI;
     class UILayout
     {
         private readonly Setting_ReaderWriter.Resolution resolution;

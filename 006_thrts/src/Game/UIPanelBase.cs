@@ -7,6 +7,8 @@ using Color = umw.Color;
 
 namespace thrts.Game
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
     /// <summary>
     /// UIを扱うクラスのベース
     /// </summary>

@@ -270,7 +270,7 @@ namespace thrts.Game
 
         IDisposable SubscribeUIDraw()
         {
-            return DrawFrameObservable.Subscribe(afo);
+            return DrawFrameObservable.Subscribe(DrawFrame);
         }
 
 

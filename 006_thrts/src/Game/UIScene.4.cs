@@ -66,7 +66,7 @@ namespace thrts.Game
                 : Utl.ScreenPostoMapPos(Cursor.MouseInfo.AbsoluteMousePosition.X, Cursor.MouseInfo.AbsoluteMousePosition.Y);
 
             int size = ViewStatus.EventTarget.Size;
-            RectF range = new RectF(castedPosition.X, castedPosition.Y, size * Def.MapTipSize, size * Def.MapTipSize);
+            RectF range = new RectF(castedPosition.X, castedPosition.Y, size * Def.MapTipLengthOnField, size * Def.MapTipLengthOnField);
 
             Point2D topleft = World.Map_.GetMapTipIndex(range.X, range.Y);
             topleft.X -= size / 2; topleft.Y -= size / 2;

@@ -85,7 +85,7 @@ namespace thrts.Game {
                 return isStoryEventMode;
             }
             set {
-                this.ScreenModeObservable.Nortify(value ? ScreenMode.StoryEvent : ScreenMode.Normal);
+                this.ScreenModeObservable.Nortify(value ? ScreenMode.StoryEventMode : ScreenMode.Normal);
                 this.isStoryEventMode = value;
             }
         }

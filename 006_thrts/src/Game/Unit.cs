@@ -419,7 +419,7 @@ namespace thrts.Game
             AbilityManager_ = new AbilityManager(this);
             Holder = this;
             SetParameter(parameter);
-            if ((Parameter.MoveType & MoveType.Sky) != 0)
+            if ((Parameter.MoveType & UnitParameter.UnitMoveType.Air) != 0)
             {
                 CreateSkyCollision(posX, posY);
                 FlyingState = FlyingState.Flying;
@@ -659,7 +659,7 @@ namespace thrts.Game
             {
                 return null;
             }
-            return holder.Current;
+            return holder.Current.Parameter;
         }
 
         public bool AddOrder(UnitOrder order, bool isAppend)

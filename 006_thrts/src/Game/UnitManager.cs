@@ -392,7 +392,7 @@ namespace thrts.Game
 			}
 			string kindID = parameter.GetType().FullName;
 			bool flying = false;
-			if (((int)parameter.MoveType & (int)MoveType.FLYING) != 0)
+			if (((int)parameter.MoveType & (int)UnitParameter.UnitMoveType.Air) != 0)
 			{
 				flying = true;
 			}

@@ -20,7 +20,7 @@ namespace thrts.Game
         /// <summary>
         /// オブジェクトのモデルを取得します。
         /// </summary>
-        public Model3D Model { get; private set; }
+        public umw.Model3D Model { get; private set; }
 
         /// <summary>
         /// 新しいインスタンスを作成します。

@@ -148,7 +148,7 @@ namespace thrts.Game
 
             var slots = CreateFactions(initializeParameter);
 
-            FieldScene = new FieldScene(this, Scene3DShaderFlags.None);
+            FieldScene = new FieldScene(this, RendererConfig.GetShaderFlag());
             MiniMap = new MiniMap(this);
             UnitManager_ = new UnitManager(this);
             BuildingManager_ = new BuildingManager(this);
