@@ -14,6 +14,7 @@ using umw.Extention;
 
 namespace thrts.Actor
 {
+    using Point2D = umw.Point2D;
     using Vector2D = umw.Vector2D;
     using CenterPosition = umw.CenterPosition;
     using Color = umw.Color;

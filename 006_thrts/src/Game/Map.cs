@@ -11,6 +11,8 @@ using thrts.GameCommon;
 ///<summary>マップファイルとマップ上のカウンタの情報を保持するクラス</summary>
 namespace thrts.Game
 {
+	using RectI = umw.RectI;
+	using RectF = umw.RectF;
 	///<summary>マップ本体と何となく必要なものをつくるクラス</summary>
 	internal class Map : IMap
 	{
@@ -290,6 +292,12 @@ namespace thrts.Game
 
 			RemoveReconnaissance(oldFaction, oldPosX, oldPosY);
 			AddReconnaissance(newFaction, newPosX, newPosY);
+		}
+
+		///<summary>size チップ四方のもの(建物)の視界を変更する。視界は中心から range に半辺(size * 16)を足した距離まで。</summary>
+		public void ChangeSight(IFaction faction, int tipX, int tipY, int size, float range, short value, bool inSky)
+		{
+			ChangeSight(faction, tipX, tipY, range + size * 16, value, inSky);
 		}
 
 		///<summary>視界を変更する</summary>

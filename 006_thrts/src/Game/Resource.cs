@@ -5,6 +5,7 @@ using Collision;
 
 namespace thrts.Game
 {
+    using Color = umw.Color;
     internal class Resource : IResource, ITargetObject, ITargetObjectInternal, IDisposable
     {
         ModelObject3D modelObject;

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 
 namespace thrts.Game
 {
+    using RectI = umw.RectI;
     partial class UIScene : Scene2D
     {
         private IEnumerable<NetworkCommandBase> ExecKeyboardAndMouseInput(MouseInfo mouseInput, KeyboardInfo keyInput)

@@ -6,6 +6,7 @@ using thrts.Network;
 
 namespace thrts.Game
 {
+	using RectI = umw.RectI;
 	using Vector2D = umw.Vector2D;
 	using CenterPosition = umw.CenterPosition;
 	using Color = umw.Color;

@@ -3,6 +3,9 @@ using umw;
 
 namespace thrts.Game
 {
+	using Vector3D = umw.Vector3D;
+	using Color = umw.Color;
+	using Point2D = umw.Point2D;
 	// 移動不可障害物
 	// 壊れたりするオブジェクトはVehicleクラスと同じ扱い
 	class UnselectableObstacle

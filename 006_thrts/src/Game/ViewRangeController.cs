@@ -1,6 +1,7 @@
 using umw;
 namespace thrts.Game
 {
+	using Point2D = umw.Point2D;
 	/// <summary>
 	/// 視界のような高機能なトグル型の情報の管理を行います
 	/// </summary>
@@ -49,7 +50,7 @@ namespace thrts.Game
 		/// </summary>
 		/// <param name="range">変更先の視界範囲</param>
 		/// <param name="pos">視界の変更が発生する座標</param>
-		public void Change(float range, Point2D pos, bool sky)
+		public void Change(float range, Point2D pos, bool sky = false)
 		{
 			if (this.range != range || this.pos.X != pos.X || this.pos.Y != pos.Y)
 			{

@@ -752,7 +752,7 @@ namespace thrts.Game
 
         public IEnumerable<ITargetObject> GetObjectFromCircle(Circle2D mapCircle)
         {
-            return AllObjects().Where(o => o.IsHit(mapCircle.Center.X, mapCircle.Center.Y, mapCircle.Radius)).ToArray();
+            return AllObjects().Where(o => o.IsHit(mapCircle.Position.X, mapCircle.Position.Y, mapCircle.Radius)).ToArray();
         }
 
         public IEnumerable<ITargetObject> GetObjectOnLine(Vector2D start, Vector2D end, bool ground, bool sky)
@@ -964,7 +964,7 @@ namespace thrts.Game
 
         public void DrawDebugCircle(Circle2D circle, float height, Color color)
         {
-            FieldScene.DrawDebugCircle(new umw.Vector3D(circle.Center.X, height, circle.Center.Y), circle.Radius, new umw.Color(color.R, color.G, color.B, color.A));
+            FieldScene.DrawDebugCircle(new umw.Vector3D(circle.Position.X, height, circle.Position.Y), circle.Radius, new umw.Color(color.R, color.G, color.B, color.A));
         }
 
         public void DrawDebugRectangle(Vector3D pos, float width, float height, float angle, Color color)

@@ -5,6 +5,8 @@ using umw.Extention;
 
 namespace thrts.GameCommon
 {
+	using Vector3D = umw.Vector3D;
+	using Color = umw.Color;
 	public class EnvironmentParameter
 	{
 		// data が追加されたらここも編集して下さい
