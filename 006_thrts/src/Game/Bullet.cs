@@ -16,7 +16,7 @@ namespace thrts.Game
 		private Texture texture;
 		// 描画順 //
 		private int drawPriority;
-		private Point2D maptipPos;
+		private umw.Point2D maptipPos;
 		// 狙っている目標 //
 		private ITargetObject target;
 
@@ -889,7 +889,7 @@ namespace thrts.Game
 				direction = Utl.GetDirection(Velocity.X, Velocity.Y);
 			}
 
-			Vector3D position = this.Pos;
+			umw.Vector3D position = new umw.Vector3D(this.Pos.X, this.Pos.Y, this.Pos.Z);
 			umw.Color color = umw.Color.White;
 			if (Parameter.TextureAnimation != null) this.World.FieldScene.DrawBullet(ref position, Parameter.TextureAnimation, this.texture, time, ref color, direction);			
 		}

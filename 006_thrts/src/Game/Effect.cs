@@ -23,7 +23,7 @@ namespace thrts.Game
         /// <summary>
         /// エフェクトエリアマップチップ座標
         /// </summary>
-        Point2D maptipPos;
+        umw.Point2D maptipPos;
         /// <summary>
         /// エフェクトの同盟者にのみ表示するかどうか
         /// </summary>

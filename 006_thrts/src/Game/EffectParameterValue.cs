@@ -11,7 +11,7 @@ namespace thrts.Game
         /// <summary>
         /// 攻撃名エフェクト本体
         /// </summary>
-        public Effect Effect { get; private set; }
+        public umw.Effect Effect { get; private set; }
         /// <summary>
         /// 勢力
         /// </summary>

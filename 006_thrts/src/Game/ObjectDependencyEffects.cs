@@ -1,7 +1,6 @@
 
 namespace thrts.Game
 {
-	using Vector3D = umw.Vector3D;
 	class ObjectDependencyEffects
 	{
 		public World World
@@ -119,7 +118,7 @@ namespace thrts.Game
 
 		public void ShowFree( Unit unit )
 		{
-			Vector3D pos = new Vector3D();
+			umw.Vector3D pos = new umw.Vector3D();
 			pos.X = unit.Pos.X;
 			pos.Y = unit.Pos.Y;
 			pos.Z = unit.Pos.Z + 32;
@@ -130,7 +129,7 @@ namespace thrts.Game
 
 		public void ShowAlcohol( Unit unit )
 		{
-			Vector3D pos = new Vector3D();
+			umw.Vector3D pos = new umw.Vector3D();
 			pos.X = unit.Pos.X;
 			pos.Y = unit.Pos.Y;
 			pos.Z = unit.Pos.Z + 16 + ((time % 30 > 15) ? 2 : 0);
@@ -141,7 +140,7 @@ namespace thrts.Game
 
 		public void ShowReiryoku( Unit unit )
 		{
-			Vector3D pos = new Vector3D();
+			umw.Vector3D pos = new umw.Vector3D();
 			pos.X = unit.Pos.X;
 			pos.Y = unit.Pos.Y;
 			pos.Z = unit.Pos.Z + 16 + ( ( time % 30 > 15 ) ? 2 : 0 );
@@ -152,7 +151,7 @@ namespace thrts.Game
 
 		public void ShowBuilding( Unit unit )
 		{
-			Vector3D pos = new Vector3D();
+			umw.Vector3D pos = new umw.Vector3D();
 			pos.X = unit.Pos.X;
 			pos.Y = unit.Pos.Y;
 			pos.Z = unit.Pos.Z + 16 + ( ( time % 30 > 15 ) ? 2 : 0 );
@@ -167,10 +166,10 @@ namespace thrts.Game
 			if ( hp > 0.7f )
 				return;
 
-			Vector3D fpos = new Vector3D();
+			umw.Vector3D fpos = new umw.Vector3D();
 			if ( hp > 0.5f )
 			{
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.1f;
 				fpos.Y += building.Size * 32 * 0.4f;
 				fpos.Z += 8;
@@ -178,19 +177,19 @@ namespace thrts.Game
 			}
 			else if ( hp > 0.3f )
 			{
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.1f;
 				fpos.Y += building.Size * 32 * 0.4f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.3f;
 				fpos.Y += building.Size * 32 * 0.1f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.3f;
 				fpos.Y += building.Size * 32 * 0.4f;
 				fpos.Z += 8;
@@ -198,37 +197,37 @@ namespace thrts.Game
 			}
 			else
 			{
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.1f;
 				fpos.Y += building.Size * 32 * 0.4f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.3f;
 				fpos.Y += building.Size * 32 * 0.1f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.3f;
 				fpos.Y += building.Size * 32 * 0.4f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0;
 				fpos.Y += building.Size * 32 * -0.4f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * -0.4f;
 				fpos.Y += building.Size * 32 * 0;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0;
 				fpos.Y += building.Size * 32 * 0;
 				fpos.Z += 8;
@@ -249,7 +248,7 @@ namespace thrts.Game
 			{
 				Vector3D lastPos = unit.Pos + new Vector3D( 0, 0, 4 );
 
-				Vector3D pos = new Vector3D();
+				umw.Vector3D pos = new umw.Vector3D();
 				bool markerShouldShow = false;
 				bool first = false;
 				GetTargetPoint( unit, unit.OrderEnagaging, ref first, ref pos, ref markerShouldShow );
@@ -367,7 +366,7 @@ namespace thrts.Game
 		void DrawTargetPoint( Vector3D pos )
 		{
 			var color = new umw.Color( 1.0f, 0.47058824f, 0.3137255f, 1 );
-			World.FieldScene.DrawHorizontalMarker( pos, time % 10 * 0.03f, color, targetPoint );
+			World.FieldScene.DrawHorizontalMarker( new umw.Vector3D( pos.X, pos.Y, pos.Z ), time % 10 * 0.03f, color, targetPoint );
 		}
 
 		void DrawLine( Vector3D start, Vector3D end, bool zetest, umw.Texture texture = null )
@@ -377,7 +376,7 @@ namespace thrts.Game
 				texture = intermediateLine;
 			}
 
-			this.World.FieldScene.DrawLine( start, end, time * 12, 6, texture, zetest );
+			this.World.FieldScene.DrawLine( new umw.Vector3D( start.X, start.Y, start.Z ), new umw.Vector3D( end.X, end.Y, end.Z ), time * 12, 6, texture, zetest );
 		}
 
 		float GetHeight( float fx, float fy )

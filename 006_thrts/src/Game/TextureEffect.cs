@@ -4,10 +4,10 @@ namespace thrts.Game {
 	class TextureEffect : ITextureEffect, IEffectCommon {
 		Texture texture;
 
-		umw.Vector2D position = new Vector2D();
+		umw.Vector2D position = new umw.Vector2D();
 		umw.Color color = umw.Color.White;
 		int drawPriority;
-		Point2D maptipPos;
+		umw.Point2D maptipPos;
 
 		// エフェクトのパラメータ
 		public bool Exists { get; private set; }
@@ -59,7 +59,7 @@ namespace thrts.Game {
 			}
 
 			// 引数をもとに作った色を流し込む
-			color = new Color(
+			color = new umw.Color(
 				parameter.Parameter.Color.R,
 				parameter.Parameter.Color.G,
 				parameter.Parameter.Color.B,
@@ -150,10 +150,11 @@ namespace thrts.Game {
 			rotation = time * this.Parameter.RotationVelocity;
 
 			// 描画
+			var drawPos = new umw.Vector3D(pos.X, pos.Y, pos.Z);
 			if (Parameter.Is3DMode) {
-				World.FieldScene.Draw3DTextureEffect(ref pos, texture, time, rotation, Parameter.Scale, ref color, Parameter);
+				World.FieldScene.Draw3DTextureEffect(ref drawPos, texture, time, rotation, Parameter.Scale, ref color, Parameter);
 			} else {
-				World.FieldScene.DrawTextureEffect(ref pos, Parameter.Animation, texture, time, ref color, 0, Parameter.IsHorizontal);
+				World.FieldScene.DrawTextureEffect(ref drawPos, Parameter.Animation, texture, time, ref color, 0, Parameter.IsHorizontal);
 			}
 		}
 	}

@@ -105,12 +105,12 @@ namespace thrts.Game
                 if (buf.Type == ButtonEffectAroundTargetType.Circle)
                 {
                     pos.Z += 4;
-                    World.FieldScene.DrawDebugCircle(pos, buf.Radius, new Color(buf.Color.R, buf.Color.G, buf.Color.B, buf.Color.A));
+                    World.FieldScene.DrawDebugCircle(new umw.Vector3D(pos.X, pos.Y, pos.Z), buf.Radius, new Color(buf.Color.R, buf.Color.G, buf.Color.B, buf.Color.A));
                 }
                 if (buf.Type == ButtonEffectAroundTargetType.Rectangle)
                 {
                     pos.Z += 4;
-                    World.FieldScene.DrawDebugRectangle(pos, buf.Width, buf.Height, new Color(buf.Color.R, buf.Color.G, buf.Color.B, buf.Color.A));
+                    World.FieldScene.DrawDebugRectangle(new umw.Vector3D(pos.X, pos.Y, pos.Z), buf.Width, buf.Height, new Color(buf.Color.R, buf.Color.G, buf.Color.B, buf.Color.A));
                 }
             }
         }

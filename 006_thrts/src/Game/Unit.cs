@@ -1900,13 +1900,14 @@ namespace thrts.Game
                     float groundHeight = World.Map.GetHeightOnPoint(Position.X, Position.Y);
                     World.FieldScene.DrawShadow(Position.X, Position.Y, groundHeight + 1f, textureShadow);
                 }
+                var drawPosition = new umw.Vector3D(Position.X, Position.Y, Position.Z);
                 if (Velocity.X == 0f && Velocity.Y == 0f)
                 {
-                    World.FieldScene.DrawUnit(ref Position, Parameter.Animation, texture, Parameter.AnimationFrame, textureFrame, base.Time, ref color, direction, Faction.Index);
+                    World.FieldScene.DrawUnit(ref drawPosition, Parameter.Animation, texture, Parameter.AnimationFrame, textureFrame, base.Time, ref color, direction, Faction.Index);
                 }
                 else
                 {
-                    World.FieldScene.DrawUnit(ref Position, Parameter.AnimationWalk, textureWalk, Parameter.AnimationWalkFrame, textureWalkFrame, base.Time, ref color, direction, Faction.Index);
+                    World.FieldScene.DrawUnit(ref drawPosition, Parameter.AnimationWalk, textureWalk, Parameter.AnimationWalkFrame, textureWalkFrame, base.Time, ref color, direction, Faction.Index);
                 }
             }
             if (Parameter.IsFarmer && ActionManager_.FreeTime > 30)

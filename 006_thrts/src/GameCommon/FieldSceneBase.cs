@@ -6,12 +6,12 @@ using Collision;
 
 namespace thrts.GameCommon
 {
+    using Vector3D = umw.Vector3D;
     using RectF = umw.RectF;
     using CenterPosition = umw.CenterPosition;
     using Color = umw.Color;
     using AlphaBlend = umw.AlphaBlend;
     using Vector2D = umw.Vector2D;
-    using Vector3D = umw.Vector3D;
 	/// <summary>
 	/// フィールドのシーンの基本
 	/// 色付きボックス、色付き線、スプライトの描画にはこのクラスを落としてください
