@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace System.Linq
 {
 	/// <summary>
-	/// シーケンスの補助メソッド (ForEach, IsEmpty, IsSingle, ExceptNull, StartWith, EndWith, ToSequence)。
+	/// シーケンスの補助メソッド (ForEach, IsEmpty, IsSingle, ExceptNull, StartWith, EndWith, Intersect, ToSequence)。
 	/// System.Linq に置くので、using System.Linq のあるファイルからそのまま使えます。
 	/// </summary>
 	internal static class EnumerableExtentionsForNeetpia
@@ -57,6 +57,28 @@ namespace System.Linq
 		public static IEnumerable<T> EndWith<T>(this IEnumerable<T> source, params T[] values)
 		{
 			return source.Concat(values);
+		}
+
+		/// <summary>equals と hash で等しいとみなす要素の積集合。</summary>
+		public static IEnumerable<T> Intersect<T>(this IEnumerable<T> first, IEnumerable<T> second, Func<T, T, bool> equals, Func<T, int> hash)
+		{
+			return first.Intersect(second, new FuncEqualityComparer<T>(equals, hash));
+		}
+
+		class FuncEqualityComparer<T> : IEqualityComparer<T>
+		{
+			readonly Func<T, T, bool> equals;
+			readonly Func<T, int> hash;
+
+			public FuncEqualityComparer(Func<T, T, bool> equals, Func<T, int> hash)
+			{
+				this.equals = equals;
+				this.hash = hash;
+			}
+
+			public bool Equals(T x, T y) { return equals(x, y); }
+
+			public int GetHashCode(T obj) { return hash(obj); }
 		}
 
 		/// <summary>ひとつの値を要素ひとつのシーケンスにします。</summary>

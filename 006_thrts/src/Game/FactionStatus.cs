@@ -388,7 +388,7 @@ namespace thrts.Game
 
         public void SetObjectFromRectangle(RectI rectangle, bool isAppend = false)
         {
-            var objects = this.Faction.World.GetObjectFromUserRectangle(rectangle);
+            var objects = this.Faction.World.GetObjectFromUserRectangle(new thrts.RectI(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height));
             var units = objects.OfType<Unit>();
             var buildings = units.IsEmpty() ? objects.OfType<Building>() : Enumerable.Empty<Building>();
             this.SetSelectedObjects(units, buildings, isAppend);
@@ -585,7 +585,7 @@ namespace thrts.Game
         public void MoveScreenPosition(Vector2D position)
         {
             var tmpPos = position;
-            Vector2D scPos = Utl.MapPostoScreenPos((float)tmpPos.X, (float)tmpPos.Y, 0.0f);
+            var scPos = Utl.MapPostoScreenPos((float)tmpPos.X, (float)tmpPos.Y, 0.0f);
             this.ScreenPosition = new Point2D(
                      (int)scPos.X - umw.Core.DisplaySize.X / 2,
                      (int)scPos.Y - umw.Core.DisplaySize.Y / 2);
@@ -603,7 +603,7 @@ namespace thrts.Game
                 Vector2D posVec;
                 posVec = selectTargets.Where(t => t.Exists())
                     .Select(a => Utl.MapPostoScreenPos(a.Pos.X, a.Pos.Y, a.Pos.Z))
-                    .Aggregate((a, __) => new Vector2D(a.X + __.X, a.Y + __.Y));
+                    .Aggregate((a, __) => new thrts.Vector2D(a.X + __.X, a.Y + __.Y));
 
                 this.ScreenPosition = new Point2D(
                      (int)(posVec.X / nonNullTargets.Count) - umw.Core.DisplaySize.X / 2,

@@ -3,6 +3,7 @@ using umw;
 
 namespace thrts.Game
 {
+    using Point2D = umw.Point2D;
     internal struct MouseInfo
     {
         private readonly MouseState leftState;
@@ -11,7 +12,7 @@ namespace thrts.Game
         private readonly float wheelRotate;
         private readonly bool doubleClickedLeft;
         private readonly Point2D mousePosition, screenPosition;
-        private readonly Point2D mousePositionModFormat;
+        private readonly thrts.Point2D mousePositionModFormat;
 
         public MouseState LeftState
         {
@@ -69,7 +70,7 @@ namespace thrts.Game
             }
         }
 
-        public Point2D MousePositionModFormat
+        public thrts.Point2D MousePositionModFormat
         {
             get
             {
@@ -103,7 +104,7 @@ namespace thrts.Game
             this.doubleClickedLeft = doubleClickedLeft;
             this.mousePosition = mousePosition;
             this.screenPosition = screenPosition;
-            this.mousePositionModFormat = new Point2D(mousePosition.X, mousePosition.Y);
+            this.mousePositionModFormat = new thrts.Point2D(mousePosition.X, mousePosition.Y);
         }
 
         #region 実装

@@ -248,7 +248,7 @@ namespace thrts.Game
 			{
 				Vector3D lastPos = unit.Pos + new Vector3D( 0, 0, 4 );
 
-				umw.Vector3D pos = new umw.Vector3D();
+				Vector3D pos = new Vector3D();
 				bool markerShouldShow = false;
 				bool first = false;
 				GetTargetPoint( unit, unit.OrderEnagaging, ref first, ref pos, ref markerShouldShow );
