@@ -9,6 +9,12 @@ using Size = System.Drawing.Size;
 
 namespace thrts.Game
 {
+    using AlphaBlend = umw.AlphaBlend;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using RectF = umw.RectF;
+    using Vector2D = umw.Vector2D;
+
     sealed partial class UIScene : Scene2D
     {
         NetworkCommandBase ButtonEventIfNeedCore<IBomb>(ButtonCoreMember<IBomb> button, Bomb bomb, bool isAppend)
@@ -99,12 +105,12 @@ namespace thrts.Game
                 if (buf.Type == ButtonEffectAroundTargetType.Circle)
                 {
                     pos.Z += 4;
-                    World.FieldScene.DrawDebugCircle(pos, buf.Radius, new Color(buf.Color.R, buf.Color.G, buf.Color.B, buf.Color.A));
+                    World.FieldScene.DrawDebugCircle(new umw.Vector3D(pos.X, pos.Y, pos.Z), buf.Radius, new Color(buf.Color.R, buf.Color.G, buf.Color.B, buf.Color.A));
                 }
                 if (buf.Type == ButtonEffectAroundTargetType.Rectangle)
                 {
                     pos.Z += 4;
-                    World.FieldScene.DrawDebugRectangle(pos, buf.Width, buf.Height, new Color(buf.Color.R, buf.Color.G, buf.Color.B, buf.Color.A));
+                    World.FieldScene.DrawDebugRectangle(new umw.Vector3D(pos.X, pos.Y, pos.Z), buf.Width, buf.Height, new Color(buf.Color.R, buf.Color.G, buf.Color.B, buf.Color.A));
                 }
             }
         }

@@ -12,6 +12,7 @@ namespace thrts.Game {
     using thrts.Network;
 
     using umw;
+    using Font = umw.Font;
 
     using System.ComponentModel;
 
@@ -84,7 +85,7 @@ namespace thrts.Game {
                 return isStoryEventMode;
             }
             set {
-                this.ScreenModeObservable.Nortify(value ? ScreenMode.StoryEvent : ScreenMode.Normal);
+                this.ScreenModeObservable.Nortify(value ? ScreenMode.StoryEventMode : ScreenMode.Normal);
                 this.isStoryEventMode = value;
             }
         }
