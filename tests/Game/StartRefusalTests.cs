@@ -55,7 +55,7 @@ namespace Tests.Game
         public void TheLicenceServerRefusesTheSerial()
         {
             HasseCore.Instance.SetVersion(thrts.Version.VersionKey, "2.23");
-            HasseCore.Instance.ReadSerialFile(WriteSerial("<serial><key>ABCD-EFGH-IJKL</key><name>player</name></serial>"));
+            HasseCore.Instance.ReadSerialFile(WriteSerial("<serial><key>what the user typed</key><name>player</name></serial>"));
 
             Assert.False(Account.Instance.AuthAccount("test"));
             Assert.Equal(HasseCore.ServerState.Unauthorized, HasseCore.Instance.state);
