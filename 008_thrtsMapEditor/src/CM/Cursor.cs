@@ -101,10 +101,10 @@ namespace thrtsMapEditor.CM
             if (this.cursorMode == CursorMode.Point)//点マーカーなら
                 this.core.CoreScene.DrawDebugMarker(position.X, position.Y, position.Z, Color.Red);
             else if (this.cursorMode == CursorMode.Circle)//円形なら
-                this.core.CoreScene.DrawDebugCircle(new thrts.Vector3D(position.X, position.Y, position.Z), this.radius, Color.Red);
+                this.core.CoreScene.DrawDebugCircle(new umw.Vector3D(position.X, position.Y, position.Z), this.radius, Color.Red);
             else if (this.cursorMode == CursorMode.Square)//正方形なら
                 this.core.CoreScene.DrawDebugRectangle(
-                    new thrts.Vector3D(position.X, position.Y, position.Z),
+                    new umw.Vector3D(position.X, position.Y, position.Z),
                     this.squareSize, this.squareSize, Color.Red);
             else if (this.cursorMode == CursorMode.ObjectSquare) //オブジェクトの正方形なら
             {
@@ -119,7 +119,7 @@ namespace thrtsMapEditor.CM
                     position.Y = (int)((position.Y + 16.0f) / 32.0f) * 32.0f;
                 }
                 this.core.CoreScene.DrawDebugRectangle(
-                    new thrts.Vector3D(position.X, position.Y, position.Z),
+                    new umw.Vector3D(position.X, position.Y, position.Z),
                     32.0f * this.objectSize, 32.0f * this.objectSize, Color.Red);
             }
             else if (this.cursorMode == CursorMode.AreaSquare)
@@ -127,7 +127,7 @@ namespace thrtsMapEditor.CM
                 _ = this.core.CoreScene.GetHeight(this.areaSquareStart, out float startHeight);
                 _ = this.core.CoreScene.GetHeight(this.areaSquareEnd, out float endHeight);
                 this.core.CoreScene.DrawDebugRectangle(
-                    new thrts.Vector3D(
+                    new umw.Vector3D(
                         (this.areaSquareStart.X + this.areaSquareEnd.X) / 2.0f,
                         (this.areaSquareStart.Y + this.areaSquareEnd.Y) / 2.0f,
                         Math.Max(startHeight, endHeight)),

@@ -214,8 +214,8 @@ namespace thrtsMapEditor.CM
             if (this.SelectedTab == Tab.Edit && this.selectedEffectInEditTab is not null)
             {
                 var position = this.selectedEffectInEditTab.Position;
-                this.core.CoreScene.DrawDebugCircle(new thrts.Vector3D(position.X,position.Y,position.Z + 4.0f),18.0f,umw.Color.Black);
-                this.core.CoreScene.DrawDebugCircle(new thrts.Vector3D(position.X,position.Y,position.Z + 4.0f),22.0f,umw.Color.White);
+                this.core.CoreScene.DrawDebugCircle(new umw.Vector3D(position.X,position.Y,position.Z + 4.0f),18.0f,umw.Color.Black);
+                this.core.CoreScene.DrawDebugCircle(new umw.Vector3D(position.X,position.Y,position.Z + 4.0f),22.0f,umw.Color.White);
             }
         }
         

@@ -207,10 +207,10 @@ namespace thrtsMapEditor.CM
             foreach (var selected in core.Obstacle.SelectedUnselectableObstacleInEditTab)
             {
                 core.CoreScene.DrawDebugRectangle(
-                    new thrts.Vector3D(selected.Position.X, selected.Position.Y, selected.Position.Z + 4),
+                    new umw.Vector3D(selected.Position.X, selected.Position.Y, selected.Position.Z + 4),
                     selected.Parameter.Parameter.Size * 32 + 18, selected.Parameter.Parameter.Size * 32 + 18, Color.Black);
                 core.CoreScene.DrawDebugRectangle(
-                    new thrts.Vector3D(selected.Position.X, selected.Position.Y, selected.Position.Z + 4),
+                    new umw.Vector3D(selected.Position.X, selected.Position.Y, selected.Position.Z + 4),
                     selected.Parameter.Parameter.Size * 32 + 22, selected.Parameter.Parameter.Size * 32 + 22, Color.White);
             }
         }

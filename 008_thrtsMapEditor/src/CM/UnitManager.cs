@@ -89,9 +89,9 @@ namespace thrtsMapEditor.CM
 
     public void Draw()
     {
-      // The scene draws with its own vector type, so the position is copied into a thrts.Vector3D.
+      // DrawUnit takes the position by ref, so a copy of it is passed.
       // The colour is always white and the player number is passed through.
-      var pos = new thrts.Vector3D(this.position.X, this.position.Y, this.position.Z);
+      var pos = new umw.Vector3D(this.position.X, this.position.Y, this.position.Z);
       var col = Color.White;
       this.core.CoreScene.DrawUnit(
         ref pos,
