@@ -308,7 +308,7 @@ namespace thrts.Game
                 faction.IncResource(i, costs[i]);
 
             if (this.unitParameter.IsUnique)
-                this.faction.World_.UnitManager_.RemoveCreatingUniqueUnit(this.zx.Faction.Index, (base.unitParameter).GetType().FullName);
+                this.faction.World_.UnitManager_.RemoveCreatingUniqueUnit(this.zx.Faction.Index, (this.unitParameter).GetType().FullName);
 
             if (this.zx.UserValues.ContainsKey("wait_enqueue_auto_production_key"))
                 this.zx.UserValues["wait_enqueue_auto_production_key"] = 0;

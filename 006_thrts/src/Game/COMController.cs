@@ -291,15 +291,15 @@ namespace thrts.Game
                     // Each pair of neighbouring points gets one segment drawn 5 units above the
                     // map height, so n points give n-1 segments.
                     w.FieldScene.DrawLine(
-                        new Vector3D(pathPoints[i].X, pathPoints[i].Y, w.Map.GetHeightOnPoint(pathPoints[i].X, pathPoints[i].Y) + 5.0f),
-                        new Vector3D(pathPoints[i + 1].X, pathPoints[i + 1].Y, w.Map.GetHeightOnPoint(pathPoints[i + 1].X, pathPoints[i + 1].Y) + 5.0f),
-                        0, 6.0f, null);
+                        new umw.Vector3D(pathPoints[i].X, pathPoints[i].Y, w.Map.GetHeightOnPoint(pathPoints[i].X, pathPoints[i].Y) + 5.0f),
+                        new umw.Vector3D(pathPoints[i + 1].X, pathPoints[i + 1].Y, w.Map.GetHeightOnPoint(pathPoints[i + 1].X, pathPoints[i + 1].Y) + 5.0f),
+                        0, 6.0f, null, false);
                 }
                 //対象になっている建物に矩形で枠を書く
                 foreach (var building in buildings)
                 {
                     // The box side is Size × 32 + 10; for example, Size 2 gives 74.
-                    w.FieldScene.DrawDebugRectangle(building.Pos + new Vector3D(0.0f, 0.0f, 5.0f), building.Size * 32.0f + 10.0f, building.Size * 32.0f + 10.0f, Color.White);
+                    w.FieldScene.DrawDebugRectangle(new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z + 5.0f), building.Size * 32.0f + 10.0f, building.Size * 32.0f + 10.0f, umw.Color.White);
                 }
             }
 

@@ -46,7 +46,7 @@ namespace thrts.Game
                 roll.Src = new RectF(0f, 0f, staffRoll.Size.X, staffRoll.Size.Y);
                 roll.AddMover(Actor2DMover.EasePositionTo(new Vector2D(Core.DisplaySize.X / 2, -staffRoll.Size.Y)), 0, frames, null);
             }
-            roll.AddMover(_ => true, 0, frames, _ => Close());
+            roll.AddMover((actor, count, max) => true, 0, frames, _ => Close());
             AddActor(roll);
         }
 

@@ -334,7 +334,7 @@ namespace thrts.Game
 
         public string AddpendTechnology(ITargetObject obj, TechnologyParameter<ITargetObject> param)
         {
-            return TechnologyManager.AddTechnology<ITargetObject>(param, obj);
+            return TechnologyManager.AddTechnology(param, obj);
         }
 
         public bool IsSatisfyTechnologies(string[] requires, bool isTeched = true)
@@ -619,7 +619,7 @@ namespace thrts.Game
             IsRandom = isRandom;
             Name = Parameter.Name;
             IsNeutral = Parameter.IsNeutral;
-            FactionStatus.ScreenPosition = Parameter.DefaultScreenPosition;
+            FactionStatus.ScreenPosition = new umw.Point2D(Parameter.DefaultScreenPosition.X, Parameter.DefaultScreenPosition.Y);
             Color = new umw.Color(color.R, color.G, color.B, color.A);
             Team = team;
 
@@ -771,7 +771,7 @@ namespace thrts.Game
         public void GetSite(float range, float x, float y, int time)
         {
 
-            Point2D tip = World_.Map_.GetMapTipIndex(x, y);
+            var tip = World_.Map_.GetMapTipIndex(x, y);
             var vrc = new ViewRangeController(World_, this, range, tip, true);
             var temp = new FactionSite();
             temp.RestTime = time;

@@ -582,7 +582,7 @@ namespace thrts.Game
             }
         }
 
-        public void MoveScreenPosition(Vector2D position)
+        public void MoveScreenPosition(thrts.Vector2D position)
         {
             var tmpPos = position;
             var scPos = Utl.MapPostoScreenPos((float)tmpPos.X, (float)tmpPos.Y, 0.0f);
@@ -600,7 +600,7 @@ namespace thrts.Game
 
             if (nonNullTargets.Any())
             {
-                Vector2D posVec;
+                thrts.Vector2D posVec;
                 posVec = selectTargets.Where(t => t.Exists())
                     .Select(a => Utl.MapPostoScreenPos(a.Pos.X, a.Pos.Y, a.Pos.Z))
                     .Aggregate((a, __) => new thrts.Vector2D(a.X + __.X, a.Y + __.Y));

@@ -163,7 +163,7 @@ namespace thrts.Game {
 			var uiScene = scene as UIScene;
 			if (uiScene != null) {
 				var screenPos = thrts.Utl.MapPostoScreenPos(fieldPosition);
-				uiScene.JumpScreenPosition(new Point2D((int)(screenPos.X - Core.DisplaySize.X / 2), (int)(screenPos.Y - Core.DisplaySize.Y / 2)));
+				uiScene.JumpScreenPosition(new thrts.Point2D((int)(screenPos.X - Core.DisplaySize.X / 2), (int)(screenPos.Y - Core.DisplaySize.Y / 2)));
 			}
 		}
 

@@ -445,7 +445,7 @@ namespace thrts.Game
                     ViewStatus.SetSelectedObjects(_objectList.Cast<Unit>(), null, isAppend);
                     if (_objectList.IsSingle())
                     {
-                        ViewStatus.SetSelectedObjects(target as Unit);
+                        ViewStatus.SetSelectedObjects(target as Unit, null);
                     }
                 }
                 else if (target is Building)
@@ -453,7 +453,7 @@ namespace thrts.Game
                     ViewStatus.SetSelectedObjects(null, _objectList.Cast<Building>(), isAppend);
                     if (_objectList.IsSingle())
                     {
-                        ViewStatus.SetSelectedObjects(building: target as Building);
+                        ViewStatus.SetSelectedObjects(null, target as Building);
                     }
                 }
             }

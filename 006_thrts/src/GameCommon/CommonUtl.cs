@@ -4,6 +4,7 @@ using umw;
 
 namespace thrts.GameCommon
 {
+    using Vector2D = umw.Vector2D;
     using Vector3D = umw.Vector3D;
     /// <summary>
     /// ゲーム内部のユーティリティクラス
