@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace System.Linq
 {
 	/// <summary>
-	/// シーケンスの補助メソッド (ForEach, IsEmpty, IsSingle, ExceptNull, StartWith, EndWith, Intersect, ToSequence)。
+	/// シーケンスの補助メソッド (ForEach, IsEmpty, IsSingle, ExceptNull, StartWith, EndWith, Intersect, Zip, ToSequence)。
 	/// System.Linq に置くので、using System.Linq のあるファイルからそのまま使えます。
 	/// </summary>
 	internal static class EnumerableExtentionsForNeetpia
@@ -79,6 +79,20 @@ namespace System.Linq
 			public bool Equals(T x, T y) { return equals(x, y); }
 
 			public int GetHashCode(T obj) { return hash(obj); }
+		}
+
+		/// <summary>三つのシーケンスを先頭から組にします (短いものに合わせる)。</summary>
+		public static IEnumerable<TResult> Zip<T1, T2, T3, TResult>(this IEnumerable<T1> first, IEnumerable<T2> second, IEnumerable<T3> third, Func<T1, T2, T3, TResult> resultSelector)
+		{
+			using (var e1 = first.GetEnumerator())
+			using (var e2 = second.GetEnumerator())
+			using (var e3 = third.GetEnumerator())
+			{
+				while (e1.MoveNext() && e2.MoveNext() && e3.MoveNext())
+				{
+					yield return resultSelector(e1.Current, e2.Current, e3.Current);
+				}
+			}
 		}
 
 		/// <summary>ひとつの値を要素ひとつのシーケンスにします。</summary>

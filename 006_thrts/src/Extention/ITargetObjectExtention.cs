@@ -9,5 +9,13 @@ namespace thrts.Extention
 		{
 			return (((long)target.KindID) << 32) + target.UniqueID;
 		}
+
+		/// <summary>
+		/// ボタンを使える状態かどうか (存在していて、スペルを禁じられていない)。
+		/// </summary>
+		public static bool UpgradeButtonEnabled( this ITargetObject target )
+		{
+			return target.Exists() && !target.IsForbiddenSpelling;
+		}
 	}
 }

@@ -44,8 +44,8 @@ namespace thrts.Game
         public umw.Point2D DisableReactangleSelectArea { get; private set; }
 
         /// <summary>左ボタンを押した、離した位置 (絶対スクリーン座標)</summary>
-        public Point2D LastPushPositionThroughKeyInput { get; set; }
-        public Point2D LastPopPositionThroughKeyInput { get; set; }
+        public umw.Point2D LastPushPositionThroughKeyInput { get; set; }
+        public umw.Point2D LastPopPositionThroughKeyInput { get; set; }
 
         /// <summary>スクロールしない画面の範囲</summary>
         public RectI? ValidArea
@@ -65,7 +65,7 @@ namespace thrts.Game
             Image = CursorImage.Normal;
             CursorState = new NormalCursorState(scene);
             DisableReactangleSelectArea = new umw.Point2D(4, 4);
-            MouseInfo = new MouseInfo(MouseState.Free, MouseState.Free, MouseState.Free, 0, false, new Point2D(), new Point2D());
+            MouseInfo = new MouseInfo(MouseState.Free, MouseState.Free, MouseState.Free, 0, false, new umw.Point2D(), new umw.Point2D());
             HelpText = new PopupText(new List<ColorTextLine>(), new umw.Color(0, 0, 0, 0.6f), new umw.Vector2D(16, 0),
                 new RectF(0, 0, 240, 0), scene.UIFont, 15, 4);
         }

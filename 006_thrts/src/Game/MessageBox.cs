@@ -1,4 +1,5 @@
 namespace thrts.Game {
+	using Vector2D = umw.Vector2D;
 	using System;
 	using System.IO;
 	using System.Linq;

@@ -23,10 +23,10 @@ namespace thrts.Game
 
         Point2D buttonSize = new Point2D(40, 40);
 
-        public StatusPanel(UIScene parent, Vector2D position, Size size)
+        public StatusPanel(UIScene parent, umw.Vector2D position, Size size)
             : base(parent)
         {
-            this.Position = new umw.Vector2D(position.X, position.Y);
+            this.Position = position;
             this.Size = new thrts.Size(size.Width, size.Height);
         }
 

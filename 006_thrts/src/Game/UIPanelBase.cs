@@ -52,7 +52,7 @@ namespace thrts.Game
                     foreach (var text in colorText[colorText.Count - 1 - lineIndex])
                     {
                         base.DrawText(position + new Vector2D(length, this.Parent.UIFont.FontSize * lineIndex), Vector2D.Zero, centerPosition,
-                            text.Text, this.Parent.UIFont.FontSize, new Color(text.Color.R, text.Color.G, text.Color.B, text.Color.A),
+                            text.Text, this.Parent.UIFont.FontSize, new umw.Color(text.Color.R, text.Color.G, text.Color.B, text.Color.A),
                             this.Parent.UIFont, DrawingPriority);
                         length += this.Parent.UIFont.GetTextLength(text.Text);
                     }

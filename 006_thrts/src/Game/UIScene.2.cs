@@ -359,7 +359,7 @@ namespace thrts.Game
         {
             if (!Core.IsWindowActive) return;
             if (IsStoryConversationMode) return;
-            RectF MapArea = new RectF(0, 0, 32f * World.Map_.Count, 32f * World.Map_.Count);
+            umw.RectF MapArea = new umw.RectF(0, 0, 32f * World.Map_.Count, 32f * World.Map_.Count);
 
             umw.Point2D currentScreenPos = new umw.Point2D(ViewStatus.ScreenPosition.X + Core.DisplaySize.X / 2, ViewStatus.ScreenPosition.Y + Core.DisplaySize.Y / 2);
             Vector2D currentMapPos = Utl.ScreenPostoMapPos(currentScreenPos.X, currentScreenPos.Y);
@@ -379,7 +379,7 @@ namespace thrts.Game
 
             Vector2D globalScreenPos = Utl.MapPostoScreenPos(temp.X, temp.Y, 0);
 
-            ViewStatus.ScreenPosition = new Point2D((int)globalScreenPos.X - Core.DisplaySize.X / 2, (int)globalScreenPos.Y - Core.DisplaySize.Y / 2);
+            ViewStatus.ScreenPosition = new umw.Point2D((int)globalScreenPos.X - Core.DisplaySize.X / 2, (int)globalScreenPos.Y - Core.DisplaySize.Y / 2);
         }
         public void JumpScreenPosition(Point2D targetScreenPosition)//座標間をワープする感じ
         {
@@ -508,14 +508,14 @@ namespace thrts.Game
             BGM.Stop();
         }
 
-        RectI GetRectangleInt(Point2D p1, Point2D p2)
+        umw.RectI GetRectangleInt(umw.Point2D p1, umw.Point2D p2)
         {
             int left = Math.Min(p1.X, p2.X);
             int right = Math.Max(p1.X, p2.X);
             int top = Math.Min(p1.Y, p2.Y);
             int bottom = Math.Max(p1.Y, p2.Y);
 
-            return new RectI(left, top, right - left, bottom - top);
+            return new umw.RectI(left, top, right - left, bottom - top);
         }
 
         public void RunCommand(byte[] buf)
@@ -532,7 +532,7 @@ namespace thrts.Game
             {
                 return;
             }
-            World.Factions_[startingPlayerId].FactionStatus.ReplayScreenPosition = new Point2D(screenPositionX - Core.DisplaySize.X / 2, screenPositionY - Core.DisplaySize.Y / 2);
+            World.Factions_[startingPlayerId].FactionStatus.ReplayScreenPosition = new umw.Point2D(screenPositionX - Core.DisplaySize.X / 2, screenPositionY - Core.DisplaySize.Y / 2);
             if (buf.Length > 8)
             {
                 RunCommand(Network.NetworkCommandDeserializer.Deserialize(buf, 12, buf.Length - 12));

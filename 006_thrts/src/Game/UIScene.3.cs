@@ -9,6 +9,7 @@ using System.Windows.Forms;
 
 namespace thrts.Game
 {
+    using Vector2D = umw.Vector2D;
     using RectI = umw.RectI;
     partial class UIScene : Scene2D
     {

@@ -68,7 +68,7 @@ namespace thrts.Game
             int size = ViewStatus.EventTarget.Size;
             RectF range = new RectF(castedPosition.X, castedPosition.Y, size * Def.MapTipLengthOnField, size * Def.MapTipLengthOnField);
 
-            Point2D topleft = World.Map_.GetMapTipIndex(range.X, range.Y);
+            umw.Point2D topleft = World.Map_.GetMapTipIndex(range.X, range.Y);
             topleft.X -= size / 2; topleft.Y -= size / 2;
             Point2D bottomright = new Point2D(topleft.X + size, topleft.Y + size);
 
@@ -152,7 +152,7 @@ namespace thrts.Game
                         Vector2D mapPos = Utl.ScreenPostoMapPos(pos.X, pos.Y);
                         pos3d = new umw.Vector3D(mapPos.X, mapPos.Y, 0);
                     }
-                    Point2D tile = World.Map_.GetMapTipIndex(pos3d.X, pos3d.Y);
+                    var tile = World.Map_.GetMapTipIndex(pos3d.X, pos3d.Y);
                     if (result == null || !World.Map_.BeSeen(ViewStatus.Faction, tile.X, tile.Y))
                     {
 
@@ -171,7 +171,7 @@ namespace thrts.Game
                     }
 
 
-                    Faction faction = result.Faction;
+                    Faction faction = (Faction)result.Faction;
 
                     Unit u = result as Unit;
                     Building b2 = result as Building;

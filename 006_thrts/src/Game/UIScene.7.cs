@@ -32,7 +32,7 @@ namespace thrts.Game {
 				var rect = GetRectangleInt(rectCenter, Cursor.MouseInfo.AbsoluteMousePosition);
 				if (Cursor.DisableReactangleSelectArea.X < rect.Width || Cursor.DisableReactangleSelectArea.Y < rect.Height) {
 					hitObjects = hitObjects.Concat(
-						World.GetObjectFromUserRectangle(rect)
+						World.GetObjectFromUserRectangle(new thrts.RectI(rect.X, rect.Y, rect.Width, rect.Height))
 						.Where(a => a.Faction != null && a.Faction.Index == ViewStatus.Faction.Index)
 					);
 				}
@@ -139,7 +139,7 @@ namespace thrts.Game {
 				}
 			}
 			if (hitObjects.IsEmpty()) {
-				Cursor.HelpText.ChangeText();
+				Cursor.HelpText.ChangeText(new ColorTextLine[0]);
 
 				if (!ViewStatus.EventTarget.IsTargetingMode) {
 					Cursor.Image = CursorActor.CursorImage.Normal;

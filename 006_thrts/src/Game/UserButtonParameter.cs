@@ -45,6 +45,9 @@ namespace thrts.Game
             }
         }
 
+        /// <summary>ボタンを表示するかどうか</summary>
+        public bool Visible { get; set; }
+
         /// <summary>同じボタンを持つものが並んだとき表示するかどうか</summary>
         public bool SameButtonVisible { get; set; }
 
@@ -96,6 +99,7 @@ namespace thrts.Game
 
         protected UserButtonParameter()
         {
+            Visible = true;
             SameButtonVisible = true;
             UpgradeButtonParameterList = Enumerable.Empty<UserButtonParameter<ButtonHolder>>();
         }
