@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using EnumerableExtentionsForNeetpia;
 using thrts.Extention;
 using thrts.Game;
 using umw;
 
 namespace thrts.Network
 {
+    using umw;
     class ChatCommand : NetworkCommandBase
     {
         #region 静的フィールド
