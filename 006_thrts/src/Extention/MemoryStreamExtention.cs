@@ -6,6 +6,7 @@ using umw;
 
 namespace thrts.Extention
 {
+    using Vector2D = umw.Vector2D;
     static class MemoryStreamExtention
     {
         public static int ReadInt32(this MemoryStream stream , int offset = 0)

@@ -42,6 +42,9 @@ namespace thrts.Game
 			public string[] Bomb = new string[ 3 ];
 			public bool[] IsRandomBomb = new bool[ 3 ];
 
+			/// <summary>COM に割り当てるユーザーID (人間のIDと重ならない小さな番号)</summary>
+			public static readonly int[] comIDs = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 };
+
 			public PlayerInformation()
 			{
 				this.Reset();
