@@ -430,7 +430,8 @@ namespace thrts.Game
         }
 
         /// <summary>
-        /// ユニットも建物も無くなった勢力を負けにし、残る勢力がひとつのチームだけになったらそのチームを勝ちとします。
+        /// プレイヤーの勢力はユニットも建物も無くなったら負けにし (ほかの勢力の勝ち負けはミッションが決める)、
+        /// 負けていない勢力がひとつのチームだけになったらそのチームを勝ちとします。
         /// </summary>
         void JudgeWinner()
         {
@@ -439,9 +440,10 @@ namespace thrts.Game
                 return;
             }
 
-            foreach (var faction in Factions_)
+            for (int i = 0; i < Factions_.Length; i++)
             {
-                if (!faction.IsNeutral && !faction.DoesNotLose && faction.State == FactionState.Normal
+                var faction = Factions_[i];
+                if (playerInformations[i] != null && !faction.IsNeutral && !faction.DoesNotLose && faction.State == FactionState.Normal
                     && faction.UnitCount == 0 && faction.BuildingCount == 0)
                 {
                     faction.Lose();
@@ -936,7 +938,7 @@ namespace thrts.Game
         public void ForceToUpdateVision()
         {
             visionUpdateCount = 0;
-            Map_.UpdateVision(PlayerID, UIScene.IsObserverMode && InitializeParameter.Players.Count == 0);
+            Map_.UpdateVision(PlayerID);
             Map_.UpdateSpecialMaterial(PlayerID);
         }
 
