@@ -227,7 +227,7 @@ namespace thrts.Game
         /// <param name="position">Flareの位置</param>
         /// <param name="pnum">Flareを出した陣営の番号</param>
         /// <param name="world">ワールド</param>
-        public static void Flare(Vector2D position, int pnum ,World world)
+        public static void Flare(thrts.Vector2D position, int pnum ,World world)
         {
             for (int i = 0; i < world.Factions_.Length; i++)
             {
