@@ -118,7 +118,7 @@ namespace thrts.Game {
 
         // 押したときに効果を発揮するキーコードの列挙値を取得
         private static readonly KeyCode[] enableKeycodes =
-        Enum.GetValues(typeof(KeyCode)).OfType<KeyCode>().ToArray();
+        Enum.GetValues(typeof(KeyCode)).OfType<KeyCode>().Distinct().ToArray();
 
         private Dictionary<KeyCode, Texture> shortcutTextures;
 
