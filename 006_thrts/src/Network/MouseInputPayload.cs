@@ -65,7 +65,7 @@ namespace thrts.Network
             p += sizeof(int);
             iTemp2 = BitConverter.ToInt32(appData, p);
             p += sizeof(int);
-            Point2D pos = new Point2D(iTemp1, iTemp2);
+            umw.Point2D pos = new umw.Point2D(iTemp1, iTemp2);
 
             mouseState1 = (umw.MouseState)(BitConverter.ToInt32(appData, p));
             p += sizeof(int);

@@ -47,8 +47,6 @@ namespace thrts.Network
                         executableUnits
                             .ForEach(u => button.NormalButtonEvent(u, isAppend));
                         break;
-                    case ButtonKind.Create:
-                        throw new NotImplementedException();
                     case ButtonKind.CreateBuilding:
                         //ExecCommandの方で弾いているけど、保険で。
                         if (executableUnits.Any())
@@ -80,7 +78,7 @@ namespace thrts.Network
                             }
                         }
                         break;
-                    case ButtonKind.SelectUnitBuilding:
+                    case ButtonKind.ObjectTarget:
                         {
                             var id = commandArgs.RowTargetID;
 
@@ -109,7 +107,7 @@ namespace thrts.Network
                             else { throw new NotImplementedException(); }
                         }
                         break;
-                    case ButtonKind.SelectAll:
+                    case ButtonKind.ObjectTargetAlly:
                         {
                             var id = commandArgs.RowTargetID;
 
@@ -146,7 +144,7 @@ namespace thrts.Network
                                     commandArgs.Position.ToModFormat(),
                                     isAppend));
                         break;
-                    case ButtonKind.CreateUnit:
+                    case ButtonKind.ObjectTargetAllyBuildingOnly:
                         {
                             var id = commandArgs.RowTargetID;
 
@@ -219,7 +217,7 @@ namespace thrts.Network
                             .Where(a => a != null)
                             .ForEach(b => button.NormalButtonEvent(b, isAppend));
                         break;
-                    case ButtonKind.Create:
+                    case ButtonKind.Building:
                         var buildings2 = executableBuildings.Where(a => a.IsComplete);
                         
                         if (buildings2.Any())
@@ -260,7 +258,7 @@ namespace thrts.Network
                             }
                         }
                         break;
-                    case ButtonKind.SelectUnitBuilding:
+                    case ButtonKind.ObjectTarget:
                         {
                             var id = commandArgs.RowTargetID;
 
@@ -300,7 +298,7 @@ namespace thrts.Network
                                     commandArgs.Position.ToModFormat(),
                                     isAppend));
                         break;
-                    case ButtonKind.SelectAll:
+                    case ButtonKind.ObjectTargetAlly:
                         {
                             var id = commandArgs.RowTargetID;
 
@@ -331,7 +329,7 @@ namespace thrts.Network
                             else { throw new NotImplementedException(); }
                         }
                         break;
-                    case ButtonKind.CreateUnit:
+                    case ButtonKind.ObjectTargetAllyBuildingOnly:
                         {
                             var id = commandArgs.RowTargetID;
 

@@ -181,7 +181,7 @@ namespace thrts.Network
                 : this.Position.Y
                 );
 
-            world.UnitManager_.SelectTarget(this.UnitID, selectedPoint, IsAppend);
+            world.UnitManager_.SelectTarget(this.UnitID, selectedPoint.ToModFormat(), IsAppend);
         }
 
     }
