@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Reactive.Subjects;
 using System.Windows.Forms;
 using thrts.GameCommon;
@@ -58,6 +59,9 @@ namespace TestMod
         public void Dispose()
         {
             core.FinalizeCore();
+            // The engine stand-in's data root and the script cache are static: as the game's tests leave them.
+            umw.FileManager.SetRootDirectories(new[] { "./" });
+            thrts.Script.Cache.Clear();
             Environment.CurrentDirectory = previousDirectory;
             Directory.Delete(directory, true);
         }
@@ -298,6 +302,62 @@ namespace TestMod
             Assert.Equal(core.MapData.Terrain.GetLayerHeights(), map.Terrain.GetLayerHeights());
             Assert.Equal(new[] { "TestMod.Rock", "TestMod.Rock" }, map.UnselectableObstacles.Select(o => o.Kind));
             Assert.Equal("Start0", map.Areas.Single().Name);
+        }
+
+        [Fact]
+        public void ABattleStartsOnAMapSavedInModMap()
+        {
+            MakeMap();
+            Directory.CreateDirectory(Path.Combine(directory, "MOD", "Map"));
+            string path = Path.Combine(directory, "MOD", "Map", "two_shrines.map");
+            Assert.True(core.Save(path));
+            core.FinalizeCore();
+
+            // The game: scripts and MOD/Map loaded, then BattleOffline against the computer on the listed map,
+            // as VSComSelect fills its InitializeParameter (the battle classes are the game's own, reached by name).
+            Environment.CurrentDirectory = directory;
+            Assert.True(umw.Core.Initialize("test", new umw.Point2D(800, 600), false));
+            thrts.VersionDefault.LoadDefault();
+            var listed = thrts.Script.Cache.MissionToExternalMapInformations[Mission1v1].Single();
+            var game = typeof(MapFile).Assembly;
+            const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+            Func<string, object[], object> create = (type, args) => Activator.CreateInstance(game.GetType(type), all, null, args, null);
+            Func<object, string, object> get = (o, name) => o.GetType().GetProperty(name, all).GetValue(o);
+
+            var initialize = create("thrts.Game.InitializeParameter", new object[0]);
+            initialize.GetType().GetField("MapString").SetValue(initialize, listed.Key);
+            initialize.GetType().GetField("IsMapExternal").SetValue(initialize, listed.IsExternal);
+            var players = (System.Collections.IList)initialize.GetType().GetField("Players").GetValue(initialize);
+            foreach (var player in new[] { Tuple.Create("LotusCraft.Faction.White", 0, false), Tuple.Create("LotusCraft.Faction.Red", 1, true) })
+            {
+                var information = create("thrts.Game.InitializeParameter+PlayerInformation", new object[0]);
+                var type = information.GetType();
+                type.GetField("IsEnable").SetValue(information, true);
+                type.GetField("Faction").SetValue(information, player.Item1);
+                type.GetField("Team").SetValue(information, player.Item2);
+                type.GetField("IsCom").SetValue(information, player.Item3);
+                type.GetField("Name").SetValue(information, player.Item3 ? "com00" : "player");
+                type.GetField("Bomb").SetValue(information, new[] { "LotusCraft.Bomb.Reinforce", "LotusCraft.Bomb.Fast", "LotusCraft.Bomb.Increase" });
+                players.Add(information);
+            }
+            var mission = thrts.Script.Cache.MissionInstance.Single(m => m.FullName == Mission1v1).Create();
+            var returnTarget = Enum.ToObject(game.GetType("thrts.Game.BattleOffline+ReturnTarget"), 0);
+            var battle = (umw.SceneBase)create("thrts.Game.BattleOffline", new object[] { mission, initialize, false, returnTarget });
+            umw.Core.AddScene(battle);
+            var world = get(battle, "World");
+
+            for (int frame = 0; frame < 600 && !(get(world, "State").ToString() == "Playing" && (int)get(world, "CurrentTime") > 2); frame++)
+            {
+                Assert.True(umw.Core.DoEvent());
+                umw.Core.Update();
+            }
+            Assert.Equal("Playing", get(world, "State").ToString());
+            var map = (MapFile)get(get(world, "Map_"), "MapFile");
+            Assert.Equal("Two Shrines", map.Name);
+            Assert.Equal(32, map.Size);
+            // The map's objects stand in the battle: the white workers placed in the editor beside the ones the mission gives.
+            var units = ((thrts.IUnitManager)get(world, "UnitManager_")).GetUnits(u => u.Faction.Index == 0).ToList();
+            Assert.Equal(core.UnitManager.Units.Count + 3, units.Count);
         }
 
         [Fact]
