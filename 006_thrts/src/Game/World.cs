@@ -171,46 +171,26 @@ namespace thrts.Game
         }
 
         /// <summary>
-        /// マップの勢力枠にプレイヤーを割り当てて勢力を作ります。戻り値はマップの勢力番号から勢力番号への表です。
+        /// 勢力を作ります。プレイヤーがいれば (対戦) プレイヤーごとに一つ、並び順に。いなければ (ストーリーやシングル)
+        /// マップの有効な勢力枠ごとに一つ (操作できる枠が人間、ほかはミッションの COM)。
+        /// 戻り値はマップの勢力番号から勢力番号への表です。
         /// </summary>
         int[] CreateFactions(InitializeParameter initializeParameter)
         {
             var mapFactions = Map_.MapFile.Factions;
             var players = initializeParameter.Players.Where(a => a.IsEnable && !a.IsObserver).ToList();
-            var slots = new int[mapFactions.Length];
             var factions = new List<Faction>();
-            int nextPlayer = 0;
+            var informations = new List<InitializeParameter.PlayerInformation>();
+            int[] slots;
 
-            for (int i = 0; i < mapFactions.Length; i++)
+            if (players.Count > 0)
             {
-                slots[i] = -1;
-                var slot = mapFactions[i];
-                if (!slot.IsEnabled)
+                slots = Enumerable.Range(0, mapFactions.Length).Select(i => i < players.Count ? i : -1).ToArray();
+                foreach (var player in players)
                 {
-                    continue;
-                }
-
-                InitializeParameter.PlayerInformation player = null;
-                if (slot.IsControlable && players.Count > 0)
-                {
-                    if (nextPlayer >= players.Count)
-                    {
-                        continue;
-                    }
-                    player = players[nextPlayer++];
-                }
-
-                var faction = new Faction(factions.Count, this);
-                string kind = player != null ? player.Faction : slot.Kind;
-                int team = player != null && player.Team >= 0 ? player.Team : slot.Team;
-                if (team < 0)
-                {
-                    team = factions.Count;
-                }
-                faction.Preload(ReplaceKeyword(kind), Define.Colors[factions.Count % Define.Colors.Length], team, player != null && player.IsRandomFaction);
-
-                if (player != null)
-                {
+                    var faction = new Faction(factions.Count, this);
+                    faction.Preload(ReplaceKeyword(player.Faction), Define.Colors[factions.Count % Define.Colors.Length],
+                        player.Team >= 0 ? player.Team : factions.Count, player.IsRandomFaction);
                     faction.PlayerName = player.Name;
                     faction.NetworkUserID = player.UserID;
                     faction.IsHuman = !player.IsCom;
@@ -225,35 +205,43 @@ namespace thrts.Game
                             faction.Preload(player.Bomb[b], b, player.IsRandomBomb[b]);
                         }
                     }
+                    factions.Add(faction);
+                    informations.Add(player);
                 }
-                else
+            }
+            else
+            {
+                slots = new int[mapFactions.Length];
+                for (int i = 0; i < mapFactions.Length; i++)
                 {
-                    faction.IsHuman = slot.IsControlable && factions.Count == 0;
+                    slots[i] = -1;
+                    var slot = mapFactions[i];
+                    if (!slot.IsEnabled)
+                    {
+                        continue;
+                    }
+                    var faction = new Faction(factions.Count, this);
+                    faction.Preload(ReplaceKeyword(slot.Kind), Define.Colors[factions.Count % Define.Colors.Length],
+                        slot.Team >= 0 ? slot.Team : factions.Count);
+                    faction.IsHuman = slot.IsControlable;
+                    slots[i] = factions.Count;
+                    factions.Add(faction);
+                    informations.Add(null);
                 }
-
-                slots[i] = factions.Count;
-                factions.Add(faction);
             }
 
             Factions_ = factions.ToArray();
             Factions = new ReadOnlyCollection<IFaction>(Factions_.Cast<IFaction>().ToList());
             TeamCount = Factions_.Length == 0 ? 0 : Factions_.Max(a => a.Team) + 1;
-            playerInformations = new InitializeParameter.PlayerInformation[Factions_.Length];
-            nextPlayer = 0;
-            for (int i = 0; i < mapFactions.Length; i++)
-            {
-                if (slots[i] >= 0 && mapFactions[i].IsControlable && nextPlayer < players.Count)
-                {
-                    playerInformations[slots[i]] = players[nextPlayer++];
-                }
-            }
+            playerInformations = informations.ToArray();
             return slots;
         }
 
         InitializeParameter.PlayerInformation[] playerInformations;
 
         /// <summary>
-        /// COMの勢力ごとに、ミッションが返すCOM(勢力名からCOMの型名への表)を作ります。
+        /// COM の勢力ごとに、ミッションが返す COM (勢力の型名から COM の型名への表) を作ります。
+        /// COM の勢力は、COM のプレイヤーの勢力と、プレイヤーのいないときの人間でない勢力です。
         /// </summary>
         COM[] CreateCOMs(InitializeParameter initializeParameter)
         {
@@ -262,13 +250,17 @@ namespace thrts.Game
             for (int i = 0; i < Factions_.Length; i++)
             {
                 var player = playerInformations[i];
-                if (player == null || !player.IsCom)
+                if (player != null ? !player.IsCom : Factions_[i].IsHuman || Factions_[i].IsNeutral)
                 {
                     continue;
                 }
                 string comName;
                 if (!comNames.TryGetValue(Factions_[i].Parameter.GetType().FullName, out comName))
                 {
+                    if (player == null)
+                    {
+                        continue;
+                    }
                     throw new LoadException("{0} : {1} のCOMが見つかりません。", Mission.GetType().FullName, Factions_[i].Parameter.GetType().FullName);
                 }
                 var info = Script.Cache.COMInstance.FirstOrDefault(a => a.FullName == comName);
@@ -276,7 +268,7 @@ namespace thrts.Game
                 {
                     throw new LoadException("{0} が見つかりません。", comName);
                 }
-                coms.Add(new COM(this, info.Create(), Factions_[i], player.COMDifficulty));
+                coms.Add(new COM(this, info.Create(), Factions_[i], player != null ? player.COMDifficulty : COMDifficulty.Normal));
             }
             return coms.ToArray();
         }
