@@ -10,7 +10,9 @@ namespace Tests.Game
 {
     /// <summary>A VS battle against the computer as VSComSelect builds it (BattleOffline with the content's 1 vs 1
     /// mission), on the engine stand-in: a worker ordered to a point arrives, and the headquarters ordered to train a
-    /// worker trains one. Both orders go the way the battle screen sends them (commands queued in the UI scene).</summary>
+    /// worker trains one. Both orders go the way the battle screen sends them (commands queued in the UI scene).
+    /// The engine stand-in and the script cache are static: the game's tests share one collection.</summary>
+    [Collection("Game")]
     public class BattleOfflineTests
     {
         const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
@@ -61,6 +63,7 @@ namespace Tests.Game
         public void AWorkerOrderedToMoveArrivesAndTheHeadquartersTrainsAWorker()
         {
             var data = DataRoot();
+            Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", "100000");
             Assert.True(umw.Core.Initialize("test", new umw.Point2D(800, 600), false));
             try
             {
@@ -115,6 +118,9 @@ namespace Tests.Game
             finally
             {
                 umw.Core.FinalizeCore();
+                umw.FileManager.SetRootDirectories(new[] { "./" });
+                thrts.Script.Cache.Clear();
+                Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", null);
             }
         }
     }
