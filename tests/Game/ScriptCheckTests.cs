@@ -21,7 +21,7 @@ namespace Tests.Game
         public void AModMissionIsCompiledAndLoaded()
         {
             var dir = ModDirectory("TestMission.cs",
-                "namespace TestMod { public class TestMission : thrts.Mission { " +
+                "namespace TestMod { public class TestMission : thrts.Mission {\n" +
                 "#if TESTSYMBOL\n public int Symbol = 1;\n#endif\n } }");
             thrts.Script.Cache.Clear();
             thrts.Script.Cache.Load(new thrts.Script.ModCompileParameter(new[] { "TESTSYMBOL" }, dir));
