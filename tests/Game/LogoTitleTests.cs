@@ -7,6 +7,7 @@ namespace Tests.Game
 {
     /// <summary>The first scene as Program starts it, on the engine stand-in: the Logo fades and gives way
     /// to the Title.</summary>
+    [Collection("Game")]
     public class LogoTitleTests
     {
         [Fact]

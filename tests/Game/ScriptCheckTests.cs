@@ -7,6 +7,7 @@ namespace Tests.Game
 {
     /// <summary>MOD scripts compiled at run time and loaded by Cache: a mission loads, a script calling
     /// System.IO.File is refused by ScriptCheck (InvalidMethodChecker).</summary>
+    [Collection("Game")]
     public class ScriptCheckTests
     {
         static string ModDirectory(string name, string source)

@@ -10,11 +10,17 @@ using HasseCore = thrts.Network.Hasse.Core;
 
 namespace Tests.Game
 {
+    /// <summary>The game's tests share static state (the engine stand-in's Core, the Hasse singletons, the
+    /// THRTS_SERVER setting): they run one after another, apart from the other collections.</summary>
+    [CollectionDefinition("Game", DisableParallelization = true)]
+    public class GameCollection { }
+
     /// <summary>The licence/match server stand-in (StandInServers.exe) on a free port of this machine,
     /// named to the game through THRTS_SERVER before its Hasse classes are first used.</summary>
     public class LicenceServerFixture : IDisposable
     {
         readonly Process server;
+        readonly string previousServer = Environment.GetEnvironmentVariable("THRTS_SERVER");
 
         public LicenceServerFixture()
         {
@@ -37,11 +43,13 @@ namespace Tests.Game
         public void Dispose()
         {
             if (!server.HasExited) server.Kill();
+            Environment.SetEnvironmentVariable("THRTS_SERVER", previousServer);
         }
     }
 
     /// <summary>The start's licence check as Program.Exec_ runs it: the serial is read, the account is
     /// checked with the licence server, and the state tells the refusal message.</summary>
+    [Collection("Game")]
     public class StartRefusalTests : IClassFixture<LicenceServerFixture>
     {
         static string WriteSerial(string content)
