@@ -7,6 +7,7 @@ namespace Tests.Game
 {
     /// <summary>MOD scripts compiled at run time and loaded by Cache: a mission loads, a script calling
     /// System.IO.File is refused by ScriptCheck (InvalidMethodChecker).</summary>
+    [Collection("Game")]
     public class ScriptCheckTests
     {
         static string ModDirectory(string name, string source)
@@ -21,7 +22,7 @@ namespace Tests.Game
         public void AModMissionIsCompiledAndLoaded()
         {
             var dir = ModDirectory("TestMission.cs",
-                "namespace TestMod { public class TestMission : thrts.Mission { " +
+                "namespace TestMod { public class TestMission : thrts.Mission {\n" +
                 "#if TESTSYMBOL\n public int Symbol = 1;\n#endif\n } }");
             thrts.Script.Cache.Clear();
             thrts.Script.Cache.Load(new thrts.Script.ModCompileParameter(new[] { "TESTSYMBOL" }, dir));
