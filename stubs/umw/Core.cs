@@ -51,7 +51,7 @@ namespace umw
         static bool Start()
         {
             string limit = Environment.GetEnvironmentVariable("UMW_FRAME_LIMIT");
-            if (!string.IsNullOrEmpty(limit)) frameLimit = int.Parse(limit);
+            frameLimit = string.IsNullOrEmpty(limit) ? -1 : int.Parse(limit);
             string tracePath = Environment.GetEnvironmentVariable("UMW_TRACE");
             if (!string.IsNullOrEmpty(tracePath) && trace == null) trace = new StreamWriter(tracePath, false) { AutoFlush = true };
             Input.Load(Environment.GetEnvironmentVariable("UMW_EVENTS"));

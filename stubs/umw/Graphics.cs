@@ -10,6 +10,12 @@ using System.Text.RegularExpressions;
 
 namespace umw
 {
+    /// <summary>Frees the engine's unused cached resources; nothing is cached here.</summary>
+    public static class Collector
+    {
+        public static void Clear() { }
+    }
+
     public static class GraphicsManager
     {
         /// <summary>Loads an image through FileManager. A missing .dds gives null, so that a caller may
@@ -126,7 +132,10 @@ namespace umw
     /// <summary>What a Scene3D can hold.</summary>
     public abstract class Object3D { }
 
-    public class Model3D { }
+    public class Model3D
+    {
+        public void SetEmissionColor(int material, Color color) { }
+    }
 
     public class ModelObject3D : Object3D
     {

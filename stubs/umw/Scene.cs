@@ -115,7 +115,7 @@ namespace umw
         public void DrawRectangle(Vector2D pos, Vector2D rotateCenter, CenterPosition center, float rotate, Vector2D scale, RectF srcRect, Texture texture, Color[] color, AlphaBlend alpha, int priority) { }
         public void DrawRectangle(Vector2D pos, Texture texture, int priority, Vector2D? rotateCenter, CenterPosition center, float rotate, Vector2D? scale, RectF srcRect, Color[] color, AlphaBlend alpha) { }
 
-        public void DrawLine(Vector2D a, Vector2D b, Color colorA, Color colorB, int width, AlphaBlend alpha, int priority) { }
+        public void DrawLine(Vector2D a, Vector2D b, Color colorA, Color colorB, float width, AlphaBlend alpha, int priority) { }
     }
 
     public class Scene3D : SceneBase
