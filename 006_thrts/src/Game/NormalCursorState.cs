@@ -2,12 +2,15 @@ using System;
 using umw;
 using Collision;
 using thrts.Network;
-using thrts.Manager;
 using thrts.Extention;
-using Hasse;
 
 namespace thrts.Game
 {
+	using Vector2D = umw.Vector2D;
+	using CenterPosition = umw.CenterPosition;
+	using Color = umw.Color;
+	using AlphaBlend = umw.AlphaBlend;
+	using RectF = umw.RectF;
 	class NormalCursorState : ICursorState
 	{
 		UIScene uiScene;
@@ -24,7 +27,7 @@ namespace thrts.Game
 			uiScene.MoveScreenPosition( delta );
 		}
 
-		public void Update( Actor.CursorActor cursor )
+		public void Update( CursorActor cursor )
 		{
 			if ( ( cursor.MouseInfo.LeftState == MouseState.Down || cursor.MouseInfo.WheelState == MouseState.Down || cursor.MouseInfo.RightState == MouseState.Down ) )
 			{
@@ -34,7 +37,7 @@ namespace thrts.Game
 				cursor.Color = umw.Color.White;
 		}
 
-		public void DrawRectArea( Actor.CursorActor cursor, umw.RectI recti )
+		public void DrawRectArea( CursorActor cursor, umw.RectI recti )
 		{
 			cursor.Scene.DrawLine(
 				new umw.Vector2D( recti.X, recti.Y ),

@@ -1,4 +1,3 @@
-using umw=UMatrix.World;
 
 namespace thrts.Game
 {
@@ -31,12 +30,12 @@ namespace thrts.Game
 
 		public System.Collections.Generic.IEnumerable<object> Load()
 		{
-			intermediateLine = thrts.Utls.LoadTextureDDSorPNG( "System/Effect/IntermediateLine" );
-			flyingLine = thrts.Utls.LoadTextureDDSorPNG( "System/Effect/FlyingLine" );
-			targetPoint = thrts.Utls.LoadTextureDDSorPNG( "System/Effect/TargetPoint" );
+			intermediateLine = Utls.LoadTextureDDSorPNG( "System/Effect/IntermediateLine" );
+			flyingLine = Utls.LoadTextureDDSorPNG( "System/Effect/FlyingLine" );
+			targetPoint = Utls.LoadTextureDDSorPNG( "System/Effect/TargetPoint" );
 
-			da = thrts.Utls.LoadTextureDDSorPNG( "System/Effect/da_images" );
-			fire = thrts.Utls.LoadTextureDDSorPNG( "System/Effect/Fire" );
+			da = Utls.LoadTextureDDSorPNG( "System/Effect/da_images" );
+			fire = Utls.LoadTextureDDSorPNG( "System/Effect/Fire" );
 
 			da_free = new TextureAnimation();
 			da_free.Width = 24;
@@ -47,9 +46,9 @@ namespace thrts.Game
 			da_free.HasDirection = false;
 			da_free.Count.X = 8;
 			da_free.Count.Y = 1;
-			da_free.CenterPosition = CenterPosition.CENTER_CENTER;
-			da_free.Center = new umw.Point2D( 24 / 2, 24 / 2 );
-			da_free.AlphaBlend = AlphaBlend.ALPHABLEND_ENABLE;
+			da_free.CenterPosition = CenterPosition.MiddleMiddle;
+			da_free.Center = new Point2D( 24 / 2, 24 / 2 );
+			da_free.AlphaBlend = AlphaBlend.Blend;
 
 			da_alcohol = new TextureAnimation();
 			da_alcohol.Width = 32;
@@ -60,9 +59,9 @@ namespace thrts.Game
 			da_alcohol.HasDirection = false;
 			da_alcohol.Count.X = 1;
 			da_alcohol.Count.Y = 1;
-			da_alcohol.CenterPosition = CenterPosition.CENTER_CENTER;
-			da_alcohol.Center = new umw.Point2D( 32 / 2, 32 / 2 );
-			da_alcohol.AlphaBlend = AlphaBlend.ALPHABLEND_ENABLE;
+			da_alcohol.CenterPosition = CenterPosition.MiddleMiddle;
+			da_alcohol.Center = new Point2D( 32 / 2, 32 / 2 );
+			da_alcohol.AlphaBlend = AlphaBlend.Blend;
 			da_alcohol.Offset.X = 96;
 			da_alcohol.Offset.Y = 32;
 
@@ -75,9 +74,9 @@ namespace thrts.Game
 			da_reiryoku.HasDirection = false;
 			da_reiryoku.Count.X = 1;
 			da_reiryoku.Count.Y = 1;
-			da_reiryoku.CenterPosition = CenterPosition.CENTER_CENTER;
-			da_reiryoku.Center = new umw.Point2D( 32 / 2, 32 / 2 );
-			da_reiryoku.AlphaBlend = AlphaBlend.ALPHABLEND_ENABLE;
+			da_reiryoku.CenterPosition = CenterPosition.MiddleMiddle;
+			da_reiryoku.Center = new Point2D( 32 / 2, 32 / 2 );
+			da_reiryoku.AlphaBlend = AlphaBlend.Blend;
 			da_reiryoku.Offset.X = 128;
 			da_reiryoku.Offset.Y = 32;
 
@@ -90,9 +89,9 @@ namespace thrts.Game
 			da_building.HasDirection = false;
 			da_building.Count.X = 1;
 			da_building.Count.Y = 1;
-			da_building.CenterPosition = CenterPosition.CENTER_CENTER;
-			da_building.Center = new umw.Point2D( 32 / 2, 32 / 2 );
-			da_building.AlphaBlend = AlphaBlend.ALPHABLEND_ENABLE;
+			da_building.CenterPosition = CenterPosition.MiddleMiddle;
+			da_building.Center = new Point2D( 32 / 2, 32 / 2 );
+			da_building.AlphaBlend = AlphaBlend.Blend;
 			da_building.Offset.X = 160;
 			da_building.Offset.Y = 32;
 
@@ -105,9 +104,9 @@ namespace thrts.Game
 			fireAnimation.HasDirection = false;
 			fireAnimation.Count.X = 8;
 			fireAnimation.Count.Y = 4;
-			fireAnimation.CenterPosition = CenterPosition.CENTER_BOTTOM;
-			fireAnimation.Center = new umw.Point2D( 0, -3 );
-			fireAnimation.AlphaBlend = AlphaBlend.ALPHABLEND_EFFECT;
+			fireAnimation.CenterPosition = CenterPosition.LowerMiddle;
+			fireAnimation.Center = new Point2D( 0, -3 );
+			fireAnimation.AlphaBlend = AlphaBlend.Add;
 
 			yield return 0;
 		}
@@ -119,7 +118,7 @@ namespace thrts.Game
 
 		public void ShowFree( Unit unit )
 		{
-			Vector3D pos = new Vector3D();
+			umw.Vector3D pos = new umw.Vector3D();
 			pos.X = unit.Pos.X;
 			pos.Y = unit.Pos.Y;
 			pos.Z = unit.Pos.Z + 32;
@@ -130,7 +129,7 @@ namespace thrts.Game
 
 		public void ShowAlcohol( Unit unit )
 		{
-			Vector3D pos = new Vector3D();
+			umw.Vector3D pos = new umw.Vector3D();
 			pos.X = unit.Pos.X;
 			pos.Y = unit.Pos.Y;
 			pos.Z = unit.Pos.Z + 16 + ((time % 30 > 15) ? 2 : 0);
@@ -141,7 +140,7 @@ namespace thrts.Game
 
 		public void ShowReiryoku( Unit unit )
 		{
-			Vector3D pos = new Vector3D();
+			umw.Vector3D pos = new umw.Vector3D();
 			pos.X = unit.Pos.X;
 			pos.Y = unit.Pos.Y;
 			pos.Z = unit.Pos.Z + 16 + ( ( time % 30 > 15 ) ? 2 : 0 );
@@ -152,7 +151,7 @@ namespace thrts.Game
 
 		public void ShowBuilding( Unit unit )
 		{
-			Vector3D pos = new Vector3D();
+			umw.Vector3D pos = new umw.Vector3D();
 			pos.X = unit.Pos.X;
 			pos.Y = unit.Pos.Y;
 			pos.Z = unit.Pos.Z + 16 + ( ( time % 30 > 15 ) ? 2 : 0 );
@@ -167,10 +166,10 @@ namespace thrts.Game
 			if ( hp > 0.7f )
 				return;
 
-			Vector3D fpos = new Vector3D();
+			umw.Vector3D fpos = new umw.Vector3D();
 			if ( hp > 0.5f )
 			{
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.1f;
 				fpos.Y += building.Size * 32 * 0.4f;
 				fpos.Z += 8;
@@ -178,19 +177,19 @@ namespace thrts.Game
 			}
 			else if ( hp > 0.3f )
 			{
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.1f;
 				fpos.Y += building.Size * 32 * 0.4f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.3f;
 				fpos.Y += building.Size * 32 * 0.1f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.3f;
 				fpos.Y += building.Size * 32 * 0.4f;
 				fpos.Z += 8;
@@ -198,37 +197,37 @@ namespace thrts.Game
 			}
 			else
 			{
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.1f;
 				fpos.Y += building.Size * 32 * 0.4f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.3f;
 				fpos.Y += building.Size * 32 * 0.1f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0.3f;
 				fpos.Y += building.Size * 32 * 0.4f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0;
 				fpos.Y += building.Size * 32 * -0.4f;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * -0.4f;
 				fpos.Y += building.Size * 32 * 0;
 				fpos.Z += 8;
 				this.World.FieldScene.DrawTextureEffect( ref fpos, fireAnimation, fire, time, ref color, 0, false );
 
-				fpos = building.Pos;
+				fpos = new umw.Vector3D(building.Pos.X, building.Pos.Y, building.Pos.Z);
 				fpos.X += building.Size * 32 * 0;
 				fpos.Y += building.Size * 32 * 0;
 				fpos.Z += 8;
@@ -300,7 +299,7 @@ namespace thrts.Game
 						}
 						else
 						{
-							umw.Vector2D p = item.TargetPosition;
+							var p = item.TargetPosition;
 							dest.X = p.X;
 							dest.Y = p.Y;
 							dest.Z = this.GetHeight( p.X, p.Y ) + 4;
@@ -367,7 +366,7 @@ namespace thrts.Game
 		void DrawTargetPoint( Vector3D pos )
 		{
 			var color = new umw.Color( 1.0f, 0.47058824f, 0.3137255f, 1 );
-			World.FieldScene.DrawHorizontalMarker( pos, time % 10 * 0.03f, color, targetPoint );
+			World.FieldScene.DrawHorizontalMarker( new umw.Vector3D( pos.X, pos.Y, pos.Z ), time % 10 * 0.03f, color, targetPoint );
 		}
 
 		void DrawLine( Vector3D start, Vector3D end, bool zetest, umw.Texture texture = null )
@@ -377,7 +376,7 @@ namespace thrts.Game
 				texture = intermediateLine;
 			}
 
-			this.World.FieldScene.DrawLine( start, end, time * 12, 6, texture, zetest );
+			this.World.FieldScene.DrawLine( new umw.Vector3D( start.X, start.Y, start.Z ), new umw.Vector3D( end.X, end.Y, end.Z ), time * 12, 6, texture, zetest );
 		}
 
 		float GetHeight( float fx, float fy )

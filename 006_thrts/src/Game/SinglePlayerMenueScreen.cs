@@ -2,13 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using umw;
-using EnumerableExtentionsForNeetpia;
 using thrts.Network;
-using libNetTrans;
 using thrts.Extention;
 
 namespace thrts.Game
 {
+    using Vector2D = umw.Vector2D;
+    using CenterPosition = umw.CenterPosition;
+    using Color = umw.Color;
+    using AlphaBlend = umw.AlphaBlend;
+    using RectF = umw.RectF;
     class SinglePlayerMenueScreen : IMenueScreen
     {
 

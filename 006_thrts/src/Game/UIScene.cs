@@ -6,21 +6,18 @@ namespace thrts.Game {
     using System.Reactive.Linq;
     using System.Reactive.Subjects;
 
-    using Hasse.System;
 
     using thrts.Extention;
     using thrts.Game.Reactive;
     using thrts.Network;
 
     using umw;
+    using Font = umw.Font;
 
     using System.ComponentModel;
 
     using Setting_ReaderWriter;
-    using Hasse.System.Collections.Generic;
 
-    using AttackAndDefence;
-    using UserInputType = AttackAndDefence.UserInputType;
 
     /// <summary>
     /// UIのシーンです。
@@ -88,7 +85,7 @@ namespace thrts.Game {
                 return isStoryEventMode;
             }
             set {
-                this.ScreenModeObservable.Nortify(value ? ScreenMode.StoryEvent : ScreenMode.Normal);
+                this.ScreenModeObservable.Nortify(value ? ScreenMode.StoryEventMode : ScreenMode.Normal);
                 this.isStoryEventMode = value;
             }
         }
@@ -121,7 +118,7 @@ namespace thrts.Game {
 
         // 押したときに効果を発揮するキーコードの列挙値を取得
         private static readonly KeyCode[] enableKeycodes =
-        Enum.GetValues(typeof(KeyCode)).OfType<KeyCode>().ToArray();
+        Enum.GetValues(typeof(KeyCode)).OfType<KeyCode>().Distinct().ToArray();
 
         private Dictionary<KeyCode, Texture> shortcutTextures;
 

@@ -11,6 +11,8 @@ using thrts.Network.Hasse;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
+	using umw;
 	class AutoMatch : Scene2D
 	{
 		#region FLASHWINFO

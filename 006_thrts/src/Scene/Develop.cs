@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 
 namespace thrts.Scene {
+	using Utl = thrts.Game.Utls;
+	using umw;
 	/// <summary>
 	/// 開発用タイトルシーンです
 	/// </summary>

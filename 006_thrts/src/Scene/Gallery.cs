@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using umw;
-using thrtsDLL;
 using thrts.Actor;
 
 namespace thrts.Scene
 {
+    using Utl = thrts.Game.Utls;
+    using umw;
     class Gallery : Scene2D
     {
         #region Gallery.Imageクラス

@@ -1,9 +1,9 @@
 using System;
 using umw;
-using thrts.Utl;
 
 namespace thrts.Scene
 {
+    using umw;
     class Logo : Scene2D
     {
         private Texture logo;
@@ -14,7 +14,7 @@ namespace thrts.Scene
         public override void OnFirstUpdate()
         {
 
-            logo = Utl.Utl.LoadTextureDDSorPNG("System/Logo" + Core.DisplaySize.X);
+            logo = Game.Utls.LoadTextureDDSorPNG("System/Logo" + Core.DisplaySize.X);
 
             if (!FileManager.Exists("BGM/Logo.ogg"))
             {

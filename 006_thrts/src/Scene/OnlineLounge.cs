@@ -9,6 +9,8 @@ using HasseMatch = thrts.Network.Hasse.Match;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
+	using umw;
 	class OnlineLounge : Scene2D
 	{
 		enum EnterCode

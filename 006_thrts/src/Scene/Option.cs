@@ -7,6 +7,8 @@ using umw;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
+	using umw;
 	// タイトルで、オプションボタンを押したとき
     class Option : Scene2D
     {

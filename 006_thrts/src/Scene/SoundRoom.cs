@@ -5,6 +5,8 @@ using thrts.Actor;
 
 namespace thrts.Scene
 {
+	using Utl = thrts.Game.Utls;
+	using umw;
 	class SoundRoom : Scene2D
 	{
 		Font font;

@@ -4,10 +4,12 @@ using System.Linq;
 
 using umw;
 using thrts.Actor;
-using thrts.Game.InitializeParameter;
+using static thrts.Game.InitializeParameter;
 
 namespace thrts.Scene
 {
+    using Utl = thrts.Game.Utls;
+    using umw;
     abstract partial class VSSelect : Scene2D
     {
         /// <summary>

@@ -10,6 +10,8 @@ using thrts.Network;
 
 namespace thrts.Scene
 {
+    using Utl = thrts.Game.Utls;
+    using umw;
     /// <summary>
     /// 通信待ち画面
     /// </summary>
