@@ -15,8 +15,8 @@ namespace thrts.Network.Laura
     {
         private static readonly string url = ServerAddress.Resolve("https://update.example/checkVersion.php");
 
-        public static readonly string[] UpdaterFiles = { "PrivoRix.exe", "Ionic.Zip.dll", "UpdateDataExpander.dll" };
-        private static string updaterDir = "updater\\";
+        public static readonly string[] UpdaterFiles = { "PrivoRix.exe", "DotNetZip.dll", "UpdateDataExpander.dll" };
+        private static string updaterDir = "updater/";
 
         private const string lockFileName = "lotscraft_update.lock";
 
