@@ -91,13 +91,13 @@ namespace thrts
 			}
 
 			// データベースのパスの追加
-			FileManager.SetRootDirectories(new string[] { "Data/" });
+			FileManager.SetRootDirectories(new string[] { "Data.pack/" });
 
 			// スクリプトファイルの読み込み
-			thrts.Script.Cache.Load(new thrts.Script.ModCompileParameter[] { new thrts.Script.ModCompileParameter("Data\\") });
+			thrts.Script.Cache.Load(new thrts.Script.ModCompileParameter[] { new thrts.Script.ModCompileParameter("Data.pack/") });
 
 			var mi = newasm.CreateInstance(type.FullName) as thrts.Mission;
-			scene = new Game.BattleOffline(mi, null, false, Game.BattleOffline.ReturnTarget.Title);
+			scene = new Game.BattleOffline(mi, new Game.InitializeParameter(), false, Game.BattleOffline.ReturnTarget.Title);
 			Core.AddScene(scene);
 
 			return true;
