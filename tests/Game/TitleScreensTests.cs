@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace Tests.Game
+{
+    /// <summary>Title's other screens, reached with the mouse from the Title as a player does. The art is not in the
+    /// content, and a blank image is 1x1 (no point lies inside it), so the buttons clicked get an image header of
+    /// a button's size in the test's game folder.</summary>
+    [Collection("Game")]
+    public class TitleScreensTests
+    {
+        /// <summary>A PNG header (signature and IHDR) of the size given, under the folder's Data.pack.</summary>
+        static void Image(string folder, string path, int width, int height)
+        {
+            var file = Path.Combine(folder, "Data.pack", path + ".png");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            var header = new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R',
+                (byte)(width >> 24), (byte)(width >> 16), (byte)(width >> 8), (byte)width, (byte)(height >> 24), (byte)(height >> 16), (byte)(height >> 8), (byte)height };
+            File.WriteAllBytes(file, header);
+        }
+
+        static void Button(string folder, string path, string over)
+        {
+            Image(folder, path, 60, 30);
+            Image(folder, path + over, 60, 30);
+        }
+
+        [Fact]
+        public void OptionSavesTheWindowModeAndResolutionToConfigWhenLeft()
+        {
+            var folder = BehindTheLicenceCheck.NewGameFolder();
+            Button(folder, "System/Title/800/option", "_onmouse");
+            Button(folder, "System/Option/800/Return", "_Over");
+            Button(folder, "System/Option/800/Window_Fullscreen", "_Over");
+            Button(folder, "System/Option/800/Resolution_1280", "_Over");
+
+            var trace = BehindTheLicenceCheck.Run(folder, 700,
+                "300 click left 310 515",       // Title: option (305, 510)
+                "450 click left 260 90",        // Option: full screen (43 + 208, 83) once the row has slid in
+                "470 click left 330 160",       // Option: 1280x720 (113 + 208, 153)
+                "520 click left 710 40");       // Option: return (704, 33)
+            var scenes = BehindTheLicenceCheck.Scenes(trace);
+
+            int option = Array.FindIndex(scenes, s => s.Contains("Option"));
+            Assert.True(option > 0);
+            Assert.Contains(scenes.Skip(option), s => s.Contains("Title") && !s.Contains("Option"));
+            var display = XDocument.Load(Path.Combine(folder, "config.xml")).Descendants("画面モード").Single().Parent;
+            Assert.Equal(Setting_ReaderWriter.WindowMode.Fullscreen, (Setting_ReaderWriter.WindowMode)Enum.Parse(typeof(Setting_ReaderWriter.WindowMode), display.Element("画面モード").Value));
+            Assert.Equal(Setting_ReaderWriter.Resolution._1280x720, (Setting_ReaderWriter.Resolution)Enum.Parse(typeof(Setting_ReaderWriter.Resolution), display.Element("解像度").Value));
+        }
+    }
+}
