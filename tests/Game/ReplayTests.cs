@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Linq;
+using thrts.Game;
+using Xunit;
+
+namespace Tests.Game
+{
+    /// <summary>A VS battle against the computer recorded by BattleOffline (as VSComSelect builds it, replay saved when the
+    /// battle ends) and played back by BattleReplay from the replay folder: a worker ordered to move, then the player
+    /// gives up; when the winner is judged the played-back World holds the same state (ExportAllState) and winner.</summary>
+    [Collection("Game")]
+    public class ReplayTests
+    {
+        static InitializeParameter.PlayerInformation Player(string faction, int team, bool isCom)
+        {
+            var player = new InitializeParameter.PlayerInformation { IsEnable = true, IsCom = isCom, Team = team, Name = isCom ? "com00" : "player", Faction = faction };
+            player.Bomb[0] = "LotusCraft.Bomb.Reinforce"; player.Bomb[1] = "LotusCraft.Bomb.Fast"; player.Bomb[2] = "LotusCraft.Bomb.Increase";
+            return player;
+        }
+
+        [Fact]
+        public void ARecordedBattlePlaysBackToTheSameStateAndWinner()
+        {
+            var folder = BehindTheLicenceCheck.NewGameFolder();
+            var previous = Environment.CurrentDirectory;
+            Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", "100000");
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                Assert.True(umw.Core.Initialize("test", new umw.Point2D(800, 600), false));
+                umw.Core.TargetFPS = 100000;
+                thrts.VersionDefault.LoadDefault();
+                var mission = thrts.Script.Cache.MissionInstance.Single(m => m.FullName == "LotusCraft.LotusCraft1v1MissionForMultiplayer").Create();
+                var initParam = new InitializeParameter();
+                initParam.Players.Add(Player("LotusCraft.Faction.White", 0, false));
+                initParam.Players.Add(Player("LotusCraft.Faction.Red", 1, true));
+                var battle = new BattleOffline(mission, initParam, true, BattleOffline.ReturnTarget.Title);
+                umw.Core.AddScene(battle);
+
+                bool ordered = false;
+                while (umw.Core.DoEvent() && !battle.World.HasJudgedWinner())
+                {
+                    umw.Core.Update();
+                    if (!ordered && battle.World.State == WorldState.Playing && battle.World.CurrentTime > 300)
+                    {
+                        var worker = battle.World.UnitManager_.GetUnits(u => u.Faction.Index == 0).First();
+                        battle.World.UIScene.CommandQueue.Enqueue(new thrts.Network.UnitSelectPositionCommand(
+                            new[] { worker.UniqueID }, new System.Collections.Generic.List<int>(), new umw.Vector2D(worker.Pos.X + 200, worker.Pos.Y + 100), 0, false));
+                        ordered = true;
+                    }
+                    if (battle.World.CurrentTime == 400)
+                    {
+                        battle.World.UIScene.CommandQueue.Enqueue(new thrts.Network.GiveUpCommand(0)); // as the battle menu gives up
+                    }
+                }
+                battle.World.ExportAllState("original.txt");
+                var winner = battle.World.GetWinner();
+                Assert.Equal(1, winner);
+                battle.BeVanished();
+                umw.Core.Update();
+                umw.Core.Update();
+
+                var replay = new BattleReplay(Directory.GetFiles("replay", "*.rpy").Single(), 0, BattleReplay.ReturnTarget.SelectReplay);
+                umw.Core.AddScene(replay);
+                while (umw.Core.DoEvent() && !replay.World.HasJudgedWinner())
+                {
+                    umw.Core.Update();
+                }
+                replay.World.ExportAllState("replayed.txt");
+                Assert.Equal(File.ReadAllText("original.txt"), File.ReadAllText("replayed.txt"));
+                Assert.Equal(winner, replay.World.GetWinner());
+            }
+            finally
+            {
+                umw.Core.FinalizeCore();
+                umw.FileManager.SetRootDirectories(new[] { "./" });
+                thrts.Script.Cache.Clear();
+                Environment.CurrentDirectory = previous;
+                Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", null);
+            }
+        }
+    }
+}
