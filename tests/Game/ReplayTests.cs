@@ -79,6 +79,19 @@ namespace Tests.Game
                 Environment.CurrentDirectory = previous;
                 Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", null);
             }
+
+            // From the Title as a player goes: the replay button, the list of this version's replays, the first one.
+            TitleScreensTests.Button(folder, "System/Title/800/replay", "_onmouse");
+            TitleScreensTests.Button(folder, "System/Replay/800/list_frame", "_over");
+            var trace = BehindTheLicenceCheck.Run(folder, 1500,
+                "300 click left 605 423",       // Title: replay (600, 418)
+                "450 click left 150 153");      // SelectReplay: the first file (145, 148)
+            var name = Path.GetFileName(Directory.GetFiles(Path.Combine(folder, "replay"), "*.rpy").Single());
+            Assert.Contains(trace, f => f[1] == "text" && f[2] == name);
+            var scenes = BehindTheLicenceCheck.Scenes(trace);
+            int select = Array.FindIndex(scenes, s => s.Contains("SelectReplay"));
+            Assert.True(select > 0);
+            Assert.Contains(scenes.Skip(select), s => s.Contains("BattleReplay"));
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Tests.Game
             File.WriteAllBytes(file, header);
         }
 
-        static void Button(string folder, string path, string over)
+        internal static void Button(string folder, string path, string over)
         {
             Image(folder, path, 60, 30);
             Image(folder, path + over, 60, 30);
