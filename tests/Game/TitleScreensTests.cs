@@ -51,5 +51,23 @@ namespace Tests.Game
             Assert.Equal(Setting_ReaderWriter.WindowMode.Fullscreen, (Setting_ReaderWriter.WindowMode)Enum.Parse(typeof(Setting_ReaderWriter.WindowMode), display.Element("画面モード").Value));
             Assert.Equal(Setting_ReaderWriter.Resolution._1280x720, (Setting_ReaderWriter.Resolution)Enum.Parse(typeof(Setting_ReaderWriter.Resolution), display.Element("解像度").Value));
         }
+
+        [Fact]
+        public void TheSoundRoomAndTheGalleryAreReachedFromTheTitleAndLeadBack()
+        {
+            var folder = BehindTheLicenceCheck.NewGameFolder();
+            Button(folder, "System/Title/800/sound", "_onmouse");
+            Button(folder, "System/Title/800/gallery", "_onmouse");
+            Button(folder, "System/Replay/800/Return", "_Over");
+
+            var trace = BehindTheLicenceCheck.Run(folder, 1000,
+                "300 click left 355 555",       // Title: sound room (350, 550)
+                "450 click left 712 38",        // SoundRoom: return (707, 33)
+                "650 click left 565 555",       // Title: gallery (560, 550)
+                "800 click left 712 38");       // Gallery: return (707, 33)
+            var scenes = BehindTheLicenceCheck.Scenes(trace).Select(s => string.Join(" ", s.Where(n => n == "Title" || n == "SoundRoom" || n == "Gallery"))).ToArray();
+            var visited = scenes.Where((s, i) => i == 0 || s != scenes[i - 1]).ToArray();
+            Assert.Equal(new[] { "Title", "SoundRoom", "Title", "Gallery", "Title" }, visited.Where(s => s.Length > 0 && !s.Contains(" ")).ToArray());
+        }
     }
 }
