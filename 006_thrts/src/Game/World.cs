@@ -404,6 +404,11 @@ namespace thrts.Game
                 ForceToUpdateVision();
             }
 
+            // ミッションの一時停止 (会話中) でもミッション自身は進めます (会話の終わりを待つのはミッションです)。
+            if (missionThread != null && !isPaused && cutinPauseCount == 0 && !missionThread.MoveNext())
+            {
+                missionThread = null;
+            }
             if (!CanProgressGames())
             {
                 return;
@@ -412,11 +417,6 @@ namespace thrts.Game
             CurrentTime++;
             objectDependencyEffects.Update();
             Map_.UpdateSpecialArea();
-
-            if (missionThread != null && !missionThread.MoveNext())
-            {
-                missionThread = null;
-            }
 
             JudgeWinner();
         }
