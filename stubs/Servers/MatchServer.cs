@@ -2,7 +2,8 @@
 //   /php/match/auth_account.php, fetch_account.php, set_name.php -> 401: the licence/account check always refuses
 //   /php/match/*.php (the game's Network/Hasse/Match.cs and AutoMatch.cs) -> the requests decrypted with the
 //     service key (the game's Core.cs holds the public half) and worked on: rooms kept in memory, the lounge
-//     list built from them, match IDs handed out, the reachability of a port tried by connecting back, uploads kept
+//     list built from them, match IDs handed out, the reachability of a port tried by connecting back, uploads kept,
+//     auto-match pairs given a relay (002's TransTcpServer) on this machine; AccountID numbers the players' accounts
 //   /InformationProduct.txt -> the news text (--news FILE, or one line saying where it comes from)
 using System;
 using System.Collections.Generic;
@@ -50,6 +51,8 @@ namespace StandInServers
 		readonly Dictionary<int, Room> rooms = new Dictionary<int, Room>();
 		readonly List<string> automatchQueue = new List<string>();
 		readonly Dictionary<string, int> automatchMatches = new Dictionary<string, int>();
+		readonly Dictionary<string, int> accounts = new Dictionary<string, int>();
+		readonly List<ConnectLayer.TransTcpServer> relays = new List<ConnectLayer.TransTcpServer>();
 		int nextID = 1;
 		readonly string newsText;
 
@@ -202,7 +205,7 @@ namespace StandInServers
 					return automatchQueue.Count.ToString();
 				case "check_automatch.php":
 					request.Common(false);
-					return CheckAutoMatch(request.Player).ToString();
+					return CheckAutoMatch(request.Player, request.VersionKey).ToString();
 			}
 			return null;
 		}
@@ -278,15 +281,36 @@ namespace StandInServers
 				new XElement("locked", r.Locked ? "true" : "false"))));
 		}
 
-		// Two players waiting are paired into a match; the first one in the queue hosts. The stand-in has no relay,
-		// so <server> stays empty and the game goes on waiting for another pairing.
-		XElement CheckAutoMatch(string player)
+		// The account of a player (nick and serial hash), numbered when the service first sees him.
+		public int AccountID(string nick, string serialHash)
+		{
+			lock (sync)
+				return Account(nick + "/" + serialHash);
+		}
+
+		int Account(string player)
+		{
+			if (!accounts.ContainsKey(player)) accounts[player] = 1000001 + accounts.Count;
+			return accounts[player];
+		}
+
+		// Two players waiting are paired into a match; the first one in the queue hosts. The match gets its relay
+		// (002's TransTcpServer on a free port of this machine, keyed as the game keys its connection), named in <server>.
+		XElement CheckAutoMatch(string player, int versionKey)
 		{
 			int id;
 			if (!automatchMatches.TryGetValue(player, out id) && automatchQueue.Count >= 2 && automatchQueue.Contains(player))
 			{
 				var pair = automatchQueue.Take(2).ToList();
-				var room = new Room { ID = nextID++, Key = new Random().Next(), Owner = pair[0], Name = string.Empty, Mission = string.Empty, Addresses = string.Empty, Version = string.Empty };
+				var room = new Room { ID = nextID++, Key = new Random().Next(), Owner = pair[0], Name = string.Empty, Mission = string.Empty, Version = string.Empty };
+				var listener = new TcpListener(IPAddress.Loopback, 0);
+				listener.Start();
+				room.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+				listener.Stop();
+				var relay = new ConnectLayer.TransTcpServer(room.Port, 2, -1, false);
+				relay.Key = room.Key ^ versionKey;
+				room.Addresses = relay.StartListening(room.Port) ? "127.0.0.1:" + room.Port : string.Empty;
+				relays.Add(relay);
 				rooms[room.ID] = room;
 				foreach (var p in pair)
 				{
@@ -308,7 +332,7 @@ namespace StandInServers
 					new XElement("category", match.Mission),
 					new XElement("mode", "vs"),
 					new XElement("note", string.Empty),
-					new XElement("host_id", 0),
+					new XElement("host_id", Account(match.Owner)),
 					new XElement("locked", "false")));
 			}
 			return matches;
@@ -362,6 +386,7 @@ namespace StandInServers
 
 			public string Player { get; private set; }
 			public string VersionName { get; private set; }
+			public int VersionKey { get; private set; }
 
 			public Request(byte[] data)
 			{
@@ -382,7 +407,7 @@ namespace StandInServers
 
 			public void Version()
 			{
-				Take(4);
+				VersionKey = int.Parse(Take(4));
 				VersionName = Pack();
 			}
 
