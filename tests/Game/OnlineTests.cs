@@ -76,6 +76,77 @@ namespace Tests.Game
             while (!condition() && DateTime.Now < until) Thread.Sleep(10);
         }
 
+        static System.Collections.Generic.IEnumerable<string> Chats(InputParameter param)
+        {
+            return param.Inputs.Where(a => a.PayloadType == InputPayload.InputPayloadType.ChatInput).Select(a => System.Text.Encoding.Unicode.GetString(a.InputData));
+        }
+
+        /// <summary>Two peers over the relay for a few frames of commands. GameNetwork is one per process (a private
+        /// constructor, one Instance, the frame and user numbers static in InputPayload, the user ID from the one
+        /// Account), so the second peer speaks its wire as a guest's does: 002's TransTcpClient and Packer carrying
+        /// InputParameter frames. The commands of both peers come back to both (the game orders them by their frame numbers).</summary>
+        [Fact]
+        public void TwoPeersOverTheRelayGetTheSameCommands()
+        {
+            StartMatchServer();
+            SignedInAs("host");
+            int guestID = SignedInAs("guest of host");
+            SignedInAs("host");
+            var network = GameNetwork.Instance;
+            network.Reset();
+            int port = FreePort();
+            network.ConnectKey = 0x3456;
+            TransTcpClient guest = null;
+            try
+            {
+                Assert.True(network.Start(port), network.ErrorStr);
+                WaitFor(() => network.IsConnected);
+                guest = Join("127.0.0.1:" + port, 0x3456, guestID);
+                var hostGot = new System.Collections.Generic.List<string>();
+                var guestGot = new System.Collections.Generic.List<string>();
+                var guestThread = new Thread(() =>
+                {
+                    var packer = new PackingLayer.Packer(guest);
+                    for (int frame = 0, sent = 0; frame < 500 && guestGot.Count < 6; frame++)
+                    {
+                        if (sent < 3 && guest.GetClientIDs().ContainsKey(network.HostUID))
+                        {
+                            var param = new InputParameter();
+                            param.appendInput(new ChatInputPayload { message = "guest " + sent++, UserID = guestID, FrameNum = frame });
+                            packer.SendData(param.Serialize());
+                        }
+                        if (!packer.Update()) return;
+                        foreach (var data in packer.GetReceivedData())
+                        {
+                            var received = new InputParameter();
+                            received.appendInputsBySerializedParam(data);
+                            guestGot.AddRange(Chats(received));
+                        }
+                    }
+                });
+                guestThread.Start();
+                for (int frame = 0, sent = 0; frame < 500 && (hostGot.Count < 6 || guestThread.IsAlive); frame++)
+                {
+                    if (sent < 3 && network.GetClientIDs().Contains(guestID))
+                    {
+                        var param = new InputParameter();
+                        param.appendInput(new ChatInputPayload { message = "host " + sent++ });
+                        network.SendParam(param);
+                    }
+                    Assert.True(network.Update(), network.ErrorStr);
+                    hostGot.AddRange(Chats(network.GetReceivedParam()));
+                }
+                guestThread.Join(10000);
+                Assert.Equal(new[] { "guest 0", "guest 1", "guest 2", "host 0", "host 1", "host 2" }, hostGot.OrderBy(chat => chat));
+                Assert.Equal(hostGot.OrderBy(chat => chat), guestGot.OrderBy(chat => chat));
+            }
+            finally
+            {
+                if (guest != null) guest.Stop();
+                network.Stop();
+            }
+        }
+
         [Fact]
         public void ARoomRegisteredIsListedInTheLoungeAndJoined()
         {

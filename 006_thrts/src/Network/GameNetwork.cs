@@ -427,14 +427,14 @@ namespace thrts.Network
 
                 try
                 {
+                    // create data packing layer's object (before the connection: OnConnectEvent uses it).
+                    this.netPacker = new PackingLayer.Packer(trans);
                     // start connection.
                     if (!trans.Start())
                     {
                         this._errStr = "ホストへの接続に失敗しました";
                         return false;
                     }
-                    // create data packing layer's object.
-                    this.netPacker = new PackingLayer.Packer(trans);
                 }
                 catch (Exception e)
                 {
