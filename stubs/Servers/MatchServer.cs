@@ -3,7 +3,8 @@
 //   /php/match/*.php (the game's Network/Hasse/Match.cs and AutoMatch.cs) -> the requests decrypted with the
 //     service key (the game's Core.cs holds the public half) and worked on: rooms kept in memory, the lounge
 //     list built from them, match IDs handed out, the reachability of a port tried by connecting back, uploads kept,
-//     auto-match pairs given a relay (002's TransTcpServer) on this machine; AccountID numbers the players' accounts
+//     auto-match pairs and start_exchanger.php given a relay (002's TransTcpServer) on this machine; AccountID
+//     numbers the players' accounts
 //   /InformationProduct.txt -> the news text (--news FILE, or one line saying where it comes from)
 using System;
 using System.Collections.Generic;
@@ -191,6 +192,12 @@ namespace StandInServers
 						Uploads.Add(new KeyValuePair<string, byte[]>("replay/" + id, Convert.FromBase64String(parts[1])));
 						return "OK";
 					}
+				case "start_exchanger.php":
+					{
+						request.Common(false);
+						int key = new Random().Next();
+						return new XElement("exchanger", new XElement("host", "127.0.0.1"), new XElement("port", StartRelay(key, 8)), new XElement("key", key)).ToString();
+					}
 				case "enter_automatch.php":
 					request.Common(false);
 					if (!automatchQueue.Contains(request.Player)) automatchQueue.Add(request.Player);
@@ -281,6 +288,20 @@ namespace StandInServers
 				new XElement("locked", r.Locked ? "true" : "false"))));
 		}
 
+		// A relay (002's TransTcpServer) on a free port of this machine that lets in the clients with the key; its port, 0 if it failed.
+		int StartRelay(int key, int maxClients)
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			var relay = new ConnectLayer.TransTcpServer(port, maxClients, -1, false);
+			relay.Key = key;
+			if (!relay.StartListening(port)) return 0;
+			relays.Add(relay);
+			return port;
+		}
+
 		// The account of a player (nick and serial hash), numbered when the service first sees him.
 		public int AccountID(string nick, string serialHash)
 		{
@@ -303,14 +324,8 @@ namespace StandInServers
 			{
 				var pair = automatchQueue.Take(2).ToList();
 				var room = new Room { ID = nextID++, Key = new Random().Next(), Owner = pair[0], Name = string.Empty, Mission = string.Empty, Version = string.Empty };
-				var listener = new TcpListener(IPAddress.Loopback, 0);
-				listener.Start();
-				room.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-				listener.Stop();
-				var relay = new ConnectLayer.TransTcpServer(room.Port, 2, -1, false);
-				relay.Key = room.Key ^ versionKey;
-				room.Addresses = relay.StartListening(room.Port) ? "127.0.0.1:" + room.Port : string.Empty;
-				relays.Add(relay);
+				room.Port = StartRelay(room.Key ^ versionKey, 2);
+				room.Addresses = room.Port != 0 ? "127.0.0.1:" + room.Port : string.Empty;
 				rooms[room.ID] = room;
 				foreach (var p in pair)
 				{

@@ -181,6 +181,26 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void AHostWithoutAPortConnectsThroughTheRelayTheMatchServerGives()
+        {
+            StartMatchServer();
+            int hostID = SignedInAs("host");
+            var network = GameNetwork.Instance;
+            network.Reset();
+            try
+            {
+                Assert.True(network.Start(0), network.ErrorStr);
+                WaitFor(() => network.IsConnected);
+                Assert.True(network.IsConnected);
+                Assert.Equal(hostID, network.SelfUID);
+            }
+            finally
+            {
+                network.Stop();
+            }
+        }
+
+        [Fact]
         public void AnAutoMatchPairsTwoPlayersAndBothJoinItsRelay()
         {
             StartMatchServer();
