@@ -25,6 +25,12 @@ namespace Tests.Game
         /// file format); returns the trace's lines (frame, kind, text).</summary>
         public static string[][] Run(string folder, int frames, params string[] events)
         {
+            return Run(folder, frames, 100000, () => { }, events);
+        }
+
+        /// <summary>The same at the frame rate given, calling the action after each frame's update.</summary>
+        public static string[][] Run(string folder, int frames, int fps, Action eachFrame, params string[] events)
+        {
             var previous = Environment.CurrentDirectory;
             var trace = Path.Combine(folder, "trace.txt");
             var eventsFile = Path.Combine(folder, "events.txt");
@@ -41,12 +47,13 @@ namespace Tests.Game
                 Directory.CreateDirectory("MOD/Map/");
                 Directory.CreateDirectory("replay/");
                 if (!umw.Core.Initialize("test", new umw.Point2D(800, 600), false)) throw new InvalidOperationException("Core.Initialize");
-                umw.Core.TargetFPS = 100000;
+                umw.Core.TargetFPS = fps;
                 thrts.VersionDefault.LoadDefault();
                 umw.Core.AddScene(new thrts.Scene.Logo());
                 while (umw.Core.DoEvent())
                 {
                     umw.Core.Update();
+                    eachFrame();
                 }
             }
             finally

@@ -12,45 +12,14 @@ namespace Tests.Game
     [Collection("Game")]
     public class StoryTests
     {
-        /// <summary>Like BehindTheLicenceCheck.Run, at the frame rate given, calling the action each frame with the
+        /// <summary>BehindTheLicenceCheck.Run at the frame rate given, calling the action each frame with the
         /// game's current world (InputToExecEvents.Instance.GameWorld); returns the trace.</summary>
         static string[][] Play(string folder, int frames, int fps, Action<thrts.Game.World> eachFrame, params string[] events)
         {
-            var previous = Environment.CurrentDirectory;
             var gameWorld = typeof(thrts.Game.InputToExecEvents).GetProperty("GameWorld").GetGetMethod(true);
-            var trace = Path.Combine(folder, "trace.txt");
-            var eventsFile = Path.Combine(folder, "events.txt");
-            File.WriteAllLines(eventsFile, events);
-            File.Delete(trace);
-            Environment.SetEnvironmentVariable("UMW_TRACE", trace);
-            Environment.SetEnvironmentVariable("UMW_EVENTS", eventsFile);
-            Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", frames.ToString());
-            Environment.CurrentDirectory = folder;
-            try
-            {
-                thrts.Config.Instance.Load("config.xml");
-                Directory.CreateDirectory("MOD/");
-                Directory.CreateDirectory("replay/");
-                Assert.True(umw.Core.Initialize("test", new umw.Point2D(800, 600), false));
-                umw.Core.TargetFPS = fps;
-                thrts.VersionDefault.LoadDefault();
-                thrts.Game.InputToExecEvents.Instance.GameWorld = null;
-                umw.Core.AddScene(new thrts.Scene.Logo());
-                while (umw.Core.DoEvent())
-                {
-                    umw.Core.Update();
-                    eachFrame((thrts.Game.World)gameWorld.Invoke(thrts.Game.InputToExecEvents.Instance, null));
-                }
-            }
-            finally
-            {
-                umw.Core.FinalizeCore();
-                Environment.CurrentDirectory = previous;
-                Environment.SetEnvironmentVariable("UMW_TRACE", null);
-                Environment.SetEnvironmentVariable("UMW_EVENTS", null);
-                Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", null);
-            }
-            return File.ReadAllLines(trace).Select(l => l.Split('\t')).ToArray();
+            thrts.Game.InputToExecEvents.Instance.GameWorld = null;
+            return BehindTheLicenceCheck.Run(folder, frames, fps,
+                () => eachFrame((thrts.Game.World)gameWorld.Invoke(thrts.Game.InputToExecEvents.Instance, null)), events);
         }
 
         /// <summary>A game folder with sizes for the buttons the story's runs click, and story.dat with the keys given.</summary>
