@@ -385,7 +385,7 @@ namespace thrts.Game {
                 observerList.AddLast(node);
 
                 return new AnonymousDisposable(() => {
-                    observerList.Remove(node);
+                    if (node.List != null) observerList.Remove(node);
                 });
             });
 
