@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using thrts.Extention;
 using thrts.Game;
@@ -42,9 +43,9 @@ namespace thrts.Network
 			}
 		}
 
-		public BuildingButtonOrderCommand(bool isPressButtonByFive, bool isDistributeButtonQueue, int buttonID)
+		public BuildingButtonOrderCommand(IEnumerable<int> buildingID, bool isPressButtonByFive, bool isDistributeButtonQueue, int buttonID)
 		{
-			SetCommand_Building_Button_Order(isPressButtonByFive, isDistributeButtonQueue, buttonID);
+			SetCommand_Building_Button_Order(buildingID, isPressButtonByFive, isDistributeButtonQueue, buttonID);
 		}
 
 		public BuildingButtonOrderCommand(MemoryStream memoryStream)
@@ -56,8 +57,9 @@ namespace thrts.Network
 		/// 建築物ボタン指示コマンドセット
 		/// </summary>
 		/// <param name="buttonID"></param>
-		private void SetCommand_Building_Button_Order(bool isPressButtonByFive, bool isDistributeButtonQueue, int buttonID)
+		private void SetCommand_Building_Button_Order(IEnumerable<int> buildingID, bool isPressButtonByFive, bool isDistributeButtonQueue, int buttonID)
 		{
+			BuildingID = buildingID;
 			IsPressButtonByFive = isPressButtonByFive;
 			IsDistributeButtonQueue = isDistributeButtonQueue;
 			ButtonID = buttonID;
@@ -74,6 +76,8 @@ namespace thrts.Network
 			r.Add((byte)(IsPressButtonByFive ? 1 : 0)); // 1byte
 			r.Add((byte)(IsDistributeButtonQueue ? 1 : 0)); // 1byte
 			r.AddRange(System.BitConverter.GetBytes(ButtonID)); // 4byte
+			r.AddRange(System.BitConverter.GetBytes(BuildingID.Count())); // 4byte
+			r.AddRange(BuildingID.SelectMany(x => System.BitConverter.GetBytes(x))); // 4byte * 建物の数
 
 			return r.ToArray();
 		}
@@ -87,8 +91,9 @@ namespace thrts.Network
 			var isPressButtonByFive = memoryStream.ReadBoolean();
 			var isDistributeButtonQueue = memoryStream.ReadBoolean();
 			var buttonID = memoryStream.ReadInt32();
+			var buildingID = memoryStream.ReadIDs();
 
-			SetCommand_Building_Button_Order(isPressButtonByFive, isDistributeButtonQueue, buttonID);
+			SetCommand_Building_Button_Order(buildingID, isPressButtonByFive, isDistributeButtonQueue, buttonID);
 		}
 
 		/// <summary>

@@ -84,7 +84,10 @@ namespace thrts.Network
         /// <param name="world">世界</param>
         public override void Execution(World world)
         {
-            throw new NotImplementedException();
+            foreach (var unit in UnitID.Select(world.UnitManager_.TryGetUnitWithUniqueID).ExceptNull().Where(u => u.Exists()))
+            {
+                unit.Stop(IsAppend);
+            }
         }
     }
 }
