@@ -16,6 +16,11 @@ namespace Tests.Game
         const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
         static readonly Assembly Game = typeof(thrts.Program).Assembly;
 
+        static object Get(object o, string name, bool call)
+        {
+            return o.GetType().GetMethod(name, All, null, Type.EmptyTypes, null).Invoke(o, null);
+        }
+
         static object Get(object o, string name)
         {
             var p = o.GetType().GetProperty(name, All);
@@ -70,8 +75,9 @@ namespace Tests.Game
             return (int)(screen.X - view.X) + " " + (int)(screen.Y - 8 - view.Y);
         }
 
-        [Fact]
-        public void AWorkerSelectedByClickMovesWhereTheRightClickPoints()
+        /// <summary>Runs the battle for the frames given; once it plays (time 3), calls the order with the world and
+        /// the UI scene, then the check each frame until it holds. Returns whether it held.</summary>
+        static bool Battle(int frames, Action<object, object> order, Func<object, bool> check)
         {
             var data = DataRoot();
             Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", "100000");
@@ -92,24 +98,23 @@ namespace Tests.Game
                 var battle = (umw.SceneBase)New("thrts.Game.BattleOffline", mission, initParam, false, returnTarget);
                 umw.Core.AddScene(battle);
                 var world = Get(battle, "World");
-                var uiScene = Get(world, "UIScene");
 
-                thrts.IUnit worker = null;
-                thrts.Vector2D start = new thrts.Vector2D();
+                bool ordered = false;
                 int frame = 0;
-                while (umw.Core.DoEvent() && frame++ < 1000)
+                while (umw.Core.DoEvent() && frame++ < frames)
                 {
                     umw.Core.Update();
-                    if (worker == null && Get(world, "State").ToString() == "Playing" && (int)Get(world, "CurrentTime") > 2)
+                    if (!ordered && Get(world, "State").ToString() == "Playing" && (int)Get(world, "CurrentTime") > 2)
                     {
-                        worker = ((thrts.IUnitManager)Get(world, "UnitManager_")).GetUnits(u => u.Faction.Index == 0).First();
-                        start = new thrts.Vector2D(worker.Pos.X, worker.Pos.Y);
-                        var at = OnScreen(uiScene, worker);
-                        InputFromNextFrame("0 move " + at, "2 click left " + at, "10 click right 200 250");
+                        order(world, Get(world, "UIScene"));
+                        ordered = true;
+                    }
+                    else if (ordered && check(world))
+                    {
+                        return true;
                     }
                 }
-                Assert.NotNull(worker);
-                Assert.True(Math.Abs(worker.Pos.X - start.X) + Math.Abs(worker.Pos.Y - start.Y) > 32, worker.Pos + " from " + start);
+                return false;
             }
             finally
             {
@@ -118,6 +123,67 @@ namespace Tests.Game
                 thrts.Script.Cache.Clear();
                 Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", null);
             }
+        }
+
+        static List<thrts.IUnit> Units(object world, int faction)
+        {
+            return ((thrts.IUnitManager)Get(world, "UnitManager_")).GetUnits(u => u.Faction.Index == faction).ToList();
+        }
+
+        static double Distance(thrts.Vector3D a, thrts.Vector3D b)
+        {
+            return Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
+        }
+
+        /// <summary>Whether the object stands on the field part of the screen (not under the UI panels).</summary>
+        static bool OnField(object uiScene, thrts.ITargetObject o)
+        {
+            var at = OnScreen(uiScene, o).Split(' ').Select(int.Parse).ToArray();
+            return at[0] > 0 && at[0] < 800 && at[1] > 0 && at[1] < 600 && !(bool)uiScene.GetType().GetMethod("IsUIArea").Invoke(uiScene, new object[] { at[0], at[1] });
+        }
+
+        [Fact]
+        public void AWorkerSelectedByClickMovesWhereTheRightClickPoints()
+        {
+            thrts.IUnit worker = null;
+            thrts.Vector3D start = new thrts.Vector3D();
+            Assert.True(Battle(1000, (world, uiScene) =>
+            {
+                worker = Units(world, 0).First();
+                start = worker.Pos;
+                var at = OnScreen(uiScene, worker);
+                InputFromNextFrame("0 move " + at, "2 click left " + at, "10 click right 200 250");
+            }, world => Distance(worker.Pos, start) > 32));
+        }
+
+        [Fact]
+        public void AWorkerRightClickedOnAResourceGathersIt()
+        {
+            int before = 0;
+            int checks = 0;
+            object ui = null;
+            thrts.ITargetObject resource = null;
+            Assert.True(Battle(3000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                var worker = Units(world, 0).First();
+                resource = ((IEnumerable)Get(Get(world, "ResourceManager_"), "GetAllResources", true)).Cast<thrts.ITargetObject>()
+                    .OrderBy(r => Distance(r.Pos, worker.Pos)).First();
+                before = worker.Faction.GetResource(0);
+                var at = OnScreen(uiScene, worker);
+                InputFromNextFrame("0 move " + at, "2 click left " + at);
+            }, world =>
+            {
+                if (++checks == 5)
+                {
+                    // the view is brought over the resource (it lies under the panels at the start), then the right click
+                    var screen = thrts.Utl.MapPostoScreenPos(resource.Pos);
+                    ui.GetType().GetMethod("JumpScreenPosition").Invoke(ui, new object[] { new thrts.Point2D((int)screen.X - 400, (int)screen.Y - 250) });
+                    Assert.True(OnField(ui, resource));
+                    InputFromNextFrame("0 move " + OnScreen(ui, resource), "1 click right " + OnScreen(ui, resource));
+                }
+                return Units(world, 0).First().Faction.GetResource(0) > before;
+            }));
         }
     }
 }
