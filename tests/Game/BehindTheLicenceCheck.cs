@@ -67,6 +67,19 @@ namespace Tests.Game
             return File.ReadAllLines(trace).Select(l => l.Split('\t')).ToArray();
         }
 
+        /// <summary>The content has no screen art and a missing image loads 1x1, which no click can hit: a PNG header
+        /// of the size given, under the folder's Data.pack, stands in for each button picture a run clicks.</summary>
+        public static void ButtonArt(string folder, int width, int height, params string[] paths)
+        {
+            foreach (var path in paths)
+            {
+                var file = Path.Combine(folder, "Data.pack", path + ".png");
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllBytes(file, new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R',
+                    (byte)(width >> 24), (byte)(width >> 16), (byte)(width >> 8), (byte)width, (byte)(height >> 24), (byte)(height >> 16), (byte)(height >> 8), (byte)height });
+            }
+        }
+
         /// <summary>The scene lists of the trace, frame by frame.</summary>
         public static string[][] Scenes(string[][] trace)
         {

@@ -12,24 +12,11 @@ namespace Tests.Game
     [Collection("Game")]
     public class SingleMissionTests
     {
-        /// <summary>A PNG's header giving the engine stand-in the size of a picture the content lacks.</summary>
-        internal static void Art(string folder, string path, int width, int height)
-        {
-            var file = Path.Combine(folder, path + ".png");
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            var header = new byte[24];
-            new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R' }.CopyTo(header, 0);
-            BitConverter.GetBytes(width).Reverse().ToArray().CopyTo(header, 16);
-            BitConverter.GetBytes(height).Reverse().ToArray().CopyTo(header, 20);
-            File.WriteAllBytes(file, header);
-        }
-
         [Fact]
         public void TheMissionListStartsTheSingleMissionAndItsMenuReturnsToTitle()
         {
             var folder = BehindTheLicenceCheck.NewGameFolder();
-            Art(folder, "System/Title/800/mod", 120, 40);
-            Art(folder, "System/Title/800/mod_onmouse", 120, 40);
+            BehindTheLicenceCheck.ButtonArt(folder, 120, 40, "System/Title/800/mod", "System/Title/800/mod_onmouse");
             var trace = BehindTheLicenceCheck.Run(folder, 3000,
                 "300 click left 150 560",
                 "400 click left 305 85",

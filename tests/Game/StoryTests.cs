@@ -28,8 +28,7 @@ namespace Tests.Game
             var folder = BehindTheLicenceCheck.NewGameFolder();
             foreach (var art in new[] { "Title/800/story", "Story/800/normal", "Story/800/story_1", "Story/800/select_white", "Story/800/story_7" })
             {
-                SingleMissionTests.Art(folder, "System/" + art, 120, 40);
-                SingleMissionTests.Art(folder, "System/" + art + "_onmouse", 120, 40);
+                BehindTheLicenceCheck.ButtonArt(folder, 120, 40, "System/" + art, "System/" + art + "_onmouse");
             }
             if (cleared.Length > 0)
             {

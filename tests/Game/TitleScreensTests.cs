@@ -12,20 +12,9 @@ namespace Tests.Game
     [Collection("Game")]
     public class TitleScreensTests
     {
-        /// <summary>A PNG header (signature and IHDR) of the size given, under the folder's Data.pack.</summary>
-        static void Image(string folder, string path, int width, int height)
-        {
-            var file = Path.Combine(folder, "Data.pack", path + ".png");
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            var header = new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R',
-                (byte)(width >> 24), (byte)(width >> 16), (byte)(width >> 8), (byte)width, (byte)(height >> 24), (byte)(height >> 16), (byte)(height >> 8), (byte)height };
-            File.WriteAllBytes(file, header);
-        }
-
         internal static void Button(string folder, string path, string over)
         {
-            Image(folder, path, 60, 30);
-            Image(folder, path + over, 60, 30);
+            BehindTheLicenceCheck.ButtonArt(folder, 60, 30, path, path + over);
         }
 
         [Fact]
