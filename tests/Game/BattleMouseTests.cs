@@ -85,6 +85,12 @@ namespace Tests.Game
             try
             {
                 umw.Core.TargetFPS = 100000;
+                // the grouping keys and the key scroll speed of the default config.xml (no edge scroll: the mouse rests at 0 0)
+                var defaults = new Setting_ReaderWriter.SettingRoot();
+                defaults.SetDefaultSetting();
+                var basic = thrts.Config.Instance.ConfigRoot.BasicSetting;
+                basic.GroupingSetting.SetValue(defaults.BasicSetting.GroupingSetting.GetXElement());
+                basic.ScreenScrollSetting.KeyboardScrollSpeed = defaults.BasicSetting.ScreenScrollSetting.KeyboardScrollSpeed;
                 umw.FileManager.SetRootDirectories(new[] { data });
                 thrts.Script.Cache.Clear();
                 thrts.Script.Cache.Load(new thrts.Script.ModCompileParameter(data + "LotusCraft/Script/"));
@@ -183,6 +189,79 @@ namespace Tests.Game
                     InputFromNextFrame("0 move " + OnScreen(ui, resource), "1 click right " + OnScreen(ui, resource));
                 }
                 return Units(world, 0).First().Faction.GetResource(0) > before;
+            }));
+        }
+
+        static List<thrts.IUnit> Selected(object uiScene)
+        {
+            return ((IEnumerable)Get(Get(uiScene, "ViewStatus"), "SelectedUnits")).Cast<thrts.IUnit>().ToList();
+        }
+
+        [Fact]
+        public void WorkersDraggedOverWithTheLeftButtonAreSelected()
+        {
+            object ui = null;
+            Assert.True(Battle(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                var at = Units(world, 0).Where(u => OnField(uiScene, u)).Select(u => OnScreen(uiScene, u).Split(' ').Select(int.Parse).ToArray()).ToList();
+                InputFromNextFrame("0 mousedown left " + (at.Min(p => p[0]) - 12) + " " + (at.Min(p => p[1]) - 12),
+                    "3 move " + (at.Max(p => p[0]) + 12) + " " + (at.Max(p => p[1]) + 12), "5 mouseup left");
+            }, world => Selected(ui).Count > 1));
+        }
+
+        [Fact]
+        public void AWorkerDoubleClickedSelectsTheWorkersOnTheScreen()
+        {
+            object ui = null;
+            Assert.True(Battle(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                var at = OnScreen(uiScene, Units(world, 0).First());
+                InputFromNextFrame("0 move " + at, "2 click left " + at, "4 click left " + at);
+            }, world => Selected(ui).Count > 1));
+        }
+
+        [Fact]
+        public void ASelectionStoredWithCtrlAndANumberComesBackWithTheNumber()
+        {
+            object ui = null;
+            thrts.IUnit first = null, other = null;
+            bool sawOther = false;
+            Assert.True(Battle(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                var workers = Units(world, 0).Where(u => OnField(uiScene, u)).ToList();
+                first = workers[0];
+                other = workers[1];
+                var at = OnScreen(uiScene, first);
+                var otherAt = OnScreen(uiScene, other);
+                // a press within half a second of the last is a double one (all of a kind; a group's view): 100 frames a second
+                umw.Core.TargetFPS = 100;
+                InputFromNextFrame("0 move " + at, "2 click left " + at, "5 keydown L_CONTROL", "7 key Num1", "9 keyup L_CONTROL",
+                    "58 move " + otherAt, "60 click left " + otherAt, "120 key Num1");
+            }, world =>
+            {
+                // the other worker is selected by the click before the number brings the stored one back
+                sawOther |= Selected(ui).SequenceEqual(new[] { other });
+                return sawOther && Selected(ui).SequenceEqual(new[] { first });
+            }));
+        }
+
+        [Fact]
+        public void TheArrowKeysScrollTheView()
+        {
+            object ui = null;
+            umw.Point2D start = new umw.Point2D();
+            Assert.True(Battle(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                start = (umw.Point2D)Get(Get(uiScene, "ViewStatus"), "ScreenPosition");
+                InputFromNextFrame("0 keydown RIGHT_ARROW", "0 keydown DOWN_ARROW", "20 keyup RIGHT_ARROW", "20 keyup DOWN_ARROW");
+            }, world =>
+            {
+                var now = (umw.Point2D)Get(Get(ui, "ViewStatus"), "ScreenPosition");
+                return now.X != start.X || now.Y != start.Y;
             }));
         }
     }
