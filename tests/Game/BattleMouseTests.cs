@@ -261,7 +261,7 @@ namespace Tests.Game
             }, world =>
             {
                 var now = (umw.Point2D)Get(Get(ui, "ViewStatus"), "ScreenPosition");
-                return now.X != start.X || now.Y != start.Y;
+                return now.X > start.X && now.Y > start.Y; // right and down
             }));
         }
     }
