@@ -8,7 +8,8 @@ namespace Tests.Game
 {
     /// <summary>A VS battle against the computer recorded by BattleOffline (as VSComSelect builds it, replay saved when the
     /// battle ends) and played back by BattleReplay from the replay folder: a worker ordered to move, then the player
-    /// gives up; when the winner is judged the played-back World holds the same state (ExportAllState) and winner.</summary>
+    /// gives up; when the winner is judged the played-back World holds the same state (ExportAllState) and winner.
+    /// Then from the Title: the playback's keys (player, camera, turbo) and the return to SelectReplay.</summary>
     [Collection("Game")]
     public class ReplayTests
     {
@@ -17,6 +18,18 @@ namespace Tests.Game
             var player = new InitializeParameter.PlayerInformation { IsEnable = true, IsCom = isCom, Team = team, Name = isCom ? "com00" : "player", Faction = faction };
             player.Bomb[0] = "LotusCraft.Bomb.Reinforce"; player.Bomb[1] = "LotusCraft.Bomb.Fast"; player.Bomb[2] = "LotusCraft.Bomb.Increase";
             return player;
+        }
+
+        /// <summary>The BattleReplay alive in the engine stand-in's scene list, if any.</summary>
+        static BattleReplay Playing()
+        {
+            var scenes = (System.Collections.Generic.IEnumerable<umw.SceneBase>)typeof(umw.Core).GetField("scenes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            return scenes.OfType<BattleReplay>().FirstOrDefault(s => s.IsAlive);
+        }
+
+        static bool FixedSite(BattleReplay replay)
+        {
+            return (bool)typeof(BattleReplay).GetField("fixedSite", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(replay);
         }
 
         [Fact]
@@ -80,18 +93,41 @@ namespace Tests.Game
                 Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", null);
             }
 
-            // From the Title as a player goes: the replay button, the list of this version's replays, the first one.
+            // From the Title as a player goes: the replay button, the list of this version's replays, the first one;
+            // during the playback (at 200 frames a second) 2 views the second player, F1 frees the camera, Ctrl holds
+            // the turbo; a second (200 frames) past the judgement a right click leads back to SelectReplay.
             TitleScreensTests.Button(folder, "System/Title/800/replay", "_onmouse");
             TitleScreensTests.Button(folder, "System/Replay/800/list_frame", "_over");
-            var trace = BehindTheLicenceCheck.Run(folder, 1500,
+            var states = new System.Collections.Generic.Dictionary<int, string>();
+            int frame = 0;
+            var trace = BehindTheLicenceCheck.Run(folder, 1400, 200, () =>
+            {
+                var playing = Playing();
+                if (playing != null) states[frame] = playing.World.PlayerID + " " + FixedSite(playing) + " " + thrts.RefreshRateController.TurboMode;
+                frame++;
+            },
                 "300 click left 605 423",       // Title: replay (600, 418)
-                "450 click left 150 153");      // SelectReplay: the first file (145, 148)
+                "450 click left 150 153",       // SelectReplay: the first file (145, 148); played from frame 468, judged at 869
+                "600 key Num2",
+                "620 key F1",
+                "640 keydown CONTROL_L",
+                "660 keyup CONTROL_L",
+                "900 click right 400 300",      // too soon after the judgement: stays
+                "1100 click right 400 300");    // back to SelectReplay
+            Assert.Equal("0 True False", states[590]);
+            Assert.Equal("1 True False", states[610]);
+            Assert.Equal("1 False False", states[630]);
+            Assert.Equal("1 False True", states[650]);
+            Assert.Equal("1 False False", states[670]);
+            Assert.True(states.ContainsKey(1000));
             var name = Path.GetFileName(Directory.GetFiles(Path.Combine(folder, "replay"), "*.rpy").Single());
             Assert.Contains(trace, f => f[1] == "text" && f[2] == name);
             var scenes = BehindTheLicenceCheck.Scenes(trace);
             int select = Array.FindIndex(scenes, s => s.Contains("SelectReplay"));
             Assert.True(select > 0);
-            Assert.Contains(scenes.Skip(select), s => s.Contains("BattleReplay"));
+            int played = Array.FindIndex(scenes, s => s.Contains("BattleReplay"));
+            Assert.True(played > select);
+            Assert.Contains(scenes.Skip(played).SkipWhile(s => s.Contains("BattleReplay")), s => s.Contains("SelectReplay"));
         }
     }
 }
