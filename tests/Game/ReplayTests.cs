@@ -20,13 +20,6 @@ namespace Tests.Game
             return player;
         }
 
-        /// <summary>The BattleReplay alive in the engine stand-in's scene list, if any.</summary>
-        static BattleReplay Playing()
-        {
-            var scenes = (System.Collections.Generic.IEnumerable<umw.SceneBase>)typeof(umw.Core).GetField("scenes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-            return scenes.OfType<BattleReplay>().FirstOrDefault(s => s.IsAlive);
-        }
-
         static bool FixedSite(BattleReplay replay)
         {
             return (bool)typeof(BattleReplay).GetField("fixedSite", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(replay);
@@ -102,7 +95,7 @@ namespace Tests.Game
             int frame = 0;
             var trace = BehindTheLicenceCheck.Run(folder, 1400, 200, () =>
             {
-                var playing = Playing();
+                var playing = TitleScreensTests.Alive<BattleReplay>();
                 if (playing != null) states[frame] = playing.World.PlayerID + " " + FixedSite(playing) + " " + thrts.RefreshRateController.TurboMode;
                 frame++;
             },

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using Xunit;
 
@@ -15,6 +16,18 @@ namespace Tests.Game
         internal static void Button(string folder, string path, string over)
         {
             BehindTheLicenceCheck.ButtonArt(folder, 60, 30, path, path + over);
+        }
+
+        /// <summary>The scene of the type alive in the engine stand-in's scene list, if any.</summary>
+        internal static T Alive<T>() where T : umw.SceneBase
+        {
+            var scenes = (System.Collections.Generic.IEnumerable<umw.SceneBase>)typeof(umw.Core).GetField("scenes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return scenes.OfType<T>().FirstOrDefault(s => s.IsAlive);
+        }
+
+        static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
         }
 
         [Fact]
@@ -41,22 +54,43 @@ namespace Tests.Game
             Assert.Equal(Setting_ReaderWriter.Resolution._1280x720, (Setting_ReaderWriter.Resolution)Enum.Parse(typeof(Setting_ReaderWriter.Resolution), display.Element("解像度").Value));
         }
 
+        /// <summary>The sound room: a track clicked plays through the BGM controller (the one before fades out and goes)
+        /// and shows its notes. The gallery: a character, its picture and its cut-in (a right click closes each), back.</summary>
         [Fact]
-        public void TheSoundRoomAndTheGalleryAreReachedFromTheTitleAndLeadBack()
+        public void TheSoundRoomPlaysATrackAndTheGalleryShowsACharactersPicturesAndLeadBack()
         {
             var folder = BehindTheLicenceCheck.NewGameFolder();
             Button(folder, "System/Title/800/sound", "_onmouse");
             Button(folder, "System/Title/800/gallery", "_onmouse");
             Button(folder, "System/Replay/800/Return", "_Over");
 
-            var trace = BehindTheLicenceCheck.Run(folder, 1000,
+            var bgms = new System.Collections.Generic.Dictionary<int, string>();
+            int frame = 0;
+            var trace = BehindTheLicenceCheck.Run(folder, 1000, 100000, () =>
+            {
+                var room = Alive<thrts.Scene.SoundRoom>();
+                if (room != null) bgms[frame] = string.Join(" ", ((System.Collections.IEnumerable)Field(Field(room, "bgmController"), "bgms")).Cast<object>().Select(b => Field(b, "Path") + ":" + Field(b, "Fadeout")));
+                frame++;
+            },
                 "300 click left 355 555",       // Title: sound room (350, 550)
+                "350 click left 105 175",       // SoundRoom: the fifth track (100, 170)
                 "450 click left 712 38",        // SoundRoom: return (707, 33)
                 "650 click left 565 555",       // Title: gallery (560, 550)
-                "800 click left 712 38");       // Gallery: return (707, 33)
-            var scenes = BehindTheLicenceCheck.Scenes(trace).Select(s => string.Join(" ", s.Where(n => n == "Title" || n == "SoundRoom" || n == "Gallery"))).ToArray();
+                "700 click left 105 5",         // Gallery: the first character (100, 0)
+                "720 click left 15 5",          // the character: its picture (10, 0)
+                "740 click right 400 300",
+                "760 click left 15 95",         // the character: its cut-in (10, 90)
+                "780 click right 400 300",
+                "800 click right 400 300",      // the character closes
+                "850 click left 712 38");       // Gallery: return (707, 33)
+            Assert.Equal("BGM/Option.ogg:False", bgms[340]);
+            Assert.Equal("BGM/Option.ogg:True BGM/Battle_Hakurei.ogg:False", bgms[360]);
+            Assert.Equal("BGM/Battle_Hakurei.ogg:False", bgms[440]);
+            Assert.Contains(trace, f => f[1] == "text" && f[2].StartsWith("ちょうど博麗神社のマップが出来た頃で、\\n"));
+            var scenes = BehindTheLicenceCheck.Scenes(trace).Select(s => string.Join(" ", s.Where(n => n == "Title" || n == "SoundRoom" || n == "Gallery" || n == "CharactorImage" || n == "Image"))).ToArray();
             var visited = scenes.Where((s, i) => i == 0 || s != scenes[i - 1]).ToArray();
-            Assert.Equal(new[] { "Title", "SoundRoom", "Title", "Gallery", "Title" }, visited.Where(s => s.Length > 0 && !s.Contains(" ")).ToArray());
+            Assert.Equal(new[] { "Title", "SoundRoom", "Title", "Gallery", "Gallery CharactorImage", "Gallery CharactorImage Image", "Gallery CharactorImage",
+                "Gallery CharactorImage Image", "Gallery CharactorImage", "Gallery", "Title" }, visited.Where(s => s.Length > 0 && !(s.Contains("Title") && s.Contains(" "))).ToArray());
         }
     }
 }
