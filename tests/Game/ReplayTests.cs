@@ -9,7 +9,7 @@ namespace Tests.Game
     /// <summary>A VS battle against the computer recorded by BattleOffline (as VSComSelect builds it, replay saved when the
     /// battle ends) and played back by BattleReplay from the replay folder: a worker ordered to move, then the player
     /// gives up; when the winner is judged the played-back World holds the same state (ExportAllState) and winner.
-    /// Then from the Title: the playback's keys (player, camera, turbo) and the return to SelectReplay.</summary>
+    /// Then from the Title: SelectReplay's second page, the playback's keys (player, camera, turbo), the return to SelectReplay.</summary>
     [Collection("Game")]
     public class ReplayTests
     {
@@ -86,11 +86,14 @@ namespace Tests.Game
                 Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", null);
             }
 
-            // From the Title as a player goes: the replay button, the list of this version's replays, the first one;
+            // From the Title as a player goes: the replay button, the list of this version's replays (11, two pages), the
+            // second page's first;
             // during the playback (at 200 frames a second) 2 views the second player, F1 frees the camera, Ctrl holds
             // the turbo; a second (200 frames) past the judgement a right click leads back to SelectReplay.
             TitleScreensTests.Button(folder, "System/Title/800/replay", "_onmouse");
             TitleScreensTests.Button(folder, "System/Replay/800/list_frame", "_over");
+            var recorded = Directory.GetFiles(Path.Combine(folder, "replay"), "*.rpy").Single();
+            for (int i = 0; i < 10; i++) File.Copy(recorded, Path.Combine(folder, "replay", "copy" + i + ".rpy")); // 11: a page of 9 and a second of 2
             var states = new System.Collections.Generic.Dictionary<int, string>();
             int frame = 0;
             var trace = BehindTheLicenceCheck.Run(folder, 1400, 200, () =>
@@ -100,7 +103,8 @@ namespace Tests.Game
                 frame++;
             },
                 "300 click left 605 423",       // Title: replay (600, 418)
-                "450 click left 150 153",       // SelectReplay: the first file (145, 148); played from frame 468, judged at 869
+                "430 click left 197 440",       // SelectReplay: the second page (195, 436)
+                "450 click left 150 153",       // SelectReplay: its first file (145, 148); played from frame 468, judged at 869
                 "600 key Num2",
                 "620 key F1",
                 "640 keydown CONTROL_L",
@@ -113,8 +117,12 @@ namespace Tests.Game
             Assert.Equal("1 False True", states[650]);
             Assert.Equal("1 False False", states[670]);
             Assert.True(states.ContainsKey(1000));
-            var name = Path.GetFileName(Directory.GetFiles(Path.Combine(folder, "replay"), "*.rpy").Single());
-            Assert.Contains(trace, f => f[1] == "text" && f[2] == name);
+            var names = Directory.GetFiles(Path.Combine(folder, "replay"), "*.rpy").Select(Path.GetFileName).ToArray();
+            var firstPage = trace.Where(f => f[0] == "429" && f[1] == "text" && names.Contains(f[2])).Select(f => f[2]).ToArray();
+            var secondPage = trace.Where(f => f[0] == "440" && f[1] == "text" && names.Contains(f[2])).Select(f => f[2]).ToArray();
+            Assert.Equal(9, firstPage.Length);
+            Assert.Equal(2, secondPage.Length);
+            Assert.Empty(firstPage.Intersect(secondPage));
             var scenes = BehindTheLicenceCheck.Scenes(trace);
             int select = Array.FindIndex(scenes, s => s.Contains("SelectReplay"));
             Assert.True(select > 0);
