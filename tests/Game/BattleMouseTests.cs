@@ -21,13 +21,13 @@ namespace Tests.Game
             return o.GetType().GetMethod(name, All, null, Type.EmptyTypes, null).Invoke(o, null);
         }
 
-        static object Get(object o, string name)
+        internal static object Get(object o, string name)
         {
             var p = o.GetType().GetProperty(name, All);
             return p != null ? p.GetValue(o) : o.GetType().GetField(name, All).GetValue(o);
         }
 
-        static object New(string type, params object[] args)
+        internal static object New(string type, params object[] args)
         {
             return Activator.CreateInstance(Game.GetType(type), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, args, null);
         }
@@ -77,7 +77,7 @@ namespace Tests.Game
 
         /// <summary>Runs the battle for the frames given; once it plays (time 3), calls the order with the world and
         /// the UI scene, then the check each frame until it holds. Returns whether it held.</summary>
-        static bool Battle(int frames, Action<object, object> order, Func<object, bool> check)
+        internal static bool Battle(int frames, Action<object, object> order, Func<object, bool> check)
         {
             var data = DataRoot();
             Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", "100000");
@@ -131,7 +131,7 @@ namespace Tests.Game
             }
         }
 
-        static List<thrts.IUnit> Units(object world, int faction)
+        internal static List<thrts.IUnit> Units(object world, int faction)
         {
             return ((thrts.IUnitManager)Get(world, "UnitManager_")).GetUnits(u => u.Faction.Index == faction).ToList();
         }
