@@ -52,6 +52,14 @@ namespace thrts.Game
             return this.buttom3.Contains(screenX, screenY);
         }
 
+        /// <summary>ボタン欄を 5x5 の枡に分け、その列と行の枡の中央に置くボタンの左上</summary>
+        public Point2D ButtonPoint(ButtonPosition column, ButtonPosition row)
+        {
+            return new Point2D(
+                buttom3.X + (int)column * buttom3.Width / 5 + (buttom3.Width / 5 - ButtonSize.X) / 2,
+                buttom3.Y + (int)row * buttom3.Height / 5 + (buttom3.Height / 5 - ButtonSize.Y) / 2);
+        }
+
         public override string ToString()
         {
             return string.Format("UI{0} layout", resolution);

@@ -35,13 +35,17 @@ namespace thrts.Game
         /// <summary>ボタンを描く倍率</summary>
         public umw.Vector2D Scale { get { return new umw.Vector2D(1, 1); } }
 
-        /// <summary>ボタン左上の位置 (システムボタンは自分の位置を持つ。他は画面の配置で決まる)</summary>
+        /// <summary>ボタン左上の位置 (システムボタンは自分の位置を持つ。他は画面の配置のボタン欄で、列と行から決まる)</summary>
         public Point2D Point
         {
             get
             {
                 var system = Parameter as SystemButtonParameter<ButtonHolder>;
-                return system != null ? system.ButtonPosition : new Point2D(0, 0);
+                if (system != null) return system.ButtonPosition;
+                if (Position == null) return new Point2D(0, 0); // 選択ボタンなど: 置く所は StatusPanel が決める
+                var layout = Config.Instance.ConfigRoot.BasicSetting.DisplaySetting.Resolution == Setting_ReaderWriter.Resolution._1280x720
+                    ? UIDefinition.UI_1280x720 : UIDefinition.UI_800x600;
+                return layout.ButtonPoint(Position.Item1, Position.Item2);
             }
         }
 

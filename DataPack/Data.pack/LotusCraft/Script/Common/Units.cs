@@ -80,7 +80,7 @@ namespace LotusCraft.Common
             BuildingsMade = new string[] { names.Barracks };
             ButtonParams = new ButtonParameterHolder<IUnit>[]
             {
-                new ButtonParameterHolder<IUnit>(new BuildButton(names.Barracks, names.Title + "の兵舎", BarracksBase.Cost, "build_barracks", ButtonPosition._0, ButtonPosition._0, "Barracks")),
+                new ButtonParameterHolder<IUnit>(new BuildButton(names.Barracks, names.Title + "の兵舎", BarracksBase.Cost, "build_barracks", ButtonPosition._0, ButtonPosition._0, "BuildBarracks")),
             };
         }
 

@@ -1,0 +1,31 @@
+using System;
+using System.Collections;
+using System.Linq;
+using Xunit;
+
+namespace Tests.Game
+{
+    /// <summary>The command panel's buttons in a VS battle against the computer: pressed with the mouse where the
+    /// layout puts them (the button area's five-by-five grid), or by their shortcut keys of the default config.</summary>
+    [Collection("Game")]
+    public class BattleButtonTests
+    {
+        static thrts.IBuilding Headquarters(object world)
+        {
+            return ((thrts.IBuildingManager)BattleMouseTests.Get(world, "BuildingManager_")).GetBuildings(b => b.Faction.Index == 0).Single();
+        }
+
+        [Fact]
+        public void TheHeadquartersSelectedAndItsTrainButtonClickedTrainsAWorker()
+        {
+            thrts.IBuilding headquarters = null;
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                headquarters = Headquarters(world);
+                var at = BattleMouseTests.OnScreen(uiScene, headquarters);
+                // the train button stands in column 0, row 0 of the 800x600 button area (569, 390, 231, 210)
+                BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 590 410", "8 click left 590 410");
+            }, world => headquarters.HasProductionQueue()));
+        }
+    }
+}
