@@ -286,8 +286,6 @@ namespace thrts.Game {
 
                     if (++frame == 50) {
                         frame = 0;
-                        o.Value.OnCompleted();
-                        observerList.Remove(o);
                     }
                 }
             }, (observer) => {
@@ -376,8 +374,6 @@ namespace thrts.Game {
                     o.Value.OnNext(key);
                     if (++frame == 50) {
                         frame = 0;
-                        o.Value.OnCompleted();
-                        observerList.Remove(o);
                     }
                 }
             }, (observer) => {
