@@ -310,11 +310,13 @@ namespace thrts
             {
                 windowWidth = 800;
                 windowHeight = 600;
+                Game.ScreenConfiguration.InitializeAs800();
             }
             else if (Config.Instance.ConfigRoot.BasicSetting.DisplaySetting.Resolution == Resolution.Resolution1280x720)
             {
                 windowWidth = 1280;
                 windowHeight = 720;
+                Game.ScreenConfiguration.InitializeAs1280();
             }
 
             HasseCore.Instance.SetVersion(Version.VersionKey, "2.23");

@@ -52,9 +52,9 @@ namespace thrts
 			//初期化をする前に解像度だけ取得
 			int width = 0; int height = 0;
 			if(Config.Instance.ConfigRoot.BasicSetting.DisplaySetting.Resolution == Setting_ReaderWriter.Resolution._800x600){
-				width = 800; height = 600;
+				width = 800; height = 600; Game.ScreenConfiguration.InitializeAs800();
 			} else if(Config.Instance.ConfigRoot.BasicSetting.DisplaySetting.Resolution == Setting_ReaderWriter.Resolution._1280x720){
-				width = 1280; height = 720;
+				width = 1280; height = 720; Game.ScreenConfiguration.InitializeAs1280();
 			}
 
 			var newasm = thrts.Script.Script.CompileFile(Enumerable.Empty<string>(), new string[] { input });

@@ -82,6 +82,7 @@ namespace Tests.Game
             var data = DataRoot();
             Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", "100000");
             Assert.True(umw.Core.Initialize("test", new umw.Point2D(800, 600), false));
+            thrts.Game.ScreenConfiguration.InitializeAs800(); // as Program.Exec_ does for 800x600 before the licence check
             try
             {
                 umw.Core.TargetFPS = 100000;

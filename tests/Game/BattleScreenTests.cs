@@ -40,5 +40,50 @@ namespace Tests.Game
             // the UI draws the elapsed time each frame
             Assert.True(texts.Count(t => t.Item2.StartsWith("経過時間")) > 100);
         }
+
+        static umw.Point2D View(object uiScene) { return (umw.Point2D)Get(Get(uiScene, "ViewStatus"), "ScreenPosition"); }
+
+        [Fact]
+        public void TheMouseAtTheScreenEdgeAndAPressOnTheMinimapMoveTheView()
+        {
+            var scroll = thrts.Config.Instance.ConfigRoot.BasicSetting.ScreenScrollSetting;
+            int speed = scroll.MouseScrollSpeed;
+            var defaults = new Setting_ReaderWriter.SettingRoot();
+            defaults.SetDefaultSetting();
+            object ui = null;
+            umw.Point2D start = new umw.Point2D();
+            try
+            {
+                // the mouse rests at the right edge: the view scrolls right at the configured mouse scroll speed
+                scroll.MouseScrollSpeed = defaults.BasicSetting.ScreenScrollSetting.MouseScrollSpeed;
+                Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+                {
+                    ui = uiScene;
+                    BattleMouseTests.InputFromNextFrame("0 move 799 300");
+                    start = View(uiScene);
+                }, world => View(ui).X > start.X + 100));
+            }
+            finally
+            {
+                scroll.MouseScrollSpeed = speed;
+            }
+
+            // the left button held on the minimap brings the view over that point of the map
+            int x = 0, y = 0;
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                x = thrts.Game.MiniMap.MiniMapXM + 40;
+                y = thrts.Game.MiniMap.MiniMapYD - 128;
+                start = View(uiScene);
+                BattleMouseTests.InputFromNextFrame("0 mousedown left " + x + " " + y, "5 mouseup left");
+            }, world =>
+            {
+                float px, py;
+                thrts.Utl.MiniMapPostoMapPos(x - thrts.Game.MiniMap.MiniMapXM, y - thrts.Game.MiniMap.MiniMapYD, out px, out py, thrts.Game.MiniMap.MiniXtoMap, thrts.Game.MiniMap.MiniYtoMap);
+                var at = thrts.Utl.MapPostoScreenPos(px, py, 0);
+                return (View(ui).X != start.X || View(ui).Y != start.Y) && Math.Abs(View(ui).X - (at.X - 400)) < 2 && Math.Abs(View(ui).Y - (at.Y - 300)) < 2;
+            }));
+        }
     }
 }
