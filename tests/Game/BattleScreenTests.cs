@@ -85,5 +85,19 @@ namespace Tests.Game
                 return (View(ui).X != start.X || View(ui).Y != start.Y) && Math.Abs(View(ui).X - (at.X - 400)) < 2 && Math.Abs(View(ui).Y - (at.Y - 300)) < 2;
             }));
         }
+
+        [Fact]
+        public void AWheelClickOnTheFieldShowsAFlareToThePlayer()
+        {
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                BattleMouseTests.InputFromNextFrame("0 move 400 250", "2 click wheel 400 250");
+            }, world =>
+            {
+                var faction = ((IEnumerable)Get(world, "Factions_")).Cast<object>().First();
+                var points = ((IEnumerable)Get(Get(faction, "point"), "point")).Cast<object>();
+                return points.Any(p => Get(p, "type").ToString() == "Flare" && (int)Get(p, "time") > 0);
+            }));
+        }
     }
 }
