@@ -99,5 +99,20 @@ namespace Tests.Game
                 return points.Any(p => Get(p, "type").ToString() == "Flare" && (int)Get(p, "time") > 0);
             }));
         }
+
+        [Fact]
+        public void EnterOpensTheChatAndEnterSendsTheTypedLineToTheChatLog()
+        {
+            object ui = null;
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                BattleMouseTests.InputFromNextFrame("0 key ENTER", "3 text hello all", "5 key ENTER");
+            }, world =>
+            {
+                var log = (IEnumerable)Get(Get(Get(ui, "uiMessageManager"), "chatMessageManager"), "logmessageAndPositionQueue");
+                return log.Cast<object>().Any(line => ((IEnumerable)Get(line, "Text")).Cast<object>().Any(t => (string)Get(t, "Text") == "hello all"));
+            }));
+        }
     }
 }
