@@ -82,6 +82,7 @@ namespace Tests.Game
             var data = DataRoot();
             Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", "100000");
             Assert.True(umw.Core.Initialize("test", new umw.Point2D(800, 600), false));
+            thrts.Game.ScreenConfiguration.InitializeAs800(); // as Program.Exec_ does for 800x600 before the licence check
             try
             {
                 umw.Core.TargetFPS = 100000;
@@ -142,7 +143,7 @@ namespace Tests.Game
         }
 
         /// <summary>Whether the object stands on the field part of the screen (not under the UI panels).</summary>
-        static bool OnField(object uiScene, thrts.ITargetObject o)
+        internal static bool OnField(object uiScene, thrts.ITargetObject o)
         {
             var at = OnScreen(uiScene, o).Split(' ').Select(int.Parse).ToArray();
             return at[0] > 0 && at[0] < 800 && at[1] > 0 && at[1] < 600 && !(bool)uiScene.GetType().GetMethod("IsUIArea").Invoke(uiScene, new object[] { at[0], at[1] });

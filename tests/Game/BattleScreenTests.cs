@@ -1,0 +1,118 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Tests.Game
+{
+    /// <summary>In-battle jobs of the battle screen through the UI scene's own input, in the VS battle against the
+    /// computer that BattleMouseTests builds: the UI keeps drawing, scroll by the screen edge and the minimap.</summary>
+    [Collection("Game")]
+    public class BattleScreenTests
+    {
+        static object Get(object o, string name) { return BattleMouseTests.Get(o, name); }
+
+        /// <summary>The lines of text the engine stand-in traced as drawn, each with its frame.</summary>
+        static List<Tuple<int, string>> TextsDrawn(int frames, Action<object, object> order, Func<object, bool> check)
+        {
+            var trace = Path.Combine(Path.GetTempPath(), "trace_" + Guid.NewGuid().ToString("N") + ".txt");
+            Environment.SetEnvironmentVariable("UMW_TRACE", trace);
+            try
+            {
+                BattleMouseTests.Battle(frames, order, check);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("UMW_TRACE", null);
+            }
+            var texts = File.ReadAllLines(trace).Select(l => l.Split('\t')).Where(l => l[1] == "text")
+                .Select(l => Tuple.Create(int.Parse(l[0]), l[2])).ToList();
+            File.Delete(trace);
+            return texts;
+        }
+
+        [Fact]
+        public void TheBattleUIKeepsDrawingPastFiftyFrames()
+        {
+            var texts = TextsDrawn(1000, (world, uiScene) => { }, world => (int)Get(world, "CurrentTime") > 120);
+            // the UI draws the elapsed time each frame
+            Assert.True(texts.Count(t => t.Item2.StartsWith("経過時間")) > 100);
+        }
+
+        static umw.Point2D View(object uiScene) { return (umw.Point2D)Get(Get(uiScene, "ViewStatus"), "ScreenPosition"); }
+
+        [Fact]
+        public void TheMouseAtTheScreenEdgeAndAPressOnTheMinimapMoveTheView()
+        {
+            var scroll = thrts.Config.Instance.ConfigRoot.BasicSetting.ScreenScrollSetting;
+            int speed = scroll.MouseScrollSpeed;
+            var defaults = new Setting_ReaderWriter.SettingRoot();
+            defaults.SetDefaultSetting();
+            object ui = null;
+            umw.Point2D start = new umw.Point2D();
+            try
+            {
+                // the mouse rests at the right edge: the view scrolls right at the configured mouse scroll speed
+                scroll.MouseScrollSpeed = defaults.BasicSetting.ScreenScrollSetting.MouseScrollSpeed;
+                Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+                {
+                    ui = uiScene;
+                    BattleMouseTests.InputFromNextFrame("0 move 799 300");
+                    start = View(uiScene);
+                }, world => View(ui).X > start.X + 100));
+            }
+            finally
+            {
+                scroll.MouseScrollSpeed = speed;
+            }
+
+            // the left button held on the minimap brings the view over that point of the map
+            int x = 0, y = 0;
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                x = thrts.Game.MiniMap.MiniMapXM + 40;
+                y = thrts.Game.MiniMap.MiniMapYD - 128;
+                start = View(uiScene);
+                BattleMouseTests.InputFromNextFrame("0 mousedown left " + x + " " + y, "5 mouseup left");
+            }, world =>
+            {
+                float px, py;
+                thrts.Utl.MiniMapPostoMapPos(x - thrts.Game.MiniMap.MiniMapXM, y - thrts.Game.MiniMap.MiniMapYD, out px, out py, thrts.Game.MiniMap.MiniXtoMap, thrts.Game.MiniMap.MiniYtoMap);
+                var at = thrts.Utl.MapPostoScreenPos(px, py, 0);
+                return (View(ui).X != start.X || View(ui).Y != start.Y) && Math.Abs(View(ui).X - (at.X - 400)) < 2 && Math.Abs(View(ui).Y - (at.Y - 300)) < 2;
+            }));
+        }
+
+        [Fact]
+        public void AWheelClickOnTheFieldShowsAFlareToThePlayer()
+        {
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                BattleMouseTests.InputFromNextFrame("0 move 400 250", "2 click wheel 400 250");
+            }, world =>
+            {
+                var faction = ((IEnumerable)Get(world, "Factions_")).Cast<object>().First();
+                var points = ((IEnumerable)Get(Get(faction, "point"), "point")).Cast<object>();
+                return points.Any(p => Get(p, "type").ToString() == "Flare" && (int)Get(p, "time") > 0);
+            }));
+        }
+
+        [Fact]
+        public void EnterOpensTheChatAndEnterSendsTheTypedLineToTheChatLog()
+        {
+            object ui = null;
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                BattleMouseTests.InputFromNextFrame("0 key ENTER", "3 text hello all", "5 key ENTER");
+            }, world =>
+            {
+                var log = (IEnumerable)Get(Get(Get(ui, "uiMessageManager"), "chatMessageManager"), "logmessageAndPositionQueue");
+                return log.Cast<object>().Any(line => ((IEnumerable)Get(line, "Text")).Cast<object>().Any(t => (string)Get(t, "Text") == "hello all"));
+            }));
+        }
+    }
+}
