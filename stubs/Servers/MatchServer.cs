@@ -59,9 +59,13 @@ namespace StandInServers
 
 		public List<KeyValuePair<string, byte[]>> Uploads { get; private set; }
 
+		/// <summary>The results reported (report_match.php): the winner by match ID.</summary>
+		public Dictionary<int, int> Reports { get; private set; }
+
 		public MatchServer(Options options)
 		{
 			Uploads = new List<KeyValuePair<string, byte[]>>();
+			Reports = new Dictionary<int, int>();
 			string newsFile = options.Get("--news");
 			newsText = newsFile != null ? File.ReadAllText(newsFile) : "News of the stand-in server (--news FILE sets it).";
 		}
@@ -165,6 +169,7 @@ namespace StandInServers
 						Room room = FindRoom(request.Common(true));
 						if (room == null) return "ERROR: no such match";
 						room.Winner = int.Parse(request.Take(2));
+						Reports[room.ID] = room.Winner;
 						return "OK";
 					}
 				case "set_map.php":

@@ -58,7 +58,7 @@ namespace Tests.Game
 
         /// <summary>Input from the next frame on: the stand-in reads its events file at start, so the lines are
         /// written to one and the stand-in's input is loaded from it again (frames counted as the stand-in counts).</summary>
-        static void InputFromNextFrame(params string[] events)
+        internal static void InputFromNextFrame(params string[] events)
         {
             var umwAssembly = typeof(umw.Core).Assembly;
             int frame = (int)typeof(umw.Core).GetProperty("Frame", All).GetValue(null);
@@ -68,7 +68,7 @@ namespace Tests.Game
         }
 
         /// <summary>Where the object stands on the screen (the middle of its click area, screen position taken off).</summary>
-        static string OnScreen(object uiScene, thrts.ITargetObject o)
+        internal static string OnScreen(object uiScene, thrts.ITargetObject o)
         {
             var screen = thrts.Utl.MapPostoScreenPos(o.Pos);
             var view = (umw.Point2D)Get(Get(uiScene, "ViewStatus"), "ScreenPosition");

@@ -20,9 +20,9 @@ namespace Tests.Game
     {
         static readonly object sync = new object();
         static StandInServer server;
-        static MatchServer matchServer;
+        internal static MatchServer matchServer;
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -32,7 +32,7 @@ namespace Tests.Game
         }
 
         /// <summary>The match server stand-in; the client's URLs are read once, so it is started once for the tests.</summary>
-        static void StartMatchServer()
+        internal static void StartMatchServer()
         {
             lock (sync)
             {
@@ -47,7 +47,7 @@ namespace Tests.Game
 
         /// <summary>Just behind the licence check: the player and the account (the service's for him) that AuthAccount
         /// keeps when it succeeds.</summary>
-        static int SignedInAs(string nick)
+        internal static int SignedInAs(string nick)
         {
             Core.Instance.SetVersion(thrts.Version.VersionKey, "2.23");
             Core.Instance.SetNick(nick);

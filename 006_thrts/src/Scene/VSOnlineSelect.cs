@@ -1,8 +1,8 @@
 /*
  * The online form of VSSelect: the lobby commands travel through GameNetwork (one input payload per
  * command buffer, the sender's user ID as its player ID until the battle's player IDs are assigned).
- * The host initialises from its own parameters and hands them to each joining client through
- * GameNetwork's init request (GetNetworkInitData / OnNetworkInit); player IDs are exported as in
+ * The host hands its parameters to each client that connects, itself included, through GameNetwork's
+ * init request (GetNetworkInitData / OnNetworkInit); player IDs are exported as in
  * AutoMatchConnecting (players by index, observers from 64), and the battle is a BattleOnline.
  */
 using System;
@@ -20,7 +20,6 @@ namespace thrts.Scene
 		public bool registedRoom;
 
 		bool isHost;
-		bool hostInitialized;
 
 		public VSOnlineSelect(bool isHost, VSSelectFrom from, VSOnlineRoomInformation roomInformation, string password)
 			: base(from)
@@ -44,8 +43,8 @@ namespace thrts.Scene
 
 		public bool OnInitRequest(int senderID, byte[] data)
 		{
-			// 初期化データを渡せるのは初期化済みのホストだけ
-			return isHost && hostInitialized;
+			// 初期化データを渡せるのはホストだけ (ホスト自身もこの返送で初期化される)
+			return isHost;
 		}
 
 		public byte[] GetInitRequestData()
@@ -77,12 +76,6 @@ namespace thrts.Scene
 
 		public override bool UpdateNetwork()
 		{
-			if (isHost && !hostInitialized)
-			{
-				hostInitialized = true;
-				if (!Initialize(GenerateInitializeBuffer())) return false;
-			}
-
 			if (!GameNetwork.Instance.IsConnected) return false;
 			return GameNetwork.Instance.Update(true);
 		}

@@ -424,7 +424,7 @@ namespace thrts.Scene
                         btn.CenterPosition = umw.CenterPosition.TopLeft;
                         btn.MouseDown += () =>
                         {
-                            this.Parent.ChangeState(ControlState.SelectingFactions);
+                            this.Parent.AddCommand(this.Parent.GenerateCommand_StartCountDownInCollectingPlayers());
                         };
                         btn.Update += (act) =>
                         {

@@ -1,0 +1,241 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using thrts.Game;
+using thrts.Network.Hasse;
+using thrts.Scene;
+using Xunit;
+
+namespace Tests.Game
+{
+    /// <summary>An online battle between two game processes on this machine (the engine stand-in is one game per
+    /// process), each run from just behind the licence check with the account the check would have given, at the
+    /// match server stand-in of this process (THRTS_SERVER): the host builds a room as the lounge does (the relay in
+    /// its process, the room registered), the guest finds it in the lounge list and joins it; in VSOnlineSelect the
+    /// guest is ready, the host goes on, both lock their factions, BattleOnline starts on both; each moves a unit of
+    /// its own, both export World's state at the same time, the host surrenders, the result goes to the match server.</summary>
+    [Collection("Game")]
+    public class OnlineBattleTests : IClassFixture<OnlineBattleTests.TwoPeers>
+    {
+        public class TwoPeers
+        {
+            public string HostFolder, GuestFolder;
+            public string[][] HostTrace, GuestTrace;
+            public string Output = string.Empty;
+
+            public TwoPeers()
+            {
+                OnlineTests.StartMatchServer();
+                int hostID = OnlineTests.SignedInAs("online host");
+                int guestID = OnlineTests.SignedInAs("online guest");
+                HostFolder = Folder();
+                GuestFolder = Folder();
+                string port = OnlineTests.FreePort().ToString();
+                var host = Peer(HostFolder, "host", hostID, "online host", port);
+                var guest = Peer(GuestFolder, "guest", guestID, "online guest", port);
+                foreach (var peer in new[] { host, guest })
+                {
+                    if (!peer.WaitForExit(180000)) peer.Kill();
+                    peer.WaitForExit();
+                }
+                HostTrace = Trace(HostFolder);
+                GuestTrace = Trace(GuestFolder);
+            }
+
+            static string Folder()
+            {
+                var folder = BehindTheLicenceCheck.NewGameFolder();
+                BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/BattleSetting/Setting/800/go", "System/BattleSetting/Setting/800/go_onmouse",
+                    "System/BattleSetting/Setting/800/ready", "System/BattleSetting/Setting/800/ready_onmouse",
+                    "System/BattleSetting/SelectWorkforce/800/Ready", "System/BattleSetting/SelectWorkforce/800/Ready_onmouse");
+                BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800");
+                return folder;
+            }
+
+            Process Peer(string folder, string role, int id, string nick, string port)
+            {
+                var start = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.dll"), folder, role, id.ToString(), "\"" + nick + "\"", port }))
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true
+                };
+                var process = new Process { StartInfo = start };
+                DataReceivedEventHandler output = (sender, e) => { lock (this) Output += role + ": " + e.Data + "\n"; };
+                process.OutputDataReceived += output;
+                process.ErrorDataReceived += output;
+                process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                return process;
+            }
+
+            static string[][] Trace(string folder)
+            {
+                var trace = Path.Combine(folder, "trace.txt");
+                return File.Exists(trace) ? File.ReadAllLines(trace).Select(l => l.Split('\t')).ToArray() : new string[0][];
+            }
+        }
+
+        readonly TwoPeers peers;
+
+        public OnlineBattleTests(TwoPeers peers)
+        {
+            this.peers = peers;
+        }
+
+        static System.Collections.Generic.List<string> Scenes(string[][] trace)
+        {
+            return BehindTheLicenceCheck.Scenes(trace).SelectMany(s => s).Distinct().ToList();
+        }
+
+        [Fact]
+        public void TwoPeersPlayBattleOnlineInLockStepToTheSameWorldState()
+        {
+            foreach (var trace in new[] { peers.HostTrace, peers.GuestTrace })
+            {
+                var scenes = Scenes(trace);
+                Assert.True(scenes.IndexOf("VSOnlineSelect") >= 0 && scenes.IndexOf("BattleOnline") > scenes.IndexOf("VSOnlineSelect"), peers.Output);
+            }
+            var hostState = File.ReadAllLines(Path.Combine(peers.HostFolder, "state.txt"));
+            Assert.Equal(hostState, File.ReadAllLines(Path.Combine(peers.GuestFolder, "state.txt")));
+            // each peer's order moved its unit, on both sides
+            foreach (var folder in new[] { peers.HostFolder, peers.GuestFolder })
+            {
+                var moved = File.ReadAllText(Path.Combine(folder, "moved.txt")).Split(',');
+                var unit = hostState.Single(l => l.StartsWith("Unit(") && l.Split(',')[1] == moved[0]).Split(',');
+                Assert.NotEqual(moved[1] + "," + moved[2], unit[5] + "," + unit[6]);
+            }
+        }
+
+        [Fact]
+        public void TheHostsSurrenderEndsTheOnlineBattleAndItsResultIsReported()
+        {
+            // team, winner on each side: the guest's team won on both, and that went to the match server
+            Assert.True(File.Exists(Path.Combine(peers.HostFolder, "judged.txt")) && File.Exists(Path.Combine(peers.GuestFolder, "judged.txt")), peers.Output);
+            var host = File.ReadAllText(Path.Combine(peers.HostFolder, "judged.txt")).Split(',');
+            var guest = File.ReadAllText(Path.Combine(peers.GuestFolder, "judged.txt")).Split(',');
+            Assert.NotEqual(host[0], guest[0]);
+            Assert.Equal(guest[0], host[1]);
+            Assert.Equal(guest[0], guest[1]);
+            Assert.Contains(int.Parse(guest[0]), OnlineTests.matchServer.Reports.Values);
+        }
+    }
+
+    /// <summary>One game process of the online battle above: mono Tests.dll FOLDER host|guest ACCOUNT-ID NICK PORT.</summary>
+    static class OnlinePeer
+    {
+        const string Mission = "LotusCraft.LotusCraft1v1MissionForMultiplayer";
+        const int StateTime = 150;
+
+        static string folder;
+        static bool isHost;
+        static int stage, stageFrames;
+        static int port;
+
+        static int Main(string[] args)
+        {
+            folder = args[0];
+            isHost = args[1] == "host";
+            port = int.Parse(args[4]);
+            // just behind the licence check: the account that AuthAccount keeps when it succeeds
+            Core.Instance.SetVersion(thrts.Version.VersionKey, "2.23");
+            Core.Instance.SetNick(args[3]);
+            typeof(Account).GetProperty("AccountInfo").SetValue(Account.Instance, new XElement("account",
+                new XElement("id", args[2]), new XElement("name", args[3]), new XElement("num_match", 0),
+                new XElement("num_win", 0), new XElement("rate", 1500), new XElement("rank", 0)));
+            Core.Instance.state = Core.ServerState.Connected;
+            BehindTheLicenceCheck.Run(folder, 20000, 100000, EachFrame);
+            return 0;
+        }
+
+        static void Next()
+        {
+            stage++;
+            stageFrames = 0;
+        }
+
+        static void Click(int x, int y)
+        {
+            BattleMouseTests.InputFromNextFrame("0 move " + x + " " + y, "2 click left " + x + " " + y);
+        }
+
+        static void EachFrame()
+        {
+            stageFrames++;
+            var title = TitleScreensTests.Alive<Title>();
+            var select = TitleScreensTests.Alive<VSOnlineSelect>();
+            var battle = TitleScreensTests.Alive<BattleOnline>();
+            if (stage == 0 && title != null)
+            {
+                // the lounge: the host builds the room (as StartBuildRoom), the guest joins it from the list (as EnterMatch)
+                if (isHost)
+                {
+                    var room = new VSOnlineRoomInformation("online room", Mission, port, 2, 0, false, false, string.Empty);
+                    new VSOnlineSelectConnecting(port, 2, VSSelectFrom.Lobby, Mission, 0, false, 0, room).Start();
+                }
+                else
+                {
+                    if (stageFrames % 20 != 0) return;
+                    var room = XElement.Parse(Match.Instance.GetLoungeXml()).Elements("match").FirstOrDefault(m => m.Element("name").Value == "online room");
+                    if (room == null) return;
+                    var server = room.Element("server").Value.Split(',')[0].Split(':');
+                    var connecting = new VSOnlineSelectConnecting(server[0], int.Parse(server[1]), int.Parse(room.Attribute("key").Value), string.Empty, VSSelectFrom.Lobby);
+                    connecting.Start();
+                    umw.Core.AddScene(connecting);
+                    Match.Instance.JoinMatch(int.Parse(room.Attribute("id").Value));
+                }
+                title.BeVanished();
+                Next();
+            }
+            else if (stage == 1 && select != null && select.State == VSSelect.ControlState.CollectingPlayers && stageFrames > 30
+                && select.GetHumanPlayerCount() == 2 && (!isHost || select.HasReadyToSelectFactions()))
+            {
+                // the guest is ready; the host goes on to the factions
+                Click(542, 91);
+                Next();
+            }
+            else if (stage == 2 && select != null && select.State == VSSelect.ControlState.SelectingFactions)
+            {
+                Next();
+            }
+            else if (stage == 3 && stageFrames > 30)
+            {
+                // both lock their factions
+                Click(480, 65);
+                Next();
+            }
+            else if (stage == 4 && battle != null && battle.World.State == WorldState.Playing && battle.World.CurrentTime > 2)
+            {
+                // a unit of one's own moved with the mouse
+                var ui = battle.World.UIScene;
+                var moved = BattleMouseTests.Units(battle.World, ui.CurrentPlayerID).First();
+                var screen = thrts.Utl.MapPostoScreenPos(moved.Pos);
+                ui.JumpScreenPosition(new thrts.Point2D((int)screen.X - 400, (int)screen.Y - 250));
+                File.WriteAllText(Path.Combine(folder, "moved.txt"), moved.UniqueID + "," + moved.Pos.X + "," + moved.Pos.Y);
+                var at = BattleMouseTests.OnScreen(ui, moved).Split(' ');
+                BattleMouseTests.InputFromNextFrame("0 move " + at[0] + " " + at[1], "2 click left " + at[0] + " " + at[1], "10 click right " + (int.Parse(at[0]) + 150) + " " + (int.Parse(at[1]) + 60));
+                Next();
+            }
+            else if (stage == 5 && battle != null && battle.World.CurrentTime == StateTime)
+            {
+                battle.World.ExportAllState(Path.Combine(folder, "state.txt"), null);
+                if (isHost) BattleMouseTests.InputFromNextFrame("0 click left 700 20", "20 click left 400 300"); // the menu, surrender
+                Next();
+            }
+            else if (stage == 6 && battle != null && battle.World.HasJudgedWinner())
+            {
+                var self = battle.World.Factions_[battle.World.UIScene.CurrentPlayerID];
+                File.WriteAllText(Path.Combine(folder, "judged.txt"), self.Team + "," + battle.World.GetWinner());
+                Next();
+            }
+            else if (stage == 7 && stageFrames > 30)
+            {
+                umw.Core.Exit();
+            }
+        }
+    }
+}
