@@ -15,6 +15,13 @@ namespace Tests.Game
             return ((thrts.IBuildingManager)BattleMouseTests.Get(world, "BuildingManager_")).GetBuildings(b => b.Faction.Index == 0).Single();
         }
 
+        /// <summary>The shortcut list of the default config.xml into Config, read as the game's start reads config.xml.</summary>
+        static void DefaultShortcuts()
+        {
+            var defaults = Setting_ReaderWriter.SettingRoot.GetDefaultSetting();
+            thrts.Config.Instance.ConfigRoot.ObjectAndCommandHolder.SetValue(defaults.ObjectAndCommandHolder.GetXElement());
+        }
+
         [Fact]
         public void TheHeadquartersSelectedAndItsTrainButtonClickedTrainsAWorker()
         {
@@ -26,6 +33,20 @@ namespace Tests.Game
                 // the train button stands in column 0, row 0 of the 800x600 button area (569, 390, 231, 210)
                 BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 590 410", "8 click left 590 410");
             }, world => headquarters.HasProductionQueue()));
+        }
+
+        [Fact]
+        public void TheHeadquartersSelectedAndWPressedTrainsAWorker()
+        {
+            int workers = 0;
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                DefaultShortcuts();
+                var headquarters = Headquarters(world);
+                workers = BattleMouseTests.Units(world, 0).Count;
+                var at = BattleMouseTests.OnScreen(uiScene, headquarters);
+                BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 key W");
+            }, world => BattleMouseTests.Units(world, 0).Count > workers));
         }
     }
 }
