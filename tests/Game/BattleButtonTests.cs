@@ -48,5 +48,27 @@ namespace Tests.Game
                 BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 key W");
             }, world => BattleMouseTests.Units(world, 0).Count > workers));
         }
+
+        [Fact]
+        public void TheBarracksSharpShotButtonClickedResearchesItAndTheFightersAttackRises()
+        {
+            thrts.IFaction faction = null;
+            thrts.IUnit fighter = null;
+            int attack = 0;
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                // the barracks and a fighter put beside the headquarters as the mission script puts its forces
+                var w = (thrts.IWorld)world;
+                var headquarters = Headquarters(world);
+                faction = headquarters.Faction;
+                var barracks = w.BuildingManager.Create("LotusCraft.White.Barracks", faction, (int)(headquarters.Pos.X / thrts.Def.MapTipLengthOnField) + 4, (int)(headquarters.Pos.Y / thrts.Def.MapTipLengthOnField), thrts.Def.ProgressMax, faction);
+                fighter = w.PutUnitAroundBuilding(faction, "LotusCraft.White.Fighter", barracks);
+                attack = fighter.GetModifiedBulletParameter("LotusCraft.White.Shot").Attack;
+                var at = BattleMouseTests.OnScreen(uiScene, barracks);
+                // the SharpShot button stands in column 1, row 0 of the button area
+                BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 638 411", "8 click left 638 411");
+            }, world => faction.IsSatisfyTechnologies(new[] { "LotusCraft.Common.SharpShotTechnology" })
+                && fighter.GetModifiedBulletParameter("LotusCraft.White.Shot").Attack > attack));
+        }
     }
 }
