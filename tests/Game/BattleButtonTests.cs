@@ -15,11 +15,15 @@ namespace Tests.Game
             return ((thrts.IBuildingManager)BattleMouseTests.Get(world, "BuildingManager_")).GetBuildings(b => b.Faction.Index == 0).Single();
         }
 
-        /// <summary>The shortcut list of the default config.xml into Config, read as the game's start reads config.xml.</summary>
+        /// <summary>The shortcut list and the select keys of the default config.xml into Config, read as the game's
+        /// start reads config.xml (before the battle: the UI scene makes its select keys from them when it loads).</summary>
         static void DefaultShortcuts()
         {
             var defaults = Setting_ReaderWriter.SettingRoot.GetDefaultSetting();
-            thrts.Config.Instance.ConfigRoot.ObjectAndCommandHolder.SetValue(defaults.ObjectAndCommandHolder.GetXElement());
+            var config = thrts.Config.Instance.ConfigRoot;
+            config.ObjectAndCommandHolder.SetValue(defaults.ObjectAndCommandHolder.GetXElement());
+            config.BasicSetting.SelectSpecificObjectSetting.SetValue(defaults.BasicSetting.SelectSpecificObjectSetting.GetXElement());
+            config.BasicSetting.EtceterShortcutSetting.SetValue(defaults.BasicSetting.EtceterShortcutSetting.GetXElement());
         }
 
         [Fact]
@@ -39,9 +43,9 @@ namespace Tests.Game
         public void TheHeadquartersSelectedAndWPressedTrainsAWorker()
         {
             int workers = 0;
+            DefaultShortcuts();
             Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
             {
-                DefaultShortcuts();
                 var headquarters = Headquarters(world);
                 workers = BattleMouseTests.Units(world, 0).Count;
                 var at = BattleMouseTests.OnScreen(uiScene, headquarters);
@@ -69,6 +73,31 @@ namespace Tests.Game
                 BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 638 411", "8 click left 638 411");
             }, world => faction.IsSatisfyTechnologies(new[] { "LotusCraft.Common.SharpShotTechnology" })
                 && fighter.GetModifiedBulletParameter("LotusCraft.White.Shot").Attack > attack));
+        }
+
+        [Fact]
+        public void QSelectsAWorkerHTheHeadquartersF8TheIdleSoldierAndF7TheIdleWorker()
+        {
+            object ui = null;
+            thrts.IBuilding headquarters = null;
+            thrts.IUnit fighter = null;
+            int step = 0;
+            DefaultShortcuts();
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                headquarters = Headquarters(world);
+                fighter = ((thrts.IWorld)world).PutUnitAroundBuilding(headquarters.Faction, "LotusCraft.White.Fighter", headquarters);
+                BattleMouseTests.InputFromNextFrame("0 key Q", "10 key H", "20 key F8", "30 key F7");
+            }, world =>
+            {
+                var units = BattleMouseTests.Selected(ui);
+                var buildings = ((IEnumerable)BattleMouseTests.Get(BattleMouseTests.Get(ui, "ViewStatus"), "SelectedBuildings")).Cast<thrts.IBuilding>().ToList();
+                if (step == 0 && units.Count == 1 && units[0].Parameter.ShortcutKeyword == "Worker") step = 1;
+                if (step == 1 && units.Count == 0 && buildings.SequenceEqual(new[] { headquarters })) step = 2;
+                if (step == 2 && units.SequenceEqual(new[] { fighter })) step = 3;
+                return step == 3 && units.Count == 1 && headquarters.Faction.NeetFarmer.Contains(units[0]);
+            }));
         }
     }
 }

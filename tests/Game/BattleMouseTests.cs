@@ -192,7 +192,7 @@ namespace Tests.Game
             }));
         }
 
-        static List<thrts.IUnit> Selected(object uiScene)
+        internal static List<thrts.IUnit> Selected(object uiScene)
         {
             return ((IEnumerable)Get(Get(uiScene, "ViewStatus"), "SelectedUnits")).Cast<thrts.IUnit>().ToList();
         }

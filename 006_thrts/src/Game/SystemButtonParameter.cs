@@ -10,6 +10,7 @@ namespace thrts.Game
         public SystemButtonParameter()
         {
             this.Position = Tuple.Create(default(ButtonPosition), default(ButtonPosition));
+            this.CanExecute = (faction, all, one) => new ExecutableInfo(true);
         }
     }
     class StayCanselButtonParameter : SystemButtonParameter<IUnit>
