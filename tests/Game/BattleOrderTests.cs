@@ -69,5 +69,24 @@ namespace Tests.Game
             Assert.False(BuildAt(400, (world, uiScene) => BattleMouseTests.OnScreen(uiScene, Buildings(world, 0).Single()),
                 world => ++frames > 100 && Buildings(world, 0).Count > 1));
         }
+
+        [Fact]
+        public void AWorkerTrainedAtTheHeadquartersWalksToTheRallyPointRightClicked()
+        {
+            thrts.Vector2D rally = new thrts.Vector2D();
+            List<thrts.IUnit> before = null;
+            Assert.True(BattleMouseTests.Battle(3000, (world, uiScene) =>
+            {
+                before = BattleMouseTests.Units(world, 0);
+                var headquarters = Buildings(world, 0).Single();
+                var at = BattleMouseTests.OnScreen(uiScene, headquarters);
+                var field = Beside(uiScene, headquarters, 160, -40);
+                rally = FieldAt(uiScene, field);
+                // the headquarters selected, its train button (column 0, row 0) clicked, then the right click on the field
+                BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 590 410", "8 click left 590 410",
+                    "12 move " + field, "14 click right " + field);
+            }, world => BattleMouseTests.Units(world, 0).Except(before)
+                .Any(u => Math.Abs(u.Pos.X - rally.X) < 24 && Math.Abs(u.Pos.Y - rally.Y) < 24)));
+        }
     }
 }
