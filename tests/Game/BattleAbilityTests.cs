@@ -32,16 +32,20 @@ namespace Tests.Game
             uiScene.GetType().GetMethod("JumpScreenPosition").Invoke(uiScene, new object[] { new thrts.Point2D((int)screen.X - 400, (int)screen.Y - 250) });
         }
 
-        [Fact]
-        public void AFighterStruckAtAnEnemyByItsButtonDealsTheStrikesDamage()
+        /// <summary>Fighters on both sides by the Reinforce bomb (through the command its button sends); once both
+        /// stand, an enemy fighter is brought beside ours (away from the headquarters), the view put over both, our
+        /// fighter clicked and then the button at the point given (its column and row in the 800x600 button area);
+        /// once the button's targeting mode is on, the enemy is clicked. The check holds when the enemy loses at
+        /// once at least the damage given (less its armour): a shot takes only a few points.</summary>
+        static bool FighterButtonOnEnemy(string buttonAt, int damage, Func<thrts.IUnit, bool> check)
         {
             object ui = null;
             thrts.IUnit fighter = null, enemy = null;
-            int enemyHP = 0, step = 0, strikeDamage = 0;
-            Assert.True(BattleMouseTests.Battle(1500, (world, uiScene) =>
+            int enemyHP = 0;
+            bool clicked = false;
+            return BattleMouseTests.Battle(1500, (world, uiScene) =>
             {
                 ui = uiScene;
-                // fighters on both sides by the Reinforce bomb, through the command its button sends
                 Send(uiScene, BattleMouseTests.New("thrts.Network.BombButtonCommand", (byte)0, (byte)0, false));
                 Send(uiScene, BattleMouseTests.New("thrts.Network.BombButtonCommand", (byte)1, (byte)0, false));
             }, world =>
@@ -51,29 +55,40 @@ namespace Tests.Game
                     fighter = BattleMouseTests.Units(world, 0).FirstOrDefault(IsFighter);
                     enemy = BattleMouseTests.Units(world, 1).FirstOrDefault(IsFighter);
                     if (fighter == null || enemy == null) { fighter = null; return false; }
-                    // an enemy fighter brought beside ours (away from the headquarters), the view over both
                     var headquarters = ((thrts.IBuildingManager)BattleMouseTests.Get(world, "BuildingManager_")).GetBuildings(b => b.Faction.Index == 0).Single();
                     float dx = fighter.Pos.X - headquarters.Pos.X, dy = fighter.Pos.Y - headquarters.Pos.Y, length = (float)Math.Sqrt(dx * dx + dy * dy);
                     enemy.Warp(new thrts.Vector2D(fighter.Pos.X + dx / length * 80f, fighter.Pos.Y + dy / length * 80f), false);
-                    strikeDamage = 40 - enemy.Armor; // the content's StrikeButton.Damage
+                    damage -= enemy.Armor;
                     JumpTo(ui, fighter);
                     var at = BattleMouseTests.OnScreen(ui, fighter);
-                    // the fighter clicked, then its Strike button (column 0, row 0 of the 800x600 button area)
-                    BattleMouseTests.InputFromNextFrame("0 move " + at, "1 click left " + at, "3 move 592 411", "4 click left 592 411");
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "1 click left " + at, "3 move " + buttonAt, "4 click left " + buttonAt);
                     enemyHP = enemy.HP;
                     return false;
                 }
-                if (step == 0 && (bool)BattleMouseTests.Get(BattleMouseTests.Get(ViewStatus(ui), "EventTarget"), "IsTargetingMode"))
+                if (!clicked && (bool)BattleMouseTests.Get(BattleMouseTests.Get(ViewStatus(ui), "EventTarget"), "IsTargetingMode"))
                 {
-                    step = 1;
+                    clicked = true;
                     var enemyAt = BattleMouseTests.OnScreen(ui, enemy);
                     BattleMouseTests.InputFromNextFrame("0 move " + enemyAt, "0 click left " + enemyAt);
                 }
-                // a shot takes a few points; the strike takes its damage, less the armour, at once
-                bool struck = enemyHP - enemy.HP >= strikeDamage;
+                bool hit = enemyHP - enemy.HP >= damage;
                 enemyHP = enemy.HP;
-                return struck;
-            }));
+                return hit && check(fighter);
+            });
+        }
+
+        [Fact]
+        public void AFighterStruckAtAnEnemyByItsButtonDealsTheStrikesDamage()
+        {
+            // the Strike button stands in column 0, row 0; the content's StrikeButton.Damage is 40
+            Assert.True(FighterButtonOnEnemy("592 411", 40, fighter => true));
+        }
+
+        [Fact]
+        public void AFighterCastingItsBlastSpellOnAnEnemyHurtsItAndTheSpellCoolsDown()
+        {
+            // the blast spell's button stands in column 2, row 0; the content's BlastSpell.Damage is 25
+            Assert.True(FighterButtonOnEnemy("684 411", 25, fighter => fighter.GetSpellWithName("LotusCraft.Spell.Blast").CoolTimeCounter > 0));
         }
     }
 }

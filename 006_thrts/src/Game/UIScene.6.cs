@@ -199,7 +199,7 @@ namespace thrts.Game
                     if (button.Progress(forcusedObject.Holder) == null)
                         ButtonDraw(button);
                     else
-                        ButtonDraw(button, forcusedObjects.SelectMany(a => a.EnableButtons).Min(a => a.Progress(forcusedObject.Holder)()));
+                        ButtonDraw(button, forcusedObjects.Min(a => button.Progress(a.Holder)()));
 
                     var parameters = Config.Instance.ConfigRoot.ObjectAndCommandHolder.ObjectAndCommandsWithButtonKeywordKey;
                     if (!string.IsNullOrEmpty(button.Parameter.ShortcutKeyword) && parameters.ContainsKey(button.Parameter.ShortcutKeyword))

@@ -202,6 +202,88 @@ namespace LotusCraft.Common
     }
 
     /// <summary>
+    /// The fighter's spell: a blast on an enemy or a place hurts every enemy unit around it, then
+    /// the spell waits out its cool time. Level 0 is the unlearned spell; the fighter knows level 1.
+    /// </summary>
+    public class BlastSpell : SpellParameter<IUnit>
+    {
+        public const string Key = "LotusCraft.Spell.Blast";
+        public const int Damage = 25;
+        public const float Radius = 64f;
+        public const float Range = 160f;
+        public const int CoolTime = 600;
+
+        public BlastSpell(ButtonPosition column, ButtonPosition row)
+        {
+            Name = Key;
+            Description = "目標のまわりの敵すべてに " + Damage + " のダメージを与えます。";
+            DefaultLevel = 1;
+            MaxLevel = 1;
+            MaxRanges = new float[] { 0f, Range };
+            CoolTimes = new int[] { 0, CoolTime };
+            ButtonPosX = column;
+            ButtonPosY = row;
+            SpellButtons = new ButtonParameter<IUnit>[] { new BlastButton(column, row, 0), new BlastButton(column, row, 1) };
+        }
+    }
+
+    /// <summary>
+    /// The blast spell's button of one level: unlearned (level 0) or cast on an enemy or a place.
+    /// </summary>
+    public class BlastButton : CommandButton<IUnit>
+    {
+        public BlastButton(ButtonPosition column, ButtonPosition row, int level)
+            : base("爆炎", "目標のまわりの敵すべてに " + BlastSpell.Damage + " のダメージを与えます。", 0, "blast", column, row, "Blast")
+        {
+            SpellName = BlastSpell.Key;
+            SpellLevel = level;
+            if (level == 0)
+            {
+                Kind = ButtonKind.Dummy;
+                CanExecute = (faction, all, one) => new ExecutableInfo(false, (ColorTextLine)"未習得です。");
+                return;
+            }
+            Kind = ButtonKind.SelectObjectOrPlace;
+            SelectObjectOrPlaceButtonEvent = (unit, units, buildings, resources, place, isAppend) =>
+            {
+                ITargetObject target = units.Cast<ITargetObject>().Concat(buildings.Cast<ITargetObject>()).FirstOrDefault();
+                var at = place ?? (target != null ? new Vector2D(target.Pos.X, target.Pos.Y) : new Vector2D(unit.Pos.X, unit.Pos.Y));
+                unit.SetPrivilegeMode(() => Blast(unit, at), at, 0f, BlastSpell.Range, isAppend);
+            };
+            CanExecute = (faction, all, one) =>
+            {
+                var spell = one.GetSpellWithName(BlastSpell.Key);
+                if (spell == null || !spell.CanExec)
+                {
+                    return new ExecutableInfo(false, (ColorTextLine)"まだ使えません。");
+                }
+                return new ExecutableInfo(true);
+            };
+        }
+
+        private static IEnumerable<object> Blast(IUnit unit, Vector2D at)
+        {
+            var spell = unit.GetSpellWithName(BlastSpell.Key);
+            if (spell == null || !spell.CanExec)
+            {
+                yield break;
+            }
+            var world = unit.Faction.World;
+            var bonus = new float[] { 1f, 1f, 1f, 1f, 1f, 1f };
+            foreach (var enemy in world.UnitManager.GetUnits(u => !world.IsSameTeam(u.Faction, unit.Faction) && !u.Faction.IsNeutral).ToArray())
+            {
+                float dx = enemy.Pos.X - at.X, dy = enemy.Pos.Y - at.Y;
+                if (dx * dx + dy * dy <= BlastSpell.Radius * BlastSpell.Radius)
+                {
+                    enemy.BeDamaged(unit, BlastSpell.Damage, bonus);
+                    world.EffectManager.CreateTextureEffect(SharedNames.HitEffect, enemy.Pos);
+                }
+            }
+            spell.ResetCoolTime();
+        }
+    }
+
+    /// <summary>
     /// The fighter's regeneration: cast by hand with the button, or automatically while its
     /// autocast is on (right click on the button toggles it).
     /// </summary>

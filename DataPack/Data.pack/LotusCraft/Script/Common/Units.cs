@@ -1,8 +1,8 @@
 /*
  * The two units every faction has. The worker gathers crystal (the game walks it to the resource
  * and then asks OnStartingGettingResource, which keeps it mining there) and builds the barracks.
- * The fighter attacks with its shot, strikes one target with its ability and heals itself with
- * its autocast.
+ * The fighter attacks with its shot, strikes one target with its ability, casts its blast spell
+ * and heals itself with its autocast.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -113,7 +113,7 @@ namespace LotusCraft.Common
     }
 
     /// <summary>
-    /// Fights with its shot, the strike ability and regeneration.
+    /// Fights with its shot, the strike ability, the blast spell and regeneration.
     /// </summary>
     public abstract class FighterBase : UnitBase
     {
@@ -131,11 +131,14 @@ namespace LotusCraft.Common
             InitCosts = Price.Crystal(Cost[0]);
             MakingTime = 15 * Def.FPS;
             Bullets = new string[] { names.Shot };
+            var blast = new BlastSpell(ButtonPosition._2, ButtonPosition._0);
             ButtonParams = new ButtonParameterHolder<IUnit>[]
             {
                 new ButtonParameterHolder<IUnit>(new StrikeButton(ButtonPosition._0, ButtonPosition._0)),
                 new ButtonParameterHolder<IUnit>(new RegenerationButton(ButtonPosition._1, ButtonPosition._0)),
+                new ButtonParameterHolder<IUnit>(blast.SpellButtons[0], blast.SpellButtons),
             };
+            SpellParams = new SpellParameter<IUnit>[] { blast };
             AutocasterParams = new AutoCastParameter<IUnit>[]
             {
                 new RegenerationAutoCast(ButtonPosition._1, ButtonPosition._0),
