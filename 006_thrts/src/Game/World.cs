@@ -310,6 +310,13 @@ namespace thrts.Game
                 }
             }
 
+            // 勢力が読み込みで集めたエフェクトと効果音の実体
+            foreach (var value in TextureEffectParameters.Values) value.Load();
+            foreach (var value in ModelEffectParameters.Values) value.Load();
+            foreach (var value in EffectParameters.Values) value.Load(FieldScene);
+            foreach (var value in SoundEffectParameters.Values) value.Load();
+            yield return null;
+
             foreach (var o in objectDependencyEffects.Load())
             {
                 yield return o;
