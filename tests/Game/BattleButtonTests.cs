@@ -99,5 +99,20 @@ namespace Tests.Game
                 return step == 3 && units.Count == 1 && headquarters.Faction.NeetFarmer.Contains(units[0]);
             }));
         }
+
+        [Fact]
+        public void TheRegenerationButtonRightClickedSwitchesItsAutocastOnAndTheHurtFighterHeals()
+        {
+            thrts.IUnit fighter = null;
+            DefaultShortcuts();
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                var headquarters = Headquarters(world);
+                fighter = ((thrts.IWorld)world).PutUnitAroundBuilding(headquarters.Faction, "LotusCraft.White.Fighter", headquarters);
+                fighter.HP = 40;
+                // E selects the fighter; its Regeneration button stands in column 1, row 0 of the button area
+                BattleMouseTests.InputFromNextFrame("0 key E", "4 move 638 411", "6 click right 638 411");
+            }, world => fighter.HP > 40));
+        }
     }
 }

@@ -554,6 +554,11 @@ namespace thrts.Game
                 SpellManager.InitSpellButtonStatus(this);
                 OnLvUp();
             }
+
+            if (AutoCastManager != null)
+            {
+                AutoCastManager.InitButtonStatus();
+            }
         }
 
         public void SetButton(IDictionary<Tuple<int, int>, UserButtonParameterHolder<IUnit>> buttonParameter)

@@ -203,7 +203,7 @@ namespace LotusCraft.Common
 
     /// <summary>
     /// The fighter's regeneration: cast by hand with the button, or automatically while its
-    /// autocast is on (right click on the button toggles it).
+    /// autocast is on (off at first; right click on the button toggles it).
     /// </summary>
     public class RegenerationButton : CommandButton<IUnit>
     {
@@ -229,7 +229,7 @@ namespace LotusCraft.Common
         {
             Name = AutoCastName;
             CastInterval = Def.FPS * 2;
-            DefaultAutoCastEnable = true;
+            DefaultAutoCastEnable = false;
             IsButtonSetup = true;
             ButtonPosX = column;
             ButtonPosY = row;
