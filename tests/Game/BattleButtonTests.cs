@@ -114,5 +114,20 @@ namespace Tests.Game
                 BattleMouseTests.InputFromNextFrame("0 key E", "4 move 638 411", "6 click right 638 411");
             }, world => fighter.HP > 40));
         }
+
+        [Fact]
+        public void RPressedWithTheHurtFighterSelectedCastsItsRegeneration()
+        {
+            // a unit's Normal button (the building's Normal and CreateUnit buttons: the research and train tests)
+            thrts.IUnit fighter = null;
+            DefaultShortcuts();
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                var headquarters = Headquarters(world);
+                fighter = ((thrts.IWorld)world).PutUnitAroundBuilding(headquarters.Faction, "LotusCraft.White.Fighter", headquarters);
+                fighter.HP = 40;
+                BattleMouseTests.InputFromNextFrame("0 key E", "4 key R");
+            }, world => fighter.HP > 40));
+        }
     }
 }
