@@ -90,5 +90,37 @@ namespace Tests.Game
             // the blast spell's button stands in column 2, row 0; the content's BlastSpell.Damage is 25
             Assert.True(FighterButtonOnEnemy("684 411", 25, fighter => fighter.GetSpellWithName("LotusCraft.Spell.Blast").CoolTimeCounter > 0));
         }
+
+        /// <summary>Where a bomb's button stands on the screen (its middle), as Bomb.Load places it.</summary>
+        static string BombButtonAt(object world, int index)
+        {
+            var button = BattleMouseTests.Get(((Array)BattleMouseTests.Get(((Array)BattleMouseTests.Get(world, "Factions_")).GetValue(0), "Bombs")).GetValue(index), "Button");
+            var position = (thrts.Point2D)BattleMouseTests.Get(button, "Position");
+            var size = BattleMouseTests.Get(button, "Size");
+            return (position.X + (int)BattleMouseTests.Get(size, "Width") / 2) + " " + (position.Y + (int)BattleMouseTests.Get(size, "Height") / 2);
+        }
+
+        [Fact]
+        public void TheThreeBombsClickedOnTheirButtonsGoOffWithTheirEffects()
+        {
+            thrts.IFaction player = null;
+            int crystal = 0, fighters = 0;
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                player = BattleMouseTests.Units(world, 0).First().Faction;
+                crystal = player.GetResource(0);
+                fighters = BattleMouseTests.Units(world, 0).Count(IsFighter);
+                // Increase first (free, 300 crystal), then Reinforce (150) and Fast (100), which the start's crystal alone would not pay
+                BattleMouseTests.InputFromNextFrame("0 move " + BombButtonAt(world, 2), "1 click left " + BombButtonAt(world, 2),
+                    "4 move " + BombButtonAt(world, 0), "5 click left " + BombButtonAt(world, 0),
+                    "8 move " + BombButtonAt(world, 1), "9 click left " + BombButtonAt(world, 1));
+            }, world =>
+            {
+                var units = BattleMouseTests.Units(world, 0);
+                return units.Count(IsFighter) == fighters + 3 // Reinforce: three fighters
+                    && units.All(u => u.Speed == u.Parameter.Speed * 1.5f) // Fast: every own unit half again as fast
+                    && player.GetResource(0) == crystal + 300 - 150 - 100; // Increase: 300 crystal; the other two paid
+            }));
+        }
     }
 }

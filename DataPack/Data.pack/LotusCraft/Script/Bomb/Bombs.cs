@@ -120,8 +120,29 @@ namespace LotusCraft.Bomb
         {
             foreach (var unit in OwnUnits(bomb))
             {
+                unit.AbilityManager.AppendAbility(new FastAbility());
+            }
+        }
+    }
+
+    /// <summary>
+    /// Fast on one unit: the game works the speed out again each frame, then its abilities change it.
+    /// </summary>
+    public class FastAbility : AbilityTemplate
+    {
+        public FastAbility()
+        {
+            Name = "LotusCraft.Ability.Fast";
+            DurationTime = int.MaxValue;
+        }
+
+        public override bool ExecUnitAbility(IUnit unit, AbilityOrder order)
+        {
+            if (order == AbilityOrder.RateIncParam)
+            {
                 unit.Speed *= 1.5f;
             }
+            return true;
         }
     }
 
