@@ -101,26 +101,39 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void TheThreeBombsClickedOnTheirButtonsGoOffWithTheirEffects()
+        public void TheThreeBombsPressedByTheirButtonsOrKeysGoOffWithTheirEffects()
         {
-            thrts.IFaction player = null;
-            int crystal = 0, fighters = 0;
-            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            // the bomb keys of the default config.xml (F9, F10, F11: the first, second and third bomb), put back after
+            var bombKeys = thrts.Config.Instance.ConfigRoot.BasicSetting.EtceterShortcutSetting.BombShortcutSetting;
+            var before = bombKeys.GetXElement();
+            var defaults = new Setting_ReaderWriter.SettingRoot();
+            defaults.SetDefaultSetting();
+            bombKeys.SetValue(defaults.BasicSetting.EtceterShortcutSetting.BombShortcutSetting.GetXElement());
+            try
             {
-                player = BattleMouseTests.Units(world, 0).First().Faction;
-                crystal = player.GetResource(0);
-                fighters = BattleMouseTests.Units(world, 0).Count(IsFighter);
-                // Increase first (free, 300 crystal), then Reinforce (150) and Fast (100), which the start's crystal alone would not pay
-                BattleMouseTests.InputFromNextFrame("0 move " + BombButtonAt(world, 2), "1 click left " + BombButtonAt(world, 2),
-                    "4 move " + BombButtonAt(world, 0), "5 click left " + BombButtonAt(world, 0),
-                    "8 move " + BombButtonAt(world, 1), "9 click left " + BombButtonAt(world, 1));
-            }, world =>
+                thrts.IFaction player = null;
+                int crystal = 0, fighters = 0;
+                Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+                {
+                    player = BattleMouseTests.Units(world, 0).First().Faction;
+                    crystal = player.GetResource(0);
+                    fighters = BattleMouseTests.Units(world, 0).Count(IsFighter);
+                    // Increase first (free, 300 crystal) by its button, then Reinforce (150) by F9 and Fast (100) by its
+                    // button, which the start's crystal alone would not pay
+                    BattleMouseTests.InputFromNextFrame("0 move " + BombButtonAt(world, 2), "1 click left " + BombButtonAt(world, 2),
+                        "5 key F9", "8 move " + BombButtonAt(world, 1), "9 click left " + BombButtonAt(world, 1));
+                }, world =>
+                {
+                    var units = BattleMouseTests.Units(world, 0);
+                    return units.Count(IsFighter) == fighters + 3 // Reinforce: three fighters
+                        && units.All(u => u.Speed == u.Parameter.Speed * 1.5f) // Fast: every own unit half again as fast
+                        && player.GetResource(0) == crystal + 300 - 150 - 100; // Increase: 300 crystal; the other two paid
+                }));
+            }
+            finally
             {
-                var units = BattleMouseTests.Units(world, 0);
-                return units.Count(IsFighter) == fighters + 3 // Reinforce: three fighters
-                    && units.All(u => u.Speed == u.Parameter.Speed * 1.5f) // Fast: every own unit half again as fast
-                    && player.GetResource(0) == crystal + 300 - 150 - 100; // Increase: 300 crystal; the other two paid
-            }));
+                bombKeys.SetValue(before);
+            }
         }
     }
 }
