@@ -115,6 +115,7 @@ namespace Tests.Game
                             param.appendInput(new ChatInputPayload { message = "guest " + sent++, UserID = guestID, FrameNum = frame });
                             packer.SendData(param.Serialize());
                         }
+                        Thread.Sleep(10); // frames in time, not as fast as the loop runs: a loaded machine still delivers
                         if (!packer.Update()) return;
                         foreach (var data in packer.GetReceivedData())
                         {
@@ -133,6 +134,7 @@ namespace Tests.Game
                         param.appendInput(new ChatInputPayload { message = "host " + sent++ });
                         network.SendParam(param);
                     }
+                    Thread.Sleep(10);
                     Assert.True(network.Update(), network.ErrorStr);
                     hostGot.AddRange(Chats(network.GetReceivedParam()));
                 }
