@@ -17,6 +17,12 @@ namespace Tests.Game
         /// <summary>The lines of text the engine stand-in traced as drawn, each with its frame.</summary>
         static List<Tuple<int, string>> TextsDrawn(int frames, Action<object, object> order, Func<object, bool> check)
         {
+            return Trace(frames, order, check, "text");
+        }
+
+        /// <summary>The engine stand-in's trace lines of that kind ("text": a text drawn, "scenes": the live scenes), each with its frame.</summary>
+        static List<Tuple<int, string>> Trace(int frames, Action<object, object> order, Func<object, bool> check, string kind)
+        {
             var trace = Path.Combine(Path.GetTempPath(), "trace_" + Guid.NewGuid().ToString("N") + ".txt");
             Environment.SetEnvironmentVariable("UMW_TRACE", trace);
             try
@@ -27,7 +33,7 @@ namespace Tests.Game
             {
                 Environment.SetEnvironmentVariable("UMW_TRACE", null);
             }
-            var texts = File.ReadAllLines(trace).Select(l => l.Split('\t')).Where(l => l[1] == "text")
+            var texts = File.ReadAllLines(trace).Select(l => l.Split('\t')).Where(l => l[1] == kind)
                 .Select(l => Tuple.Create(int.Parse(l[0]), l[2])).ToList();
             File.Delete(trace);
             return texts;
@@ -113,6 +119,30 @@ namespace Tests.Game
                 var log = (IEnumerable)Get(Get(Get(ui, "uiMessageManager"), "chatMessageManager"), "logmessageAndPositionQueue");
                 return log.Cast<object>().Any(line => ((IEnumerable)Get(line, "Text")).Cast<object>().Any(t => (string)Get(t, "Text") == "hello all"));
             }));
+        }
+
+        [Fact]
+        public void ThePauseMenuOpensFromItsButtonHoldsTheGameInputAndARightClickGoesBackToTheGame()
+        {
+            object ui = null;
+            umw.Point2D start = new umw.Point2D();
+            umw.Point2D inMenu = new umw.Point2D();
+            int checks = 0;
+            // the menu button stands at (799 - 137, 6) (blank art here: 1x1); the arrow keys held in the menu move nothing
+            var texts = TextsDrawn(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                start = View(uiScene);
+                BattleMouseTests.InputFromNextFrame("0 move 400 300", "2 click left 662 6", "5 keydown RIGHT_ARROW", "25 keyup RIGHT_ARROW",
+                    "30 click right 400 300", "40 keydown RIGHT_ARROW");
+            }, world =>
+            {
+                if (++checks == 28) inMenu = View(ui);
+                return checks > 40 && View(ui).X > start.X;
+            });
+            Assert.Contains(texts, t => t.Item2 == "投了");
+            Assert.Equal(start.X, inMenu.X);
+            Assert.DoesNotContain(texts, t => t.Item2 == "投了" && t.Item1 == texts.Last().Item1);
         }
     }
 }
