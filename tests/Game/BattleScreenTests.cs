@@ -144,5 +144,30 @@ namespace Tests.Game
             Assert.Equal(start.X, inMenu.X);
             Assert.DoesNotContain(texts, t => t.Item2 == "投了" && t.Item1 == texts.Last().Item1);
         }
+
+        [Fact]
+        public void TheComputerBeatenLosesPlayerZeroWinsAndARightClickLeavesToTheTitle()
+        {
+            object battleWorld = null;
+            int checks = 0, escaped = 0;
+            // the COM's buildings brought to no HP through the script API; the mission judges a faction with no building beaten
+            var scenes = Trace(3000, (world, uiScene) =>
+            {
+                battleWorld = world;
+                umw.Core.TargetFPS = 100; // the player may leave Core.TargetFPS frames after the judgement
+                foreach (var building in ((thrts.IBuildingManager)Get(world, "BuildingManager_")).GetBuildings(b => b.Faction.Index == 1).ToList())
+                    building.HP = 0;
+            }, world =>
+            {
+                if ((bool)world.GetType().GetMethod("HasJudgedWinner").Invoke(world, null) && ++checks == 120)
+                    BattleMouseTests.InputFromNextFrame("0 move 400 300", "1 click right 400 300");
+                return Get(world, "State").ToString() == "Escaped" && ++escaped == 3; // the battle adds the Title on its next update
+            }, "scenes");
+            var factions = ((IEnumerable)Get(battleWorld, "Factions_")).Cast<thrts.IFaction>().ToList();
+            Assert.Equal(thrts.FactionState.Lose, factions[1].State);
+            Assert.Equal(thrts.FactionState.Win, factions[0].State);
+            Assert.Equal(0, (int?)battleWorld.GetType().GetMethod("GetWinner").Invoke(battleWorld, null));
+            Assert.Contains("Title", scenes.Last().Item2.Split(' '));
+        }
     }
 }
