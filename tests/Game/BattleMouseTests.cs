@@ -68,7 +68,7 @@ namespace Tests.Game
         }
 
         /// <summary>Where the object stands on the screen (the middle of its click area, screen position taken off).</summary>
-        internal static string OnScreen(object uiScene, thrts.ITargetObject o)
+        static string OnScreen(object uiScene, thrts.ITargetObject o)
         {
             var screen = thrts.Utl.MapPostoScreenPos(o.Pos);
             var view = (umw.Point2D)Get(Get(uiScene, "ViewStatus"), "ScreenPosition");
@@ -143,7 +143,7 @@ namespace Tests.Game
         }
 
         /// <summary>Whether the object stands on the field part of the screen (not under the UI panels).</summary>
-        internal static bool OnField(object uiScene, thrts.ITargetObject o)
+        static bool OnField(object uiScene, thrts.ITargetObject o)
         {
             var at = OnScreen(uiScene, o).Split(' ').Select(int.Parse).ToArray();
             return at[0] > 0 && at[0] < 800 && at[1] > 0 && at[1] < 600 && !(bool)uiScene.GetType().GetMethod("IsUIArea").Invoke(uiScene, new object[] { at[0], at[1] });
