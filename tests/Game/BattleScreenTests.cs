@@ -8,7 +8,8 @@ using Xunit;
 namespace Tests.Game
 {
     /// <summary>In-battle jobs of the battle screen through the UI scene's own input, in the VS battle against the
-    /// computer that BattleMouseTests builds: the UI keeps drawing, scroll by the screen edge and the minimap.</summary>
+    /// computer that BattleMouseTests builds: the UI keeps drawing, scroll by the screen edge and the minimap, flare, chat,
+    /// the pause menu, and the COM beaten to the result and back to the Title.</summary>
     [Collection("Game")]
     public class BattleScreenTests
     {
