@@ -68,7 +68,7 @@ namespace Tests.Game
         }
 
         /// <summary>Where the object stands on the screen (the middle of its click area, screen position taken off).</summary>
-        static string OnScreen(object uiScene, thrts.ITargetObject o)
+        internal static string OnScreen(object uiScene, thrts.ITargetObject o)
         {
             var screen = thrts.Utl.MapPostoScreenPos(o.Pos);
             var view = (umw.Point2D)Get(Get(uiScene, "ViewStatus"), "ScreenPosition");

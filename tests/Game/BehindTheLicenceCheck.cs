@@ -46,6 +46,7 @@ namespace Tests.Game
                 Directory.CreateDirectory("MOD/");
                 Directory.CreateDirectory("MOD/Map/");
                 Directory.CreateDirectory("replay/");
+                thrts.Game.ScreenConfiguration.InitializeAs800(); // as Exec_ does for the default config's 800x600, before the check
                 if (!umw.Core.Initialize("test", new umw.Point2D(800, 600), false)) throw new InvalidOperationException("Core.Initialize");
                 umw.Core.TargetFPS = fps;
                 thrts.VersionDefault.LoadDefault();

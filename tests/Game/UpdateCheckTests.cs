@@ -47,7 +47,7 @@ namespace Tests.Game
                     Assert.False(UpdateChecker.CheckVersion());
                     Assert.True(UpdateChecker.StartUpdater());
                     Assert.True(File.Exists(lockFile));
-                    for (int i = 0; i < 600 && !File.Exists(Path.Combine(folder, "data", "added.txt")); i++) Thread.Sleep(100);
+                    for (int i = 0; i < 600 && !(File.Exists(Path.Combine(folder, "data", "added.txt")) && new FileInfo(Path.Combine(folder, "data", "added.txt")).Length > 0); i++) Thread.Sleep(100);
                 }, "--version", "5224", "--update-folder", folder + "_update");
 
                 Assert.Equal("added by 5224", File.ReadAllText(Path.Combine(folder, "data", "added.txt")));
