@@ -88,5 +88,85 @@ namespace Tests.Game
             }, world => BattleMouseTests.Units(world, 0).Except(before)
                 .Any(u => Math.Abs(u.Pos.X - rally.X) < 24 && Math.Abs(u.Pos.Y - rally.Y) < 24)));
         }
+
+        /// <summary>Puts a command on the UI scene's queue, which the battle sends on its next frame as it sends the
+        /// commands the input makes.</summary>
+        static void Send(object uiScene, string command, params object[] args)
+        {
+            var queue = BattleMouseTests.Get(uiScene, "CommandQueue");
+            queue.GetType().GetMethod("Enqueue").Invoke(queue, new[] { BattleMouseTests.New("thrts.Network." + command, args) });
+        }
+
+        static long TargetID(thrts.ITargetObject o)
+        {
+            return (long)typeof(thrts.Program).Assembly.GetType("thrts.Extention.ITargetObjectExtention").GetMethod("GetTargetID").Invoke(null, new object[] { o });
+        }
+
+        /// <summary>Brings the view over the object (as the gather test does) and returns where it stands on the screen.</summary>
+        static string JumpTo(object uiScene, thrts.ITargetObject o)
+        {
+            var screen = thrts.Utl.MapPostoScreenPos(o.Pos);
+            uiScene.GetType().GetMethod("JumpScreenPosition").Invoke(uiScene, new object[] { new thrts.Point2D((int)screen.X - 400, (int)screen.Y - 250) });
+            return BattleMouseTests.OnScreen(uiScene, o);
+        }
+
+        static bool Seen(object world, int faction, thrts.ITargetObject o)
+        {
+            var map = BattleMouseTests.Get(world, "Map_");
+            var tip = (umw.Point2D)map.GetType().GetMethod("GetMapTipIndex", new[] { typeof(float), typeof(float) }).Invoke(map, new object[] { o.Pos.X, o.Pos.Y });
+            return (bool)map.GetType().GetMethod("BeSeen").Invoke(map, new object[] { ((object[])BattleMouseTests.Get(world, "Factions_"))[faction], tip.X, tip.Y });
+        }
+
+        [Fact]
+        public void AFighterRightClickedOnTheComputersHeadquartersAttacksIt()
+        {
+            // set up as a player would: the barracks built where clicked, two workers sent to the crystal, a fighter
+            // trained at the barracks once it stands and the crystal suffices
+            object ui = null;
+            thrts.IBuilding enemy = null;
+            thrts.IUnit fighter = null;
+            int stage = 0;
+            Assert.True(BuildAt(4000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                enemy = Buildings(world, 1).Single();
+                var workers = BattleMouseTests.Units(world, 0);
+                var crystal = ((IEnumerable)BattleMouseTests.Get(world, "ResourceManager_").GetType().GetMethod("GetAllResources").Invoke(BattleMouseTests.Get(world, "ResourceManager_"), null))
+                    .Cast<thrts.ITargetObject>().OrderBy(r => Math.Abs(r.Pos.X - workers[1].Pos.X) + Math.Abs(r.Pos.Y - workers[1].Pos.Y)).First();
+                Send(uiScene, "UnitSelectObjectCommand", workers.Skip(1).Select(u => u.UniqueID), TargetID(crystal), false);
+                return Beside(uiScene, Buildings(world, 0).Single(), -160, -60);
+            }, world =>
+            {
+                if (stage == 0 && Buildings(world, 0).Count == 2 && Buildings(world, 0)[1].IsComplete && Buildings(world, 0)[1].Faction.GetResource(0) >= 75)
+                {
+                    stage = 1;
+                    var at = BattleMouseTests.OnScreen(ui, Buildings(world, 0)[1]);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 590 410", "8 click left 590 410");
+                }
+                else if (stage == 1 && BattleMouseTests.Units(world, 0).Any(u => u.Parameter.GetType().Name == "Fighter"))
+                {
+                    stage = 2;
+                    fighter = BattleMouseTests.Units(world, 0).Single(u => u.Parameter.GetType().Name == "Fighter");
+                    var at = JumpTo(ui, fighter);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at);
+                }
+                else if (stage == 2 && ((IEnumerable)BattleMouseTests.Get(BattleMouseTests.Get(ui, "ViewStatus"), "SelectedUnits")).Cast<object>().Contains(fighter))
+                {
+                    // unseen, the headquarters is only a place: the right click sends the fighter there
+                    stage = 3;
+                    var at = JumpTo(ui, enemy);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click right " + at);
+                }
+                else if (stage == 3 && Seen(world, 0, enemy))
+                {
+                    // once the fighter sees it, the right click on it is the attack
+                    stage = 4;
+                    Assert.Equal(enemy.MaxHP, enemy.HP);
+                    var at = JumpTo(ui, enemy);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click right " + at);
+                }
+                return stage == 4 && enemy.HP < enemy.MaxHP;
+            }), "stage " + stage);
+        }
     }
 }
