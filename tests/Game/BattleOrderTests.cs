@@ -168,5 +168,40 @@ namespace Tests.Game
                 return stage == 4 && enemy.HP < enemy.MaxHP;
             }), "stage " + stage);
         }
+
+        [Fact]
+        public void AWorkerRightClickedOnTheHeadquartersGoesInAndItsStayButtonLetsItOut()
+        {
+            object ui = null;
+            thrts.IUnit worker = null;
+            thrts.IBuilding headquarters = null;
+            int stage = 0;
+            Assert.True(BattleMouseTests.Battle(400, (world, uiScene) =>
+            {
+                ui = uiScene;
+                worker = BattleMouseTests.Units(world, 0).First();
+                headquarters = Buildings(world, 0).Single();
+                var at = BattleMouseTests.OnScreen(uiScene, worker);
+                var into = BattleMouseTests.OnScreen(uiScene, headquarters);
+                // the worker selected, the right click on its own headquarters, then the headquarters selected (a second
+                // left click within half a second is a double one: 100 frames a second, as the group test has it)
+                umw.Core.TargetFPS = 100;
+                BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move " + into, "8 click right " + into,
+                    "70 click left " + into);
+            }, world =>
+            {
+                var stationed = (IList)BattleMouseTests.Get(headquarters, "StationList");
+                var position = (thrts.Point2D)BattleMouseTests.Get(BattleMouseTests.Get(worker, "StayButton"), "Position");
+                if (stage == 0 && stationed.Contains(worker) && ((IEnumerable)BattleMouseTests.Get(BattleMouseTests.Get(ui, "ViewStatus"), "SelectedBuildings")).Cast<object>().Contains(headquarters)
+                    && position.Y > 0)
+                {
+                    // the stay button of the worker inside, once the status panel has put it in its bottom row
+                    stage = 1;
+                    var at = (position.X + 10) + " " + (position.Y + 10);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at);
+                }
+                return stage == 1 && !stationed.Contains(worker) && worker.Exists();
+            }), "stage " + stage);
+        }
     }
 }

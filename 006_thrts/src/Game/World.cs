@@ -661,7 +661,7 @@ namespace thrts.Game
 
         IEnumerable<ITargetObject> AllObjects()
         {
-            return UnitManager_.GetAllUnits().Cast<ITargetObject>()
+            return UnitManager_.GetAllUnits().Where(u => !u.IsEscaping).Cast<ITargetObject>()
                 .Concat(BuildingManager_.GetAllBuildings().Cast<ITargetObject>())
                 .Concat(ResourceManager_.GetAllResources().Cast<ITargetObject>());
         }
