@@ -203,5 +203,35 @@ namespace Tests.Game
                 return stage == 1 && !stationed.Contains(worker) && worker.Exists();
             }), "stage " + stage);
         }
+
+        [Fact]
+        public void AQueuedWorkerClickedInTheStatusPanelIsCancelledAndItsCrystalComesBack()
+        {
+            object ui = null;
+            thrts.IBuilding headquarters = null;
+            int crystal = 0, stage = 0;
+            Assert.True(BattleMouseTests.Battle(400, (world, uiScene) =>
+            {
+                ui = uiScene;
+                headquarters = Buildings(world, 0).Single();
+                crystal = headquarters.Faction.GetResource(0);
+                var at = BattleMouseTests.OnScreen(uiScene, headquarters);
+                // the headquarters selected, its train button (column 0, row 0) clicked
+                BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 590 410", "8 click left 590 410");
+            }, world =>
+            {
+                var queue = ((IEnumerable)BattleMouseTests.Get(headquarters, "QueueCollection")).Cast<object>().FirstOrDefault();
+                if (stage == 0 && queue != null && headquarters.Faction.GetResource(0) < crystal
+                    && ((thrts.Point2D)BattleMouseTests.Get(BattleMouseTests.Get(queue, "Button"), "Position")).Y > 0)
+                {
+                    // the queued training's button, once the status panel has put it at its top right
+                    stage = 1;
+                    var position = (thrts.Point2D)BattleMouseTests.Get(BattleMouseTests.Get(queue, "Button"), "Position");
+                    var at = (position.X + 10) + " " + (position.Y + 10);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at);
+                }
+                return stage == 1 && queue == null && !headquarters.HasProductionQueue() && headquarters.Faction.GetResource(0) == crystal;
+            }), "stage " + stage);
+        }
     }
 }
