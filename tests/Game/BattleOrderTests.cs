@@ -89,12 +89,46 @@ namespace Tests.Game
                 .Any(u => Math.Abs(u.Pos.X - rally.X) < 24 && Math.Abs(u.Pos.Y - rally.Y) < 24)));
         }
 
+        [Fact]
+        public void AWorkerTrainedAtTheHeadquartersRalliedOnACrystalGathersIt()
+        {
+            object ui = null;
+            thrts.IBuilding headquarters = null;
+            int crystal = 0, frames = 0;
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                headquarters = Buildings(world, 0).Single();
+                var at = BattleMouseTests.OnScreen(uiScene, headquarters);
+                BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 590 410", "8 click left 590 410");
+            }, world =>
+            {
+                if (++frames == 20)
+                {
+                    // trained and paid for; the crystal (under the panels at the start) brought into view and right-clicked
+                    crystal = headquarters.Faction.GetResource(0);
+                    var at = JumpTo(ui, NearestCrystal(world, headquarters));
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click right " + at);
+                }
+                // the other workers stand idle: only the trained one gathers
+                return frames > 20 && headquarters.Faction.GetResource(0) > crystal;
+            }));
+        }
+
         /// <summary>Puts a command on the UI scene's queue, which the battle sends on its next frame as it sends the
         /// commands the input makes.</summary>
         static void Send(object uiScene, string command, params object[] args)
         {
             var queue = BattleMouseTests.Get(uiScene, "CommandQueue");
             queue.GetType().GetMethod("Enqueue").Invoke(queue, new[] { BattleMouseTests.New("thrts.Network." + command, args) });
+        }
+
+        /// <summary>The crystal nearest the object.</summary>
+        static thrts.ITargetObject NearestCrystal(object world, thrts.ITargetObject o)
+        {
+            var resources = BattleMouseTests.Get(world, "ResourceManager_");
+            return ((IEnumerable)resources.GetType().GetMethod("GetAllResources").Invoke(resources, null)).Cast<thrts.ITargetObject>()
+                .OrderBy(r => Math.Abs(r.Pos.X - o.Pos.X) + Math.Abs(r.Pos.Y - o.Pos.Y)).First();
         }
 
         static long TargetID(thrts.ITargetObject o)
@@ -131,9 +165,7 @@ namespace Tests.Game
                 ui = uiScene;
                 enemy = Buildings(world, 1).Single();
                 var workers = BattleMouseTests.Units(world, 0);
-                var crystal = ((IEnumerable)BattleMouseTests.Get(world, "ResourceManager_").GetType().GetMethod("GetAllResources").Invoke(BattleMouseTests.Get(world, "ResourceManager_"), null))
-                    .Cast<thrts.ITargetObject>().OrderBy(r => Math.Abs(r.Pos.X - workers[1].Pos.X) + Math.Abs(r.Pos.Y - workers[1].Pos.Y)).First();
-                Send(uiScene, "UnitSelectObjectCommand", workers.Skip(1).Select(u => u.UniqueID), TargetID(crystal), false);
+                Send(uiScene, "UnitSelectObjectCommand", workers.Skip(1).Select(u => u.UniqueID), TargetID(NearestCrystal(world, workers[1])), false);
                 return Beside(uiScene, Buildings(world, 0).Single(), -160, -60);
             }, world =>
             {

@@ -643,7 +643,7 @@ namespace thrts.Game
 
         public bool IsSameTeam(IFaction camp1, IFaction camp2)
         {
-            return camp1.Team == camp2.Team;
+            return camp1 != null && camp2 != null && camp1.Team == camp2.Team;
         }
 
         /// <summary>u が dist に与えた累積ダメージが、dist を攻撃した勢力の中で最大かどうか。</summary>
