@@ -68,6 +68,7 @@ namespace Tests.Game
             int frames = 0;
             Assert.False(BuildAt(400, (world, uiScene) => BattleMouseTests.OnScreen(uiScene, Buildings(world, 0).Single()),
                 world => ++frames > 100 && Buildings(world, 0).Count > 1));
+            Assert.True(frames > 100);
         }
 
         [Fact]
