@@ -68,6 +68,7 @@ namespace Tests.Game
             int frames = 0;
             Assert.False(BuildAt(400, (world, uiScene) => BattleMouseTests.OnScreen(uiScene, Buildings(world, 0).Single()),
                 world => ++frames > 100 && Buildings(world, 0).Count > 1));
+            Assert.True(frames > 100);
         }
 
         [Fact]
@@ -87,6 +88,183 @@ namespace Tests.Game
                     "12 move " + field, "14 click right " + field);
             }, world => BattleMouseTests.Units(world, 0).Except(before)
                 .Any(u => Math.Abs(u.Pos.X - rally.X) < 24 && Math.Abs(u.Pos.Y - rally.Y) < 24)));
+        }
+
+        [Fact]
+        public void AWorkerTrainedAtTheHeadquartersRalliedOnACrystalGathersIt()
+        {
+            object ui = null;
+            thrts.IBuilding headquarters = null;
+            int crystal = 0, frames = 0;
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                headquarters = Buildings(world, 0).Single();
+                var at = BattleMouseTests.OnScreen(uiScene, headquarters);
+                BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 590 410", "8 click left 590 410");
+            }, world =>
+            {
+                if (++frames == 20)
+                {
+                    // trained and paid for; the crystal (under the panels at the start) brought into view and right-clicked
+                    crystal = headquarters.Faction.GetResource(0);
+                    var at = JumpTo(ui, NearestCrystal(world, headquarters));
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click right " + at);
+                }
+                // the other workers stand idle: only the trained one gathers
+                return frames > 20 && headquarters.Faction.GetResource(0) > crystal;
+            }));
+        }
+
+        /// <summary>Puts a command on the UI scene's queue, which the battle sends on its next frame as it sends the
+        /// commands the input makes.</summary>
+        static void Send(object uiScene, string command, params object[] args)
+        {
+            var queue = BattleMouseTests.Get(uiScene, "CommandQueue");
+            queue.GetType().GetMethod("Enqueue").Invoke(queue, new[] { BattleMouseTests.New("thrts.Network." + command, args) });
+        }
+
+        /// <summary>The crystal nearest the object.</summary>
+        static thrts.ITargetObject NearestCrystal(object world, thrts.ITargetObject o)
+        {
+            var resources = BattleMouseTests.Get(world, "ResourceManager_");
+            return ((IEnumerable)resources.GetType().GetMethod("GetAllResources").Invoke(resources, null)).Cast<thrts.ITargetObject>()
+                .OrderBy(r => Math.Abs(r.Pos.X - o.Pos.X) + Math.Abs(r.Pos.Y - o.Pos.Y)).First();
+        }
+
+        static long TargetID(thrts.ITargetObject o)
+        {
+            return (long)typeof(thrts.Program).Assembly.GetType("thrts.Extention.ITargetObjectExtention").GetMethod("GetTargetID").Invoke(null, new object[] { o });
+        }
+
+        /// <summary>Brings the view over the object (as the gather test does) and returns where it stands on the screen.</summary>
+        static string JumpTo(object uiScene, thrts.ITargetObject o)
+        {
+            var screen = thrts.Utl.MapPostoScreenPos(o.Pos);
+            uiScene.GetType().GetMethod("JumpScreenPosition").Invoke(uiScene, new object[] { new thrts.Point2D((int)screen.X - 400, (int)screen.Y - 250) });
+            return BattleMouseTests.OnScreen(uiScene, o);
+        }
+
+        static bool Seen(object world, int faction, thrts.ITargetObject o)
+        {
+            var map = BattleMouseTests.Get(world, "Map_");
+            var tip = (umw.Point2D)map.GetType().GetMethod("GetMapTipIndex", new[] { typeof(float), typeof(float) }).Invoke(map, new object[] { o.Pos.X, o.Pos.Y });
+            return (bool)map.GetType().GetMethod("BeSeen").Invoke(map, new object[] { ((object[])BattleMouseTests.Get(world, "Factions_"))[faction], tip.X, tip.Y });
+        }
+
+        [Fact]
+        public void AFighterRightClickedOnTheComputersHeadquartersAttacksIt()
+        {
+            // set up as a player would: the barracks built where clicked, two workers sent to the crystal, a fighter
+            // trained at the barracks once it stands and the crystal suffices
+            object ui = null;
+            thrts.IBuilding enemy = null;
+            thrts.IUnit fighter = null;
+            int stage = 0;
+            Assert.True(BuildAt(4000, (world, uiScene) =>
+            {
+                ui = uiScene;
+                enemy = Buildings(world, 1).Single();
+                var workers = BattleMouseTests.Units(world, 0);
+                Send(uiScene, "UnitSelectObjectCommand", workers.Skip(1).Select(u => u.UniqueID), TargetID(NearestCrystal(world, workers[1])), false);
+                return Beside(uiScene, Buildings(world, 0).Single(), -160, -60);
+            }, world =>
+            {
+                if (stage == 0 && Buildings(world, 0).Count == 2 && Buildings(world, 0)[1].IsComplete && Buildings(world, 0)[1].Faction.GetResource(0) >= 75)
+                {
+                    stage = 1;
+                    var at = BattleMouseTests.OnScreen(ui, Buildings(world, 0)[1]);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 590 410", "8 click left 590 410");
+                }
+                else if (stage == 1 && BattleMouseTests.Units(world, 0).Any(u => u.Parameter.GetType().Name == "Fighter"))
+                {
+                    stage = 2;
+                    fighter = BattleMouseTests.Units(world, 0).Single(u => u.Parameter.GetType().Name == "Fighter");
+                    var at = JumpTo(ui, fighter);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at);
+                }
+                else if (stage == 2 && ((IEnumerable)BattleMouseTests.Get(BattleMouseTests.Get(ui, "ViewStatus"), "SelectedUnits")).Cast<object>().Contains(fighter))
+                {
+                    // unseen, the headquarters is only a place: the right click sends the fighter there
+                    stage = 3;
+                    var at = JumpTo(ui, enemy);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click right " + at);
+                }
+                else if (stage == 3 && Seen(world, 0, enemy))
+                {
+                    // once the fighter sees it, the right click on it is the attack
+                    stage = 4;
+                    Assert.Equal(enemy.MaxHP, enemy.HP);
+                    var at = JumpTo(ui, enemy);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click right " + at);
+                }
+                return stage == 4 && enemy.HP < enemy.MaxHP;
+            }), "stage " + stage);
+        }
+
+        [Fact]
+        public void AWorkerRightClickedOnTheHeadquartersGoesInAndItsStayButtonLetsItOut()
+        {
+            object ui = null;
+            thrts.IUnit worker = null;
+            thrts.IBuilding headquarters = null;
+            int stage = 0;
+            Assert.True(BattleMouseTests.Battle(400, (world, uiScene) =>
+            {
+                ui = uiScene;
+                worker = BattleMouseTests.Units(world, 0).First();
+                headquarters = Buildings(world, 0).Single();
+                var at = BattleMouseTests.OnScreen(uiScene, worker);
+                var into = BattleMouseTests.OnScreen(uiScene, headquarters);
+                // the worker selected, the right click on its own headquarters, then the headquarters selected (a second
+                // left click within half a second is a double one: 100 frames a second, as the group test has it)
+                umw.Core.TargetFPS = 100;
+                BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move " + into, "8 click right " + into,
+                    "70 click left " + into);
+            }, world =>
+            {
+                var stationed = (IList)BattleMouseTests.Get(headquarters, "StationList");
+                var position = (thrts.Point2D)BattleMouseTests.Get(BattleMouseTests.Get(worker, "StayButton"), "Position");
+                if (stage == 0 && stationed.Contains(worker) && ((IEnumerable)BattleMouseTests.Get(BattleMouseTests.Get(ui, "ViewStatus"), "SelectedBuildings")).Cast<object>().Contains(headquarters)
+                    && position.Y > 0)
+                {
+                    // the stay button of the worker inside, once the status panel has put it in its bottom row
+                    stage = 1;
+                    var at = (position.X + 10) + " " + (position.Y + 10);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at);
+                }
+                return stage == 1 && !stationed.Contains(worker) && worker.Exists();
+            }), "stage " + stage);
+        }
+
+        [Fact]
+        public void AQueuedWorkerClickedInTheStatusPanelIsCancelledAndItsCrystalComesBack()
+        {
+            object ui = null;
+            thrts.IBuilding headquarters = null;
+            int crystal = 0, stage = 0;
+            Assert.True(BattleMouseTests.Battle(400, (world, uiScene) =>
+            {
+                ui = uiScene;
+                headquarters = Buildings(world, 0).Single();
+                crystal = headquarters.Faction.GetResource(0);
+                var at = BattleMouseTests.OnScreen(uiScene, headquarters);
+                // the headquarters selected, its train button (column 0, row 0) clicked
+                BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 590 410", "8 click left 590 410");
+            }, world =>
+            {
+                var queue = ((IEnumerable)BattleMouseTests.Get(headquarters, "QueueCollection")).Cast<object>().FirstOrDefault();
+                if (stage == 0 && queue != null && headquarters.Faction.GetResource(0) < crystal
+                    && ((thrts.Point2D)BattleMouseTests.Get(BattleMouseTests.Get(queue, "Button"), "Position")).Y > 0)
+                {
+                    // the queued training's button, once the status panel has put it at its top right
+                    stage = 1;
+                    var position = (thrts.Point2D)BattleMouseTests.Get(BattleMouseTests.Get(queue, "Button"), "Position");
+                    var at = (position.X + 10) + " " + (position.Y + 10);
+                    BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at);
+                }
+                return stage == 1 && queue == null && !headquarters.HasProductionQueue() && headquarters.Faction.GetResource(0) == crystal;
+            }), "stage " + stage);
         }
     }
 }
