@@ -474,7 +474,7 @@ namespace thrts.Game
                                 }
                                 else
                                 {
-                                    CommandQueue.Enqueue(new UnitButtonObjectOrPlaceCommand(
+                                    CommandQueue.Enqueue(new BuildingButtonObjectOrPlaceCommand(
                                         targetedObjects.Select(a => a.Holder.UniqueID),
                                         button.Parameter.ButtonParameterID,
                                         hit_,
@@ -499,7 +499,7 @@ namespace thrts.Game
                                 }
                                 else
                                 {
-                                    CommandQueue.Enqueue(new UnitButtonObjectOrPlaceCommand(
+                                    CommandQueue.Enqueue(new BuildingButtonObjectOrPlaceCommand(
                                         targetedObjects.Select(a => a.Holder.UniqueID),
                                         button.Parameter.ButtonParameterID,
                                         new umw.Vector2D(
