@@ -11,20 +11,20 @@ namespace Tests.Game
     [Collection("Game")]
     public class BattleOrderTests
     {
-        static List<thrts.IBuilding> Buildings(object world, int faction)
+        internal static List<thrts.IBuilding> Buildings(object world, int faction)
         {
             return ((thrts.IBuildingManager)BattleMouseTests.Get(world, "BuildingManager_")).GetBuildings(b => b.Faction.Index == faction).ToList();
         }
 
         /// <summary>A point of the field beside the object on the screen (dx, dy pixels off it).</summary>
-        static string Beside(object uiScene, thrts.ITargetObject o, int dx, int dy)
+        internal static string Beside(object uiScene, thrts.ITargetObject o, int dx, int dy)
         {
             var at = BattleMouseTests.OnScreen(uiScene, o).Split(' ').Select(int.Parse).ToArray();
             return (at[0] + dx) + " " + (at[1] + dy);
         }
 
         /// <summary>Where the screen point lies on the field (the view's position added).</summary>
-        static thrts.Vector2D FieldAt(object uiScene, string screen)
+        internal static thrts.Vector2D FieldAt(object uiScene, string screen)
         {
             var at = screen.Split(' ').Select(int.Parse).ToArray();
             var view = (umw.Point2D)BattleMouseTests.Get(BattleMouseTests.Get(uiScene, "ViewStatus"), "ScreenPosition");
@@ -33,7 +33,7 @@ namespace Tests.Game
 
         /// <summary>A worker selected by a click, its build button (column 0, row 0 of the 800x600 button area) clicked,
         /// then a left click on the field at the point given; runs until the check holds.</summary>
-        static bool BuildAt(int frames, Func<object, object, string> point, Func<object, bool> check)
+        internal static bool BuildAt(int frames, Func<object, object, string> point, Func<object, bool> check)
         {
             return BattleMouseTests.Battle(frames, (world, uiScene) =>
             {
