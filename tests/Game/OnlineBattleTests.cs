@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Xml.Linq;
 using thrts.Game;
 using thrts.Network.Hasse;
@@ -16,7 +15,8 @@ namespace Tests.Game
     /// match server stand-in of this process (THRTS_SERVER): the host builds a room as the lounge does (the relay in
     /// its process, the room registered), the guest finds it in the lounge list and joins it; in VSOnlineSelect the
     /// guest is ready, the host goes on, both lock their factions, BattleOnline starts on both; each moves a unit of
-    /// its own, both export World's state at the same time, the host surrenders, the result goes to the match server.</summary>
+    /// its own, both export World's state at the same time, the host surrenders, the result goes to the match server;
+    /// then the guest's process ends at once, and the host plays on.</summary>
     [Collection("Game")]
     public class OnlineBattleTests : IClassFixture<OnlineBattleTests.TwoPeers>
     {
@@ -36,9 +36,10 @@ namespace Tests.Game
                 string port = OnlineTests.FreePort().ToString();
                 var host = Peer(HostFolder, "host", hostID, "online host", port);
                 var guest = Peer(GuestFolder, "guest", guestID, "online guest", port);
+                var until = DateTime.Now.AddMinutes(3);
                 foreach (var peer in new[] { host, guest })
                 {
-                    if (!peer.WaitForExit(180000)) peer.Kill();
+                    if (!peer.WaitForExit((int)Math.Max(0, (until - DateTime.Now).TotalMilliseconds))) peer.Kill();
                     peer.WaitForExit();
                 }
                 HostTrace = Trace(HostFolder);
@@ -57,7 +58,7 @@ namespace Tests.Game
 
             Process Peer(string folder, string role, int id, string nick, string port)
             {
-                var start = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.dll"), folder, role, id.ToString(), "\"" + nick + "\"", port }))
+                var start = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.dll"), folder, role, id.ToString(), nick, port }.Select(a => "\"" + a + "\"")))
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
@@ -123,6 +124,16 @@ namespace Tests.Game
             Assert.Equal(guest[0], guest[1]);
             Assert.Contains(int.Parse(guest[0]), OnlineTests.matchServer.Reports.Values);
         }
+
+        /// <summary>No code opens VSWaitReconnection: the relay's waiting state (TimeoutedClients) is never entered, so a
+        /// peer whose connection ends is dropped by the relay and the others play on in lock-step without it.</summary>
+        [Fact]
+        public void AfterTheGuestsProcessEndsTheHostsOnlineBattleGoesOn()
+        {
+            Assert.True(File.Exists(Path.Combine(peers.HostFolder, "after_drop.txt")), peers.Output);
+            Assert.DoesNotContain("VSWaitReconnection", Scenes(peers.HostTrace));
+            Assert.Equal("BattleOnline", BehindTheLicenceCheck.Scenes(peers.HostTrace).Last()[0]);
+        }
     }
 
     /// <summary>One game process of the online battle above: mono Tests.dll FOLDER host|guest ACCOUNT-ID NICK PORT.</summary>
@@ -133,7 +144,7 @@ namespace Tests.Game
 
         static string folder;
         static bool isHost;
-        static int stage, stageFrames;
+        static int stage, stageFrames, judgedTime;
         static int port;
 
         static int Main(string[] args)
@@ -230,10 +241,18 @@ namespace Tests.Game
             {
                 var self = battle.World.Factions_[battle.World.UIScene.CurrentPlayerID];
                 File.WriteAllText(Path.Combine(folder, "judged.txt"), self.Team + "," + battle.World.GetWinner());
+                judgedTime = battle.World.CurrentTime;
                 Next();
             }
-            else if (stage == 7 && stageFrames > 30)
+            else if (stage == 7 && !isHost && stageFrames > 10)
             {
+                // the guest drops: its process ends at once
+                Process.GetCurrentProcess().Kill();
+            }
+            else if (stage == 7 && isHost && battle != null && battle.World.CurrentTime >= judgedTime + 100)
+            {
+                // the host's battle went on without the guest
+                File.WriteAllText(Path.Combine(folder, "after_drop.txt"), battle.World.CurrentTime.ToString());
                 umw.Core.Exit();
             }
         }
