@@ -20,22 +20,31 @@ namespace Tests.Game
     [Collection("Game")]
     public class OnlineBattleTests : IClassFixture<OnlineBattleTests.TwoPeers>
     {
-        public class TwoPeers
+        public class TwoPeers : Peers
+        {
+            public TwoPeers()
+                : base("host", "guest")
+            {
+            }
+        }
+
+        /// <summary>Two game processes (mono Tests.dll, OnlinePeer below) in the roles given, run to their end.</summary>
+        public class Peers
         {
             public string HostFolder, GuestFolder;
             public string[][] HostTrace, GuestTrace;
             public string Output = string.Empty;
 
-            public TwoPeers()
+            protected Peers(string hostRole, string guestRole)
             {
                 OnlineTests.StartMatchServer();
-                int hostID = OnlineTests.SignedInAs("online host");
-                int guestID = OnlineTests.SignedInAs("online guest");
+                int hostID = OnlineTests.SignedInAs(hostRole + " player");
+                int guestID = OnlineTests.SignedInAs(guestRole + " player 2");
                 HostFolder = Folder();
                 GuestFolder = Folder();
                 string port = OnlineTests.FreePort().ToString();
-                var host = Peer(HostFolder, "host", hostID, "online host", port);
-                var guest = Peer(GuestFolder, "guest", guestID, "online guest", port);
+                var host = Peer(HostFolder, hostRole, hostID, hostRole + " player", port);
+                var guest = Peer(GuestFolder, guestRole, guestID, guestRole + " player 2", port);
                 var until = DateTime.Now.AddMinutes(3);
                 foreach (var peer in new[] { host, guest })
                 {
@@ -53,6 +62,8 @@ namespace Tests.Game
                     "System/BattleSetting/Setting/800/ready", "System/BattleSetting/Setting/800/ready_onmouse",
                     "System/BattleSetting/SelectWorkforce/800/Ready", "System/BattleSetting/SelectWorkforce/800/Ready_onmouse");
                 BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800");
+                BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/Title/800/automatch", "System/Title/800/automatch_onmouse",
+                    "System/AutoMatch/800/button_start", "System/AutoMatch/800/button_start_onmouse");
                 return folder;
             }
 
@@ -136,7 +147,41 @@ namespace Tests.Game
         }
     }
 
-    /// <summary>One game process of the online battle above: mono Tests.dll FOLDER host|guest ACCOUNT-ID NICK PORT.</summary>
+    /// <summary>Auto-match between two game processes: each from the Title's auto-match button and the search's start,
+    /// queued at the match server stand-in, paired, AutoMatchConnecting to the relay that the stand-in names, BattleOnline
+    /// on both in lock-step to the same World state.</summary>
+    [Collection("Game")]
+    public class AutoMatchBattleTests : IClassFixture<AutoMatchBattleTests.AutoMatchedPeers>
+    {
+        public class AutoMatchedPeers : OnlineBattleTests.Peers
+        {
+            public AutoMatchedPeers()
+                : base("auto", "auto")
+            {
+            }
+        }
+
+        readonly AutoMatchedPeers peers;
+
+        public AutoMatchBattleTests(AutoMatchedPeers peers)
+        {
+            this.peers = peers;
+        }
+
+        [Fact]
+        public void TwoPlayersAutoMatchedPlayBattleOnlineToTheSameWorldState()
+        {
+            foreach (var trace in new[] { peers.HostTrace, peers.GuestTrace })
+            {
+                var scenes = BehindTheLicenceCheck.Scenes(trace).SelectMany(s => s).Distinct().ToList();
+                Assert.True(scenes.IndexOf("AutoMatch") > scenes.IndexOf("Title") && scenes.IndexOf("AutoMatchConnecting") > scenes.IndexOf("AutoMatch")
+                    && scenes.IndexOf("BattleOnline") > scenes.IndexOf("AutoMatchConnecting"), peers.Output);
+            }
+            Assert.Equal(File.ReadAllLines(Path.Combine(peers.HostFolder, "state.txt")), File.ReadAllLines(Path.Combine(peers.GuestFolder, "state.txt")));
+        }
+    }
+
+    /// <summary>One game process of the online battles above: mono Tests.dll FOLDER host|guest|auto ACCOUNT-ID NICK PORT.</summary>
     static class OnlinePeer
     {
         const string Mission = "LotusCraft.LotusCraft1v1MissionForMultiplayer";
@@ -159,7 +204,9 @@ namespace Tests.Game
                 new XElement("id", args[2]), new XElement("name", args[3]), new XElement("num_match", 0),
                 new XElement("num_win", 0), new XElement("rate", 1500), new XElement("rank", 0)));
             Core.Instance.state = Core.ServerState.Connected;
-            BehindTheLicenceCheck.Run(folder, 20000, 100000, EachFrame);
+            BehindTheLicenceCheck.Run(folder, 20000, 100000, args[1] == "auto" ? (Action)AutoMatchEachFrame : EachFrame);
+            // as Program.Exec ends
+            thrts.Network.GameNetwork.Instance.Stop();
             return 0;
         }
 
@@ -172,6 +219,35 @@ namespace Tests.Game
         static void Click(int x, int y)
         {
             BattleMouseTests.InputFromNextFrame("0 move " + x + " " + y, "2 click left " + x + " " + y);
+        }
+
+        static void AutoMatchEachFrame()
+        {
+            stageFrames++;
+            var battle = TitleScreensTests.Alive<BattleOnline>();
+            if (stage == 0 && TitleScreensTests.Alive<Title>() != null && stageFrames > 120)
+            {
+                Click(355, 448); // the Title's auto-match button
+                Next();
+            }
+            else if (stage == 1 && TitleScreensTests.Alive<thrts.Scene.AutoMatch>() != null)
+            {
+                Next();
+            }
+            else if (stage == 2 && stageFrames > 60)
+            {
+                Click(400, 425); // the search's start
+                Next();
+            }
+            else if (stage == 3 && battle != null && battle.World.CurrentTime == StateTime)
+            {
+                battle.World.ExportAllState(Path.Combine(folder, "state.txt"), null);
+                Next();
+            }
+            else if (stage == 4 && stageFrames > 30)
+            {
+                umw.Core.Exit();
+            }
         }
 
         static void EachFrame()
