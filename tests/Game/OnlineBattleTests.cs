@@ -12,8 +12,9 @@ namespace Tests.Game
 {
     /// <summary>An online battle between two game processes on this machine (the engine stand-in is one game per
     /// process), each run from just behind the licence check with the account the check would have given, at the
-    /// match server stand-in of this process (THRTS_SERVER): the host builds a room as the lounge does (the relay in
-    /// its process, the room registered), the guest finds it in the lounge list and joins it; in VSOnlineSelect the
+    /// match server stand-in of this process (THRTS_SERVER): from the Title to OnlineLounge, the host builds a room with a
+    /// password (the relay in its process, the room registered), the guest finds it in the lounge's list and enters it
+    /// with the password; in VSOnlineSelect the
     /// guest is ready, the host goes on, both lock their factions, BattleOnline starts on both; each moves a unit of
     /// its own, both export World's state at the same time, the host surrenders, the result goes to the match server;
     /// then the guest's process ends at once, and the host plays on.</summary>
@@ -62,6 +63,10 @@ namespace Tests.Game
                     "System/BattleSetting/Setting/800/ready", "System/BattleSetting/Setting/800/ready_onmouse",
                     "System/BattleSetting/SelectWorkforce/800/Ready", "System/BattleSetting/SelectWorkforce/800/Ready_onmouse");
                 BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800");
+                BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/Title/800/lobby", "System/Title/800/lobby_onmouse",
+                    "System/OnlineLounge/800/BuildRoom", "System/OnlineLounge/800/BuildRoomOver", "System/OnlineLounge/800/Renew", "System/OnlineLounge/800/RenewOver",
+                    "System/OnlineLounge/800/OK", "System/OnlineLounge/800/OKOver");
+                BehindTheLicenceCheck.ButtonArt(folder, 538, 38, "System/OnlineLounge/800/list_frame", "System/OnlineLounge/800/list_frame_onmouse");
                 BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/Title/800/automatch", "System/Title/800/automatch_onmouse",
                     "System/AutoMatch/800/button_start", "System/AutoMatch/800/button_start_onmouse");
                 return folder;
@@ -110,8 +115,11 @@ namespace Tests.Game
             foreach (var trace in new[] { peers.HostTrace, peers.GuestTrace })
             {
                 var scenes = Scenes(trace);
-                Assert.True(scenes.IndexOf("VSOnlineSelect") >= 0 && scenes.IndexOf("BattleOnline") > scenes.IndexOf("VSOnlineSelect"), peers.Output);
+                Assert.True(scenes.IndexOf("OnlineLounge") >= 0 && scenes.IndexOf("VSOnlineSelect") > scenes.IndexOf("OnlineLounge")
+                    && scenes.IndexOf("BattleOnline") > scenes.IndexOf("VSOnlineSelect"), peers.Output);
             }
+            Assert.Contains("BuildRoom", Scenes(peers.HostTrace));
+            Assert.Contains("InputPassword", Scenes(peers.GuestTrace)); // the room is locked
             var hostState = File.ReadAllLines(Path.Combine(peers.HostFolder, "state.txt"));
             Assert.Equal(hostState, File.ReadAllLines(Path.Combine(peers.GuestFolder, "state.txt")));
             // each peer's order moved its unit, on both sides
@@ -186,10 +194,11 @@ namespace Tests.Game
     {
         const string Mission = "LotusCraft.LotusCraft1v1MissionForMultiplayer";
         const int StateTime = 150;
+        const string Password = "secret";
 
         static string folder;
         static bool isHost;
-        static int stage, stageFrames, judgedTime;
+        static int stage, stageFrames, judgedTime, loungeStep, loungeFrames;
         static int port;
 
         static int Main(string[] args)
@@ -241,13 +250,73 @@ namespace Tests.Game
             }
             else if (stage == 3 && battle != null && battle.World.CurrentTime == StateTime)
             {
+                // both end at the same step of the lock-step (the relay is the match server's: none waits for the other)
                 battle.World.ExportAllState(Path.Combine(folder, "state.txt"), null);
-                Next();
-            }
-            else if (stage == 4 && stageFrames > 30)
-            {
                 umw.Core.Exit();
             }
+        }
+
+        /// <summary>From the Title to the lounge; the host builds a room with a password, the guest finds it in the list
+        /// (renewing it until the room is there) and enters it with the password. True once the room is built or entered.</summary>
+        static bool Lounge(Title title)
+        {
+            var lounge = TitleScreensTests.Alive<OnlineLounge>();
+            loungeFrames++;
+            if (loungeStep == 0 && title != null && loungeFrames > 120)
+            {
+                // the host's last settings: the port and the mission the room form starts with
+                thrts.SaveBattleConfig.ServerPort = port;
+                thrts.SaveBattleConfig.Mission = Mission;
+                thrts.SaveBattleConfig.Save();
+                Click(500, 484); // the Title's lobby button
+                NextLoungeStep();
+            }
+            else if (loungeStep == 1 && lounge != null && loungeFrames > 40)
+            {
+                if (isHost)
+                {
+                    Click(184, 77); // build a room
+                    NextLoungeStep();
+                }
+                else if (loungeFrames % 40 == 0)
+                {
+                    var row = ((System.Collections.IEnumerable)BattleMouseTests.Get(lounge, "matchList")).Cast<object>()
+                        .FirstOrDefault(m => (string)BattleMouseTests.Get(BattleMouseTests.Get(m, "info"), "Name") == "online room");
+                    var button = row != null ? (umw.Actor2D)BattleMouseTests.Get(row, "enterButton") : null;
+                    if (button == null)
+                    {
+                        Click(444, 77); // renew the list
+                        return false;
+                    }
+                    Click((int)button.Position.X + 269, (int)button.Position.Y + 19); // the room's row
+                    NextLoungeStep();
+                }
+            }
+            else if (loungeStep == 2 && loungeFrames > 20 && (isHost || AliveScenes().Any(scene => scene.GetType().Name == "InputPassword")))
+            {
+                // the room's name and password, OK (the port and mission as saved); the guest: the password, OK
+                if (isHost)
+                    BattleMouseTests.InputFromNextFrame("0 move 400 210", "2 click left 400 210", "4 text online room", "6 move 400 325", "8 click left 400 325",
+                        "10 text " + Password, "12 move 350 500", "14 click left 350 500");
+                else
+                    BattleMouseTests.InputFromNextFrame("0 move 400 295", "2 click left 400 295", "4 text " + Password, "6 move 360 380", "8 click left 360 380");
+                NextLoungeStep();
+            }
+            // the lounge counts its connecting time in frames (3 s at 30 frames a second): it runs at the game's rate
+            umw.Core.TargetFPS = loungeStep == 3 && TitleScreensTests.Alive<VSOnlineSelect>() != null ? 100000 : loungeStep > 0 ? 60 : 100000;
+            return umw.Core.TargetFPS == 100000 && loungeStep == 3;
+        }
+
+        static System.Collections.Generic.IEnumerable<umw.SceneBase> AliveScenes()
+        {
+            var scenes = (System.Collections.Generic.IEnumerable<umw.SceneBase>)typeof(umw.Core).GetField("scenes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            return scenes.Where(scene => scene.IsAlive).ToList();
+        }
+
+        static void NextLoungeStep()
+        {
+            loungeStep++;
+            loungeFrames = 0;
         }
 
         static void EachFrame()
@@ -256,26 +325,8 @@ namespace Tests.Game
             var title = TitleScreensTests.Alive<Title>();
             var select = TitleScreensTests.Alive<VSOnlineSelect>();
             var battle = TitleScreensTests.Alive<BattleOnline>();
-            if (stage == 0 && title != null)
+            if (stage == 0 && Lounge(title))
             {
-                // the lounge: the host builds the room (as StartBuildRoom), the guest joins it from the list (as EnterMatch)
-                if (isHost)
-                {
-                    var room = new VSOnlineRoomInformation("online room", Mission, port, 2, 0, false, false, string.Empty);
-                    new VSOnlineSelectConnecting(port, 2, VSSelectFrom.Lobby, Mission, 0, false, 0, room).Start();
-                }
-                else
-                {
-                    if (stageFrames % 20 != 0) return;
-                    var room = XElement.Parse(Match.Instance.GetLoungeXml()).Elements("match").FirstOrDefault(m => m.Element("name").Value == "online room");
-                    if (room == null) return;
-                    var server = room.Element("server").Value.Split(',')[0].Split(':');
-                    var connecting = new VSOnlineSelectConnecting(server[0], int.Parse(server[1]), int.Parse(room.Attribute("key").Value), string.Empty, VSSelectFrom.Lobby);
-                    connecting.Start();
-                    umw.Core.AddScene(connecting);
-                    Match.Instance.JoinMatch(int.Parse(room.Attribute("id").Value));
-                }
-                title.BeVanished();
                 Next();
             }
             else if (stage == 1 && select != null && select.State == VSSelect.ControlState.CollectingPlayers && stageFrames > 30

@@ -692,9 +692,9 @@ namespace thrts.Network
         {
             // 接続されたため、IDを設定する
             InputPayload.DefaultUserID = SelfUID;
-            if (netPacker.GetClients().Count() < 1)
+            if (IsHost)
             {
-                // 最初に接続したユーザーをホストに設定する
+                // ホストとして始めたユーザー (部屋を建てた人、オートマッチでホストに選ばれた人) が、接続したら中継のホストになる
                 IsHost = true;
                 netPacker.SetMaxClients(maxClient);
                 netPacker.SetHost(SelfUID);
