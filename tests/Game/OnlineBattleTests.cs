@@ -14,8 +14,8 @@ namespace Tests.Game
     /// process), each run from just behind the licence check with the account the check would have given, at the
     /// match server stand-in of this process (THRTS_SERVER): from the Title to OnlineLounge, the host builds a room with a
     /// password (the relay in its process, the room registered), the guest finds it in the lounge's list and enters it
-    /// with the password; in VSOnlineSelect the
-    /// guest is ready, the host goes on, both lock their factions, BattleOnline starts on both; each moves a unit of
+    /// with the password; in VSOnlineSelect the guest chats and is ready, the host goes on, both lock their factions,
+    /// BattleOnline starts on both; each moves a unit of
     /// its own, both export World's state at the same time, the host surrenders, the result goes to the match server;
     /// then the guest's process ends at once, and the host plays on.</summary>
     [Collection("Game")]
@@ -120,6 +120,7 @@ namespace Tests.Game
             }
             Assert.Contains("BuildRoom", Scenes(peers.HostTrace));
             Assert.Contains("InputPassword", Scenes(peers.GuestTrace)); // the room is locked
+            Assert.Contains(peers.HostTrace, line => line[1] == "text" && line[2].Contains("hello from the guest")); // the lobby's chat
             var hostState = File.ReadAllLines(Path.Combine(peers.HostFolder, "state.txt"));
             Assert.Equal(hostState, File.ReadAllLines(Path.Combine(peers.GuestFolder, "state.txt")));
             // each peer's order moved its unit, on both sides
@@ -332,8 +333,11 @@ namespace Tests.Game
             else if (stage == 1 && select != null && select.State == VSSelect.ControlState.CollectingPlayers && stageFrames > 30
                 && select.GetHumanPlayerCount() == 2 && (!isHost || select.HasReadyToSelectFactions()))
             {
-                // the guest is ready; the host goes on to the factions
-                Click(542, 91);
+                // the guest says hello in the chat and is ready; the host goes on to the factions
+                if (isHost)
+                    Click(542, 91);
+                else
+                    BattleMouseTests.InputFromNextFrame("0 move 100 523", "2 click left 100 523", "4 text hello from the guest", "6 key Enter", "8 move 542 91", "10 click left 542 91");
                 Next();
             }
             else if (stage == 2 && select != null && select.State == VSSelect.ControlState.SelectingFactions)
