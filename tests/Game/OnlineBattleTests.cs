@@ -14,7 +14,8 @@ namespace Tests.Game
     /// process), each run from just behind the licence check with the account the check would have given, at the
     /// match server stand-in of this process (THRTS_SERVER): from the Title to OnlineLounge, the host builds a room with a
     /// password (the relay in its process, the room registered), the guest finds it in the lounge's list and enters it
-    /// with the password; in VSOnlineSelect the guest chats and is ready, the host goes on, both lock their factions,
+    /// with the password; in VSOnlineSelect the guest chats and is ready, the host sets the guest's team, the COM level
+    /// and cheats and goes on, both lock their factions,
     /// BattleOnline starts on both; each moves a unit of
     /// its own, both export World's state at the same time, the host surrenders, the result goes to the match server;
     /// then the guest's process ends at once, and the host plays on.</summary>
@@ -33,14 +34,15 @@ namespace Tests.Game
         public class Peers
         {
             public string HostFolder, GuestFolder;
+            public int HostID, GuestID;
             public string[][] HostTrace, GuestTrace;
             public string Output = string.Empty;
 
             protected Peers(string hostRole, string guestRole)
             {
                 OnlineTests.StartMatchServer();
-                int hostID = OnlineTests.SignedInAs(hostRole + " player");
-                int guestID = OnlineTests.SignedInAs(guestRole + " player 2");
+                int hostID = HostID = OnlineTests.SignedInAs(hostRole + " player");
+                int guestID = GuestID = OnlineTests.SignedInAs(guestRole + " player 2");
                 HostFolder = Folder();
                 GuestFolder = Folder();
                 string port = OnlineTests.FreePort().ToString();
@@ -62,6 +64,7 @@ namespace Tests.Game
                 BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/BattleSetting/Setting/800/go", "System/BattleSetting/Setting/800/go_onmouse",
                     "System/BattleSetting/Setting/800/ready", "System/BattleSetting/Setting/800/ready_onmouse",
                     "System/BattleSetting/SelectWorkforce/800/Ready", "System/BattleSetting/SelectWorkforce/800/Ready_onmouse");
+                BehindTheLicenceCheck.ButtonArt(folder, 20, 20, "System/BattleSetting/Setting/800/arrow_left", "System/BattleSetting/Setting/800/arrow_right");
                 BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800");
                 BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/Title/800/lobby", "System/Title/800/lobby_onmouse",
                     "System/OnlineLounge/800/BuildRoom", "System/OnlineLounge/800/BuildRoomOver", "System/OnlineLounge/800/Renew", "System/OnlineLounge/800/RenewOver",
@@ -130,6 +133,17 @@ namespace Tests.Game
                 var unit = hostState.Single(l => l.StartsWith("Unit(") && l.Split(',')[1] == moved[0]).Split(',');
                 Assert.NotEqual(moved[1] + "," + moved[2], unit[5] + "," + unit[6]);
             }
+        }
+
+        /// <summary>In VSOnlineSelect the host sets the guest's team, the COM level and cheats; the guest's lobby shows them,
+        /// and its battle starts with that team.</summary>
+        [Fact]
+        public void TheHostsLobbySettingsReachTheGuest()
+        {
+            Assert.True(File.Exists(Path.Combine(peers.GuestFolder, "lobby.txt")), peers.Output);
+            var guest = File.ReadAllLines(Path.Combine(peers.GuestFolder, "lobby.txt"));
+            Assert.Equal(new[] { peers.HostID + ",-1,False,Hard", peers.GuestID + ",0,False,Hard", "cheat,True" }, guest);
+            Assert.Equal("0", File.ReadAllText(Path.Combine(peers.GuestFolder, "judged.txt")).Split(',')[0]);
         }
 
         [Fact]
@@ -201,6 +215,7 @@ namespace Tests.Game
         static bool isHost;
         static int stage, stageFrames, judgedTime, loungeStep, loungeFrames;
         static int port;
+        static string lobby;
 
         static int Main(string[] args)
         {
@@ -333,15 +348,34 @@ namespace Tests.Game
             else if (stage == 1 && select != null && select.State == VSSelect.ControlState.CollectingPlayers && stageFrames > 30
                 && select.GetHumanPlayerCount() == 2 && (!isHost || select.HasReadyToSelectFactions()))
             {
-                // the guest says hello in the chat and is ready; the host goes on to the factions
+                // the guest says hello in the chat and is ready; the host sets the guest's team (its right arrow: from random
+                // to the first team, Team 0), the COM level (Hard) and cheats allowed, and goes on to the factions
                 if (isHost)
-                    Click(542, 91);
+                {
+                    var players = (umw.Scene2D)AliveScenes().Single(scene => scene.GetType().Name == "SceneCorrectingPlayers");
+                    var arrow = (umw.Actor2D)BattleMouseTests.Get(((System.Collections.IEnumerable)BattleMouseTests.Get(players, "playerActors")).Cast<object>()
+                        .Single(row => (int)BattleMouseTests.Get(row, "id") != select.GetSelfID()), "arrowRight");
+                    var texts = players.AllActors.OfType<thrts.Actor.TextButtonActor>().ToList();
+                    var level = texts.Single(t => t.Text == "Normal").Position;
+                    var cheat = texts.Single(t => t.Text == "許可").Position;
+                    BattleMouseTests.InputFromNextFrame("0 move " + (arrow.Position.X + 5) + " " + (arrow.Position.Y + 5), "2 click left " + (arrow.Position.X + 5) + " " + (arrow.Position.Y + 5),
+                        "6 move " + (level.X + 5) + " " + (level.Y + 5), "8 click left " + (level.X + 5) + " " + (level.Y + 5), "20 move 310 225", "22 click left 310 225",
+                        "30 move " + (cheat.X + 5) + " " + (cheat.Y + 5), "32 click left " + (cheat.X + 5) + " " + (cheat.Y + 5), "40 move 542 91", "42 click left 542 91");
+                }
                 else
                     BattleMouseTests.InputFromNextFrame("0 move 100 523", "2 click left 100 523", "4 text hello from the guest", "6 key Enter", "8 move 542 91", "10 click left 542 91");
                 Next();
             }
+            else if (stage == 2 && select != null && select.State == VSSelect.ControlState.CollectingPlayers)
+            {
+                // the lobby's settings as this peer sees them, up to the move to the factions
+                var initParam = (InitializeParameter)BattleMouseTests.Get(select, "initParam");
+                lobby = string.Join("\n", initParam.Players.Where(p => p.IsEnable).Select(p => p.UserID + "," + p.Team + "," + p.IsObserver + "," + p.COMDifficulty))
+                    + "\ncheat," + initParam.EnableCheat;
+            }
             else if (stage == 2 && select != null && select.State == VSSelect.ControlState.SelectingFactions)
             {
+                File.WriteAllText(Path.Combine(folder, "lobby.txt"), lobby);
                 Next();
             }
             else if (stage == 3 && stageFrames > 30)
