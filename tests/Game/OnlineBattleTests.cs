@@ -13,8 +13,8 @@ namespace Tests.Game
     /// <summary>An online battle between two game processes on this machine (the engine stand-in is one game per
     /// process), each run from just behind the licence check with the account the check would have given, at the
     /// match server stand-in of this process (THRTS_SERVER): from the Title to OnlineLounge, the host builds a room with a
-    /// password (the relay in its process, the room registered), the guest finds it in the lounge's list and enters it
-    /// with the password; in VSOnlineSelect the guest chats and is ready, the host sets the guest's team, the COM level
+    /// password (the relay in its process, the room registered), a third player types a wrong password for it and is
+    /// refused, then the guest finds it in the lounge's list and enters it with the password; in VSOnlineSelect the guest chats and is ready, the host sets the guest's team, the COM level
     /// and cheats and goes on, both lock their factions,
     /// BattleOnline starts on both; each moves a unit of
     /// its own, both export World's state at the same time, the host surrenders, the result goes to the match server;
@@ -25,7 +25,7 @@ namespace Tests.Game
         public class TwoPeers : Peers
         {
             public TwoPeers()
-                : base("host", "guest")
+                : base("host", "guest", "wrong")
             {
             }
         }
@@ -33,12 +33,12 @@ namespace Tests.Game
         /// <summary>Two game processes (mono Tests.dll, OnlinePeer below) in the roles given, run to their end.</summary>
         public class Peers
         {
-            public string HostFolder, GuestFolder;
+            public string HostFolder, GuestFolder, WrongFolder;
             public int HostID, GuestID;
-            public string[][] HostTrace, GuestTrace;
+            public string[][] HostTrace, GuestTrace, WrongTrace;
             public string Output = string.Empty;
 
-            protected Peers(string hostRole, string guestRole)
+            protected Peers(string hostRole, string guestRole, string wrongRole = null)
             {
                 OnlineTests.StartMatchServer();
                 int hostID = HostID = OnlineTests.SignedInAs(hostRole + " player");
@@ -46,16 +46,22 @@ namespace Tests.Game
                 HostFolder = Folder();
                 GuestFolder = Folder();
                 string port = OnlineTests.FreePort().ToString();
+                // a third player who types a wrong password for the room; the guest enters after its tries
+                WrongFolder = wrongRole != null ? Folder() : null;
                 var host = Peer(HostFolder, hostRole, hostID, hostRole + " player", port);
-                var guest = Peer(GuestFolder, guestRole, guestID, guestRole + " player 2", port);
+                var guest = Peer(GuestFolder, guestRole, guestID, guestRole + " player 2", port, WrongFolder ?? "");
+                var peers = new System.Collections.Generic.List<Process> { host, guest };
+                if (wrongRole != null)
+                    peers.Add(Peer(WrongFolder, wrongRole, OnlineTests.SignedInAs(wrongRole + " player 3"), wrongRole + " player 3", port));
                 var until = DateTime.Now.AddMinutes(3);
-                foreach (var peer in new[] { host, guest })
+                foreach (var peer in peers)
                 {
                     if (!peer.WaitForExit((int)Math.Max(0, (until - DateTime.Now).TotalMilliseconds))) peer.Kill();
                     peer.WaitForExit();
                 }
                 HostTrace = Trace(HostFolder);
                 GuestTrace = Trace(GuestFolder);
+                WrongTrace = wrongRole != null ? Trace(WrongFolder) : null;
             }
 
             static string Folder()
@@ -75,9 +81,9 @@ namespace Tests.Game
                 return folder;
             }
 
-            Process Peer(string folder, string role, int id, string nick, string port)
+            Process Peer(string folder, string role, int id, string nick, string port, string waitFor = "")
             {
-                var start = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.dll"), folder, role, id.ToString(), nick, port }.Select(a => "\"" + a + "\"")))
+                var start = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.dll"), folder, role, id.ToString(), nick, port, waitFor }.Select(a => "\"" + a + "\"")))
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
@@ -146,6 +152,22 @@ namespace Tests.Game
             Assert.Equal("0", File.ReadAllText(Path.Combine(peers.GuestFolder, "judged.txt")).Split(',')[0]);
         }
 
+        /// <summary>A third player finds the locked room in the lounge and types a wrong password: the relay refuses it
+        /// (the lounge tries again and again), it never enters VSOnlineSelect, and the room has only the host and the guest.
+        /// (With the right password this third player, first in the room, enters it: checked by hand.)</summary>
+        [Fact]
+        public void AWrongPasswordForALockedRoomIsRefused()
+        {
+            Assert.True(File.Exists(Path.Combine(peers.WrongFolder, "refused.txt")), peers.Output);
+            var scenes = Scenes(peers.WrongTrace);
+            Assert.Contains("InputPassword", scenes);
+            Assert.DoesNotContain("VSOnlineSelect", scenes);
+            Assert.Contains("OnlineLounge", File.ReadAllText(Path.Combine(peers.WrongFolder, "refused.txt")));
+            // the relay (its log is off) closed each try: the lounge connected again
+            Assert.True(peers.Output.Split('\n').Count(l => l.StartsWith("wrong: Client") && l.EndsWith("Socket Create.")) >= 2, peers.Output);
+            Assert.Equal(2, File.ReadAllLines(Path.Combine(peers.GuestFolder, "lobby.txt")).Count(l => !l.StartsWith("cheat")));
+        }
+
         [Fact]
         public void TheHostsSurrenderEndsTheOnlineBattleAndItsResultIsReported()
         {
@@ -204,7 +226,8 @@ namespace Tests.Game
         }
     }
 
-    /// <summary>One game process of the online battles above: mono Tests.dll FOLDER host|guest|auto ACCOUNT-ID NICK PORT.</summary>
+    /// <summary>One game process of the online battles above: mono Tests.dll FOLDER host|guest|wrong|auto ACCOUNT-ID NICK PORT
+    /// [FOLDER whose refused.txt the guest waits for].</summary>
     static class OnlinePeer
     {
         const string Mission = "LotusCraft.LotusCraft1v1MissionForMultiplayer";
@@ -212,15 +235,17 @@ namespace Tests.Game
         const string Password = "secret";
 
         static string folder;
-        static bool isHost;
+        static bool isHost, isWrong;
         static int stage, stageFrames, judgedTime, loungeStep, loungeFrames;
         static int port;
-        static string lobby;
+        static string lobby, waitFor;
 
         static int Main(string[] args)
         {
             folder = args[0];
             isHost = args[1] == "host";
+            isWrong = args[1] == "wrong";
+            waitFor = args.Length > 5 && args[5] != "" ? Path.Combine(args[5], "refused.txt") : null;
             port = int.Parse(args[4]);
             // just behind the licence check: the account that AuthAccount keeps when it succeeds
             Core.Instance.SetVersion(thrts.Version.VersionKey, "2.23");
@@ -294,7 +319,7 @@ namespace Tests.Game
                     Click(184, 77); // build a room
                     NextLoungeStep();
                 }
-                else if (loungeFrames % 40 == 0)
+                else if (loungeFrames % 40 == 0 && (waitFor == null || File.Exists(waitFor)))
                 {
                     var row = ((System.Collections.IEnumerable)BattleMouseTests.Get(lounge, "matchList")).Cast<object>()
                         .FirstOrDefault(m => (string)BattleMouseTests.Get(BattleMouseTests.Get(m, "info"), "Name") == "online room");
@@ -315,7 +340,7 @@ namespace Tests.Game
                     BattleMouseTests.InputFromNextFrame("0 move 400 210", "2 click left 400 210", "4 text online room", "6 move 400 325", "8 click left 400 325",
                         "10 text " + Password, "12 move 350 500", "14 click left 350 500");
                 else
-                    BattleMouseTests.InputFromNextFrame("0 move 400 295", "2 click left 400 295", "4 text " + Password, "6 move 360 380", "8 click left 360 380");
+                    BattleMouseTests.InputFromNextFrame("0 move 400 295", "2 click left 400 295", "4 text " + (isWrong ? "wrong " : "") + Password, "6 move 360 380", "8 click left 360 380");
                 NextLoungeStep();
             }
             // the lounge counts its connecting time in frames (3 s at 30 frames a second): it runs at the game's rate
@@ -341,7 +366,13 @@ namespace Tests.Game
             var title = TitleScreensTests.Alive<Title>();
             var select = TitleScreensTests.Alive<VSOnlineSelect>();
             var battle = TitleScreensTests.Alive<BattleOnline>();
-            if (stage == 0 && Lounge(title))
+            if (isWrong && loungeStep == 3 && loungeFrames > 120)
+            {
+                // the wrong password's player after two seconds (the lounge tries to connect again every 90 frames)
+                File.WriteAllText(Path.Combine(folder, "refused.txt"), string.Join(",", AliveScenes().Select(scene => scene.GetType().Name)));
+                umw.Core.Exit();
+            }
+            else if (stage == 0 && Lounge(title))
             {
                 Next();
             }
