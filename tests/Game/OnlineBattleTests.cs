@@ -148,7 +148,7 @@ namespace Tests.Game
         {
             Assert.True(File.Exists(Path.Combine(peers.GuestFolder, "lobby.txt")), peers.Output);
             var guest = File.ReadAllLines(Path.Combine(peers.GuestFolder, "lobby.txt"));
-            Assert.Equal(new[] { peers.HostID + ",-1,False,Hard", peers.GuestID + ",0,False,Hard", "cheat,True" }, guest);
+            Assert.Equal(new[] { peers.HostID + ",-1,False,Hard", peers.GuestID + ",0,False,Hard", "cheat,True", "map,LotusCraft/Map/Plain/plain.map" }, guest);
             Assert.Equal("0", File.ReadAllText(Path.Combine(peers.GuestFolder, "judged.txt")).Split(',')[0]);
         }
 
@@ -165,7 +165,7 @@ namespace Tests.Game
             Assert.Contains("OnlineLounge", File.ReadAllText(Path.Combine(peers.WrongFolder, "refused.txt")));
             // the relay (its log is off) closed each try: the lounge connected again
             Assert.True(peers.Output.Split('\n').Count(l => l.StartsWith("wrong: Client") && l.EndsWith("Socket Create.")) >= 2, peers.Output);
-            Assert.Equal(2, File.ReadAllLines(Path.Combine(peers.GuestFolder, "lobby.txt")).Count(l => !l.StartsWith("cheat")));
+            Assert.Equal(2, File.ReadAllLines(Path.Combine(peers.GuestFolder, "lobby.txt")).Count(l => !l.StartsWith("cheat") && !l.StartsWith("map")));
         }
 
         [Fact]
@@ -380,7 +380,8 @@ namespace Tests.Game
                 && select.GetHumanPlayerCount() == 2 && (!isHost || select.HasReadyToSelectFactions()))
             {
                 // the guest says hello in the chat and is ready; the host sets the guest's team (its right arrow: from random
-                // to the first team, Team 0), the COM level (Hard) and cheats allowed, and goes on to the factions
+                // to the first team, Team 0), the COM level (Hard), cheats allowed and the map (from random to the map), and goes
+                // on to the factions
                 if (isHost)
                 {
                     var players = (umw.Scene2D)AliveScenes().Single(scene => scene.GetType().Name == "SceneCorrectingPlayers");
@@ -389,9 +390,11 @@ namespace Tests.Game
                     var texts = players.AllActors.OfType<thrts.Actor.TextButtonActor>().ToList();
                     var level = texts.Single(t => t.Text == "Normal").Position;
                     var cheat = texts.Single(t => t.Text == "許可").Position;
+                    var map = texts.Single(t => t.Text == "ランダム" && t.Position.X > 400).Position; // (not the teams' "random")
                     BattleMouseTests.InputFromNextFrame("0 move " + (arrow.Position.X + 5) + " " + (arrow.Position.Y + 5), "2 click left " + (arrow.Position.X + 5) + " " + (arrow.Position.Y + 5),
                         "6 move " + (level.X + 5) + " " + (level.Y + 5), "8 click left " + (level.X + 5) + " " + (level.Y + 5), "20 move 310 225", "22 click left 310 225",
-                        "30 move " + (cheat.X + 5) + " " + (cheat.Y + 5), "32 click left " + (cheat.X + 5) + " " + (cheat.Y + 5), "40 move 542 91", "42 click left 542 91");
+                        "30 move " + (cheat.X + 5) + " " + (cheat.Y + 5), "32 click left " + (cheat.X + 5) + " " + (cheat.Y + 5), "36 move " + (map.X + 5) + " " + (map.Y + 5), "38 click left " + (map.X + 5) + " " + (map.Y + 5), "50 move 310 75", "52 click left 310 75",
+                        "60 move 542 91", "62 click left 542 91");
                 }
                 else
                     BattleMouseTests.InputFromNextFrame("0 move 100 523", "2 click left 100 523", "4 text hello from the guest", "6 key Enter", "8 move 542 91", "10 click left 542 91");
@@ -402,7 +405,7 @@ namespace Tests.Game
                 // the lobby's settings as this peer sees them, up to the move to the factions
                 var initParam = (InitializeParameter)BattleMouseTests.Get(select, "initParam");
                 lobby = string.Join("\n", initParam.Players.Where(p => p.IsEnable).Select(p => p.UserID + "," + p.Team + "," + p.IsObserver + "," + p.COMDifficulty))
-                    + "\ncheat," + initParam.EnableCheat;
+                    + "\ncheat," + initParam.EnableCheat + "\nmap," + initParam.MapString;
             }
             else if (stage == 2 && select != null && select.State == VSSelect.ControlState.SelectingFactions)
             {

@@ -519,6 +519,10 @@ namespace thrts.Scene
                             //その他には色をつけない(かもしれない)
                             (act as thrts.Actor.TextButtonActor).ColorNormal = umw.Color.White;
                         }
+                        (act as thrts.Actor.TextButtonActor).Text = "ランダム";
+                        foreach (var map in parent.selectableMaps)
+                            if ((parent.initParam.IsMapExternal && parent.initParam.MapString == map.Key) || (!parent.initParam.IsMapExternal && parent.initParam.MapString == map.Path))
+                                (act as thrts.Actor.TextButtonActor).Text = map.Name;
                     };
                     // 開くシーン
                     actor.MouseDown += () =>
