@@ -13,8 +13,9 @@ namespace Tests.Game
     /// <summary>An online battle between two game processes on this machine (the engine stand-in is one game per
     /// process), each run from just behind the licence check with the account the check would have given, at the
     /// match server stand-in of this process (THRTS_SERVER): from the Title to OnlineLounge, the host builds a room with a
-    /// password (the relay in its process, the room registered), the guest finds it in the lounge's list and enters it
-    /// with the password; in VSOnlineSelect the guest chats and is ready, the host goes on, both lock their factions,
+    /// password (the relay in its process, the room registered), a third player types a wrong password for it and is
+    /// refused, then the guest finds it in the lounge's list and enters it with the password; in VSOnlineSelect the guest chats and is ready, the host sets the guest's team, the COM level
+    /// and cheats and goes on, both lock their factions,
     /// BattleOnline starts on both; each moves a unit of
     /// its own, both export World's state at the same time, the host surrenders, the result goes to the match server;
     /// then the guest's process ends at once, and the host plays on.</summary>
@@ -24,7 +25,7 @@ namespace Tests.Game
         public class TwoPeers : Peers
         {
             public TwoPeers()
-                : base("host", "guest")
+                : base("host", "guest", "wrong")
             {
             }
         }
@@ -32,28 +33,35 @@ namespace Tests.Game
         /// <summary>Two game processes (mono Tests.dll, OnlinePeer below) in the roles given, run to their end.</summary>
         public class Peers
         {
-            public string HostFolder, GuestFolder;
-            public string[][] HostTrace, GuestTrace;
+            public string HostFolder, GuestFolder, WrongFolder;
+            public int HostID, GuestID;
+            public string[][] HostTrace, GuestTrace, WrongTrace;
             public string Output = string.Empty;
 
-            protected Peers(string hostRole, string guestRole)
+            protected Peers(string hostRole, string guestRole, string wrongRole = null)
             {
                 OnlineTests.StartMatchServer();
-                int hostID = OnlineTests.SignedInAs(hostRole + " player");
-                int guestID = OnlineTests.SignedInAs(guestRole + " player 2");
+                int hostID = HostID = OnlineTests.SignedInAs(hostRole + " player");
+                int guestID = GuestID = OnlineTests.SignedInAs(guestRole + " player 2");
                 HostFolder = Folder();
                 GuestFolder = Folder();
                 string port = OnlineTests.FreePort().ToString();
+                // a third player who types a wrong password for the room; the guest enters after its tries
+                WrongFolder = wrongRole != null ? Folder() : null;
                 var host = Peer(HostFolder, hostRole, hostID, hostRole + " player", port);
-                var guest = Peer(GuestFolder, guestRole, guestID, guestRole + " player 2", port);
+                var guest = Peer(GuestFolder, guestRole, guestID, guestRole + " player 2", port, WrongFolder ?? "");
+                var peers = new System.Collections.Generic.List<Process> { host, guest };
+                if (wrongRole != null)
+                    peers.Add(Peer(WrongFolder, wrongRole, OnlineTests.SignedInAs(wrongRole + " player 3"), wrongRole + " player 3", port));
                 var until = DateTime.Now.AddMinutes(3);
-                foreach (var peer in new[] { host, guest })
+                foreach (var peer in peers)
                 {
                     if (!peer.WaitForExit((int)Math.Max(0, (until - DateTime.Now).TotalMilliseconds))) peer.Kill();
                     peer.WaitForExit();
                 }
                 HostTrace = Trace(HostFolder);
                 GuestTrace = Trace(GuestFolder);
+                WrongTrace = wrongRole != null ? Trace(WrongFolder) : null;
             }
 
             static string Folder()
@@ -62,6 +70,7 @@ namespace Tests.Game
                 BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/BattleSetting/Setting/800/go", "System/BattleSetting/Setting/800/go_onmouse",
                     "System/BattleSetting/Setting/800/ready", "System/BattleSetting/Setting/800/ready_onmouse",
                     "System/BattleSetting/SelectWorkforce/800/Ready", "System/BattleSetting/SelectWorkforce/800/Ready_onmouse");
+                BehindTheLicenceCheck.ButtonArt(folder, 20, 20, "System/BattleSetting/Setting/800/arrow_left", "System/BattleSetting/Setting/800/arrow_right");
                 BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800");
                 BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/Title/800/lobby", "System/Title/800/lobby_onmouse",
                     "System/OnlineLounge/800/BuildRoom", "System/OnlineLounge/800/BuildRoomOver", "System/OnlineLounge/800/Renew", "System/OnlineLounge/800/RenewOver",
@@ -72,9 +81,9 @@ namespace Tests.Game
                 return folder;
             }
 
-            Process Peer(string folder, string role, int id, string nick, string port)
+            Process Peer(string folder, string role, int id, string nick, string port, string waitFor = "")
             {
-                var start = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.dll"), folder, role, id.ToString(), nick, port }.Select(a => "\"" + a + "\"")))
+                var start = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.dll"), folder, role, id.ToString(), nick, port, waitFor }.Select(a => "\"" + a + "\"")))
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
@@ -130,6 +139,33 @@ namespace Tests.Game
                 var unit = hostState.Single(l => l.StartsWith("Unit(") && l.Split(',')[1] == moved[0]).Split(',');
                 Assert.NotEqual(moved[1] + "," + moved[2], unit[5] + "," + unit[6]);
             }
+        }
+
+        /// <summary>In VSOnlineSelect the host sets the guest's team, the COM level and cheats; the guest's lobby shows them,
+        /// and its battle starts with that team.</summary>
+        [Fact]
+        public void TheHostsLobbySettingsReachTheGuest()
+        {
+            Assert.True(File.Exists(Path.Combine(peers.GuestFolder, "lobby.txt")), peers.Output);
+            var guest = File.ReadAllLines(Path.Combine(peers.GuestFolder, "lobby.txt"));
+            Assert.Equal(new[] { peers.HostID + ",-1,False,Hard", peers.GuestID + ",0,False,Hard", "cheat,True", "map,LotusCraft/Map/Plain/plain.map" }, guest);
+            Assert.Equal("0", File.ReadAllText(Path.Combine(peers.GuestFolder, "judged.txt")).Split(',')[0]);
+        }
+
+        /// <summary>A third player finds the locked room in the lounge and types a wrong password: the relay refuses it
+        /// (the lounge tries again and again), it never enters VSOnlineSelect, and the room has only the host and the guest.
+        /// (With the right password this third player, first in the room, enters it: checked by hand.)</summary>
+        [Fact]
+        public void AWrongPasswordForALockedRoomIsRefused()
+        {
+            Assert.True(File.Exists(Path.Combine(peers.WrongFolder, "refused.txt")), peers.Output);
+            var scenes = Scenes(peers.WrongTrace);
+            Assert.Contains("InputPassword", scenes);
+            Assert.DoesNotContain("VSOnlineSelect", scenes);
+            Assert.Contains("OnlineLounge", File.ReadAllText(Path.Combine(peers.WrongFolder, "refused.txt")));
+            // the relay (its log is off) closed each try: the lounge connected again
+            Assert.True(peers.Output.Split('\n').Count(l => l.StartsWith("wrong: Client") && l.EndsWith("Socket Create.")) >= 2, peers.Output);
+            Assert.Equal(2, File.ReadAllLines(Path.Combine(peers.GuestFolder, "lobby.txt")).Count(l => !l.StartsWith("cheat") && !l.StartsWith("map")));
         }
 
         [Fact]
@@ -190,7 +226,8 @@ namespace Tests.Game
         }
     }
 
-    /// <summary>One game process of the online battles above: mono Tests.dll FOLDER host|guest|auto ACCOUNT-ID NICK PORT.</summary>
+    /// <summary>One game process of the online battles above: mono Tests.dll FOLDER host|guest|wrong|auto ACCOUNT-ID NICK PORT
+    /// [FOLDER whose refused.txt the guest waits for].</summary>
     static class OnlinePeer
     {
         const string Mission = "LotusCraft.LotusCraft1v1MissionForMultiplayer";
@@ -198,14 +235,17 @@ namespace Tests.Game
         const string Password = "secret";
 
         static string folder;
-        static bool isHost;
+        static bool isHost, isWrong;
         static int stage, stageFrames, judgedTime, loungeStep, loungeFrames;
         static int port;
+        static string lobby, waitFor;
 
         static int Main(string[] args)
         {
             folder = args[0];
             isHost = args[1] == "host";
+            isWrong = args[1] == "wrong";
+            waitFor = args.Length > 5 && args[5] != "" ? Path.Combine(args[5], "refused.txt") : null;
             port = int.Parse(args[4]);
             // just behind the licence check: the account that AuthAccount keeps when it succeeds
             Core.Instance.SetVersion(thrts.Version.VersionKey, "2.23");
@@ -279,7 +319,7 @@ namespace Tests.Game
                     Click(184, 77); // build a room
                     NextLoungeStep();
                 }
-                else if (loungeFrames % 40 == 0)
+                else if (loungeFrames % 40 == 0 && (waitFor == null || File.Exists(waitFor)))
                 {
                     var row = ((System.Collections.IEnumerable)BattleMouseTests.Get(lounge, "matchList")).Cast<object>()
                         .FirstOrDefault(m => (string)BattleMouseTests.Get(BattleMouseTests.Get(m, "info"), "Name") == "online room");
@@ -300,7 +340,7 @@ namespace Tests.Game
                     BattleMouseTests.InputFromNextFrame("0 move 400 210", "2 click left 400 210", "4 text online room", "6 move 400 325", "8 click left 400 325",
                         "10 text " + Password, "12 move 350 500", "14 click left 350 500");
                 else
-                    BattleMouseTests.InputFromNextFrame("0 move 400 295", "2 click left 400 295", "4 text " + Password, "6 move 360 380", "8 click left 360 380");
+                    BattleMouseTests.InputFromNextFrame("0 move 400 295", "2 click left 400 295", "4 text " + (isWrong ? "wrong " : "") + Password, "6 move 360 380", "8 click left 360 380");
                 NextLoungeStep();
             }
             // the lounge counts its connecting time in frames (3 s at 30 frames a second): it runs at the game's rate
@@ -326,22 +366,50 @@ namespace Tests.Game
             var title = TitleScreensTests.Alive<Title>();
             var select = TitleScreensTests.Alive<VSOnlineSelect>();
             var battle = TitleScreensTests.Alive<BattleOnline>();
-            if (stage == 0 && Lounge(title))
+            if (isWrong && loungeStep == 3 && loungeFrames > 120)
+            {
+                // the wrong password's player after two seconds (the lounge tries to connect again every 90 frames)
+                File.WriteAllText(Path.Combine(folder, "refused.txt"), string.Join(",", AliveScenes().Select(scene => scene.GetType().Name)));
+                umw.Core.Exit();
+            }
+            else if (stage == 0 && Lounge(title))
             {
                 Next();
             }
             else if (stage == 1 && select != null && select.State == VSSelect.ControlState.CollectingPlayers && stageFrames > 30
                 && select.GetHumanPlayerCount() == 2 && (!isHost || select.HasReadyToSelectFactions()))
             {
-                // the guest says hello in the chat and is ready; the host goes on to the factions
+                // the guest says hello in the chat and is ready; the host sets the guest's team (its right arrow: from random
+                // to the first team, Team 0), the COM level (Hard), cheats allowed and the map (from random to the map), and goes
+                // on to the factions
                 if (isHost)
-                    Click(542, 91);
+                {
+                    var players = (umw.Scene2D)AliveScenes().Single(scene => scene.GetType().Name == "SceneCorrectingPlayers");
+                    var arrow = (umw.Actor2D)BattleMouseTests.Get(((System.Collections.IEnumerable)BattleMouseTests.Get(players, "playerActors")).Cast<object>()
+                        .Single(row => (int)BattleMouseTests.Get(row, "id") != select.GetSelfID()), "arrowRight");
+                    var texts = players.AllActors.OfType<thrts.Actor.TextButtonActor>().ToList();
+                    var level = texts.Single(t => t.Text == "Normal").Position;
+                    var cheat = texts.Single(t => t.Text == "許可").Position;
+                    var map = texts.Single(t => t.Text == "ランダム" && t.Position.X > 400).Position; // (not the teams' "random")
+                    BattleMouseTests.InputFromNextFrame("0 move " + (arrow.Position.X + 5) + " " + (arrow.Position.Y + 5), "2 click left " + (arrow.Position.X + 5) + " " + (arrow.Position.Y + 5),
+                        "6 move " + (level.X + 5) + " " + (level.Y + 5), "8 click left " + (level.X + 5) + " " + (level.Y + 5), "20 move 310 225", "22 click left 310 225",
+                        "30 move " + (cheat.X + 5) + " " + (cheat.Y + 5), "32 click left " + (cheat.X + 5) + " " + (cheat.Y + 5), "36 move " + (map.X + 5) + " " + (map.Y + 5), "38 click left " + (map.X + 5) + " " + (map.Y + 5), "50 move 310 75", "52 click left 310 75",
+                        "60 move 542 91", "62 click left 542 91");
+                }
                 else
                     BattleMouseTests.InputFromNextFrame("0 move 100 523", "2 click left 100 523", "4 text hello from the guest", "6 key Enter", "8 move 542 91", "10 click left 542 91");
                 Next();
             }
+            else if (stage == 2 && select != null && select.State == VSSelect.ControlState.CollectingPlayers)
+            {
+                // the lobby's settings as this peer sees them, up to the move to the factions
+                var initParam = (InitializeParameter)BattleMouseTests.Get(select, "initParam");
+                lobby = string.Join("\n", initParam.Players.Where(p => p.IsEnable).Select(p => p.UserID + "," + p.Team + "," + p.IsObserver + "," + p.COMDifficulty))
+                    + "\ncheat," + initParam.EnableCheat + "\nmap," + initParam.MapString;
+            }
             else if (stage == 2 && select != null && select.State == VSSelect.ControlState.SelectingFactions)
             {
+                File.WriteAllText(Path.Combine(folder, "lobby.txt"), lobby);
                 Next();
             }
             else if (stage == 3 && stageFrames > 30)
