@@ -64,7 +64,7 @@ namespace Tests.Game
                 WrongTrace = wrongRole != null ? Trace(WrongFolder) : null;
             }
 
-            static string Folder()
+            internal static string Folder()
             {
                 var folder = BehindTheLicenceCheck.NewGameFolder();
                 BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/BattleSetting/Setting/800/go", "System/BattleSetting/Setting/800/go_onmouse",
@@ -235,15 +235,16 @@ namespace Tests.Game
         const string Password = "secret";
 
         static string folder;
-        static bool isHost, isWrong;
+        static bool isHost, isWrong, isObserver;
         static int stage, stageFrames, judgedTime, loungeStep, loungeFrames;
         static int port;
         static string lobby, waitFor;
 
-        static int Main(string[] args)
+        internal static int Main(string[] args)
         {
             folder = args[0];
-            isHost = args[1] == "host";
+            isObserver = args[1] == "observer";
+            isHost = args[1] == "host" || isObserver;
             isWrong = args[1] == "wrong";
             waitFor = args.Length > 5 && args[5] != "" ? Path.Combine(args[5], "refused.txt") : null;
             port = int.Parse(args[4]);
@@ -375,6 +376,23 @@ namespace Tests.Game
             else if (stage == 0 && Lounge(title))
             {
                 Next();
+            }
+            else if (isObserver && stage == 1 && select != null && select.State == VSSelect.ControlState.CollectingPlayers && stageFrames > 30)
+            {
+                // the host alone in its room clicks its own team text (drawn to the left of its position)
+                var players = AliveScenes().Single(scene => scene.GetType().Name == "SceneCorrectingPlayers");
+                var team = (umw.Actor2D)BattleMouseTests.Get(((System.Collections.IEnumerable)BattleMouseTests.Get(players, "playerActors")).Cast<object>().Single(), "team");
+                Click((int)team.Position.X - 10, (int)team.Position.Y);
+                Next();
+            }
+            else if (isObserver && stage == 2 && ((InitializeParameter)BattleMouseTests.Get(select, "initParam")).Players.Single(p => p.IsEnable).IsObserver)
+            {
+                Next(); // its team text shows it from the next frame
+            }
+            else if (isObserver && stage == 3)
+            {
+                File.WriteAllText(Path.Combine(folder, "observer.txt"), string.Join(",", AliveScenes().SelectMany(scene => scene is umw.Scene2D ? ((umw.Scene2D)scene).AllActors.OfType<thrts.Actor.TextButtonActor>() : new thrts.Actor.TextButtonActor[0]).Select(t => t.Text)));
+                umw.Core.Exit();
             }
             else if (stage == 1 && select != null && select.State == VSSelect.ControlState.CollectingPlayers && stageFrames > 30
                 && select.GetHumanPlayerCount() == 2 && (!isHost || select.HasReadyToSelectFactions()))

@@ -203,6 +203,11 @@ namespace thrts.Actor
                 rect.X = this.Position.X - rect.Width / 2;
                 rect.Y = this.Position.Y - FontSize * 0.1f;
             }
+            else if (this.CenterPosition == CenterPosition.Right)
+            {
+                rect.X = this.Position.X - rect.Width;
+                rect.Y = this.Position.Y - rect.Height / 2 - FontSize * 0.1f;
+            }
 
 
             if (this.IsOnButton(mousepos) && this.Enabled)//ボタンの上にカーソルがあるかどうか
