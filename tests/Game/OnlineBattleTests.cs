@@ -255,7 +255,7 @@ namespace Tests.Game
                 new XElement("id", args[2]), new XElement("name", args[3]), new XElement("num_match", 0),
                 new XElement("num_win", 0), new XElement("rate", 1500), new XElement("rank", 0)));
             Core.Instance.state = Core.ServerState.Connected;
-            BehindTheLicenceCheck.Run(folder, 20000, 100000, args[1] == "auto" ? (Action)AutoMatchEachFrame : EachFrame);
+            BehindTheLicenceCheck.Run(folder, isObserver ? 3000 : 20000, 100000, args[1] == "auto" ? (Action)AutoMatchEachFrame : EachFrame);
             // as Program.Exec ends
             thrts.Network.GameNetwork.Instance.Stop();
             return 0;
