@@ -695,7 +695,6 @@ namespace thrts.Network
             if (IsHost)
             {
                 // ホストとして始めたユーザー (部屋を建てた人、オートマッチでホストに選ばれた人) が、接続したら中継のホストになる
-                IsHost = true;
                 netPacker.SetMaxClients(maxClient);
                 netPacker.SetHost(SelfUID);
                 netPacker.SetAuthKey(AuthKey);
