@@ -11,11 +11,6 @@ namespace Tests.Game
     [Collection("Game")]
     public class BattleAbilityTests
     {
-        static void Send(object uiScene, object command)
-        {
-            BattleMouseTests.Get(uiScene, "CommandQueue").GetType().GetMethod("Enqueue").Invoke(BattleMouseTests.Get(uiScene, "CommandQueue"), new[] { command });
-        }
-
         static bool IsFighter(thrts.IUnit unit)
         {
             return unit.Parameter.GetType().Name == "Fighter";
@@ -24,12 +19,6 @@ namespace Tests.Game
         static object ViewStatus(object uiScene)
         {
             return BattleMouseTests.Get(uiScene, "ViewStatus");
-        }
-
-        static void JumpTo(object uiScene, thrts.ITargetObject o)
-        {
-            var screen = thrts.Utl.MapPostoScreenPos(o.Pos);
-            uiScene.GetType().GetMethod("JumpScreenPosition").Invoke(uiScene, new object[] { new thrts.Point2D((int)screen.X - 400, (int)screen.Y - 250) });
         }
 
         /// <summary>Fighters on both sides by the Reinforce bomb (through the command its button sends); once both
@@ -46,8 +35,8 @@ namespace Tests.Game
             return BattleMouseTests.Battle(1500, (world, uiScene) =>
             {
                 ui = uiScene;
-                Send(uiScene, BattleMouseTests.New("thrts.Network.BombButtonCommand", (byte)0, (byte)0, false));
-                Send(uiScene, BattleMouseTests.New("thrts.Network.BombButtonCommand", (byte)1, (byte)0, false));
+                BattleMouseTests.Send(uiScene, "BombButtonCommand", (byte)0, (byte)0, false);
+                BattleMouseTests.Send(uiScene, "BombButtonCommand", (byte)1, (byte)0, false);
             }, world =>
             {
                 if (fighter == null)
@@ -55,11 +44,11 @@ namespace Tests.Game
                     fighter = BattleMouseTests.Units(world, 0).FirstOrDefault(IsFighter);
                     enemy = BattleMouseTests.Units(world, 1).FirstOrDefault(IsFighter);
                     if (fighter == null || enemy == null) { fighter = null; return false; }
-                    var headquarters = ((thrts.IBuildingManager)BattleMouseTests.Get(world, "BuildingManager_")).GetBuildings(b => b.Faction.Index == 0).Single();
+                    var headquarters = BattleOrderTests.Buildings(world, 0).Single();
                     float dx = fighter.Pos.X - headquarters.Pos.X, dy = fighter.Pos.Y - headquarters.Pos.Y, length = (float)Math.Sqrt(dx * dx + dy * dy);
                     enemy.Warp(new thrts.Vector2D(fighter.Pos.X + dx / length * 80f, fighter.Pos.Y + dy / length * 80f), false);
                     damage -= enemy.Armor;
-                    JumpTo(ui, fighter);
+                    BattleMouseTests.JumpTo(ui, fighter);
                     var at = BattleMouseTests.OnScreen(ui, fighter);
                     BattleMouseTests.InputFromNextFrame("0 move " + at, "1 click left " + at, "3 move " + buttonAt, "4 click left " + buttonAt);
                     enemyHP = enemy.HP;

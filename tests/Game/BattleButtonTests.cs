@@ -12,7 +12,7 @@ namespace Tests.Game
     {
         static thrts.IBuilding Headquarters(object world)
         {
-            return ((thrts.IBuildingManager)BattleMouseTests.Get(world, "BuildingManager_")).GetBuildings(b => b.Faction.Index == 0).Single();
+            return BattleOrderTests.Buildings(world, 0).Single();
         }
 
         /// <summary>The shortcut list and the select keys of the default config.xml into Config, read as the game's

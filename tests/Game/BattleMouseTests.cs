@@ -75,6 +75,22 @@ namespace Tests.Game
             return (int)(screen.X - view.X) + " " + (int)(screen.Y - 8 - view.Y);
         }
 
+        /// <summary>Brings the view over the object and returns where it stands on the screen.</summary>
+        internal static string JumpTo(object uiScene, thrts.ITargetObject o)
+        {
+            var screen = thrts.Utl.MapPostoScreenPos(o.Pos);
+            uiScene.GetType().GetMethod("JumpScreenPosition").Invoke(uiScene, new object[] { new thrts.Point2D((int)screen.X - 400, (int)screen.Y - 250) });
+            return OnScreen(uiScene, o);
+        }
+
+        /// <summary>Puts a command on the UI scene's queue, which the battle sends on its next frame as it sends the
+        /// commands the input makes.</summary>
+        internal static void Send(object uiScene, string command, params object[] args)
+        {
+            var queue = Get(uiScene, "CommandQueue");
+            queue.GetType().GetMethod("Enqueue").Invoke(queue, new[] { New("thrts.Network." + command, args) });
+        }
+
         /// <summary>Runs the battle for the frames given; once it plays (time 3), calls the order with the world and
         /// the UI scene, then the check each frame until it holds. Returns whether it held.</summary>
         internal static bool Battle(int frames, Action<object, object> order, Func<object, bool> check)
@@ -184,8 +200,7 @@ namespace Tests.Game
                 if (++checks == 5)
                 {
                     // the view is brought over the resource (it lies under the panels at the start), then the right click
-                    var screen = thrts.Utl.MapPostoScreenPos(resource.Pos);
-                    ui.GetType().GetMethod("JumpScreenPosition").Invoke(ui, new object[] { new thrts.Point2D((int)screen.X - 400, (int)screen.Y - 250) });
+                    JumpTo(ui, resource);
                     Assert.True(OnField(ui, resource));
                     InputFromNextFrame("0 move " + OnScreen(ui, resource), "1 click right " + OnScreen(ui, resource));
                 }

@@ -108,20 +108,12 @@ namespace Tests.Game
                 {
                     // trained and paid for; the crystal (under the panels at the start) brought into view and right-clicked
                     crystal = headquarters.Faction.GetResource(0);
-                    var at = JumpTo(ui, NearestCrystal(world, headquarters));
+                    var at = BattleMouseTests.JumpTo(ui, NearestCrystal(world, headquarters));
                     BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click right " + at);
                 }
                 // the other workers stand idle: only the trained one gathers
                 return frames > 20 && headquarters.Faction.GetResource(0) > crystal;
             }));
-        }
-
-        /// <summary>Puts a command on the UI scene's queue, which the battle sends on its next frame as it sends the
-        /// commands the input makes.</summary>
-        static void Send(object uiScene, string command, params object[] args)
-        {
-            var queue = BattleMouseTests.Get(uiScene, "CommandQueue");
-            queue.GetType().GetMethod("Enqueue").Invoke(queue, new[] { BattleMouseTests.New("thrts.Network." + command, args) });
         }
 
         /// <summary>The crystal nearest the object.</summary>
@@ -135,14 +127,6 @@ namespace Tests.Game
         static long TargetID(thrts.ITargetObject o)
         {
             return (long)typeof(thrts.Program).Assembly.GetType("thrts.Extention.ITargetObjectExtention").GetMethod("GetTargetID").Invoke(null, new object[] { o });
-        }
-
-        /// <summary>Brings the view over the object (as the gather test does) and returns where it stands on the screen.</summary>
-        static string JumpTo(object uiScene, thrts.ITargetObject o)
-        {
-            var screen = thrts.Utl.MapPostoScreenPos(o.Pos);
-            uiScene.GetType().GetMethod("JumpScreenPosition").Invoke(uiScene, new object[] { new thrts.Point2D((int)screen.X - 400, (int)screen.Y - 250) });
-            return BattleMouseTests.OnScreen(uiScene, o);
         }
 
         static bool Seen(object world, int faction, thrts.ITargetObject o)
@@ -166,7 +150,7 @@ namespace Tests.Game
                 ui = uiScene;
                 enemy = Buildings(world, 1).Single();
                 var workers = BattleMouseTests.Units(world, 0);
-                Send(uiScene, "UnitSelectObjectCommand", workers.Skip(1).Select(u => u.UniqueID), TargetID(NearestCrystal(world, workers[1])), false);
+                BattleMouseTests.Send(uiScene, "UnitSelectObjectCommand", workers.Skip(1).Select(u => u.UniqueID), TargetID(NearestCrystal(world, workers[1])), false);
                 return Beside(uiScene, Buildings(world, 0).Single(), -160, -60);
             }, world =>
             {
@@ -180,14 +164,14 @@ namespace Tests.Game
                 {
                     stage = 2;
                     fighter = BattleMouseTests.Units(world, 0).Single(u => u.Parameter.GetType().Name == "Fighter");
-                    var at = JumpTo(ui, fighter);
+                    var at = BattleMouseTests.JumpTo(ui, fighter);
                     BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at);
                 }
                 else if (stage == 2 && ((IEnumerable)BattleMouseTests.Get(BattleMouseTests.Get(ui, "ViewStatus"), "SelectedUnits")).Cast<object>().Contains(fighter))
                 {
                     // unseen, the headquarters is only a place: the right click sends the fighter there
                     stage = 3;
-                    var at = JumpTo(ui, enemy);
+                    var at = BattleMouseTests.JumpTo(ui, enemy);
                     BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click right " + at);
                 }
                 else if (stage == 3 && Seen(world, 0, enemy))
@@ -195,7 +179,7 @@ namespace Tests.Game
                     // once the fighter sees it, the right click on it is the attack
                     stage = 4;
                     Assert.Equal(enemy.MaxHP, enemy.HP);
-                    var at = JumpTo(ui, enemy);
+                    var at = BattleMouseTests.JumpTo(ui, enemy);
                     BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click right " + at);
                 }
                 return stage == 4 && enemy.HP < enemy.MaxHP;
