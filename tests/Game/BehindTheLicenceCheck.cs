@@ -10,13 +10,15 @@ namespace Tests.Game
     /// events file (UMW_EVENTS) for a number of frames, the trace (UMW_TRACE) read back.</summary>
     static class BehindTheLicenceCheck
     {
-        /// <summary>A new game folder: Data.pack copied from the build's game folder, config.xml from the defaults.</summary>
-        public static string NewGameFolder()
+        /// <summary>A new game folder: Data.pack copied from the build's game folder, config.xml from the defaults
+        /// (at 1280x720 when asked, as the Option screen and the setting tool save it).</summary>
+        public static string NewGameFolder(bool at1280 = false)
         {
             var folder = Path.Combine(Path.GetTempPath(), "thrts_" + Guid.NewGuid().ToString("N"));
             Copy(DataPack(), Path.Combine(folder, "Data.pack"));
             var config = new Setting_ReaderWriter.SettingRoot();
             config.SetDefaultSetting();
+            if (at1280) config.BasicSetting.DisplaySetting.Resolution = Setting_ReaderWriter.Resolution._1280x720;
             config.GetXElement().Save(Path.Combine(folder, "config.xml"));
             return folder;
         }
@@ -46,8 +48,10 @@ namespace Tests.Game
                 Directory.CreateDirectory("MOD/");
                 Directory.CreateDirectory("MOD/Map/");
                 Directory.CreateDirectory("replay/");
-                thrts.Game.ScreenConfiguration.InitializeAs800(); // as Exec_ does for the default config's 800x600, before the check
-                if (!umw.Core.Initialize("test", new umw.Point2D(800, 600), false)) throw new InvalidOperationException("Core.Initialize");
+                // as Exec_ does for the config's resolution, before the check
+                bool at1280 = thrts.Config.Instance.ConfigRoot.BasicSetting.DisplaySetting.Resolution == Setting_ReaderWriter.Resolution._1280x720;
+                if (at1280) thrts.Game.ScreenConfiguration.InitializeAs1280(); else thrts.Game.ScreenConfiguration.InitializeAs800();
+                if (!umw.Core.Initialize("test", at1280 ? new umw.Point2D(1280, 720) : new umw.Point2D(800, 600), false)) throw new InvalidOperationException("Core.Initialize");
                 umw.Core.TargetFPS = fps;
                 thrts.VersionDefault.LoadDefault();
                 umw.Core.AddScene(new thrts.Scene.Logo());
