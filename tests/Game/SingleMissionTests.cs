@@ -16,7 +16,6 @@ namespace Tests.Game
         public void TheMissionListStartsTheSingleMissionAndItsMenuReturnsToTitle()
         {
             var folder = BehindTheLicenceCheck.NewGameFolder();
-            BehindTheLicenceCheck.ButtonArt(folder, 120, 40, "System/Title/800/mod", "System/Title/800/mod_onmouse");
             var trace = BehindTheLicenceCheck.Run(folder, 3000,
                 "300 click left 150 560",
                 "400 click left 305 85",

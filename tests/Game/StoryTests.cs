@@ -26,7 +26,7 @@ namespace Tests.Game
         static string StoryFolder(params string[] cleared)
         {
             var folder = BehindTheLicenceCheck.NewGameFolder();
-            foreach (var art in new[] { "Title/800/story", "Story/800/normal", "Story/800/story_1", "Story/800/select_white", "Story/800/story_7" })
+            foreach (var art in new[] { "Story/800/normal", "Story/800/story_1", "Story/800/select_white", "Story/800/story_7" })
             {
                 BehindTheLicenceCheck.ButtonArt(folder, 120, 40, "System/" + art, "System/" + art + "_onmouse");
             }

@@ -34,7 +34,6 @@ namespace Tests.Game
         public void OptionSavesTheWindowModeAndResolutionToConfigWhenLeft()
         {
             var folder = BehindTheLicenceCheck.NewGameFolder();
-            Button(folder, "System/Title/800/option", "_onmouse");
             Button(folder, "System/Option/800/Return", "_Over");
             Button(folder, "System/Option/800/Window_Fullscreen", "_Over");
             Button(folder, "System/Option/800/Resolution_1280", "_Over");
@@ -60,8 +59,6 @@ namespace Tests.Game
         public void TheSoundRoomPlaysATrackAndTheGalleryShowsACharactersPicturesAndLeadBack()
         {
             var folder = BehindTheLicenceCheck.NewGameFolder();
-            Button(folder, "System/Title/800/sound", "_onmouse");
-            Button(folder, "System/Title/800/gallery", "_onmouse");
             Button(folder, "System/Replay/800/Return", "_Over");
 
             var bgms = new System.Collections.Generic.Dictionary<int, string>();
