@@ -34,10 +34,6 @@ namespace Tests.Game
         public void OptionSavesTheWindowModeAndResolutionToConfigWhenLeft()
         {
             var folder = BehindTheLicenceCheck.NewGameFolder();
-            Button(folder, "System/Option/800/Return", "_Over");
-            Button(folder, "System/Option/800/Window_Fullscreen", "_Over");
-            Button(folder, "System/Option/800/Resolution_1280", "_Over");
-
             var trace = BehindTheLicenceCheck.Run(folder, 700,
                 "300 click left 310 515",       // Title: option (305, 510)
                 "450 click left 260 90",        // Option: full screen (43 + 208, 83) once the row has slid in
