@@ -90,7 +90,6 @@ namespace Tests.Game
             // second page's first;
             // during the playback (at 200 frames a second) 2 views the second player, F1 frees the camera, Ctrl holds
             // the turbo; a second (200 frames) past the judgement a right click leads back to SelectReplay.
-            TitleScreensTests.Button(folder, "System/Replay/800/list_frame", "_over");
             var recorded = Directory.GetFiles(Path.Combine(folder, "replay"), "*.rpy").Single();
             for (int i = 0; i < 10; i++) File.Copy(recorded, Path.Combine(folder, "replay", "copy" + i + ".rpy")); // 11: a page of 9 and a second of 2
             var states = new System.Collections.Generic.Dictionary<int, string>();

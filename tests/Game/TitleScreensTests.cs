@@ -7,9 +7,8 @@ using Xunit;
 
 namespace Tests.Game
 {
-    /// <summary>Title's other screens, reached with the mouse from the Title as a player does. The art is not in the
-    /// content, and a blank image is 1x1 (no point lies inside it), so the buttons clicked get an image header of
-    /// a button's size in the test's game folder.</summary>
+    /// <summary>Title's other screens, reached with the mouse from the Title as a player does, on the button
+    /// pictures the content ships.</summary>
     [Collection("Game")]
     public class TitleScreensTests
     {
@@ -55,8 +54,6 @@ namespace Tests.Game
         public void TheSoundRoomPlaysATrackAndTheGalleryShowsACharactersPicturesAndLeadBack()
         {
             var folder = BehindTheLicenceCheck.NewGameFolder();
-            Button(folder, "System/Replay/800/Return", "_Over");
-
             var bgms = new System.Collections.Generic.Dictionary<int, string>();
             int frame = 0;
             var trace = BehindTheLicenceCheck.Run(folder, 1000, 100000, () =>
