@@ -22,14 +22,10 @@ namespace Tests.Game
                 () => eachFrame((thrts.Game.World)gameWorld.Invoke(thrts.Game.InputToExecEvents.Instance, null)), events);
         }
 
-        /// <summary>A game folder with sizes for the buttons the story's runs click, and story.dat with the keys given.</summary>
+        /// <summary>A game folder with story.dat holding the keys given.</summary>
         static string StoryFolder(params string[] cleared)
         {
             var folder = BehindTheLicenceCheck.NewGameFolder();
-            foreach (var art in new[] { "Story/800/normal", "Story/800/story_1", "Story/800/select_white", "Story/800/story_7" })
-            {
-                BehindTheLicenceCheck.ButtonArt(folder, 120, 40, "System/" + art, "System/" + art + "_onmouse");
-            }
             if (cleared.Length > 0)
             {
                 File.WriteAllBytes(Path.Combine(folder, "story.dat"), BitConverter.GetBytes(cleared.Length).Concat(cleared.SelectMany(key =>
