@@ -67,15 +67,10 @@ namespace Tests.Game
             internal static string Folder()
             {
                 var folder = BehindTheLicenceCheck.NewGameFolder();
-                BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/BattleSetting/Setting/800/go", "System/BattleSetting/Setting/800/go_onmouse",
-                    "System/BattleSetting/Setting/800/ready", "System/BattleSetting/Setting/800/ready_onmouse",
-                    "System/BattleSetting/SelectWorkforce/800/Ready", "System/BattleSetting/SelectWorkforce/800/Ready_onmouse");
-                BehindTheLicenceCheck.ButtonArt(folder, 20, 20, "System/BattleSetting/Setting/800/arrow_left", "System/BattleSetting/Setting/800/arrow_right");
                 BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800");
                 BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/OnlineLounge/800/BuildRoom", "System/OnlineLounge/800/BuildRoomOver", "System/OnlineLounge/800/Renew", "System/OnlineLounge/800/RenewOver",
                     "System/OnlineLounge/800/OK", "System/OnlineLounge/800/OKOver");
                 BehindTheLicenceCheck.ButtonArt(folder, 538, 38, "System/OnlineLounge/800/list_frame", "System/OnlineLounge/800/list_frame_onmouse");
-                BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/AutoMatch/800/button_start", "System/AutoMatch/800/button_start_onmouse");
                 return folder;
             }
 
@@ -410,10 +405,10 @@ namespace Tests.Game
                     BattleMouseTests.InputFromNextFrame("0 move " + (arrow.Position.X + 5) + " " + (arrow.Position.Y + 5), "2 click left " + (arrow.Position.X + 5) + " " + (arrow.Position.Y + 5),
                         "6 move " + (level.X + 5) + " " + (level.Y + 5), "8 click left " + (level.X + 5) + " " + (level.Y + 5), "20 move 310 225", "22 click left 310 225",
                         "30 move " + (cheat.X + 5) + " " + (cheat.Y + 5), "32 click left " + (cheat.X + 5) + " " + (cheat.Y + 5), "36 move " + (map.X + 5) + " " + (map.Y + 5), "38 click left " + (map.X + 5) + " " + (map.Y + 5), "50 move 310 75", "52 click left 310 75",
-                        "60 move 542 91", "62 click left 542 91");
+                        "60 move 562 91", "62 click left 562 91"); // go: (492, 71), 140x40
                 }
                 else
-                    BattleMouseTests.InputFromNextFrame("0 move 100 523", "2 click left 100 523", "4 text hello from the guest", "6 key Enter", "8 move 542 91", "10 click left 542 91");
+                    BattleMouseTests.InputFromNextFrame("0 move 100 523", "2 click left 100 523", "4 text hello from the guest", "6 key Enter", "8 move 562 91", "10 click left 562 91"); // ready: as go
                 Next();
             }
             else if (stage == 2 && select != null && select.State == VSSelect.ControlState.CollectingPlayers)
@@ -430,8 +425,8 @@ namespace Tests.Game
             }
             else if (stage == 3 && stageFrames > 30)
             {
-                // both lock their factions
-                Click(480, 65);
+                // both lock their factions: Ready (430, 45), 140x40
+                Click(500, 65);
                 Next();
             }
             else if (stage == 4 && battle != null && battle.World.State == WorldState.Playing && battle.World.CurrentTime > 2)

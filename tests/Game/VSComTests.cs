@@ -5,34 +5,53 @@ using Xunit;
 
 namespace Tests.Game
 {
-    /// <summary>Playing against the computer from the Title: "VS COM", the VS mission, VSComSelect's start, BattleOffline,
-    /// the surrender in the pause menu, the result, the right click that leaves, back to the Title; the replay is
-    /// written.</summary>
+    /// <summary>Playing against the computer from the Title: "VS COM", the VS mission, VSComSelect's choices by clicks
+    /// (another faction, a bomb, the COM level), its start, BattleOffline with those choices, the surrender in the
+    /// pause menu, the result, the right click that leaves, back to the Title; the replay is written. In both layouts.</summary>
     [Collection("Game")]
     public class VSComTests
     {
-        [Fact]
-        public void VSComFromTheTitleSurrenderedLeavesToTheTitleAndWritesTheReplay()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void VSComFromTheTitleSurrenderedLeavesToTheTitleAndWritesTheReplay(bool at1280)
         {
-            var folder = BehindTheLicenceCheck.NewGameFolder();
-            BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/BattleSetting/SelectWorkforce/800/button_start", "System/BattleSetting/SelectWorkforce/800/button_start_onmouse");
-            BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800");
+            var folder = BehindTheLicenceCheck.NewGameFolder(at1280);
+            BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800",
+                "System/UI/1280x720/button_menu_1280", "System/UI/1280x720/button_menu_onmouse_1280");
+            // the point clicked in this layout: 800x600's or 1280x720's
+            Func<int, int, int, int, string> at = (x, y, x1280, y1280) => at1280 ? x1280 + " " + y1280 : x + " " + y;
+            thrts.Game.InitializeParameter chosen = null;
             // BattleOffline lets the player leave a judged battle after Core.TargetFPS frames (one second).
-            var trace = BehindTheLicenceCheck.Run(folder, 1700, 1000, () => { },
-                "100 click left 460 392",   // Title: VS COM (450, 382)
-                "150 click left 305 85",    // the VS mission list (300, 80)
-                "400 click left 400 65",    // VSComSelect: start (400, 65)
-                "500 click left 700 20",    // battle: menu button (799 - 137, 6)
-                "520 click left 400 300",   // pause menu: surrender (the screen's centre)
-                "1600 click right 400 300"); // leave, once the winner is judged
+            var trace = BehindTheLicenceCheck.Run(folder, 1800, 1000, () =>
+            {
+                var battle = TitleScreensTests.Alive<thrts.Game.BattleOffline>();
+                if (chosen == null && battle != null && battle.World != null) chosen = battle.World.InitializeParameter;
+            },
+                "100 click left " + at(460, 392, 817, 486),   // Title: VS COM (450, 382 | 705, 462; 140x40 | 224x48)
+                "150 click left " + at(305, 85, 505, 125),    // the VS mission list (300, 80 | 500, 120)
+                "300 click left " + at(90, 168, 244, 194),    // VSComSelect: own faction (31, 139 | 172, 165; 118x58 | 144x58)
+                "330 click left " + at(326, 197, 551, 236),   // the factions: Red, second of the top row (centred)
+                "360 click left " + at(167, 146, 336, 171),   // the first bomb slot (153, 132 | 318, 153; 58x58 at 0.5 | 0.65)
+                "390 click left " + at(310, 295, 510, 325),   // the bombs: Attack, fourth of the column (centred)
+                "420 click left " + at(380, 222, 575, 265),   // the COM level (371, 217 | 566, 259)
+                "450 click left " + at(310, 225, 510, 255),   // the levels: Hard, fourth (centred)
+                "480 click left " + at(400, 65, 630, 80),     // start (centred; 140x40 | 224x48)
+                "580 click left " + at(700, 20, 1200, 20),    // battle: menu button (799 - 137, 6 | 1279 - 160, 8)
+                "600 click left " + at(400, 300, 640, 360),   // pause menu: surrender (the screen's centre)
+                "1680 click right " + at(400, 300, 640, 360)); // leave, once the winner is judged
             var scenes = BehindTheLicenceCheck.Scenes(trace).Select(s => s[0]).ToList();
 
             int vsCom = scenes.IndexOf("VSComSelect");
-            int battle = scenes.IndexOf("BattleOffline");
-            int title = scenes.FindIndex(battle, s => s == "Title");
+            int battleAt = scenes.IndexOf("BattleOffline");
+            int title = scenes.FindIndex(battleAt, s => s == "Title");
             Assert.True(vsCom > scenes.IndexOf("Title"));
-            Assert.True(battle > vsCom);
-            Assert.True(title > battle);
+            Assert.True(battleAt > vsCom);
+            Assert.True(title > battleAt);
+            var player = chosen.Players.Single(p => p.IsEnable && !p.IsCom);
+            Assert.Equal("LotusCraft.Faction.Red", player.Faction);
+            Assert.Equal("LotusCraft.Bomb.Attack", player.Bomb[0]);
+            Assert.Equal(thrts.COMDifficulty.Hard, chosen.Players.Single(p => p.IsEnable && p.IsCom).COMDifficulty);
             Assert.Single(Directory.GetFiles(Path.Combine(folder, "replay"), "offline_vs_*.rpy"));
         }
     }
