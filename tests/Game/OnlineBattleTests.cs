@@ -72,9 +72,6 @@ namespace Tests.Game
                     "System/BattleSetting/SelectWorkforce/800/Ready", "System/BattleSetting/SelectWorkforce/800/Ready_onmouse");
                 BehindTheLicenceCheck.ButtonArt(folder, 20, 20, "System/BattleSetting/Setting/800/arrow_left", "System/BattleSetting/Setting/800/arrow_right");
                 BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800");
-                BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/OnlineLounge/800/BuildRoom", "System/OnlineLounge/800/BuildRoomOver", "System/OnlineLounge/800/Renew", "System/OnlineLounge/800/RenewOver",
-                    "System/OnlineLounge/800/OK", "System/OnlineLounge/800/OKOver");
-                BehindTheLicenceCheck.ButtonArt(folder, 538, 38, "System/OnlineLounge/800/list_frame", "System/OnlineLounge/800/list_frame_onmouse");
                 BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/AutoMatch/800/button_start", "System/AutoMatch/800/button_start_onmouse");
                 return folder;
             }
