@@ -129,7 +129,7 @@ namespace Tests.Game
             umw.Point2D start = new umw.Point2D();
             umw.Point2D inMenu = new umw.Point2D();
             int checks = 0;
-            // the menu button stands at (799 - 137, 6) (blank art here: 1x1); the arrow keys held in the menu move nothing
+            // the menu button stands at (799 - 137, 6) (the content's blank 137x30); the arrow keys held in the menu move nothing
             var texts = TextsDrawn(1000, (world, uiScene) =>
             {
                 ui = uiScene;

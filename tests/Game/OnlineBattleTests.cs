@@ -71,7 +71,6 @@ namespace Tests.Game
                     "System/BattleSetting/Setting/800/ready", "System/BattleSetting/Setting/800/ready_onmouse",
                     "System/BattleSetting/SelectWorkforce/800/Ready", "System/BattleSetting/SelectWorkforce/800/Ready_onmouse");
                 BehindTheLicenceCheck.ButtonArt(folder, 20, 20, "System/BattleSetting/Setting/800/arrow_left", "System/BattleSetting/Setting/800/arrow_right");
-                BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800");
                 BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/AutoMatch/800/button_start", "System/AutoMatch/800/button_start_onmouse");
                 return folder;
             }

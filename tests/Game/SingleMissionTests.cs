@@ -7,8 +7,8 @@ namespace Tests.Game
 {
     /// <summary>The Title's mission list (SceneSelectSingle, behind the Title's MOD button): the content's single
     /// mission (LotusCraft.Single.Skirmish) starts an offline battle, and the battle's menu ("戻る", the single
-    /// player's menu) escapes it back to the Title. The art is missing here; the buttons clicked get a size
-    /// (a PNG header in the game folder's ./ root) so that they can be hit.</summary>
+    /// player's menu) escapes it back to the Title. The Title's MOD button and the battle's menu button are the
+    /// content's blank pictures.</summary>
     [Collection("Game")]
     public class SingleMissionTests
     {
@@ -19,7 +19,7 @@ namespace Tests.Game
             var trace = BehindTheLicenceCheck.Run(folder, 3000,
                 "300 click left 150 560",
                 "400 click left 305 85",
-                "1000 click left 662 6",
+                "1000 click left 730 21",   // battle: the menu button's middle (662, 6; 137x30)
                 "1100 click left 400 300");
             var scenes = BehindTheLicenceCheck.Scenes(trace);
             int list = Array.FindIndex(scenes, s => s.Contains("SceneSelectSingle"));

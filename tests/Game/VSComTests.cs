@@ -16,7 +16,6 @@ namespace Tests.Game
         {
             var folder = BehindTheLicenceCheck.NewGameFolder();
             BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/BattleSetting/SelectWorkforce/800/button_start", "System/BattleSetting/SelectWorkforce/800/button_start_onmouse");
-            BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800");
             // BattleOffline lets the player leave a judged battle after Core.TargetFPS frames (one second).
             var trace = BehindTheLicenceCheck.Run(folder, 1700, 1000, () => { },
                 "100 click left 460 392",   // Title: VS COM (450, 382)
