@@ -43,11 +43,11 @@ namespace Tests.Game
                 OnlineTests.StartMatchServer();
                 int hostID = HostID = OnlineTests.SignedInAs(hostRole + " player");
                 int guestID = GuestID = OnlineTests.SignedInAs(guestRole + " player 2");
-                HostFolder = Folder();
-                GuestFolder = Folder();
+                HostFolder = BehindTheLicenceCheck.NewGameFolder();
+                GuestFolder = BehindTheLicenceCheck.NewGameFolder();
                 string port = OnlineTests.FreePort().ToString();
                 // a third player who types a wrong password for the room; the guest enters after its tries
-                WrongFolder = wrongRole != null ? Folder() : null;
+                WrongFolder = wrongRole != null ? BehindTheLicenceCheck.NewGameFolder() : null;
                 var host = Peer(HostFolder, hostRole, hostID, hostRole + " player", port);
                 var guest = Peer(GuestFolder, guestRole, guestID, guestRole + " player 2", port, WrongFolder ?? "");
                 var peers = new System.Collections.Generic.List<Process> { host, guest };
@@ -62,16 +62,6 @@ namespace Tests.Game
                 HostTrace = Trace(HostFolder);
                 GuestTrace = Trace(GuestFolder);
                 WrongTrace = wrongRole != null ? Trace(WrongFolder) : null;
-            }
-
-            internal static string Folder()
-            {
-                var folder = BehindTheLicenceCheck.NewGameFolder();
-                BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800");
-                BehindTheLicenceCheck.ButtonArt(folder, 100, 40, "System/OnlineLounge/800/BuildRoom", "System/OnlineLounge/800/BuildRoomOver", "System/OnlineLounge/800/Renew", "System/OnlineLounge/800/RenewOver",
-                    "System/OnlineLounge/800/OK", "System/OnlineLounge/800/OKOver");
-                BehindTheLicenceCheck.ButtonArt(folder, 538, 38, "System/OnlineLounge/800/list_frame", "System/OnlineLounge/800/list_frame_onmouse");
-                return folder;
             }
 
             Process Peer(string folder, string role, int id, string nick, string port, string waitFor = "")

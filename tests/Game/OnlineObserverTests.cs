@@ -13,7 +13,7 @@ namespace Tests.Game
         {
             OnlineTests.StartMatchServer();
             int id = OnlineTests.SignedInAs("observer player");
-            var folder = OnlineBattleTests.Peers.Folder();
+            var folder = BehindTheLicenceCheck.NewGameFolder();
             OnlinePeer.Main(new[] { folder, "observer", id.ToString(), "observer player", OnlineTests.FreePort().ToString() });
             Assert.True(File.Exists(Path.Combine(folder, "observer.txt")), File.ReadAllText(Path.Combine(folder, "trace.txt")));
             Assert.Contains("観戦者", File.ReadAllText(Path.Combine(folder, "observer.txt")).Split(','));

@@ -12,11 +12,6 @@ namespace Tests.Game
     [Collection("Game")]
     public class TitleScreensTests
     {
-        internal static void Button(string folder, string path, string over)
-        {
-            BehindTheLicenceCheck.ButtonArt(folder, 60, 30, path, path + over);
-        }
-
         /// <summary>The scene of the type alive in the engine stand-in's scene list, if any.</summary>
         internal static T Alive<T>() where T : umw.SceneBase
         {

@@ -17,8 +17,6 @@ namespace Tests.Game
         public void VSComFromTheTitleSurrenderedLeavesToTheTitleAndWritesTheReplay(bool at1280)
         {
             var folder = BehindTheLicenceCheck.NewGameFolder(at1280);
-            BehindTheLicenceCheck.ButtonArt(folder, 130, 30, "System/UI/800x600/button_menu_800", "System/UI/800x600/button_menu_onmouse_800",
-                "System/UI/1280x720/button_menu_1280", "System/UI/1280x720/button_menu_onmouse_1280");
             // the point clicked in this layout: 800x600's or 1280x720's
             Func<int, int, int, int, string> at = (x, y, x1280, y1280) => at1280 ? x1280 + " " + y1280 : x + " " + y;
             thrts.Game.InitializeParameter chosen = null;
