@@ -113,6 +113,11 @@ public class GridMap : IDisposable
 
                 // Once this field is null, GetPathwayPoints fails with NullReferenceException.
                 selectorMaps = null;
+
+                foreach (var allySelectorMap in allySelectorMaps)
+                {
+                    allySelectorMap.Dispose();
+                }
                 
 
 
@@ -236,10 +241,10 @@ public class GridMap : IDisposable
 
             for (int i = 0; i < count; i++)
             {
-                // Each result cell is mapped as cell × 32 + 16; for example, cell (3,5) becomes
-                // (112,176).
-                points[i].X = pResults[i].X * 32 + 16;
-                points[i].Y = pResults[i].Y * 32 + 16;
+                // Each result cell is mapped as cell × GridLength + GridLength / 2; for example,
+                // with GridLength 32, cell (3,5) becomes (112,176).
+                points[i].X = pResults[i].X * GridLength + GridLength / 2;
+                points[i].Y = pResults[i].Y * GridLength + GridLength / 2;
             }
 
             result = pMap.IsResultSuceed();
@@ -267,8 +272,8 @@ public class GridMap : IDisposable
 
           for (int i = 0; i < count; i++)
           {
-            points[i].X = pResults[i].X * 32 + 16;
-            points[i].Y = pResults[i].Y * 32 + 16;
+            points[i].X = pResults[i].X * GridLength + GridLength / 2;
+            points[i].Y = pResults[i].Y * GridLength + GridLength / 2;
           }
 
           return points;
