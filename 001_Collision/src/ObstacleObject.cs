@@ -50,7 +50,7 @@ namespace Collision
         {
             if (obstacleObject != null)
             {
-                throw new Exception("obstacleObject is not null.");
+                System.Diagnostics.Debug.WriteLine("obstacleObject is not null.");
             }
         }
 
