@@ -165,7 +165,7 @@ namespace Collision
 
         public void Move(ObstacleObject target, float radiusMin, float radiusMax, bool isCircle = false, int threadNo = 0)
         {
-            if (target.obstacleObject == null) throw new Exception("target.obstacleObject is null");
+            if (target != null && target.obstacleObject == null) throw new Exception("target.obstacleObject is null");
             if (target != null)
             {
                 pathfindingObject.Move(target.obstacleObject, radiusMin, radiusMax, isCircle, threadNo);
