@@ -19,7 +19,7 @@ namespace ConnectLayer {
 			if (data.Buffer == null) {
 				throw new Exception();
 			}
-			if (data.Buffer.Length > BufferObject.BufferSize - 20) {
+			if (data.Buffer.Length > BufferObject.BufferSize - 24) {
 				throw new Exception("バッファサイズが大きすぎます。");
 			}
 			data.Frame = Counter;
@@ -48,10 +48,10 @@ namespace ConnectLayer {
 				if (d.Buffer == null) {
 					throw new Exception();
 				}
-				size += d.Buffer.Length;
+				size += 4 + 20 + d.Buffer.Length;
 				d.Frame = Counter;
 			}
-			if (size > BufferObject.BufferSize - 20) {
+			if (size > BufferObject.BufferSize - 8) {
 				throw new Exception("バッファサイズが大きすぎます。");
 			}
 			BufferObject buf = BufferObject.Create();
