@@ -285,7 +285,7 @@ namespace ConnectLayer {
 							socket.BeginReceive(newBuf.Buffer, 0, 4, SocketFlags.None, OnReceiveSize, newBuf);
 						}
 					}
-					else {
+					else if (IsConnected) {
 						socket.BeginReceive(obj.Buffer, obj.AvailableSize, recvSize - obj.AvailableSize, SocketFlags.None, OnReceive, obj);
 					}
 				}
@@ -479,11 +479,11 @@ namespace ConnectLayer {
 						socket.Shutdown(SocketShutdown.Both);
 					}
 					catch (Exception) { }
-					try {
-						socket.Close();
-					}
-					catch (Exception) { }
 				}
+				try {
+					socket.Close();
+				}
+				catch (Exception) { }
 				socket = null;
 				return true;
 			}
