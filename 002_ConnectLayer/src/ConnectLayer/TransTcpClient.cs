@@ -227,22 +227,24 @@ namespace ConnectLayer
                 }
             }
             DateTime swd = DateTime.Now;
-            while (client.GetReceivedQueueCount() == 0)
+            InternalTcpClient waitClient = client;
+            if (waitClient == null) return false;
+            while (waitClient.GetReceivedQueueCount() == 0)
             {
                 Thread.Sleep(1);
-                if (timeoutNow && dropBuf != null)
+                if (waitClient.GetReceivedQueueCount() > 0 && timeoutNow && dropBuf != null)
                 {
                     if (dropBuf == sentQueue.First())
                     {
                         Console.WriteLine("Discard buffer");
-                        client.PopRecievedQueue().Discard();
+                        waitClient.PopRecievedQueue().Discard();
                         sentQueue.Dequeue().Discard();
                         timeoutNow = false;
                     }
                     Console.WriteLine("timeoutNow == true");
                 }
 
-                if (client == null || !client.IsConnected) return false;
+                if (client == null || !waitClient.IsConnected) return false;
 
                 if ((DateTime.Now - swd).TotalSeconds > 60)
                 {
@@ -599,6 +601,17 @@ namespace ConnectLayer
         }
         
 
+        private void ReceiveAll(byte[] buff, int size)
+        {
+            int received = 0;
+            while (received < size)
+            {
+                int n = this.socket.Receive(buff, received, size - received, SocketFlags.None);
+                if (n <= 0) throw new SocketException((int)SocketError.ConnectionReset);
+                received += n;
+            }
+        }
+
         private void OnConnectSocket(IAsyncResult ar)
         {
             lock (lockObj)
@@ -614,7 +627,7 @@ namespace ConnectLayer
                     {
                         byte[] buff = new byte[4];
                         this.socket.Send(BitConverter.GetBytes(Key));
-                        this.socket.Receive(buff, 4, SocketFlags.None);
+                        ReceiveAll(buff, 4);
                         if (BitConverter.ToInt32(buff, 0) != Key)
                             throw new Exception("バージョン違い");
 
@@ -624,13 +637,14 @@ namespace ConnectLayer
                         if (AuthData != null)
                             hash = sha512.ComputeHash(AuthData);
                         this.socket.Send(hash);
-                        this.socket.Receive(buff, 4, SocketFlags.None);
+                        ReceiveAll(buff, 4);
                         if (BitConverter.ToInt32(buff, 0) != 0)
                             throw new Exception("認証情報違い");
                     }
                     catch (Exception)
                     {
                         this.connectResult = null;
+                        this.socket.Close();
                         this.socket = null;
                         this.State = ClientState.Disconnect;
                         return;
@@ -645,7 +659,7 @@ namespace ConnectLayer
                         this.socket.Send(BitConverter.GetBytes(this.ID));
 
                         byte[] buff = new byte[4];
-                        socket.Receive(buff, 4, SocketFlags.None);
+                        ReceiveAll(buff, 4);
                         socketID = BitConverter.ToInt32(buff, 0);
                         this.ID = socketID;
                     }
@@ -664,7 +678,7 @@ namespace ConnectLayer
                     {
                         byte[] buff = new byte[4];
                         byte[] buffMachineID = new byte[8];
-                        socket.Receive(buff, 4, SocketFlags.None);
+                        ReceiveAll(buff, 4);
                         int clientNunber = BitConverter.ToInt32(buff, 0);
 
                         int anotherClientID = 0;
@@ -672,9 +686,9 @@ namespace ConnectLayer
 
                         for (int i = 0; i < clientNunber; i++)
                         {
-                            socket.Receive(buff, 4, SocketFlags.None);
+                            ReceiveAll(buff, 4);
                             anotherClientID = BitConverter.ToInt32(buff, 0);
-                            socket.Receive(buffMachineID, 8, SocketFlags.None);
+                            ReceiveAll(buffMachineID, 8);
                             anotherMachineID = BitConverter.ToInt64(buffMachineID, 0);
 
                             if (anotherClientID != client.ID) client.appendLinkedClient(anotherClientID, anotherMachineID);
@@ -683,6 +697,9 @@ namespace ConnectLayer
                     }
                     catch (Exception)
                     {
+                        this.client.Stop();
+                        this.client = null;
+                        this.socket.Close();
                         this.connectResult = null;
                         this.socket = null;
                         this.State = ClientState.Disconnect;
@@ -796,6 +813,7 @@ namespace ConnectLayer
         }
         public void ResetReceivedBuffers()
         {
+            if (client == null) return;
             lock (client)
             {
                 receivedBuffer.Clear();
