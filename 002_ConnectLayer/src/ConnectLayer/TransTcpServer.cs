@@ -300,7 +300,7 @@ namespace ConnectLayer
                             if (BufferController.GetBufferType(stackBuf) == BufferType.Data)
                             {
                                 var data = BufferController.ResumeData(stackBuf) as Data;
-                                if (!checkFunc(data)) continue;
+                                if (!checkFunc(data)) { stackBuf.Discard(); continue; }
                                 receivedClients.Add(client);
                             }
                             if (BufferController.GetBufferType(stackBuf) == BufferType.DataArray)
@@ -315,7 +315,7 @@ namespace ConnectLayer
                                         break;
                                     }
                                 }
-                                if (!checkFlag) continue;
+                                if (!checkFlag) { stackBuf.Discard(); continue; }
                                 receivedClients.Add(client);
                             }
                         }
@@ -416,6 +416,11 @@ namespace ConnectLayer
                             AddWaitingClients(addClient.ID);
                             AddResumeReadyClients(addClient.ID);
                         }
+                    }
+                    else
+                    {
+                        addClient.Stop();
+                        clientIDs.Remove(addClient.ID);
                     }
                 }
                 newClients.Clear();
@@ -639,7 +644,7 @@ namespace ConnectLayer
                 {
                     if (data.DType != DataType.Load || data.Buffer.Length > 0)
                     {
-                        exchangeBuffer.AddRange(pair.Value);
+                        exchangeBuffer.Add(data);
                     }
                 }
             }
@@ -689,7 +694,7 @@ namespace ConnectLayer
                                     {
                                         if (data.DType != DataType.Load || data.Buffer.Length > 0)
                                         {
-                                            exchangeBuffer.AddRange(pair.Value);
+                                            exchangeBuffer.Add(data);
                                         }
                                     }
                                 }
@@ -795,12 +800,14 @@ namespace ConnectLayer
             {
                 try
                 {
+                    if (socket != null) socket.Close();
                     socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     WriteLine("Server : Socket Listen Port = {0}", this.port);
                     socket.Bind(new IPEndPoint(IPAddress.Any, this.port));
                     WriteLine("Server : Socket Bind");
                     socket.Listen(10);
                     changeToListenState();
+                    listenEvent.Set();
 
                     if (!IsRunning)
                     {
@@ -819,6 +826,7 @@ namespace ConnectLayer
                 }
                 catch (SocketException e)
                 {
+                    StopListening();
                     // already in used
                     if (e.ErrorCode == 10048)
                     {
@@ -928,7 +936,7 @@ namespace ConnectLayer
                     if (listenEvent.WaitOne(0))
                     {
                         listenEvent.Reset();
-                        socket.BeginAccept(OnAcceptRequest, null);
+                        socket.BeginAccept(OnAcceptRequest, socket);
                     }
                     break;
                 case ServerState.Connectiong:
@@ -951,7 +959,7 @@ namespace ConnectLayer
         {
             lock (sckLock)
             {
-                if (socket == null) return;
+                if (socket == null || ar.AsyncState != socket) return;
 
                 Socket client = socket.EndAccept(ar);
                 TransTcpServer.InternalTcpClientForServer internalClient = null;
@@ -980,7 +988,9 @@ namespace ConnectLayer
 
                         // UserIDをクライアントから取得
                         var reciveID = new Byte[4];
+                        client.ReceiveTimeout = 1000;
                         client.Receive(reciveID, 4, SocketFlags.None);
+                        client.ReceiveTimeout = 0;
                         int acceptId = BitConverter.ToInt32(reciveID, 0);
 
                         if (ClientCount == 0 && HostID != -1 && acceptId != HostID)
@@ -1023,6 +1033,7 @@ namespace ConnectLayer
                             throw new Exception("Server : Denied. Notify ClientID failed.");
                         }
 
+                        if (ClientCount == 0) HostID = acceptId;
                         internalClient = new TransTcpServer.InternalTcpClientForServer(acceptId, client, this, ClientCount == 0);
                         internalClient.PrintsDebug = PrintDebug;
                         internalClient.Name = acceptId.ToString("X8") + " in server";
@@ -1327,9 +1338,10 @@ namespace ConnectLayer
         {
             int[] rttTimes = new int[16];
             short rttTimePos = 0;
+            int rttSamples = 0;
             public int RTTTime
             {
-                get { return (int)rttTimes.Average(); }
+                get { return rttSamples == 0 ? 0 : (int)rttTimes.Take(rttSamples).Average(); }
                 private set { }
             }
 
@@ -1368,6 +1380,7 @@ namespace ConnectLayer
                 if (diffTimeInMilliSecSend.TotalMilliseconds < 5000)
                 {
                     rttTimes[rttTimePos++] = (int)(DateTime.UtcNow - sendClientTime).TotalMilliseconds;
+                    if (rttSamples < rttTimes.Length) rttSamples++;
                     if (rttTimePos >= rttTimes.Count()) rttTimePos = 0;
                 }
                 var diffTimeInMilliSecReceive = DateTime.UtcNow - receiveServerTime;
