@@ -55,6 +55,9 @@ namespace NetTrans_Debug {
                 }
                 c++;
             }
+            if (c % 64 != 0) {
+                log.Append("\n");
+            }
         }
 
         public static void Flush() {
