@@ -63,6 +63,9 @@ namespace PackingLayer {
 
         public bool ReceiveData() {
             tmp.Clear();
+            if (transporter == null) {
+                return false;
+            }
             transporter.PopBuffer(ref tmp);
             if (tmp.Count < 1) {
                 return false;
@@ -263,7 +266,7 @@ namespace PackingLayer {
 
         public string GetQueueCount() {
             string ret = string.Empty;
-            if (transporter != null) {
+            if (transporter is TransTcpClient) {
                 ret = (transporter as TransTcpClient).GetQueueCount();
             }
             return ret;
