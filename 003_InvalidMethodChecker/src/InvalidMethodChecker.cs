@@ -54,8 +54,8 @@ namespace InvalidMethodChecker {
 
             if (targetAssembly == null) { throw new ArgumentNullException("targetAssembly"); }
 
-            var validNameSpaceCheck = (validNameSpace ?? Enumerable.Empty<string>()).Select(s => new Regex("^" + s + ".+", RegexOptions.Compiled)).ToList();
-            var invalidNameSpaceCheck = (invalidNameSpace ?? Enumerable.Empty<string>()).Select(s => new Regex("^" + s + ".+", RegexOptions.Compiled)).ToList();
+            var validNameSpaceCheck = (validNameSpace ?? Enumerable.Empty<string>()).Select(s => new Regex("^" + Regex.Escape(s) + "\\..+", RegexOptions.Compiled)).ToList();
+            var invalidNameSpaceCheck = (invalidNameSpace ?? Enumerable.Empty<string>()).Select(s => new Regex("^" + Regex.Escape(s) + "\\..+", RegexOptions.Compiled)).ToList();
             var errorMessage = new StringBuilder();
             targetAssembly.SelectMany(a => a.GetModules().SelectMany(m => m.GetTypes().SelectMany(t => t.GetConstructors(
                 BindingFlags.DeclaredOnly |
@@ -102,7 +102,7 @@ namespace InvalidMethodChecker {
                             }
 
                             if (validNameSpace != null) {
-                                if (calledMethod.ReflectedType.FullName != null) {
+                                if (calledMethod.ReflectedType != null && calledMethod.ReflectedType.FullName != null) {
                                     var matchNamespace = validNameSpaceCheck.Zip(validNameSpace, Tuple.Create)
                                         .Where(a => a.Item1.IsMatch(calledMethod.ReflectedType.FullName))
                                         .Select(a => a.Item2).FirstOrDefault();
@@ -119,7 +119,7 @@ namespace InvalidMethodChecker {
 
                             if (invalidNameSpace != null) {
                                 string matchNamespace = null;
-                                if (calledMethod.ReflectedType.FullName != null) {
+                                if (calledMethod.ReflectedType != null && calledMethod.ReflectedType.FullName != null) {
                                     matchNamespace = invalidNameSpaceCheck.Zip(invalidNameSpace, Tuple.Create)
                                         .Where(a => a.Item1.IsMatch(calledMethod.ReflectedType.FullName))
                                         .Select(a => a.Item2).FirstOrDefault();
