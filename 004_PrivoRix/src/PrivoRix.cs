@@ -222,6 +222,10 @@ namespace PrivoRix
                 }
             }
 			if(!CheckVersion()){
+				if(LatestVersion == null){
+					Console.WriteLine("バージョン情報の取得に失敗しました");
+					return false;
+				}
 				Console.WriteLine("パッチ情報を取得しています");
 				running = true;
 				FetchUpdateInfo(LatestVersion);
@@ -414,6 +418,7 @@ namespace PrivoRix
 
 		        var zFile = new ZipFile(outPath);
 	            bool updaterReplacement = false;
+				var files = new Dictionary<ZipEntry, FileStream>();
 	            try
 	            {
 					
@@ -424,7 +429,6 @@ namespace PrivoRix
 							throw new Exception("パッチの適用に失敗しました");
 					}
 
-					var files = new Dictionary<ZipEntry, FileStream>();
 	                foreach (var entry in zFile.Entries)
 	                {
 	                    if (!files.ContainsKey(entry))
@@ -466,9 +470,15 @@ namespace PrivoRix
 	            }
 	            catch (Exception e)
 	            {
+					foreach (var f in files.Values)
+						f.Close();
 					Console.WriteLine("パッチの適用に失敗しました");
 					running = false;
 	                throw e;
+	            }
+	            finally
+	            {
+					zFile.Dispose();
 	            }
 				if (update.Info.Version == LatestVersion)
 	            {
@@ -553,6 +563,8 @@ namespace PrivoRix
 							updates.Pop();
 						}
 					}
+					if(flag)
+						Monitor.Exit(ExtractLockObject);
 					
 				}
 			} 
