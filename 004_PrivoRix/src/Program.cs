@@ -25,7 +25,9 @@ namespace PrivoRix
 			try{
 				Process.Start(@".\thrts.exe");
 			}
-			catch{
+			catch(Exception ex){
+				Console.WriteLine(ex.Message);
+				Console.ReadLine();
 				
 			}
 		} 

@@ -518,9 +518,9 @@ namespace thrts
 
             try
             {
-                var mos = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
-
-                foreach (ManagementObject managementObject in mos.Get())
+                using (var mos = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController"))
+                using (var results = mos.Get())
+                foreach (ManagementObject managementObject in results)
                 {
                     var obj = managementObject;
 
@@ -542,9 +542,9 @@ namespace thrts
 
             try
             {
-                var mos = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
-
-                foreach (ManagementObject managementObject in mos.Get())
+                using (var mos = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                using (var results = mos.Get())
+                foreach (ManagementObject managementObject in results)
                 {
                     var obj = managementObject;
                     var buffer = obj.Properties["TotalVisibleMemorySize"].Value;
