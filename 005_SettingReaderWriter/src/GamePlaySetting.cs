@@ -18,6 +18,7 @@ namespace Setting_ReaderWriter
 			set
 			{
 				this.imeAutoON = value;
+				IMEAutoOnChanged(value);
 			}
 		}
 
