@@ -246,8 +246,8 @@ namespace thrts.Actor
         {
             base.DrawActor();
             // The disabled and mouse-over overlays use the sprite's own transform, colour and
-            // priority and are drawn whenever set, regardless of Enabled or hover.
-            if (this.DisableButtonTexture != null)
+            // priority; the disabled one is drawn only while not Enabled, the mouse-over one whenever set.
+            if (this.DisableButtonTexture != null && !this.Enabled)
             {
                 DrawRectangle(Position, this.CenterOffset, CenterPosition, Angle, Scale, Src, this.DisableButtonTexture, new Color[] { this.Color, this.Color, this.Color, this.Color }, AlphaBlend, DrawingPriority);
             }
