@@ -283,7 +283,7 @@ namespace thrts.Actor
                 // The background is drawn before the lines at the same priority, so the text lands
                 // on top of it.
                 this.Scene.DrawRectangle(new umw.Vector2D(adjustPos.X, adjustPos.Y), umw.Vector2D.Zero, CenterPosition.LeftUpper, 0, new umw.Vector2D(1.0f, 1.0f), new RectF(0, 0, textWidth, textHeight),
-                    null, DescriptionBackgroundColor, AlphaBlend.Inverse, DescriptionDrawingPriority);
+                    null, DescriptionBackgroundColor, AlphaBlend.Default, DescriptionDrawingPriority);
                 // The first line starts 5 pixels below the box top and 8 pixels in from its left
                 // edge; each following line sits one FontSize lower.
                 var y = normalCorrection;
