@@ -12,7 +12,8 @@ namespace thrts.Extention
         public static int ReadInt32(this MemoryStream stream , int offset = 0)
         {
             var buf = new byte[4];
-            var readBytes = stream.Read(buf, offset, 4);
+            stream.Seek(offset, SeekOrigin.Current);
+            var readBytes = stream.Read(buf, 0, 4);
             if (readBytes < 4)
             {
                 throw new Exception("MemoryStreamの配列外アクセスです");
@@ -22,7 +23,8 @@ namespace thrts.Extention
         public static long ReadInt64(this MemoryStream stream, int offset = 0)
         {
             var buf = new byte[8];
-            var readBytes = stream.Read(buf, offset, 8);
+            stream.Seek(offset, SeekOrigin.Current);
+            var readBytes = stream.Read(buf, 0, 8);
             if (readBytes < 8)
             {
                 throw new Exception("MemoryStreamの配列外アクセスです");
@@ -32,7 +34,8 @@ namespace thrts.Extention
         public static float ReadSingle(this MemoryStream stream , int offset = 0)
         {
             var buf = new byte[4];
-            var readBytes = stream.Read(buf, offset, 4);
+            stream.Seek(offset, SeekOrigin.Current);
+            var readBytes = stream.Read(buf, 0, 4);
             if (readBytes < 4)
             {
                 throw new Exception("MemoryStreamの配列外アクセスです");
@@ -42,10 +45,11 @@ namespace thrts.Extention
 
         public static bool ReadBoolean(this MemoryStream stream ,int offset = 0)
         {
+            stream.Seek(offset, SeekOrigin.Current);
             if(stream.Length <= stream.Position)
             { throw new Exception("MemoryStreamの配列外アクセスです"); }
 
-            var buf = BitConverter.ToBoolean(new byte[1] { (byte)stream.ReadByte() }, offset);
+            var buf = BitConverter.ToBoolean(new byte[1] { (byte)stream.ReadByte() }, 0);
 
             return buf;
         }
