@@ -125,7 +125,7 @@ namespace thrts.Game
 		/// <param name="willBeQueue">Will be queue.</param>
 		public override bool CanAddQueue(ActionQueue willBeQueue)
 		{
-			return willBeQueue.Where(queue => queue.Button.Parameter.UniqueIDofQueueKind == this.Button.Parameter.UniqueIDofQueueKind)
+			return willBeQueue.Where(queue => queue.Button != null && this.Button != null && queue.Button.Parameter.UniqueIDofQueueKind == this.Button.Parameter.UniqueIDofQueueKind)
 				.Skip(0).IsEmpty();
 		}
 		
