@@ -72,14 +72,14 @@ namespace thrts.Game
 
         /// <summary>
         /// Counts queued elements whose button has the same UniqueIDofQueueKind, and allows the add
-        /// while that count does not exceed MaximumExistsInQueue. With a limit of 2, two matching
-        /// entries make Skip(2) empty and pass, while three do not.
+        /// while that count stays below MaximumExistsInQueue. With a limit of 2, one matching
+        /// entry makes Skip(1) empty and passes, while two do not.
         /// </summary>
         public override bool CanAddQueue(ActionQueue willBeQueue)
         {
             return willBeQueue.
-                Where(queue => queue.Button.Parameter.UniqueIDofQueueKind == Button.Parameter.UniqueIDofQueueKind).
-                    Skip(unitParameter.MaximumExistsInQueue).IsEmpty() == true;
+                Where(queue => queue.Button != null && Button != null && queue.Button.Parameter.UniqueIDofQueueKind == Button.Parameter.UniqueIDofQueueKind).
+                    Skip(unitParameter.MaximumExistsInQueue - 1).IsEmpty() == true;
             
         }
 
@@ -111,9 +111,10 @@ namespace thrts.Game
             if (unitParameter != null && faction.FreeSupply >= unitParameter.PopulationWeight * unitParameter.ConcurrentProductions)
             {
                 IUnit unit = null;
+                bool placedAny = false;
 
-                // unit is reused on every pass, so the return value and the unique release below
-                // depend only on the last placement.
+                // unit is reused on every pass; placedAny records whether any placement in the
+                // batch succeeded, and the return value and the unique release below depend on it.
                 for (int i = 0; i < unitParameter.ConcurrentProductions; i++)
                 {
                     UnitParameter param = unitParameter;
@@ -148,6 +149,8 @@ namespace thrts.Game
                         PutUnit(
                             faction, param, zx, null, out unit);
                     }
+
+                    placedAny |= unit != null;
 
                     // Orders are given only to a unit that was actually placed; a failed placement
                     // goes straight to the next pass.
@@ -278,9 +281,9 @@ namespace thrts.Game
 
                 // Releases the registration made in the constructor only when a unit was placed; a
                 // failed batch keeps it for the next attempt.
-                if (unit != null && unitParameter.IsUnique)
+                if (placedAny && unitParameter.IsUnique)
                     faction.World_.UnitManager_.RemoveCreatingUniqueUnit(zx.Faction.Index, unitParameter.GetType().FullName);
-                return unit != null;
+                return placedAny;
             }
             return false;
         }
