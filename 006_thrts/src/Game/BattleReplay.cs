@@ -99,16 +99,16 @@ namespace thrts.Game
 			}
 
 			// 閲覧プレイヤー切り替え / change viewing player
-			if( Keyborad.GetState( KeyCode.Num1 ) == KeyState.Push ) { this.World.PlayerID = 0; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
-			else if( Keyborad.GetState( KeyCode.Num2 ) == KeyState.Push ) { this.World.PlayerID = 1; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
-			else if( Keyborad.GetState( KeyCode.Num3 ) == KeyState.Push ) { this.World.PlayerID = 2; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
-			else if( Keyborad.GetState( KeyCode.Num4 ) == KeyState.Push ) { this.World.PlayerID = 3; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
-			else if( Keyborad.GetState( KeyCode.Num5 ) == KeyState.Push ) { this.World.PlayerID = 4; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
-			else if( Keyborad.GetState( KeyCode.Num6 ) == KeyState.Push ) { this.World.PlayerID = 5; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
-			else if( Keyborad.GetState( KeyCode.Num7 ) == KeyState.Push ) { this.World.PlayerID = 6; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
-			else if( Keyborad.GetState( KeyCode.Num8 ) == KeyState.Push ) { this.World.PlayerID = 7; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
-			else if( Keyborad.GetState( KeyCode.Num9 ) == KeyState.Push ) { this.World.PlayerID = 8; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
-			else if( Keyborad.GetState( KeyCode.Num0 ) == KeyState.Push ) { this.World.PlayerID = 9; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
+			if( Keyborad.GetState( KeyCode.Num1 ) == KeyState.Push && 0 < this.World.Factions_.Count() ) { this.World.PlayerID = 0; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
+			else if( Keyborad.GetState( KeyCode.Num2 ) == KeyState.Push && 1 < this.World.Factions_.Count() ) { this.World.PlayerID = 1; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
+			else if( Keyborad.GetState( KeyCode.Num3 ) == KeyState.Push && 2 < this.World.Factions_.Count() ) { this.World.PlayerID = 2; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
+			else if( Keyborad.GetState( KeyCode.Num4 ) == KeyState.Push && 3 < this.World.Factions_.Count() ) { this.World.PlayerID = 3; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
+			else if( Keyborad.GetState( KeyCode.Num5 ) == KeyState.Push && 4 < this.World.Factions_.Count() ) { this.World.PlayerID = 4; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
+			else if( Keyborad.GetState( KeyCode.Num6 ) == KeyState.Push && 5 < this.World.Factions_.Count() ) { this.World.PlayerID = 5; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
+			else if( Keyborad.GetState( KeyCode.Num7 ) == KeyState.Push && 6 < this.World.Factions_.Count() ) { this.World.PlayerID = 6; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
+			else if( Keyborad.GetState( KeyCode.Num8 ) == KeyState.Push && 7 < this.World.Factions_.Count() ) { this.World.PlayerID = 7; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
+			else if( Keyborad.GetState( KeyCode.Num9 ) == KeyState.Push && 8 < this.World.Factions_.Count() ) { this.World.PlayerID = 8; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
+			else if( Keyborad.GetState( KeyCode.Num0 ) == KeyState.Push && 9 < this.World.Factions_.Count() ) { this.World.PlayerID = 9; this.World.ForceToUpdateVision(); this.World.Factions_[this.World.PlayerID].FactionStatus.ScreenPosition = screenPosition; }
 
 			if(Keyborad.GetState(KeyCode.F1) == KeyState.Push)
 			{
