@@ -943,7 +943,7 @@ namespace thrts.Game
 
         public void CanselCreationOfUnitQueue(string parameter)
         {
-            this.World.BuildingManager_.GetBuildingsWithFactionIDAndKindID(Faction.Index, KindID).SelectMany(b => b.QueueCollection.Where(x => x.Name == parameter)).Take(1).ForEach(q => this.QueueCollection.Cancel(q.UniqueID));
+            this.World.BuildingManager_.GetBuildingsWithFactionIDAndKindID(Faction.Index, KindID).Where(b => b.QueueCollection.Any(x => x.Name == parameter)).Take(1).ForEach(b => b.QueueCollection.Cancel(b.QueueCollection.First(x => x.Name == parameter).UniqueID));
         }
 
         public void AddCreationOfTechnology(string representatedName, string technologyName)
@@ -1002,7 +1002,7 @@ namespace thrts.Game
 
         public void CanselCreationOfTechnologyQueue(string parameter)
         {
-            this.World.BuildingManager_.GetBuildingsWithFactionIDAndKindID(Faction.Index, KindID).SelectMany(b => b.QueueCollection.Where(x => x.Name == parameter)).Take(1).ForEach(q => this.QueueCollection.Cancel(q.UniqueID));
+            this.World.BuildingManager_.GetBuildingsWithFactionIDAndKindID(Faction.Index, KindID).Where(b => b.QueueCollection.Any(x => x.Name == parameter)).Take(1).ForEach(b => b.QueueCollection.Cancel(b.QueueCollection.First(x => x.Name == parameter).UniqueID));
         }
 
         /// <summary>
@@ -2126,6 +2126,7 @@ namespace thrts.Game
                         c.BulletParam = bp;
                         freeCrenellePos++;
                         assigned = true;
+                        break;
                     }
                 }
                 if (!assigned)
@@ -2317,10 +2318,6 @@ namespace thrts.Game
             {
                 var unit = StationList[i];
                 this.ReleaseSelectedUnit(unit);
-                if (UnitReleased != null)
-                {
-                    UnitReleased(this, unit);
-                }
             }
         }
 
