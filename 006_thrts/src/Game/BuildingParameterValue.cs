@@ -118,6 +118,10 @@ namespace thrts.Game
 
 			this.ButtonParameter.Remove( target.UpgradeButtonKey() );
 			this.ButtonParameter.Add( newButtonParameter.UpgradeButtonKey(), new UserButtonParameterHolder<IBuilding>() { Current = newParam, UpgradeButtonParameterList = newParam.UpgradeButtonParameterList.ToList() } );
+
+			_buttonParameter.Remove( target.UpgradeButtonKey() );
+			if ( !newParam.IsLocal )
+				_buttonParameter.Add( newButtonParameter.UpgradeButtonKey(), this.ButtonParameter[newButtonParameter.UpgradeButtonKey()] );
 		}
 
 		public bool GetButtonVisible( ButtonParameterHolder<IBuilding> target )
