@@ -629,8 +629,8 @@ namespace thrts.Game
 				{
 					Unit gan = Generator as Unit;
 					Building gbui = Generator as Building;
-					if (gan != null) World.UnitManager_.AddBulletHitViewRangeController(target.Faction, gan);
-					if (gbui != null) World.BuildingManager_.AddBulletHitViewRangeController(target.Faction, gbui);
+					if (gan != null) World.UnitManager_.AddBulletHitViewRangeController(o.Faction, gan);
+					if (gbui != null) World.BuildingManager_.AddBulletHitViewRangeController(o.Faction, gbui);
 				}
 
 				Warning(World, Generator.Faction, u);
@@ -652,8 +652,8 @@ namespace thrts.Game
 				{
 					Unit gan = Generator as Unit;
 					Building gbui = Generator as Building;
-					if (gan != null) World.UnitManager_.AddBulletHitViewRangeController(target.Faction, gan);
-					if (gbui != null) World.BuildingManager_.AddBulletHitViewRangeController(target.Faction, gbui);
+					if (gan != null) World.UnitManager_.AddBulletHitViewRangeController(o.Faction, gan);
+					if (gbui != null) World.BuildingManager_.AddBulletHitViewRangeController(o.Faction, gbui);
 				}
 
 				Warning(World, Generator.Faction, b);
@@ -696,8 +696,8 @@ namespace thrts.Game
 
 			foreach (var o2 in list) {
 				if(Parameter.HitAlly && Parameter.DoesHitSplashMyself == false && o2.UniqueID == Generator.UniqueID) continue;
-				float xx = (o2.Pos.X - this.Pos.X) * (o2.Pos.X - this.Pos.X);
-				float yy = (o2.Pos.Y - this.Pos.Y) * (o2.Pos.Y - this.Pos.Y);
+				float xx = (o2.Pos.X - p.X) * (o2.Pos.X - p.X);
+				float yy = (o2.Pos.Y - p.Y) * (o2.Pos.Y - p.Y);
 
 				foreach (var gl in Parameter.SplashDamageRates.OrderBy(a => a.Key)) {
 					if (gl.Key * gl.Key > xx + yy) {
