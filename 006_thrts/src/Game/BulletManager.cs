@@ -418,9 +418,9 @@ namespace thrts.Game
                 lastVec.Y = dy * (bulletParam.Speed + gap);
                 lastVec.Z = dz * (bulletParam.Speed + gap);
                 int turn = (int)Math.Floor(dist / bulletParam.Speed);
-                // turn / 2 is integer division here, so an odd turn such as 31 adds 15 * Gravity
-                // rather than 15.5.
-                lastVec.Z += (turn / 2) * bulletParam.Gravity;
+                // turn / 2f keeps the half turn, so an odd turn such as 31 adds 15.5 * Gravity
+                // rather than 15.
+                lastVec.Z += (turn / 2f) * bulletParam.Gravity;
             }
 
             int remainHit = 0;
