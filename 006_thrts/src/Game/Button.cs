@@ -38,6 +38,7 @@ namespace thrts.Game
             if (Model == null && Paramater.ObjectPath != string.Empty)
                 throw new LoadException("{0} : {1} : {2} が見つかりません。", Map.Name, Paramater.Name, Paramater.ObjectPath);
 
+            if (Model != null)
             foreach (var w in Paramater.ObjectEmissionColors)
             {
                 // Copies each colour's R, G, B and A channels into a umw.Color and sets it on the

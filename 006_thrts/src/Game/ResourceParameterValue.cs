@@ -52,6 +52,7 @@ namespace thrts.Game
                 throw new LoadException("{0} : {1} : {2} が見つかりません。", this.Map.Name, this.Parameter.Name, this.Parameter.ObjectPath);
             }
 
+            if (this.Model != null)
             foreach (var couple in this.Parameter.ObjectEmissionColors)
             {
                 this.Model.SetEmissionColor(couple.Item1, new umw.Color(couple.Item2.R, couple.Item2.G, couple.Item2.B, couple.Item2.A));
