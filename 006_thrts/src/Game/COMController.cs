@@ -192,7 +192,7 @@ namespace thrts.Game
                     // height value counts as a ramp.
                     if (!buildingParam.IsBuiltOnRamp)
                     {
-                        int height = w.Map_.GetHeight(gridPos.X, gridPos.Y);
+                        int height = w.Map_.GetHeight(x, y);
                         //坂道では建てることが出来ない
                         if (height % 2 == 1)
                         {
@@ -257,9 +257,9 @@ namespace thrts.Game
             //経路上にある点を取得
             var pathPoints = w.FieldScene.GridMap.GetAllyPathwayPoints(this.Faction.Team, start.X, start.Y, end.X, end.Y);
 
-            // buildings stays null until the first path point is handled, so an empty path makes
-            // the method return null.
-            IEnumerable<IBuilding> buildings = null;
+            // buildings starts as an empty sequence, so an empty path makes the method return an
+            // empty sequence.
+            IEnumerable<IBuilding> buildings = Enumerable.Empty<IBuilding>();
             //取得した点ひとつずつに対して円で判定をする（本気を出せば矩形って手もあるけどコストの問題がね）
             foreach (var p in pathPoints)
             {
