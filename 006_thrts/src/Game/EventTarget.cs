@@ -314,9 +314,9 @@ namespace thrts.Game
 		/// </summary>
 		public void Cansel()
 		{
-			// The cancel callback is invoked here even when targeting mode is off, before Reset
-			// clears the session.
-			this.OnCanselEventTarget( this );
+			// The cancel callback is invoked here when targeting mode is off; otherwise Reset runs
+			// it once when it clears the mode.
+			if( !this.IsTargetingMode ) this.OnCanselEventTarget( this );
 			this.Reset();
 		}
 			
