@@ -321,7 +321,7 @@ namespace thrts.Game
                 bool flag = false;
                 foreach (var a in World_.UnitManager_.GetAllUnits().Where(a => a.SpellManager == sm))
                 {
-                    flag = a.LvUpSpellWithName(name, inc) || ans;
+                    flag = a.LvUpSpellWithName(name, inc) || flag;
                 }
                 if (!flag)
                 {
