@@ -83,7 +83,10 @@ namespace thrts.Game
 
         public void RemoveFromSelectedList(Resource obj)
         {
-            this.SetSelectedObjects((Unit)null, (Building)null);
+            if (this.SingleSelectObject == obj)
+            {
+                this.SetSelectedObjects((Unit)null, (Building)null);
+            }
         }
 
         public void RemoveFromSelectedList(params Unit[] obj)
