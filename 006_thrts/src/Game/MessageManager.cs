@@ -56,7 +56,10 @@ namespace thrts.Game
                     world.InternalSoundEffect["Chat"].Play(false);
                 }
 
-                facmessage[number].AddMessage(str, color, isChat);
+                if (0 <= number && number < facmessage.Length)
+                {
+                    facmessage[number].AddMessage(str, color, isChat);
+                }
                 return;
             }
 
