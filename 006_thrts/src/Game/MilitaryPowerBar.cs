@@ -63,7 +63,7 @@ namespace thrts.Game
 					{
 						if (!faction.IsNeutral)
 						{
-							teamScores[faction.Team] += faction.MilitaryPower;
+							teamScores[teamToIndex[faction.Team]] += faction.MilitaryPower;
 						}
 					}
 				}
@@ -104,8 +104,9 @@ namespace thrts.Game
 					float rightRatio = 1f;
 					if (teamScores.Length >= 2)
 					{
-						leftRatio = (float)teamScores[0] / (float)(teamScores[0] + teamScores[1]);
-						rightRatio = (float)teamScores[1] / (float)(teamScores[0] + teamScores[1]);
+						int totalScore = teamScores[0] + teamScores[1];
+						leftRatio = (totalScore > 0) ? ((float)teamScores[0] / (float)totalScore) : 0.5f;
+						rightRatio = (totalScore > 0) ? ((float)teamScores[1] / (float)totalScore) : 0.5f;
 						DrawRectangle(new Vector2D(fiftyBarPosition.X - fiftyBarSize.X / 2f, fiftyBarPosition.Y), Vector2D.Zero, CenterPosition.UpperLeft, 0f, new Vector2D(fiftyBarSize.X * leftRatio / smoke.Size.X, fiftyBarSize.Y / smoke.Size.Y), new RectF(0f, 0f, smoke.Size.X, smoke.Size.Y), smoke, umw.Color.Red, AlphaBlend.Alpha, base.DrawingPriority);
 						DrawRectangle(new Vector2D(fiftyBarPosition.X + fiftyBarSize.X / 2f, fiftyBarPosition.Y), Vector2D.Zero, CenterPosition.UpperRight, 0f, new Vector2D(fiftyBarSize.X * rightRatio / smoke.Size.X, fiftyBarSize.Y / smoke.Size.Y), new RectF(0f, 0f, smoke.Size.X, smoke.Size.Y), smoke, umw.Color.Blue, AlphaBlend.Alpha, base.DrawingPriority);
 					}
