@@ -30,6 +30,7 @@ namespace thrts.Game
 
         public void SetUVOffset(int index,Vector2D uvoffset)
         {
+            if (!Exists) return;
             umw.Vector2D uvOffset2 = new umw.Vector2D(uvoffset.X, uvoffset.Y);
             modelObject.SetUVOffset(index, ref uvOffset2);
         }
