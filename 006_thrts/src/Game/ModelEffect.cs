@@ -119,6 +119,7 @@ namespace thrts.Game
 			{
 				this.pos.X += this.velocity.X;
 				this.pos.Y += this.velocity.Y;
+				this.pos.Z += this.velocity.Z;
 
 				float x, y;
 				Utl.MapPostoScreenPos(out x, out y, this.pos.X, this.pos.Y, this.pos.Z);
