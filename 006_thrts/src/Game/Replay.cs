@@ -121,8 +121,12 @@ namespace thrts.Game
         }
         private bool LoadHeader(byte[] buffer)
         {
+            try
+            {
             BufferImporter bi = new BufferImporter(buffer, 0);
             VersionKey = bi.ImportAsString();
+            int version;
+            if (!int.TryParse(VersionKey, out version)) return false;
             IsMapExternal = bi.ImportAsBool();
             MapString = bi.ImportAsString();
             int playerCount = bi.ImportAsInt();
@@ -140,7 +144,7 @@ namespace thrts.Game
                 pi.Bomb2 = bi.ImportAsString();
                 pi.IsCom = bi.ImportAsBool();
                 pi.IsObserver = bi.ImportAsBool();
-                int versionNumber = int.Parse(VersionKey) % 1000;
+                int versionNumber = version % 1000;
                 if (versionNumber > 900)
                     versionNumber -= 800;
                 if(versionNumber >= 137)
@@ -158,6 +162,11 @@ namespace thrts.Game
 
 
             return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public class PlayerInformation
@@ -303,7 +312,7 @@ namespace thrts.Game
                         return null;
                     }
                 }
-                deployBuffers = fs.GetBuffer();
+                deployBuffers = fs.ToArray();
                 return deployBuffers;
             }            
         }
