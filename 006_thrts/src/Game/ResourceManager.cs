@@ -147,6 +147,7 @@ namespace thrts.Game {
                 item.Dispose();
                 this.uniqueIDtoResource.Remove(item.UniqueID);
                 resources[item.ResourceArea].Remove(item);
+                this.allResources.Remove(item);
             }
             this.removingQueue.Clear();
         }
