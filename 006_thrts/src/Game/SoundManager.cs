@@ -40,7 +40,7 @@ namespace thrts.Game
             mapX = System.Math.Min(world.Map_.Count - 1, mapX);
             mapY = System.Math.Min(world.Map_.Count - 1, mapY);
 
-            if (world.Map_.BeSeen(world.Factions_[world.UIScene.CurrentPlayerID], mapX, mapY))
+            if (val.Sound != null && world.Map_.BeSeen(world.Factions_[world.UIScene.CurrentPlayerID], mapX, mapY))
             {
                 val.Sound.Play(false);
             }
@@ -53,7 +53,10 @@ namespace thrts.Game
             {
                 throw new NotFoundException("SoundEffect : {0} が見つかりません。", name);
             }
-            val.Sound.Play(false);
+            if (val.Sound != null)
+            {
+                val.Sound.Play(false);
+            }
         }
     }
 }
