@@ -105,7 +105,7 @@ namespace thrts.Game {
 		/// <param name="decTime">経過時間</param>
 		/// <param name="h">Updateするユニット</param>
 		public void Update( int decTime, SpellHolder h ) {
-			if ( this.spellValues.ContainsKey( h ) ) {
+			if ( h != null && this.spellValues.ContainsKey( h ) ) {
 				this.spellValues[ h ].Update( decTime );
 			} else if ( h == null ) {
 				//nullが着たらすべてのやつをUpdateする
@@ -121,7 +121,7 @@ namespace thrts.Game {
 					return;
 				}
 			}
-			if ( this.spellValues.Keys.Contains( h ) ) {
+			if ( h != null && this.spellValues.Keys.Contains( h ) ) {
 				this.spellValues[ h ].DecCoolTime( decTime );
 			} else if ( h == null ) {
 				//nullが着たらすべてのやつをクールタイムを減少させる
