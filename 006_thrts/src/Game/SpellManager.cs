@@ -188,7 +188,14 @@ namespace thrts.Game
             {
                 a &= level.LvDown(inc);
             }
-            a = a && spell.LvUp(inc);
+            if (a && !spell.LvUp(inc))
+            {
+                if (level != null)
+                {
+                    level.LvUp(inc);
+                }
+                a = false;
+            }
             if (a)
             {
                 spell.Parameter.OnLvUp(faction, spell.Level);
