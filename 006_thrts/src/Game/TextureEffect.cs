@@ -99,6 +99,7 @@ namespace thrts.Game {
 			if (isPositionChanged) {
 				pos.X += velocity.X;
 				pos.Y += velocity.Y;
+				pos.Z += velocity.Z;
 				float x, y;
 				Utl.MapPostoScreenPos(out x, out y, pos.X, pos.Y, pos.Z);
 				position.X = x;
