@@ -49,7 +49,7 @@ namespace thrts.Game
                 for (int lineIndex = 0; lineIndex < colorText.Count; lineIndex++)
                 {
                     float length = 0;
-                    foreach (var text in colorText[colorText.Count - 1 - lineIndex])
+                    foreach (var text in colorText[lineIndex])
                     {
                         base.DrawText(position + new Vector2D(length, this.Parent.UIFont.FontSize * lineIndex), Vector2D.Zero, centerPosition,
                             text.Text, this.Parent.UIFont.FontSize, new umw.Color(text.Color.R, text.Color.G, text.Color.B, text.Color.A),
