@@ -75,8 +75,8 @@ namespace thrts.Game
             topleft.X = Math.Max(Math.Min(topleft.X, World.Map_.Count), 0);
             topleft.Y = Math.Max(Math.Min(topleft.Y, World.Map_.Count), 0);
 
-            topleft.X = Math.Max(Math.Min(topleft.X, World.Map_.Count), 0);
-            topleft.Y = Math.Max(Math.Min(topleft.Y, World.Map_.Count), 0);
+            bottomright.X = Math.Max(Math.Min(bottomright.X, World.Map_.Count), 0);
+            bottomright.Y = Math.Max(Math.Min(bottomright.Y, World.Map_.Count), 0);
 
             BuildingParameter target = ViewStatus.EventTarget.UserData as BuildingParameter;
             if (target == null) throw new InvalidCastException("It is not buildingParameter.");
@@ -280,8 +280,8 @@ namespace thrts.Game
             {
                 umw.Vector2D mpos = new umw.Vector2D((float)mouseInfo.AbsoluteMousePosition.X, (float)mouseInfo.AbsoluteMousePosition.Y);
                 umw.Vector3D traycast;
-                World.Map_.RayCastFromScreen(ref mpos, out traycast);
-                sc = new Vector2D(traycast.X, traycast.Y);
+                if (World.Map_.RayCastFromScreen(ref mpos, out traycast))
+                    sc = new Vector2D(traycast.X, traycast.Y);
             }
 
             return new FlareCommand(ViewStatus.Faction.Index, new umw.Vector2D(sc.X, sc.Y));
