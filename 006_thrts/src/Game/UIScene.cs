@@ -281,7 +281,8 @@ namespace thrts.Game {
             LinkedList<IObserver<int>> observerList = new LinkedList<IObserver<int>>();
 
             this.UpdateFrameObservable = new AnonymousObservable<int>((key) => {
-                for (LinkedListNode<IObserver<int>> o = observerList.First; o != null; o = o.Next) {
+                for (LinkedListNode<IObserver<int>> o = observerList.First, next; o != null; o = next) {
+                    next = o.Next;
                     o.Value.OnNext(key);
 
                     if (++frame == 50) {
@@ -370,7 +371,8 @@ namespace thrts.Game {
             LinkedList<IObserver<int>> observerList = new LinkedList<IObserver<int>>();
 
             this.DrawFrameObservable = new AnonymousObservable<int>((key) => {
-                for (LinkedListNode<IObserver<int>> o = observerList.First; o != null; o = o.Next) {
+                for (LinkedListNode<IObserver<int>> o = observerList.First, next; o != null; o = next) {
+                    next = o.Next;
                     o.Value.OnNext(key);
                     if (++frame == 50) {
                         frame = 0;
