@@ -245,7 +245,7 @@ namespace thrts.Game
             get { return maxHP; }
             set
             {
-                maxHP = Math.Max(maxHP, value);
+                maxHP = value;
                 if (HP > maxHP)
                 {
                     HP = maxHP;
@@ -800,9 +800,15 @@ namespace thrts.Game
             ThroughOthers = false;
             SelectBullet = Parameter.SelectBullet;
             TakeBullet = Parameter.TakeBullet;
-            foreach (ModifiedBulletParameter bulletParameter in modifiedBulletParameters)
+            if (modifiedBulletParameters != null)
             {
-                bulletParameter.ReloadParameter();
+                foreach (ModifiedBulletParameter bulletParameter in modifiedBulletParameters)
+                {
+                    if (bulletParameter != null)
+                    {
+                        bulletParameter.ReloadParameter();
+                    }
+                }
             }
             if (updateAbility && AbilityManager_ != null)
             {
@@ -909,7 +915,7 @@ namespace thrts.Game
                 float right = centerX + step + step * 2f * ring;
                 float top = centerY - step - step * 2f * ring;
                 float bottom = centerY + step + step * 2f * ring;
-                for (float offset = 0f; offset < step; offset += step * 2f)
+                for (float offset = 0f; offset < right - left + step; offset += step * 2f)
                 {
                     if (World.UnitManager_.CanPutUnitOnArea(left, top + offset, Parameter.Radius, Faction, isSky))
                     {
@@ -1418,7 +1424,7 @@ namespace thrts.Game
             {
                 return BeDamaged(src.Generator, Parameter.IsFarmer ? (int)Math.Ceiling(src.Attack * src.Parameter.FarmerDamageRatio) : src.Attack, src.Parameter.DamageBonus, src.Parameter.IgnoreArmor);
             }
-            int dealt = BeDamaged(src.Generator, src.Attack, src.Parameter.DamageBonus, src.Parameter.IgnoreArmor);
+            int dealt = BeDamaged(src.Generator, Parameter.IsFarmer ? (int)Math.Ceiling(src.Attack * src.Parameter.FarmerDamageRatio) : src.Attack, src.Parameter.DamageBonus, src.Parameter.IgnoreArmor);
             TakeBullet(src, this, dealt, src.Attack);
             return dealt;
         }
@@ -1662,8 +1668,16 @@ namespace thrts.Game
         {
             ground = false;
             sky = false;
+            if (modifiedBulletParameters == null)
+            {
+                return;
+            }
             foreach (ModifiedBulletParameter bulletParameter in modifiedBulletParameters)
             {
+                if (bulletParameter == null)
+                {
+                    continue;
+                }
                 if (bulletParameter.SpaceType == BulletSpaceType.Any)
                 {
                     ground = true;
@@ -2199,7 +2213,7 @@ namespace thrts.Game
                     if (enemyUnit != null)
                     {
                         if (!enemyUnit.IsPreventedFromFindingEnemy && !enemyUnit.IsntFoundByEnemy
-                            && (!unit.Parameter.IsUnique || !enemyUnit.Faction.World.IsInPreparatoryPeriod() || enemyUnit.Faction.IsNeutral || enemyUnit.Parameter.IsUnique)
+                            && (!unit.Parameter.IsUnique || !enemyUnit.Faction.World.IsInPreparatoryPeriod() || enemyUnit.Faction.IsNeutral || enemyUnit.Parameter.IsSummon)
                             && (!unit.Parameter.IsFarmer || !enemyUnit.Faction.World.IsInPreparatoryPeriod() || !enemyUnit.Parameter.IsUnique))
                         {
                             umw.Point2D tip = enemyUnit.MaptipPos;
@@ -4325,6 +4339,7 @@ namespace thrts.Game
                             }
                             wayNum = 1;
                             rtTime = 0;
+                            returnBack = false;
                         }
                     }
                     else
