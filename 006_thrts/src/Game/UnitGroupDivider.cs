@@ -217,11 +217,11 @@ namespace thrts.Game
                                 }
 
                                 t = tips[l + (k * maptipCount)];
-                                if (t.Label == t2.Label)
+                                if (t.Label == min)
                                 {
                                     t.Label = min;
                                 }
-                                else if (t.Label == t3.Label)
+                                else if (t.Label == max)
                                 {
                                     t.Label = min;
                                 }
@@ -237,7 +237,7 @@ namespace thrts.Game
                             }
                         }
 
-                        label = maxlabel;
+                        label = maxlabel + 1;
                     }
 
                     if (t1.Label < 0)
