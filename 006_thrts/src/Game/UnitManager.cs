@@ -788,6 +788,10 @@ namespace thrts.Game
 			{
 				orders.AddLast(order4);
 			}
+			if (order5 != null)
+			{
+				orders.AddLast(order5);
+			}
 		}
 
 		public void SelectTarget(IEnumerable<int> uniqueID, IResource target, bool isAppend)
