@@ -365,6 +365,8 @@ namespace thrts.Game
                 else
                     res += ",";
             }
+            if (Targets.Count == 0)
+                res += ")";
             return res;
         }
     }
