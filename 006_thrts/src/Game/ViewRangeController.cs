@@ -52,7 +52,7 @@ namespace thrts.Game
 		/// <param name="pos">視界の変更が発生する座標</param>
 		public void Change(float range, Point2D pos, bool sky = false)
 		{
-			if (this.range != range || this.pos.X != pos.X || this.pos.Y != pos.Y)
+			if (this.range != range || this.pos.X != pos.X || this.pos.Y != pos.Y || this.sky != sky)
 			{
 				if (hasSize)
 				{
