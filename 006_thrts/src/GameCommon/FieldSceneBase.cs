@@ -967,14 +967,18 @@ namespace thrts.GameCommon
                 {
                     float sin = (float)Math.Sin(rotation / 180 * 3.14f);
                     float cos = (float)Math.Cos(rotation / 180 * 3.14f);
-                    vUL.X = x + (hpx * mag);
-                    vUL.Z = y - (hpx * mag);
-                    vUR.X = x - (hpx * mag);
-                    vUR.Z = y + (hpx * mag);
-                    vLL.X = x + (hpx * mag);
-                    vLL.Z = y - (hpx * mag);
-                    vLR.X = x - (hpx * mag);
-                    vLR.Z = y + (hpx * mag);
+                    vUL.X = x + (hpx * cos + py * sin) * mag;
+                    vUL.Z = y - (hpx * cos + py * sin) * mag;
+                    vUL.Y = pos.Z - hpx * sin + py * cos;
+                    vUR.X = x + (-hpx * cos + py * sin) * mag;
+                    vUR.Z = y - (-hpx * cos + py * sin) * mag;
+                    vUR.Y = pos.Z + hpx * sin + py * cos;
+                    vLL.X = x + (hpx * cos + dpy * sin) * mag;
+                    vLL.Z = y - (hpx * cos + dpy * sin) * mag;
+                    vLL.Y = pos.Z - hpx * sin + dpy * cos;
+                    vLR.X = x + (-hpx * cos + dpy * sin) * mag;
+                    vLR.Z = y - (-hpx * cos + dpy * sin) * mag;
+                    vLR.Y = pos.Z + hpx * sin + dpy * cos;
                 }
 
 
