@@ -150,6 +150,7 @@ namespace thrts.GameCommon {
       this.Buildings.Clear();
       this.Resources.Clear();
       this.Effects.Clear();
+      this.UnselectableObstacles.Clear();
       return true;
     }
 
