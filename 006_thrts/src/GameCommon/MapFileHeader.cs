@@ -11,6 +11,8 @@ namespace thrts.GameCommon
     {
         public void Load(Stream reader)
         {
+            try
+            {
             byte[] buf = new byte[2048];
             int s = 0;
             reader.Read(buf, 0, 2048);
@@ -35,7 +37,11 @@ namespace thrts.GameCommon
                 s += c;
             }
 
-            reader.Close();
+            }
+            finally
+            {
+                reader.Close();
+            }
         }
 
         public bool Load(string path)
