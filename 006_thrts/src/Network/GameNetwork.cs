@@ -292,7 +292,8 @@ namespace thrts.Network
         {
             this.IsHost = isServer;
             var SR = new System.IO.StreamReader("netConfig.txt");
-
+            try
+            {
             var str = SR.ReadLine();
             if (null != str && 0 < str.Length)
             {
@@ -307,7 +308,11 @@ namespace thrts.Network
                     if (!Int32.TryParse(str, out this.port)) throw new Exception();
             }
 
-            SR.Close();
+            }
+            finally
+            {
+                SR.Close();
+            }
             return (this.IsHost && 0 != this.port) || (!this.IsHost && String.Empty != this.Hostname && 0 != this.port);
         }
         public String[] GetLocalIPv4()
@@ -733,13 +738,14 @@ namespace thrts.Network
         private void OnTimeoutEvent(List<int> ids)
         {
             this.timeOutFrame = (int)InputPayload.DefaultFrameNum;
+            this.inTimeoutWaiting = true;
             if (null != this.OnTimeoutClients)
                 this.OnTimeoutClients(ids);
         }
 
         private void OnResumeTimeoutEvent()
         {
-            InputPayload.DefaultFrameNum += timeOutFrame;
+            InputPayload.DefaultFrameNum = timeOutFrame;
             CalcFrame();
             this.inTimeoutWaiting = false;
             if (null != this.OnResumeTimeout)
@@ -995,6 +1001,7 @@ namespace thrts.Network
         private bool ExecInitCommand(GameNetworkCommandType cmdType, CommandInputPayload cmd, ref byte[] data, ref int pos)
         {
             if (cmdType != GameNetworkCommandType.Init) return false;
+            if (data.Length - pos < 16) return false;
 
             int hostID = BitConverter.ToInt32(data, pos);     // サーバーのユーザーID
             pos += 4;
@@ -1034,6 +1041,7 @@ namespace thrts.Network
         private bool ExecBeInitializedCommand(GameNetworkCommandType cmdType, CommandInputPayload cmd, ref byte[] data, ref int pos)
         {
             if (cmdType != GameNetworkCommandType.BeInitialized) return false;
+            if (data.Length - pos < 4) return false;
             int id = BitConverter.ToInt32(data, pos);     // !!! リクエストユーザーおよび、返すべきユーザー !!!
             pos += 4;
 
@@ -1050,6 +1058,7 @@ namespace thrts.Network
         private bool ExecForceSyncCommand(GameNetworkCommandType cmdType, CommandInputPayload cmd, ref byte[] data, ref int pos)
         {
             if (cmdType != GameNetworkCommandType.ForceSync) return false;
+            if (data.Length - pos < 4) return false;
             int id = BitConverter.ToInt32(data, pos);     // リクエストユーザーを確認する
             pos += 4;
 
@@ -1063,6 +1072,7 @@ namespace thrts.Network
         private bool ExecNoticeComputationTimeCommand(GameNetworkCommandType cmdType, CommandInputPayload cmd, ref byte[] data, ref int pos)
         {
             if (cmdType != GameNetworkCommandType.NoticeCompTime) return false;
+            if (data.Length - pos < 8) return false;
 
             int id = BitConverter.ToInt32(data, pos);
             pos += 4;
