@@ -125,10 +125,12 @@ namespace thrts.Network.Hasse
             try
             {
 
-                System.IO.FileStream fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-                byte[] buf = new byte[fs.Length];
-                fs.Read(buf, 0, buf.Length);
-                result = uploadErr( MatchID + "_" + System.IO.Path.GetFileName(path) , buf);
+                using (System.IO.FileStream fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                {
+                    byte[] buf = new byte[fs.Length];
+                    fs.Read(buf, 0, buf.Length);
+                    result = uploadErr( MatchID + "_" + System.IO.Path.GetFileName(path) , buf);
+                }
             }
             catch (Exception)
             {
@@ -217,7 +219,7 @@ namespace thrts.Network.Hasse
                     byte[] response = client.UploadData(baseurl + "upload_replay.php", Encoding.UTF8.GetBytes(EncryptedData));
                     Encoding.UTF8.GetString(response);
                 }
-                catch (Exception) { }
+                catch (Exception) { return false; }
             }
             return true;
         }
