@@ -119,7 +119,7 @@ namespace thrts.Network
 				
 				if( length > 0)
 				{
-					this.appendInputBySerializedPayload( buf, pos);
+					if( this.appendInputBySerializedPayload( buf, pos)) ++res;
 					pos+=length;
 				}
 				
