@@ -120,7 +120,7 @@ namespace thrts.Network
 
         void localDeserialize(byte[] data, int startIndex)
         {
-            if (data.Length - startIndex < sizeof(int) * 5 + sizeof(long))
+            if (data.Length - startIndex < sizeof(int) * 6 + sizeof(long))
                 return;
             PayloadType = (InputPayloadType)(BitConverter.ToInt32(data, startIndex));
             startIndex += sizeof(int);
