@@ -52,7 +52,7 @@ namespace thrts.Network.Laura
                 var tempLockPath = Path.GetTempPath() + "\\" + lockFileName;
                 if(!File.Exists(tempLockPath))
                 {
-                    File.Create(Path.GetTempPath() + "\\" + lockFileName);
+                    File.Create(Path.GetTempPath() + "\\" + lockFileName).Dispose();
                 }
                 Process.Start(UpdaterFiles[0]);
             }
