@@ -212,9 +212,7 @@ namespace thrts.Network
                 switch (button.Kind)
                 {
                     case ButtonKind.Normal:
-                        commandArgs.BuildingID
-                            .Select(world.BuildingManager_.TryGetBuildingWithUniqueID)
-                            .Where(a => a != null)
+                        executableBuildings
                             .ForEach(b => button.NormalButtonEvent(b, isAppend));
                         break;
                     case ButtonKind.Building:
