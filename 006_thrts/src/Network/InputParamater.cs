@@ -129,31 +129,40 @@ namespace thrts.Network
 		}
 		public bool removeInput(InputPayload payload)
 		{
-			if(!this.Inputs.Contains(payload))return false;
-			this.Inputs.Remove(payload);
+			lock( this.Inputs)
+			{
+				if(!this.Inputs.Contains(payload))return false;
+				this.Inputs.Remove(payload);
+			}
 			return true;
 		}
 		
 		public void Clear( int frame=-1)
 		{
-			this.FrameNum = frame;
-			this.Inputs.Clear();
+			lock( this.Inputs)
+			{
+				this.FrameNum = frame;
+				this.Inputs.Clear();
+			}
 		}
 		
 		public byte[] Serialize()
 		{
-			buf.Clear();
-			
-			buf.AddRange( BitConverter.GetBytes(this.Inputs.Count()));
-			
-			foreach( var v in this.Inputs)
+			lock( this.Inputs)
 			{
-				var bytes = v.Serialize();
-				buf.AddRange( BitConverter.GetBytes(bytes.Length));
-				buf.AddRange(bytes);
+				buf.Clear();
+				
+				buf.AddRange( BitConverter.GetBytes(this.Inputs.Count()));
+				
+				foreach( var v in this.Inputs)
+				{
+					var bytes = v.Serialize();
+					buf.AddRange( BitConverter.GetBytes(bytes.Length));
+					buf.AddRange(bytes);
+				}
+				
+				return buf.ToArray();
 			}
-			
-			return buf.ToArray();
 		}
 		public static InputParamater Deserialize( byte[] buf)
 		{

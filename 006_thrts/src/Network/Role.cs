@@ -193,7 +193,10 @@ namespace thrts.Network
 
                 if (length > 0)
                 {
-                    this.appendInputBySerializedPayload(buf, pos);
+                    if (this.appendInputBySerializedPayload(buf, pos))
+                    {
+                        result++;
+                    }
                     pos += length;
                 }
             }
@@ -203,37 +206,46 @@ namespace thrts.Network
 
         public bool removeInput(InputPayload payload)
         {
-            if (this.Inputs.Contains(payload) == false)
+            lock (this.Inputs)
             {
-                return false;
+                if (this.Inputs.Contains(payload) == false)
+                {
+                    return false;
+                }
+                this.Inputs.Remove(payload);
             }
-            this.Inputs.Remove(payload);
 
             return true;
         }
         public void Clear(int frame = -1)
         {
-            this.FrameNum = frame;
-            this.Inputs.Clear();
+            lock (this.Inputs)
+            {
+                this.FrameNum = frame;
+                this.Inputs.Clear();
+            }
             return;
         }
 
         public byte[] Serialize()
         {
-            this.buf.Clear();
-
-            // 格納数追加
-            this.buf.AddRange(BitConverter.GetBytes(this.Inputs.Count()));
-
-            // ペイロード追記
-            foreach (InputPayload input in this.Inputs)
+            lock (this.Inputs)
             {
-                byte[] payload = input.Serialize();
-                this.buf.AddRange(BitConverter.GetBytes(payload.Length));
-                this.buf.AddRange(payload);
-            }
+                this.buf.Clear();
 
-            return this.buf.ToArray();
+                // 格納数追加
+                this.buf.AddRange(BitConverter.GetBytes(this.Inputs.Count()));
+
+                // ペイロード追記
+                foreach (InputPayload input in this.Inputs)
+                {
+                    byte[] payload = input.Serialize();
+                    this.buf.AddRange(BitConverter.GetBytes(payload.Length));
+                    this.buf.AddRange(payload);
+                }
+
+                return this.buf.ToArray();
+            }
         }
 
         public static InputParameter Deserialize(byte[] buf)
