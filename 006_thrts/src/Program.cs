@@ -231,6 +231,7 @@ namespace thrts
                                 Task t = Task.Factory.StartNew(() =>
                                 {
                                     Game.MiniDump.Write(fs.SafeFileHandle, Game.MiniDump.Option.WithFullMemory);
+                                    fs.Close();
                                     Match.Instance.uploadErr(dumpFileName);
                                 });
                                 t.Wait(ct.Token);
@@ -503,12 +504,14 @@ namespace thrts
             ErrorLog.WriteLine("OS : " + osVersion);
             try
             {
-                var mos = new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
-
-                foreach (ManagementObject managementObject in mos.Get())
+                using (var mos = new ManagementObjectSearcher("SELECT * FROM Win32_Processor"))
+                using (var results = mos.Get())
                 {
-                    var obj = managementObject;
-                    ErrorLog.WriteLine("Processeor : " + obj.Properties["Name"].Value.ToString());
+                    foreach (ManagementObject managementObject in results)
+                    {
+                        var obj = managementObject;
+                        ErrorLog.WriteLine("Processeor : " + obj.Properties["Name"].Value.ToString());
+                    }
                 }
             }
 	catch
