@@ -115,6 +115,7 @@ namespace thrts
                     XmlElement xe = doc.CreateElement("ComDifficulty");
                     xe.AppendChild(doc.CreateTextNode("Easy"));
                     root.AppendChild(xe);
+                    ComDifficulty = "Easy";
                 }
                 else
                 {
@@ -126,6 +127,7 @@ namespace thrts
                     XmlElement xe = doc.CreateElement("StoryDifficulty");
                     xe.AppendChild(doc.CreateTextNode("Normal"));
                     root.AppendChild(xe);
+                    StoryDifficulty = "Normal";
                 }
                 else
                 {
