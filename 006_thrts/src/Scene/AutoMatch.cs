@@ -155,7 +155,7 @@ namespace thrts.Scene
 			}
 
 			isChecking = false;
-			if (chkThread != null && chkThread.ThreadState == ThreadState.Running)
+			if (chkThread != null && chkThread.IsAlive)
 			{
 				this.chkThreadWaitEvent.Set();
 				chkThread.Join();
@@ -175,6 +175,7 @@ namespace thrts.Scene
 		#endregion
 
 		bool isConnected = false;
+		bool isMovingToBattle = false;
 
 		/// <summary>
 		/// フレーム毎の処理
@@ -286,9 +287,10 @@ namespace thrts.Scene
 						isConnected = true;
 					}
 				}
-				else if (this.connecting.State == AutoMatchConnecting.NetworkState.MovingToBattle)
+				else if (this.connecting.State == AutoMatchConnecting.NetworkState.MovingToBattle && !this.isMovingToBattle)
 				{
 					// バトルシーンへ遷移する
+					this.isMovingToBattle = true;
 					SaveBattleConfig.Faction = this.selectedFaction;
 					SaveBattleConfig.Bomb1 = this.selectedBombs[0];
 					SaveBattleConfig.Bomb2 = this.selectedBombs[1];
