@@ -201,7 +201,7 @@ namespace thrts.Scene
             if (this.isHost)
             {
                 int count = 0;
-                while (this.isConnected)
+                while (!this.isConnected)
                 {
                     Thread.Sleep(1);
 
