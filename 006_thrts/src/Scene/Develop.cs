@@ -295,7 +295,10 @@ var description = i.Description;
 						b.MouseDown += () => {
 							parent.ChangeNext(() => {
                                 var m = Script.Cache.MissionInstance.Where(a => a.FullName == mission.FullName).First().Create();
-								var p = new Game.InitializeParameter();
+								var p = new Game.InitializeParameter()
+								{
+									MissionDifficulty = parent.missionDifficulty
+								};
 								
 								umw.Core.AddScene(new Game.BattleOffline(m, p, true, Game.BattleOffline.ReturnTarget.Title));
 								parent.BeVanished();
