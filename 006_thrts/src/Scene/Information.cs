@@ -16,9 +16,9 @@ namespace thrts.Scene
         public static bool HasInformation { get; set; }
         public static void StartGettingInformation()
         {
+            HasInformation = false;
             Information.gettingInformationThread = new Thread(GettingInformation);
             Information.gettingInformationThread.Start();
-            HasInformation = false;
         }
 
         public static void EndGettingInformation()
@@ -37,6 +37,7 @@ namespace thrts.Scene
 
             Information.versionClient.DownloadStringCompleted += (sender, e) =>
             {
+                ((WebClient)sender).Dispose();
                 if (e.Cancelled == true)
                 {
                     //何もしない
