@@ -129,6 +129,7 @@ namespace thrts.Scene
 					{
 						enterButton.Position.X = scene.matchListX + matchButtonOffset.X;
 						enterButton.Position.Y = scene.matchListY + pos.Y - scene.matchListOffset + matchButtonOffset.Y;
+						enterButton.IsShown = scene.matchListY - _enterButton.Size.Y <= enterButton.Position.Y && enterButton.Position.Y <= scene.matchListY + scene.matchListVisibleAreaHeight;
 					};
 
 					enterButton.MouseDown += () => { };
@@ -200,6 +201,7 @@ namespace thrts.Scene
 							if (info.Server != null)
 							{
 								//調べ直すと、一から繰り返すのと同義なので、EnterMatchを使いたいけどEnterCode.Okになると新シーンへ行ってしまう
+								scene.CancelToEnterMatch();
 								events = null;
 								connectingTime = 0;
 								events = scene.EnterMatchWithoutGettingPassword(info);
