@@ -32,7 +32,7 @@ namespace Tests.Game
                 "300 click left 310 515",       // Title: option (305, 510)
                 "450 click left 260 90",        // Option: full screen (43 + 208, 83) once the row has slid in
                 "470 click left 330 160",       // Option: 1280x720 (113 + 208, 153)
-                "520 click left 710 40");       // Option: return (704, 33)
+                "520 click left 1170 50");      // Option, laid out again at 1280x720: return (1164, 44)
             var scenes = BehindTheLicenceCheck.Scenes(trace);
 
             int option = Array.FindIndex(scenes, s => s.Contains("Option"));

@@ -314,10 +314,10 @@ namespace thrts.Scene
             {
                 this.SetResolution(Resolution.Res1280);
 
-                // ボタンを消して、再表示
-                foreach (TextButtonActor tba in this.AllActors.Where(act => act is TextButtonActor).Select(act => act as TextButtonActor))
+                // アクターを消して、再表示
+                foreach (Actor2D act in this.AllActors.ToList())
                 {
-                    tba.BeVanished();
+                    act.BeVanished();
                 }
                 this.setActor("1280", "720");
             };
@@ -342,10 +342,10 @@ namespace thrts.Scene
             {
                 this.SetResolution(Resolution.Res800);
 
-                // ボタンを消して、再表示
-                foreach (TextButtonActor tba in this.AllActors.Where(act => act is TextButtonActor).Select(act => act as TextButtonActor))
+                // アクターを消して、再表示
+                foreach (Actor2D act in this.AllActors.ToList())
                 {
-                    tba.BeVanished();
+                    act.BeVanished();
                 }
                 this.setActor("800", "600");
             };
