@@ -16,7 +16,7 @@ namespace thrts.Scene
 
             {
                 var a = new umw.Actor2DText();
-                a.CenterPosition = umw.CenterPosition.Upper_Left;
+                a.CenterPosition = umw.CenterPosition.UpperLeft;
                 a.Font = this.developFont;
                 a.Text = "プロフィール(工事中)";
                 a.Position.X = 50;
@@ -26,7 +26,7 @@ namespace thrts.Scene
 
             {
                 var a = new thrts.Actor.TextButtonActor();
-                a.CenterPosition = umw.CenterPosition.Upper_Left;
+                a.CenterPosition = umw.CenterPosition.UpperLeft;
                 a.Font = this.developFont;
                 a.Text = "戻る";
                 a.Position.X = 50;
