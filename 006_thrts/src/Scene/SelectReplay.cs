@@ -161,6 +161,7 @@ namespace thrts.Scene
 
 					this.AddActor(fade);
 					this.SetButtonEnabled( false );
+					imgButton.Enabled = false;
 				});
 
 			imgButton.MouseDownSoundEffect = SE_click;
