@@ -496,6 +496,7 @@ namespace thrts.Scene
 				fadeA.AddMover(Actor2DMover.EaseAlphaTo(0, EasingStart.In, EasingEnd.Out), 0, 15, (Actor2D a) =>
 				{
 					SetButtonEnabled(true);
+					SetStoryButton();
 					fadeA.BeVanished();
 				});
 				AddActor(fadeA);
