@@ -212,7 +212,7 @@ namespace thrts.Scene
 
 			public void Play(string path, float start, float end)
 			{
-				if (bgms.Any(a => a.Path == path))
+				if (bgms.Any(a => a.Path == path && !a.Fadeout))
 					return;
 				BGM bgm = new BGM();
 				bgm.BGM_ = SoundManager.CreateStreamSound(path, 1f);
