@@ -415,7 +415,7 @@ namespace thrts.Scene
 				SetButtonEnabled(false);
 			};
 			actorModButton.Description = "ゲーム中の曲を聞けます。";
-			actorOptionButton.DescriptionFont = font;
+			actorModButton.DescriptionFont = font;
 			actorModButton.MouseDownSoundEffect = clickSound;
 			AddActor(actorModButton);
 
@@ -444,7 +444,7 @@ namespace thrts.Scene
 				SetButtonEnabled(false);
 			};
 			actorSoundroomButton.Description = "ゲーム中の曲を聞けます。";
-			actorOptionButton.DescriptionFont = font;
+			actorSoundroomButton.DescriptionFont = font;
 			actorSoundroomButton.MouseDownSoundEffect = clickSound;
 			AddActor(actorSoundroomButton);
 
@@ -473,7 +473,7 @@ namespace thrts.Scene
 				SetButtonEnabled(false);
 			};
 			actorGalleryButton.Description = "キャラクターの立ち絵、カットインを閲覧出来ます。";
-			actorOptionButton.DescriptionFont = font;
+			actorGalleryButton.DescriptionFont = font;
 			actorGalleryButton.MouseDownSoundEffect = clickSound;
 			AddActor(actorGalleryButton);
 
