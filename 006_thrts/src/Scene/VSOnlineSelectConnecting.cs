@@ -36,12 +36,12 @@ namespace thrts.Scene
 			this.IsHost = true;
 			this.State = VSOnlineSelectConnecting.NetworkState.Connecting;
             this.FailedReason = VSOnlineSelectConnecting.FailedReasonType.Unknown;
-            this.nextScene = new VSOnlineSelect(true, from, roomInfo, roomInfo.Password);
+            this.nextScene = new VSOnlineSelect(true, from, roomInfo, roomInfo != null ? roomInfo.Password : string.Empty);
 
 			thrts.Network.GameNetwork.Instance.Reset(true);
 
             this.dump_port = port;
-			this.dump_password = roomInfo.Password;
+			this.dump_password = roomInfo != null ? roomInfo.Password : string.Empty;
             this.dump_key = key;
             thrts.Network.GameNetwork.Instance.SetTimeout((10 * 1000)); //10sec
 
@@ -179,6 +179,7 @@ namespace thrts.Scene
 					i++;
 					if (i > 0x2710)
 					{
+						this.FailedReason = VSOnlineSelectConnecting.FailedReasonType.Timeout;
 						this.State = NetworkState.Failed;
 						break;
 					}
