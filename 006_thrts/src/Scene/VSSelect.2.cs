@@ -353,7 +353,7 @@ namespace thrts.Scene
                     newPlayer.Team = -1;
                     newPlayer.ExternalMapKeys = externalMapKeys;
                 }
-                if( AddedPlayer != null ) AddedPlayer( id );
+                if( AddedPlayer != null && newPlayer.IsEnable ) AddedPlayer( id );
 
                 if (initParam.IsMapExternal)
                 {
@@ -518,6 +518,14 @@ namespace thrts.Scene
 
             InitializeParameter.PlayerInformation targetPlayer = initParam.Players.Where(a => a.UserID == target).FirstOrDefault();
             InitializeParameter.PlayerInformation sendPlayer = initParam.Players.Where(a => a.UserID == id).FirstOrDefault();
+            if (targetPlayer == null || sendPlayer == null)
+            {
+                if (logger != null)
+                {
+                    logger.WriteLine("FailedCommand(SelectFaction) Sender={0}; target={1}; faction = {2};", id, target, faction);
+                }
+                return;
+            }
             bool nonObserver = !sendPlayer.IsObserver && !sendPlayer.IsLocked;
             bool sameUser = (!targetPlayer.IsCom && targetPlayer.UserID == sendPlayer.UserID) || (targetPlayer.IsCom && targetPlayer.Team == sendPlayer.Team) || (targetPlayer.IsCom && comCount == 0);
 
@@ -718,7 +726,7 @@ namespace thrts.Scene
         private void ExecuteCommand_Lock(int id, BufferImporter importer)
         {
             InitializeParameter.PlayerInformation p = initParam.Players.Where(a => a.UserID == id).FirstOrDefault();
-            if (p.IsObserver) return;
+            if (p == null || p.IsObserver) return;
             if (p.IsCom) return;
             p.IsLocked = true;
         }
