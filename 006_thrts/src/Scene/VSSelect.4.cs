@@ -497,7 +497,7 @@ namespace thrts.Scene
                                 for (int i = 0; line.Length > i; )
                                 {
                                     int tmp = 0;
-                                    for (; (line.Length > (i + tmp)) && (font.GetTextLength(line.Substring(i, tmp)) < width); tmp++) ;
+                                    for (; (line.Length > (i + tmp)) && (tmp == 0 || font.GetTextLength(line.Substring(i, tmp + 1)) < width); tmp++) ;
                                     logMessage.Add(line.Substring(i, tmp));
                                     if (logMessage.Count > col)
                                     {
