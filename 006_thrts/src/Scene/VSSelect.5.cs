@@ -218,11 +218,11 @@ namespace thrts.Scene
 								btnb.Update += delegate(Actor2D acter)
 								{
 									if( info.IsRandomBomb[index] )
-										bimg = random;
+										bimg = bom_random;
 									else if( parent.bombNameToImage.ContainsKey( info.Bomb[index] ) )
 										bimg = parent.bombNameToImage[info.Bomb[index] ];
-									else if( info.Faction == "" )
-										bimg = random;
+									else if( info.Bomb[index] == "" )
+										bimg = bom_random;
 									
 									btnb.SetTextures( bimg, bimg );
 								};
