@@ -417,7 +417,7 @@ namespace thrts.Scene
 				// COMの数だけ
 				this.initParam.Players
 					.Where(a => !a.IsEnable)
-					.Take(this.mission.TheNumberOfMaximumSelectablePlayersInTeam)
+					.Take(this.mission.TheNumberOfMaximumSelectablePlayersInTeam - this.initParam.Players.Count(a => a.IsEnable && !a.IsObserver && a.Team == 0))
 					.ForEach(a =>
 				{
 					a.Team = 0;
