@@ -168,7 +168,7 @@ namespace thrts.Scene
                     default:
                         throw new Exception("勢力名" + faction.Name + "に未対応です");
                 }
-                if (this.factionActors[i] != null)
+                if (this.factionActors[i].Texture != null)
                 {
                     this.factionWindowActors[i] = new Actor2DSprite();
                     this.factionWindowActors[i].Texture = window_player;
@@ -177,7 +177,7 @@ namespace thrts.Scene
                     this.AddActor(this.factionWindowActors[i]);
                 }
 
-                if (this.factionActors[i] != null)
+                if (this.factionActors[i].Texture != null)
                 {
                     this.stateActors[i] = new Actor2DSprite();
                     this.stateActors[i].Texture = connect_state;
