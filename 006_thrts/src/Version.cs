@@ -137,7 +137,7 @@ namespace thrts
 
                 FileManager.SetRootDirectories(new[] { new PathAndKey("Data00.pack", "YOUR_DATA_PACK_KEY") });
                 Cache.Clear();
-                Cache.Load(new[] { Script.Script.CompileFile(Enumerable.Empty<string>(), new[] { lower.ScriptPath }) });
+                Cache.Load(new[] { Script.Script.CompileFile(Enumerable.Empty<string>(), new[] { lower.ScriptPath }) }.Where(a => a != null).ToArray());
 
                 return true;
             }

@@ -146,7 +146,8 @@ namespace thrts.Script
 
         public static void LoadFromDirectory(IEnumerable<string> conditionalCompilationSymbols, string modDirectory)
         {
-            Load(Script.Compile(conditionalCompilationSymbols, modDirectory));
+            var assembly = Script.Compile(conditionalCompilationSymbols, modDirectory);
+            Load(assembly == null ? new Assembly[0] : new[] { assembly });
         }
 
         /// <summary>
