@@ -43,7 +43,8 @@ namespace thrts
 			cp.Argument("o", "out", "output file", 3, (__p, v) => output = v);
 			cp.Argument("h", "highspeed", "IsHighSpeedMode(y/n)", 3, (__p, v) => highspeed = v == "y");
 			cp.Argument("r", "rendering", "IsRendering(y/n)", 3, (__p, v) => rendering = v == "y");
-			cp.Argument("f", "frame", "MaxFrame", 3, (__p, v) => int.TryParse(v, out frame));
+			int parsedFrame = 0;
+			cp.Argument("f", "frame", "MaxFrame", 3, (__p, v) => frame = int.TryParse(v, out parsedFrame) ? parsedFrame : frame);
 			cp.Parse();
 
 			Console.WriteLine("Input = {0}", input);
