@@ -172,8 +172,19 @@ namespace thrts
             {
                 if (!File.Exists(lower.ApplicationPath))
                 {
-                    downloadApplication = new WebClient();
-                    downloadApplication.DownloadFileCompleted += delegate { completeDownloadApplication = true; };
+                    WebClient application = new WebClient();
+                    string applicationPath = lower.ApplicationPath;
+                    downloadApplication = application;
+                    downloadApplication.DownloadFileCompleted += delegate(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+                    {
+                        application.Dispose();
+                        if (e.Error != null || e.Cancelled)
+                        {
+                            DeleteIncompleteFile(applicationPath);
+                            return;
+                        }
+                        if (downloadApplication == application) completeDownloadApplication = true;
+                    };
                     downloadApplication.DownloadFileAsync(new Uri(lower.ApplicationAddressOnInternet), lower.ApplicationPath);
                 }
                 else
@@ -183,8 +194,19 @@ namespace thrts
 
                 if (!File.Exists(lower.ScriptPath))
                 {
-                    downloadScript = new WebClient();
-                    downloadScript.DownloadFileCompleted += delegate { completeDownloadScript = true; };
+                    WebClient script = new WebClient();
+                    string scriptPath = lower.ScriptPath;
+                    downloadScript = script;
+                    downloadScript.DownloadFileCompleted += delegate(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+                    {
+                        script.Dispose();
+                        if (e.Error != null || e.Cancelled)
+                        {
+                            DeleteIncompleteFile(scriptPath);
+                            return;
+                        }
+                        if (downloadScript == script) completeDownloadScript = true;
+                    };
                     downloadScript.DownloadFileAsync(new Uri(lower.ScriptAddressOnInternet), lower.ScriptPath);
                 }
                 else
@@ -194,6 +216,19 @@ namespace thrts
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// 完了しなかったダウンロードのファイルを削除します。
+        /// </summary>
+        private static void DeleteIncompleteFile(string path)
+        {
+            try
+            {
+                File.Delete(path);
+            }
+            catch (IOException) { }
+            catch (UnauthorizedAccessException) { }
         }
 
         /// <summary>
