@@ -108,9 +108,10 @@ namespace thrts
 				// looked-up user.
 				string path = "__temp_toust/" + ID + ".png";
                 var webclient = new TimeoutWebClient();
+				webclient.DownloadFileCompleted += (sender, e) => webclient.Dispose();
 
-				// DownloadFileAsync returns at once and no completion handler is attached, so the
-				// caller cannot tell from here when or whether the file was written.
+				// DownloadFileAsync returns at once and the completion handler only disposes the
+				// client, so the caller cannot tell from here when or whether the file was written.
 				webclient.DownloadFileAsync(new System.Uri(imgloc), path);
 			}
 		}
