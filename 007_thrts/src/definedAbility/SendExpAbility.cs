@@ -63,7 +63,7 @@ namespace thrts.definedAbility
                     }
                 }
             }
-            if(Div<0||canGetExp(dist,u))
+            if(Div==0||canGetExp(dist,u))
             {
                 if(Div==0)
                 {
