@@ -254,8 +254,8 @@ namespace thrtsMapEditor.CM
                         //始点、終点の座標の四角を描画
                         var s = this.SelectedArea as thrts.AreaRectangle;
                         this.core.Cursor.SetAreaSquare(
-                            new Vector2D(s.Start.X * 32, s.Start.Y * 32),
-                            new Vector2D(s.End.X * 32, s.End.Y * 32));
+                            new Vector2D(start.X * 32, start.Y * 32),
+                            new Vector2D(end.X * 32, end.Y * 32));
                     }
                 });
             var mouseMove = this.core.MouseMoveObservable
