@@ -719,7 +719,8 @@ namespace thrtsMapEditor.CM
             HashSet<umw.Vector2D> unitPositions = new HashSet<umw.Vector2D>();
             foreach (var u in this.MapData.Units)
             {
-                var unit = this.Faction.Factions[u.Player].Faction.Units.Where(d => d.Parameter.GetType().FullName == u.Kind).FirstOrDefault();
+                var unitFaction = this.Faction.Factions[u.Player].Faction;
+                var unit = unitFaction == null ? null : unitFaction.Units.Where(d => d.Parameter.GetType().FullName == u.Kind).FirstOrDefault();
                 if (unit != null)
                 {
                     var pos = new umw.Vector2D(u.Position.X, u.Position.Y);
@@ -742,7 +743,8 @@ namespace thrtsMapEditor.CM
                 var pos = new umw.Point2D(u.Position.X, u.Position.Y);
                 if (!buildingPositions.Contains(pos))
                 {
-                    var building = this.Faction.Factions[u.Player].Faction.Buildings.Where(d => d.Parameter.GetType().FullName == u.Kind).FirstOrDefault();
+                    var buildingFaction = this.Faction.Factions[u.Player].Faction;
+                    var building = buildingFaction == null ? null : buildingFaction.Buildings.Where(d => d.Parameter.GetType().FullName == u.Kind).FirstOrDefault();
                     if (building != null)
                     {
                         this.BuildingManager.Add(building, u.Player, pos);
