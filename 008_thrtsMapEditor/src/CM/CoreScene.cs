@@ -381,6 +381,7 @@ namespace thrtsMapEditor.CM
 		public void ZoomCamera( int d )
 		{
 			freeCameraDistance += d;
+			ResizePerspective( displaySize.X, displaySize.Y );
 			CalculateCamera();
 		}
 
