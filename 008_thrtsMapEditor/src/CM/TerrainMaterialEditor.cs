@@ -48,9 +48,9 @@ namespace thrtsMapEditor.CM
             }
             set 
             {
-                var tmp = (int)(value * 10.0f);
+                var tmp = (int)(value * 100.0f);
                 tmp = (tmp / 10) * 10;
-                this.fallout = tmp/10.0f; 
+                this.fallout = tmp/100.0f; 
                 this.core.MapData.Terrain.GenerateBrush(this.size, this.fallout, this.value_);
                 this.OnPropertyChanged("Fallout"); 
             }
