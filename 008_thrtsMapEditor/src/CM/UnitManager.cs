@@ -61,6 +61,7 @@ namespace thrtsMapEditor.CM
 
       // テクスチャをロード
       core.ResourceContainer.LoadFactionTexture(parameter.Parameter.Animation.Path);
+      core.ResourceContainer.LoadFactionTexture(parameter.Parameter.AnimationFrame.Path);
       this.texture = core.ResourceContainer.GetFactionTexture(parameter.Parameter.Animation.Path);
       this.textureFrame = core.ResourceContainer.GetFactionTexture(parameter.Parameter.AnimationFrame.Path);
 
