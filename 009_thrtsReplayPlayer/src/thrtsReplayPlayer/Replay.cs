@@ -178,6 +178,8 @@ namespace thrtsReplayPlayer
 
 		bool LoadHeader(byte[] buffer)
 		{
+			try
+			{
 			BufferImporter importer = new BufferImporter( buffer, 0 );
 
 			//ゲームバージョン識別子
@@ -243,6 +245,11 @@ namespace thrtsReplayPlayer
 			}
 
 			return true;
+			}
+			catch ( Exception )
+			{
+				return false;
+			}
 		}
 	}
 }
