@@ -105,7 +105,6 @@ namespace thrtsSettingTool
                 .Do((control) => control.Item1.Size = new Size(pageSize.Width / 4, control.Item1.Height))
                 .Do((control) => control.Item1.Location = new Point(control.Item1.Width * (control.Item2 % 4), control.Item1.Height * (control.Item2 / 4)))
                 .Select((tpl) => tpl.Item1)
-                .Do((lbltxt) => lbltxt.Location = new Point(lbltxt.Location.X, pageSize.Height < lbltxt.Location.Y ? 0 : lbltxt.Location.Y))
                 .ForEach((lbltxt) =>
                 {
                     // basePosition.Y is the row at which the current page began, so the test
@@ -121,6 +120,7 @@ namespace thrtsSettingTool
                     {
                         childResult.Add(lbltxt);
                     }
+                    lbltxt.Location = new Point(lbltxt.Location.X, lbltxt.Location.Y - basePosition.Y);
                 });
             // The last page is added after the loop; with no commands the result is one empty
             // list, so one empty tab page is created.
