@@ -35,7 +35,7 @@ namespace thrtsSettingTool
             }
             catch
             {
-
+                throw;
             }
         }
 
