@@ -68,11 +68,11 @@ namespace UpdateDataExpander
             rsa.FromXmlString(keyXml);
             if (rsa.KeySize < DefaultRSAKeySize)
                 return false;
-            Rsa = rsa;
             signRsa = new RSACryptoServiceProvider(DefaultRSAKeySize);
             signRsa.FromXmlString(signKeyXml);
             if (signRsa.KeySize < DefaultRSAKeySize)
                 return false;
+            Rsa = rsa;
             SignRsa = signRsa;
             return true;
         }
@@ -270,9 +270,10 @@ namespace UpdateDataExpander
         public FileStream Decrypto(String dataPath, String path)
         {
             FileStream outFs = null;
+            FileStream inFs = null;
             try
             {
-                FileStream inFs = new FileStream(dataPath, FileMode.Open);
+                inFs = new FileStream(dataPath, FileMode.Open);
                 if (inFs == null)
                     return null;
                 if (!ReadHeader(ref inFs)) // 读取文件头
@@ -307,6 +308,8 @@ namespace UpdateDataExpander
             }
             catch (Exception)
             {
+                if (inFs != null)
+                    inFs.Close();
                 if (outFs != null)
                     outFs.Close();
                 outFs = null;
