@@ -104,5 +104,17 @@ namespace Tests.Collision
             Assert.True(other.TryMove(4f, 0f, true));
             Assert.Equal(3 * 32 + 36, pushed.PositionX);
         }
+
+        [Fact]
+        public void MovingToAResourceWhoseObstacleIsGoneStopsTheUnit()
+        {
+            var unit = NewUnit(3 * 32 + 16, 8 * 32 + 16);
+            unit.Move(12 * 32 + 16, 8 * 32 + 16, 0f, 16f);
+
+            // No obstacle to go to, as a Resource leaves its ObstacleObject after Dispose.
+            unit.Move((ObstacleObject)null, 0f, 16f, false, 0);
+
+            Assert.Equal(PathFindingObjectState.Idle, unit.State);
+        }
     }
 }
