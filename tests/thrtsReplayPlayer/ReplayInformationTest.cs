@@ -107,5 +107,24 @@ namespace Tests.thrtsReplayPlayer
             }
             finally { File.Delete(path); }
         }
+
+        [Fact]
+        public void LoadRefusesAHeaderWithADamagedStringLength()
+        {
+            var path = WriteReplay("5223", new[] { "Alice" });
+            try
+            {
+                // The map name's length: after magic, size and header length (12), the version string (4 + 8) and a bool.
+                using (var fs = new FileStream(path, FileMode.Open))
+                {
+                    fs.Position = 12 + 4 + 8 + 1;
+                    fs.Write(BitConverter.GetBytes(0x7FFFFFF0), 0, 4);
+                }
+                var info = new ReplayInformation();
+                Assert.False(info.Load(path));
+                Assert.Null(info.Replay);
+            }
+            finally { File.Delete(path); }
+        }
     }
 }
