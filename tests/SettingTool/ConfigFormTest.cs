@@ -120,6 +120,30 @@ namespace Tests.SettingTool
         }
 
         [Fact]
+        public void ShortcutCommandsThatNeedSeveralPagesLieEachInItsOwnPlaceOnItsPage()
+        {
+            var written = SettingRoot.GetDefaultSetting();
+            written.ObjectAndCommandHolder.CommandSequence = Enumerable.Range(0, 200)
+                .Select(i => new Command { Name = "命令" + i, Key = KeyCode.Q, Keyword = "Command" + i }).ToArray();
+            written.GetXElement().Save("config.xml");
+
+            using (var form = new ConfigForm())
+            {
+                form.Show();
+                var tabs = Find<TabControl>(form, "tabControl2");
+                var pages = tabs.Controls.Cast<TabPage>().ToList();
+                Assert.True(pages.Count >= 3, pages.Count.ToString());
+                Assert.Equal(200, pages.Sum(page => page.Controls.Count));
+                foreach (var page in pages)
+                {
+                    var boxes = page.Controls.Cast<LabelTextbox>().ToList();
+                    Assert.All(boxes, box => Assert.True(box.Top >= 0 && box.Bottom <= tabs.DisplayRectangle.Height, page.Text + ": " + box.Bounds));
+                    Assert.Equal(boxes.Count, boxes.Select(box => box.Location).Distinct().Count());
+                }
+            }
+        }
+
+        [Fact]
         public void SerialRegistrationThatTheServerRefusesOrCannotReachWritesNoSerial()
         {
             var previousServer = Environment.GetEnvironmentVariable("THRTS_SERVER");
