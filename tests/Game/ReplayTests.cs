@@ -128,5 +128,55 @@ namespace Tests.Game
             Assert.True(played > select);
             Assert.Contains(scenes.Skip(played).SkipWhile(s => s.Contains("BattleReplay")), s => s.Contains("SelectReplay"));
         }
+
+        [Fact]
+        public void ANumberKeyPastTheTwoPlayersOfAReplayLeavesTheViewAsItWas()
+        {
+            // a VS battle the player gives up at once, saved as a replay; played back from the Title, 9 (no ninth
+            // player) changes nothing, 2 still views the second player
+            var folder = BehindTheLicenceCheck.NewGameFolder();
+            var previous = Environment.CurrentDirectory;
+            Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", "100000");
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                Assert.True(umw.Core.Initialize("test", new umw.Point2D(800, 600), false));
+                umw.Core.TargetFPS = 100000;
+                thrts.VersionDefault.LoadDefault();
+                var mission = thrts.Script.Cache.MissionInstance.Single(m => m.FullName == "LotusCraft.LotusCraft1v1MissionForMultiplayer").Create();
+                var initParam = new InitializeParameter();
+                initParam.Players.Add(Player("LotusCraft.Faction.White", 0, false));
+                initParam.Players.Add(Player("LotusCraft.Faction.Red", 1, true));
+                var battle = new BattleOffline(mission, initParam, true, BattleOffline.ReturnTarget.Title);
+                umw.Core.AddScene(battle);
+                while (umw.Core.DoEvent() && !battle.World.HasJudgedWinner())
+                {
+                    umw.Core.Update();
+                    if (battle.World.CurrentTime == 100) battle.World.UIScene.CommandQueue.Enqueue(new thrts.Network.GiveUpCommand(0));
+                }
+                battle.BeVanished();
+                umw.Core.Update();
+                umw.Core.Update();
+            }
+            finally
+            {
+                umw.Core.FinalizeCore();
+                umw.FileManager.SetRootDirectories(new[] { "./" });
+                thrts.Script.Cache.Clear();
+                Environment.CurrentDirectory = previous;
+                Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", null);
+            }
+            var states = new System.Collections.Generic.Dictionary<int, int>();
+            int frame = 0;
+            BehindTheLicenceCheck.Run(folder, 700, 200, () =>
+            {
+                var playing = TitleScreensTests.Alive<BattleReplay>();
+                if (playing != null) states[frame] = playing.World.PlayerID;
+                frame++;
+            }, "300 click left 605 423", "450 click left 150 153", "600 key Num9", "620 key Num2");
+            Assert.Equal(0, states[590]);
+            Assert.Equal(0, states[610]);
+            Assert.Equal(1, states[630]);
+        }
     }
 }
