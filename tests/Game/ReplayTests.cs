@@ -26,6 +26,23 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void AReplayWithADamagedVersionIsRefusedAsABadFile()
+        {
+            // saved as a battle saves it, then the first character of the version key (the header's first string:
+            // its byte count at 12, UTF-16 from 16) damaged
+            var path = Path.Combine(Path.GetTempPath(), "thrts_" + Guid.NewGuid().ToString("N") + ".rpy");
+            var initParam = new InitializeParameter();
+            initParam.Players.Add(Player("LotusCraft.Faction.White", 0, false));
+            new Replay { Data = new byte[0] }.Save(path, initParam);
+            var bytes = File.ReadAllBytes(path);
+            bytes[16] = (byte)'?';
+            File.WriteAllBytes(path, bytes);
+            Assert.False(new Replay().LoadHeader(path));
+            Assert.False(new Replay().Load(path));
+            File.Delete(path);
+        }
+
+        [Fact]
         public void ARecordedBattlePlaysBackToTheSameStateAndWinner()
         {
             var folder = BehindTheLicenceCheck.NewGameFolder();
