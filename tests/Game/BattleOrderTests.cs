@@ -187,6 +187,34 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void AWorkerPatrollingThroughTwoPointsWalksBackToTheFarOneAfterTheStart()
+        {
+            // a patrol to a point and one appended to a second (as a script gives them through IUnitManager), both away
+            // from the headquarters: the route runs start, first, second, first, start and again to the second
+            thrts.IUnit worker = null;
+            thrts.Vector3D start = new thrts.Vector3D();
+            thrts.Vector2D far = new thrts.Vector2D();
+            int stage = 0;
+            Func<float, float, bool> at = (x, y) => Math.Abs(worker.Pos.X - x) < 24 && Math.Abs(worker.Pos.Y - y) < 24;
+            Assert.True(BattleMouseTests.Battle(8000, (world, uiScene) =>
+            {
+                worker = BattleMouseTests.Units(world, 0).First();
+                start = worker.Pos;
+                var headquarters = Buildings(world, 0).Single();
+                float dx = start.X - headquarters.Pos.X, dy = start.Y - headquarters.Pos.Y, length = (float)Math.Sqrt(dx * dx + dy * dy);
+                var units = (thrts.IUnitManager)BattleMouseTests.Get(world, "UnitManager_");
+                units.Patrol(new[] { worker.UniqueID }, new thrts.Vector2D(start.X + dx / length * 100f, start.Y + dy / length * 100f), false);
+                far = new thrts.Vector2D(start.X + dx / length * 200f, start.Y + dy / length * 200f);
+                units.Patrol(new[] { worker.UniqueID }, far, true);
+            }, world =>
+            {
+                if (stage % 2 == 0 && at(far.X, far.Y)) stage++;
+                else if (stage == 1 && at(start.X, start.Y)) stage++;
+                return stage == 3;
+            }), "stage " + stage);
+        }
+
+        [Fact]
         public void AWorkerRightClickedOnTheHeadquartersGoesInAndItsStayButtonLetsItOut()
         {
             object ui = null;
