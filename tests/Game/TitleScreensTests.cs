@@ -77,5 +77,24 @@ namespace Tests.Game
             Assert.Equal(new[] { "Title", "SoundRoom", "Title", "Gallery", "Gallery CharactorImage", "Gallery CharactorImage Image", "Gallery CharactorImage",
                 "Gallery CharactorImage Image", "Gallery CharactorImage", "Gallery", "Title" }, visited.Where(s => s.Length > 0 && !(s.Contains("Title") && s.Contains(" "))).ToArray());
         }
+
+        /// <summary>A track picked again while it still fades out (after another was picked) plays again.</summary>
+        [Fact]
+        public void TheSoundRoomPlaysATrackPickedAgainWhileItFadesOut()
+        {
+            var folder = BehindTheLicenceCheck.NewGameFolder();
+            var bgms = new System.Collections.Generic.Dictionary<int, string>();
+            int frame = 0;
+            BehindTheLicenceCheck.Run(folder, 500, 100000, () =>
+            {
+                var room = Alive<thrts.Scene.SoundRoom>();
+                if (room != null) bgms[frame] = string.Join(" ", ((System.Collections.IEnumerable)Field(Field(room, "bgmController"), "bgms")).Cast<object>().Select(b => Field(b, "Path") + ":" + Field(b, "Fadeout")));
+                frame++;
+            },
+                "300 click left 355 555",       // Title: sound room (350, 550)
+                "350 click left 105 175",       // SoundRoom: the fifth track (100, 170)
+                "370 click left 105 85");       // SoundRoom: the second track (100, 80), BGM/Option.ogg, still fading out
+            Assert.Equal("BGM/Option.ogg:False", bgms[490]);
+        }
     }
 }
