@@ -380,6 +380,26 @@ namespace TestMod
         }
 
         [Fact]
+        public void UnitsOfAFactionNoScriptHasAreLeftOutOfTheLoadedMapAndNamed()
+        {
+            MakeMap();
+            string path = Path.Combine(directory, "two_shrines.map");
+            Assert.True(core.Save(path));
+            // The same map where the first slot holds a faction of a MOD that is not here.
+            var map = new MapFile();
+            Assert.True(map.Load(path, true, false));
+            map.Factions[0].Kind = "AbsentMod.Faction.Purple";
+            string unitKind = map.Units[0].Kind;
+            Assert.True(map.Save(path));
+
+            string error;
+            Assert.True(core.Load(path, out error));
+            Assert.Contains("「" + unitKind + "」", error);
+            Assert.Empty(core.UnitManager.Units);
+            Assert.Equal(2, core.BuildingManager.Buildings.Count);
+        }
+
+        [Fact]
         public void ANewMapOfASizeNotAMultipleOf16IsRefusedAndTheOpenMapStays()
         {
             MakeMap();
