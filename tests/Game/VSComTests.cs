@@ -52,5 +52,27 @@ namespace Tests.Game
             Assert.Equal(thrts.COMDifficulty.Hard, chosen.Players.Single(p => p.IsEnable && p.IsCom).COMDifficulty);
             Assert.Single(Directory.GetFiles(Path.Combine(folder, "replay"), "offline_vs_*.rpy"));
         }
+
+        /// <summary>A battleConfig.xml without a ComDifficulty element (the others as the game saves them): the COM level
+        /// starts at Easy, the default the load writes for it.</summary>
+        [Fact]
+        public void ABattleConfigWithoutTheCOMLevelStartsTheCOMAtEasy()
+        {
+            var folder = BehindTheLicenceCheck.NewGameFolder();
+            File.WriteAllText(Path.Combine(folder, "battleConfig.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><Config>"
+                + "<ServerAddress>127.0.0.1</ServerAddress><ServerPort>37564</ServerPort><Port>37564</Port><Delay>3</Delay><Map /><Faction />"
+                + "<StoryDifficulty>Normal</StoryDifficulty><Bomb1 /><Bomb2 /><Bomb3 /><Mission /><Cheat>False</Cheat><SaveReplay>True</SaveReplay></Config>");
+            thrts.Game.InitializeParameter chosen = null;
+            BehindTheLicenceCheck.Run(folder, 700, 1000, () =>
+            {
+                var battle = TitleScreensTests.Alive<thrts.Game.BattleOffline>();
+                if (chosen == null && battle != null && battle.World != null) chosen = battle.World.InitializeParameter;
+            },
+                "100 click left 460 392",   // Title: VS COM
+                "150 click left 305 85",    // the VS mission list
+                "480 click left 400 65");   // VSComSelect: start
+            Assert.NotNull(chosen);
+            Assert.Equal(thrts.COMDifficulty.Easy, chosen.Players.Single(p => p.IsEnable && p.IsCom).COMDifficulty);
+        }
     }
 }
