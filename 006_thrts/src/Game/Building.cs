@@ -467,7 +467,7 @@ namespace thrts.Game
             if (parameter.PathThrough)
             {
                 ObstacleObject.MyTeam = this.Faction_.TeamFriend;
-                ObstacleObject.TeamMask = (Team)255;
+                ObstacleObject.TeamMask = Team.TeamAll;
             }
             else if (parameter.PathThroughOnlyAlly)
             {
@@ -479,7 +479,7 @@ namespace thrts.Game
             else
             {
                 ObstacleObject.MyTeam = this.Faction_.TeamFriend;
-                ObstacleObject.TeamMask = (Team)255;
+                ObstacleObject.TeamMask = Team.TeamAll;
                 ObstacleObject.TeamIndex = this.Faction_.Team;
                 ObstacleObject.IsFixed = true;
             }
@@ -508,8 +508,8 @@ namespace thrts.Game
             attribute.TypeGroup = typeGroup;
             attribute.TypeMask = typeMask;
 
-            attribute.Team = (Team)255;
-            attribute.TeamMask = (Team)255;
+            attribute.Team = Team.TeamAll;
+            attribute.TeamMask = Team.TeamAll;
             int num = 0;
             this.World.FieldScene.CollisionMap.GetHitRectangle(Position.X, Position.Y, Parameter.Size * 2 * 16, Parameter.Size * 2 * 16, 0, ref attribute, collisionObjects, out num);
             for (int i = 0; i < num; i++)
@@ -1118,8 +1118,8 @@ namespace thrts.Game
 
             CollisionObjectAttribute attribute = new CollisionObjectAttribute();
             attribute.ExceptionSelf = this.ObstacleObject.CollisionPtr;
-            attribute.Team = (Team)255;
-            attribute.TeamMask = (Team)255;
+            attribute.Team = Team.TeamAll;
+            attribute.TeamMask = Team.TeamAll;
 
             ushort typeGroup = 136;
             ushort typeMask = 520;
@@ -1390,7 +1390,7 @@ namespace thrts.Game
                 {
                     collisionAttribute.TypeGroup = 512;
                     collisionAttribute.TypeMask = 64;
-                    collisionAttribute.Team = (Team)255;
+                    collisionAttribute.Team = Team.TeamAll;
                     collisionAttribute.TeamMask = this.Faction_.TeamOthers;
 
                     int len = 0;

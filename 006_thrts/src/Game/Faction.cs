@@ -110,7 +110,7 @@ namespace thrts.Game
             {
                 team = value;
                 TeamFriend = (Team)(1 << team);
-                TeamOthers = (Team)(0xff ^ ((int)TeamFriend));
+                TeamOthers = Collision.Team.TeamAll ^ TeamFriend;
             }
         }
 

@@ -6,7 +6,7 @@ namespace thrts.Game
 {
     internal class Unit : umw.Actor3D, IUnit, ITargetObject, ITargetObjectInternal, IEnableButton<IUnit>
     {
-        private const Collision.Team AllTeams = (Collision.Team)255;
+        private const Collision.Team AllTeams = Collision.Team.TeamAll;
         private const Collision.PathFindingObjectState PathIdle = (Collision.PathFindingObjectState)0;
         private const int AttackingTimeIdle = 536870911;
 

@@ -321,8 +321,8 @@ namespace thrts.Game
 			{
 				TypeMask = 832,
 				TypeGroup = 960,
-				Team = (Team)0xff,
-				TeamMask = (Team)0xff,
+				Team = Team.TeamAll,
+				TeamMask = Team.TeamAll,
 			};
 
 			if (flying)

@@ -819,8 +819,8 @@ namespace thrts.Game
             {
                 TypeGroup = 0xffff,
                 TypeMask = 0xffff,
-                Team = (Team)0xff,
-                TeamMask = (Team)0xff,
+                Team = Team.TeamAll,
+                TeamMask = Team.TeamAll,
             };
             int count;
             FieldScene.CollisionMap.GetHitRectangle(left + size * 16f, top + size * 16f, length, length, 0, ref attribute, hitObjects, out count);

@@ -44,8 +44,8 @@ namespace thrtsMapEditor.CM
                                                                            0x0001);
             collision.PositionX = position.X;
             collision.PositionY = position.Y;
-            collision.MyTeam = (Collision.Team)0xff;
-            collision.TeamMask = (Collision.Team)0xff;
+            collision.MyTeam = Collision.Team.TeamAll;
+            collision.TeamMask = Collision.Team.TeamAll;
             collision.UserData = this;
             collision.IsHit = true;
             

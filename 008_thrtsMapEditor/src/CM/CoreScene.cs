@@ -450,8 +450,8 @@ namespace thrtsMapEditor.CM
 			Collision.CollisionObjectAttribute attr = new Collision.CollisionObjectAttribute();
 			attr.TypeGroup = 1;
 			attr.TypeMask = 1;
-			attr.Team = (Collision.Team)0xff;
-			attr.TeamMask = (Collision.Team)0xff;
+			attr.Team = Collision.Team.TeamAll;
+			attr.TeamMask = Collision.Team.TeamAll;
 			core.CoreScene.CollisionMap.GetHitCircle( r.X, r.Y, 1.0f, ref attr, objs, out hitNum );
 
 			List<Type> ret = new List<Type>();

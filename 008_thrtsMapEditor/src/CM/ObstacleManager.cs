@@ -140,8 +140,8 @@ namespace thrtsMapEditor.CM
             this.modelObject = GraphicsManager.CreateModelObject3D(this.model);
             var size = this.Parameter.Parameter.Size;
             this.collision = new Collision.CollisionObjectRectangle(this.core.CoreScene.CollisionMap, size * 2 * 16.0f, size * 2 * 16.0f, 1, 1);
-            this.collision.MyTeam = (Collision.Team)255;
-            this.collision.TeamMask = (Collision.Team)255;
+            this.collision.MyTeam = Collision.Team.TeamAll;
+            this.collision.TeamMask = Collision.Team.TeamAll;
             this.collision.UserData = this;
             this.collision.IsHit = true;
             this.ApplyChangedParameter();

@@ -37,8 +37,8 @@ namespace thrtsMapEditor.CM
             this.collision = new Collision.CollisionObjectRectangle(core.CoreScene.CollisionMap, size * 2 * 16.0f, size * 2 * 16.0f, 1, 1);
             this.collision.PositionX = position.X;
             this.collision.PositionY = position.Y;
-            this.collision.MyTeam = (Team)255;
-            this.collision.TeamMask = (Team)255;
+            this.collision.MyTeam = Team.TeamAll;
+            this.collision.TeamMask = Team.TeamAll;
             this.collision.UserData = this;
             this.collision.IsHit = true;
             Vector3D modelPos = new Vector3D(position.X, this.position.Z, position.Y);

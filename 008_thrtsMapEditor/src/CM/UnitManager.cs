@@ -70,8 +70,8 @@ namespace thrtsMapEditor.CM
         parameter.Parameter.Radius, 0x0001, 0x0001);
       collision.PositionX = position.X;
       collision.PositionY = position.Y;
-      collision.MyTeam = (Collision.Team)0xff;
-      collision.TeamMask = (Collision.Team)0xff;
+      collision.MyTeam = Collision.Team.TeamAll;
+      collision.TeamMask = Collision.Team.TeamAll;
       // UserData links the collision object back to this unit.
       collision.UserData = this;
       collision.IsHit = true;
