@@ -10,7 +10,7 @@ namespace thrts.Scene
             private Font font;
             private StaticSound clickSound;
 
-            // The COM button's label state (VSSelect.5.cs): nothing in this version sets them,
+            // The COM button's label state (VSSelect.SceneSelectingFactions.Update.cs): nothing in this version sets them,
             // so the button reads "  ---".
             private int comC;
             private int comBombC;
