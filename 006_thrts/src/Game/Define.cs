@@ -6,7 +6,7 @@ namespace thrts.Game
 	{
 		#region  定数
 
-		public const int PriorityCuorsor = (int)0x40000009;
+		public const int PriorityCuorsor = 0x40000009;
 
 		public const int FactionMax = 13;
 
