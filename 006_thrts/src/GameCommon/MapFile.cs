@@ -346,13 +346,13 @@ namespace thrts.GameCommon {
         this.ShallowFog.Enabled = importer.ImportAsBool();
         this.ShallowFog.Height = importer.ImportAsFloat();
         this.ShallowFog.Density = importer.ImportAsFloat();
-        var num = CheckCount(importer.ImportAsInt(), bytes.Length);
+        var fogCount = CheckCount(importer.ImportAsInt(), bytes.Length);
         this.ShallowFog.Positions =
-          new Tuple<int, int>[num];
-        for (var i = 0; i < num; i++) {
-          var item = importer.ImportAsInt();
-          var item2 = importer.ImportAsInt();
-          this.ShallowFog.Positions[i] = new Tuple<int, int>(item, item2);
+          new Tuple<int, int>[fogCount];
+        for (var i = 0; i < fogCount; i++) {
+          var blockX = importer.ImportAsInt();
+          var blockY = importer.ImportAsInt();
+          this.ShallowFog.Positions[i] = new Tuple<int, int>(blockX, blockY);
         }
       }
       if (version > 1) {
@@ -361,21 +361,21 @@ namespace thrts.GameCommon {
       // Three area sections follow in this order: building restriction pairs, keepout pairs, then
       // named areas; each pair is two ints read in order.
       if (version > 1) {
-        var num2 = CheckCount(importer.ImportAsInt(), bytes.Length);
-        this.BuildingRestrictionArea = new Tuple<int, int>[num2];
-        for (var j = 0; j < num2; j++) {
+        var restrictionCount = CheckCount(importer.ImportAsInt(), bytes.Length);
+        this.BuildingRestrictionArea = new Tuple<int, int>[restrictionCount];
+        for (var j = 0; j < restrictionCount; j++) {
           // Within the constructor call the two ImportAsInt calls run left to right, giving Item1
           // and then Item2.
           this.BuildingRestrictionArea[j] = new Tuple<int, int>(importer.ImportAsInt(), importer.ImportAsInt());
         }
-        var num3 = CheckCount(importer.ImportAsInt(), bytes.Length);
-        this.KeepoutArea = new Tuple<int, int>[num3];
-        for (var j = 0; j < num3; j++) {
+        var keepoutCount = CheckCount(importer.ImportAsInt(), bytes.Length);
+        this.KeepoutArea = new Tuple<int, int>[keepoutCount];
+        for (var j = 0; j < keepoutCount; j++) {
           this.KeepoutArea[j] = new Tuple<int, int>(importer.ImportAsInt(), importer.ImportAsInt());
         }
-        var num4 = CheckCount(importer.ImportAsInt(), bytes.Length);
-        this.Areas = new Area[num4];
-        for (var j = 0; j < num4; j++) {
+        var areaCount = CheckCount(importer.ImportAsInt(), bytes.Length);
+        this.Areas = new Area[areaCount];
+        for (var j = 0; j < areaCount; j++) {
           var name = importer.ImportAsString();
           var value = importer.ImportAsString();
           var areaType = importer.ImportAsInt();
