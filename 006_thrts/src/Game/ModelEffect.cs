@@ -206,12 +206,12 @@ namespace thrts.Game
 				return;
 			}
 
-			umw.Vector3D vector = new umw.Vector3D(this.pos.X, this.pos.Z, this.pos.Y);
-			this.model.SetPosition(ref vector);
-			umw.Vector3D vector2 = new umw.Vector3D(this.rot.X, this.rot.Z, this.rot.Y);
-			this.model.SetRotation(ref vector2);
-			umw.Vector3D vector3 = new umw.Vector3D(this.scale.X, this.scale.Z, this.scale.Y); //umwにバグがあるのでizを指定しておく
-			this.model.SetScale(ref vector3);
+			umw.Vector3D positionVector = new umw.Vector3D(this.pos.X, this.pos.Z, this.pos.Y);
+			this.model.SetPosition(ref positionVector);
+			umw.Vector3D rotationVector = new umw.Vector3D(this.rot.X, this.rot.Z, this.rot.Y);
+			this.model.SetRotation(ref rotationVector);
+			umw.Vector3D scaleVector = new umw.Vector3D(this.scale.X, this.scale.Z, this.scale.Y); //umwにバグがあるのでizを指定しておく
+			this.model.SetScale(ref scaleVector);
 
 			if (!this.entered)
 			{
