@@ -221,28 +221,28 @@ namespace thrts.Scene
                     // 選択中の名前
                     if (parent.IsOnline)
                     {
-                        Actor2DText text2 = new umw.Actor2DText();
-                        text2.Font = font;
-                        text2.Color = umw.Color.White;
+                        Actor2DText selectedMapText = new umw.Actor2DText();
+                        selectedMapText.Font = font;
+                        selectedMapText.Color = umw.Color.White;
                         foreach (var map in Parent.selectableMaps)
                         {
                             if ((Parent.initParam.IsMapExternal && Parent.initParam.MapString == map.Key)
                                 || (!Parent.initParam.IsMapExternal && Parent.initParam.MapString == map.Path))
                             {
-                                text2.Text = map.Name;
+                                selectedMapText.Text = map.Name;
                             }
                         }
                         if (parent.initParam.MapString == "")
                         {
-                            text2.Text = "ランダム";
+                            selectedMapText.Text = "ランダム";
                         }
-                        text2.Position.X = MapSelectX + 150 + umw.Core.DisplaySize.X;
-                        text2.Position.Y = MapSelectY + 10 + 0;
-                        text2.AddMover(
-                            Actor2DMover.EasePositionTo(new Vector2D(MapSelectX + 150, text2.Position.Y), (EasingStart)0, (EasingEnd)(-40)),
+                        selectedMapText.Position.X = MapSelectX + 150 + umw.Core.DisplaySize.X;
+                        selectedMapText.Position.Y = MapSelectY + 10 + 0;
+                        selectedMapText.AddMover(
+                            Actor2DMover.EasePositionTo(new Vector2D(MapSelectX + 150, selectedMapText.Position.Y), (EasingStart)0, (EasingEnd)(-40)),
                             0, 15
                             );
-                        AddActor(text2);
+                        AddActor(selectedMapText);
                     }
                     else
                     {
