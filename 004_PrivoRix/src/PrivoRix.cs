@@ -549,12 +549,12 @@ namespace PrivoRix
 			Console.WriteLine();
 			if (e.Error != null)
 			{
-				bool flag = false;
+				bool lockTaken = false;
 				try{
-					flag = Monitor.TryEnter(ExtractLockObject);
+					lockTaken = Monitor.TryEnter(ExtractLockObject);
 				}
 				finally{
-					if(running && flag != false){
+					if(running && lockTaken){
 						Console.WriteLine("エラー:{0}", e.Error.Message);
 						State = UpdateState.None;
 					}
@@ -563,7 +563,7 @@ namespace PrivoRix
 							updates.Pop();
 						}
 					}
-					if(flag)
+					if(lockTaken)
 						Monitor.Exit(ExtractLockObject);
 					
 				}
