@@ -510,9 +510,9 @@ namespace thrts.Game
 
             attribute.Team = Team.TeamAll;
             attribute.TeamMask = Team.TeamAll;
-            int num = 0;
-            this.World.FieldScene.CollisionMap.GetHitRectangle(Position.X, Position.Y, Parameter.Size * 2 * 16, Parameter.Size * 2 * 16, 0, ref attribute, collisionObjects, out num);
-            for (int i = 0; i < num; i++)
+            int hitCount;
+            this.World.FieldScene.CollisionMap.GetHitRectangle(Position.X, Position.Y, Parameter.Size * 2 * 16, Parameter.Size * 2 * 16, 0, ref attribute, collisionObjects, out hitCount);
+            for (int i = 0; i < hitCount; i++)
             {
                 Collision.CollisionObject obj = collisionObjects[i];
                 Building b = null;
@@ -843,7 +843,7 @@ namespace thrts.Game
                 }
             }
 
-            bool flag = false;
+            bool isReactorKey = false;
             if (UserValues.ContainsKey("reactor_key"))
             {
                 var reactor_key = UserValues["reactor_key"] as string;
@@ -851,13 +851,13 @@ namespace thrts.Game
                 {
                     if (name == reactor_key)
                     {
-                        flag = true;
+                        isReactorKey = true;
                     }
                 }
 
             }
 
-            if (flag)
+            if (isReactorKey)
             {
                 this.QueueCollection.Add(new MultiProductionQueueElement(representatedName, this, name, World.GetUniqueID()));
             }
@@ -1142,9 +1142,9 @@ namespace thrts.Game
 
             attribute.TypeGroup = typeGroup;
             attribute.TypeMask = typeMask;
-            int num = 0;
-            this.World.FieldScene.CollisionMap.GetHitRectangle(Position.X, Position.Y, Parameter.Size * 2 * 16, Parameter.Size * 2 * 16, 0, ref attribute, collisionObjects, out num);
-            for (int i = 0; i < num; i++)
+            int hitCount;
+            this.World.FieldScene.CollisionMap.GetHitRectangle(Position.X, Position.Y, Parameter.Size * 2 * 16, Parameter.Size * 2 * 16, 0, ref attribute, collisionObjects, out hitCount);
+            for (int i = 0; i < hitCount; i++)
             {
                 Collision.CollisionObject obj = collisionObjects[i];
                 Unit u = null;
@@ -2027,15 +2027,15 @@ namespace thrts.Game
         {
             BulletParameter bp = null;
 
-            int num = 0;
+            int bulletIndex = 0;
             if (SelectBullet != null)
             {
-                num = SelectBullet(this, target, distance);
+                bulletIndex = SelectBullet(this, target, distance);
             }
 
-            if (Parameter.Bullets != null && Parameter.Bullets.Length > num)
+            if (Parameter.Bullets != null && Parameter.Bullets.Length > bulletIndex)
             {
-                bp = ModifiedBulletParameters[num];
+                bp = ModifiedBulletParameters[bulletIndex];
             }
             return bp;
         }
