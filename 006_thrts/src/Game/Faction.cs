@@ -318,16 +318,16 @@ namespace thrts.Game
             bool ans = false;
             foreach (var sm in c)
             {
-                bool flag = false;
+                bool unitLeveledUp = false;
                 foreach (var a in World_.UnitManager_.GetAllUnits().Where(a => a.SpellManager == sm))
                 {
-                    flag = a.LvUpSpellWithName(name, inc) || flag;
+                    unitLeveledUp = a.LvUpSpellWithName(name, inc) || unitLeveledUp;
                 }
-                if (!flag)
+                if (!unitLeveledUp)
                 {
                     sm.LevelUpWithName(name, inc);
                 }
-                ans = ans || flag;
+                ans = ans || unitLeveledUp;
             }
             return c.Count() > 0 ? ans : false;
         }
