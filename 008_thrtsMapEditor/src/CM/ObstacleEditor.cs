@@ -316,12 +316,12 @@ namespace thrtsMapEditor.CM
                 if (moving)
                 {
                     Vector3D now = new Vector3D();
-                    bool flag = false;
+                    bool hitGround = false;
                     if (core.CoreScene.GetPointFromScreenPosition(new Point2D(d.X, d.Y), ref now))
                     {
-                        flag = true;
+                        hitGround = true;
                     }
-                    if (flag)
+                    if (hitGround)
                     {
                         foreach (var selected in SelectedUnselectableObstacleInEditTab)
                         {
