@@ -65,14 +65,14 @@ namespace thrts.Game
 
             if (show == 1)
             {
-                for (int num = 0; num < facmessage.Length; num++)
+                for (int factionIndex = 0; factionIndex < facmessage.Length; factionIndex++)
                 {
-                    if (isChat && world.UIScene.CurrentPlayerID == num)
+                    if (isChat && world.UIScene.CurrentPlayerID == factionIndex)
                     {
                         world.InternalSoundEffect["Chat"].Play(false);
                     }
 
-                    facmessage[num].AddMessage(str, color, isChat);
+                    facmessage[factionIndex].AddMessage(str, color, isChat);
                 }
 
                 return;
@@ -80,20 +80,20 @@ namespace thrts.Game
 
             if (show == 2)
             {
-                for (int num = 0; num < facmessage.Length; num++)
+                for (int factionIndex = 0; factionIndex < facmessage.Length; factionIndex++)
                 {
 
-                    if (!world.IsSameTeam(faction, fac[num]))
+                    if (!world.IsSameTeam(faction, fac[factionIndex]))
                     {
                         continue;
                     }
 
-                    if (isChat && world.UIScene.CurrentPlayerID == num)
+                    if (isChat && world.UIScene.CurrentPlayerID == factionIndex)
                     {
                         world.InternalSoundEffect["Chat"].Play(false);
                     }
 
-                    facmessage[num].AddMessage(str, color, isChat);
+                    facmessage[factionIndex].AddMessage(str, color, isChat);
                 }
 
                 return;
@@ -101,19 +101,19 @@ namespace thrts.Game
 
             if (show == 3)
             {
-                for (int num = 0; num < facmessage.Length; num++)
+                for (int factionIndex = 0; factionIndex < facmessage.Length; factionIndex++)
                 {
-                    if (world.IsSameTeam(faction, fac[num]))
+                    if (world.IsSameTeam(faction, fac[factionIndex]))
                     {
                         continue;
                     }
 
-                    if (isChat && world.UIScene.CurrentPlayerID == num)
+                    if (isChat && world.UIScene.CurrentPlayerID == factionIndex)
                     {
                         world.InternalSoundEffect["Chat"].Play(false);
                     }
 
-                    facmessage[num].AddMessage(str, color, isChat);
+                    facmessage[factionIndex].AddMessage(str, color, isChat);
                 }
             }
         }
