@@ -576,16 +576,16 @@ namespace thrts.Scene
             foreach (InitializeParameter.PlayerInformation pi in players)
             {
                 int count = 0;
-                int num;
+                int team;
                 do
                 {
-                    num = r.Next(4) % 2;
+                    team = r.Next(4) % 2;
 
-                    var del = from a in this.initParam.Players where (a.IsEnable && (a.IsObserver == false) && (a.IsCom == false) && a.Team == num) select a;
+                    var del = from a in this.initParam.Players where (a.IsEnable && (a.IsObserver == false) && (a.IsCom == false) && a.Team == team) select a;
                     count = del.Count();
                 } while (count >= this.mission.TheNumberOfMaximumSelectablePlayersInTeam);
 
-                pi.Team = num;
+                pi.Team = team;
             }
 
             int comCount = 0;
