@@ -634,14 +634,14 @@ namespace thrts.Network.Hasse
                 VSSelectResult svsr = arg as VSSelectResult;
                 if (svsr != null) {
                     sendString += svsr.Players.Count().ToString("D2");
-                    int num = 1;
+                    int nextComID = 1;
                     //ユーザ情報テーブルを並び替え
                     foreach (var pl in svsr.Players.OrderBy( a => a.PlayerNo ) )
                     {
                         int UserID = pl.UserID;
                         if (pl.IsCom || UserID < 1000000)
                         {
-                            UserID = num++;
+                            UserID = nextComID++;
                         }
                         eplistString += UserID.ToString("x8");
                         eplistString += pl.TeamNo.ToString("D2");
@@ -716,12 +716,12 @@ namespace thrts.Network.Hasse
             if (playerBombs != null)
             {
                 sendString += playerBombs.Count().ToString("D2");
-                int num = 1;
+                int nextComID = 1;
                 foreach (var pl in playerBombs.OrderBy(a => a.Key))
                 {
                     if (pl.Value == null || pl.Value.Item2 == null) return "ERROR : bombs is null";
                     int playerNo = pl.Value.Item1;
-                    if (playerNo < 1000000) playerNo = num++;
+                    if (playerNo < 1000000) playerNo = nextComID++;
                     eplistString += playerNo.ToString("x8");
                     foreach (string aBomb in pl.Value.Item2)
                     {
