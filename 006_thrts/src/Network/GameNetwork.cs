@@ -1107,10 +1107,10 @@ namespace thrts.Network
         public String GetClientAsString()
         {
             String str = String.Empty;
-            var num = 0;
+            var clientIndex = 0;
             foreach (var client in (this.netPacker.transporter as ConnectLayer.TransTcpClient).GetLinkedClientsToString())
             {
-                str += "Client" + (num++).ToString("D02") + " : \t";
+                str += "Client" + (clientIndex++).ToString("D02") + " : \t";
                 str += client + "\n";
             }
             return str;
