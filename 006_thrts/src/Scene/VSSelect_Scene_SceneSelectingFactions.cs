@@ -501,14 +501,14 @@ namespace thrts.Scene
                 List<TextButtonActor> maptexts = new List<TextButtonActor>();
                 int last = 0;
                 int scroll = 0;
-                int scrolll = 0;
+                int scrollStep = 0;
                 if (Core.DisplaySize.X == 1280)
                 {
-                    scrolll = 700;
+                    scrollStep = 700;
                 }
                 else
                 {
-                    scrolll = 550;
+                    scrollStep = 550;
                 }
                 foreach (var item in maps)
                 {
@@ -537,67 +537,67 @@ namespace thrts.Scene
                     last = positionY;
                 }
 
-                Texture img = Utl.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/"+resolutionstring+"/button_up");
-                Texture img2 = Utl.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/" + resolutionstring + "/button_up");
-                ImageButtonActor hoge = new ImageButtonActor(img, img2);
+                Texture scrollUpTexture = Utl.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/"+resolutionstring+"/button_up");
+                Texture scrollUpTextureOnMouse = Utl.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/" + resolutionstring + "/button_up");
+                ImageButtonActor scrollUpButton = new ImageButtonActor(scrollUpTexture, scrollUpTextureOnMouse);
                 if (Core.DisplaySize.X == 1280)
                 {
-                    hoge.Position.X = positionX + 300;
-                    hoge.Position.Y = 150;
+                    scrollUpButton.Position.X = positionX + 300;
+                    scrollUpButton.Position.Y = 150;
                 }
                 else
                 {
-                    hoge.Position.X = positionX + 230;
-                    hoge.Position.Y = 125;
+                    scrollUpButton.Position.X = positionX + 230;
+                    scrollUpButton.Position.Y = 125;
                 }
-                hoge.CenterPosition = CenterPosition.Center;
-                hoge.MouseDown += new Action(() =>
+                scrollUpButton.CenterPosition = CenterPosition.Center;
+                scrollUpButton.MouseDown += new Action(() =>
                 {
                     foreach (TextButtonActor ac in maptexts)
                     {
-                        ac.Position.Y += scrolll;
-                        scroll -= scrolll;
+                        ac.Position.Y += scrollStep;
+                        scroll -= scrollStep;
                     }
                 });
-                hoge.Update += new Action<Actor2D>((actor) =>
+                scrollUpButton.Update += new Action<Actor2D>((actor) =>
                 {
                     if (scroll <= 0) actor.IsShown = false;
                     else actor.IsShown = true;
                 });
-                hoge.MouseDownSoundEffect = clickSound;
-                base.AddActor(hoge);
+                scrollUpButton.MouseDownSoundEffect = clickSound;
+                base.AddActor(scrollUpButton);
 
-                Texture img3 = Utl.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/"+resolutionstring+"/button_down");
-                Texture img4 = Utl.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/" + resolutionstring + "/button_down");
-                ImageButtonActor hoge2 = new ImageButtonActor(img3, img4);
+                Texture scrollDownTexture = Utl.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/"+resolutionstring+"/button_down");
+                Texture scrollDownTextureOnMouse = Utl.LoadTextureDDSorPNG("System/BattleSetting/SelectWorkforce/" + resolutionstring + "/button_down");
+                ImageButtonActor scrollDownButton = new ImageButtonActor(scrollDownTexture, scrollDownTextureOnMouse);
                 if (Core.DisplaySize.X == 1280)
                 {
-                    hoge2.Position.X = positionX + 300;
-                    hoge2.Position.Y = 250;
+                    scrollDownButton.Position.X = positionX + 300;
+                    scrollDownButton.Position.Y = 250;
                 }
                 else
                 {
-                    hoge2.Position.X = positionX + 230;
-                    hoge2.Position.Y = 225;
+                    scrollDownButton.Position.X = positionX + 230;
+                    scrollDownButton.Position.Y = 225;
                 }
-                hoge2.CenterPosition = CenterPosition.Center;
-                hoge2.MouseDown += new Action(() =>
+                scrollDownButton.CenterPosition = CenterPosition.Center;
+                scrollDownButton.MouseDown += new Action(() =>
                 {
                     foreach (TextButtonActor ac in maptexts)
                     {
-                        ac.Position.Y -= scrolll;
-                        scroll += scrolll ;
+                        ac.Position.Y -= scrollStep;
+                        scroll += scrollStep ;
                     }
                 });
-                hoge2.Update += new Action<Actor2D>((actor) =>
+                scrollDownButton.Update += new Action<Actor2D>((actor) =>
                 {
-                    if (scrolll >= last
-                        || scroll + scrolll >= last)
+                    if (scrollStep >= last
+                        || scroll + scrollStep >= last)
                         actor.IsShown = false;
                     else actor.IsShown = true;
                 });
-                hoge2.MouseDownSoundEffect = clickSound;
-                base.AddActor(hoge2);
+                scrollDownButton.MouseDownSoundEffect = clickSound;
+                base.AddActor(scrollDownButton);
             }
 
             public override void OnUpdated()
