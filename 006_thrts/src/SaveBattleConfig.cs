@@ -26,61 +26,61 @@ namespace thrts
             XmlDocument doc = new XmlDocument();
             XmlElement root = doc.CreateElement("Config");
 
-            XmlElement q = doc.CreateElement("ServerAddress");
-            q.AppendChild(doc.CreateTextNode(ServerAddress.ToString()));
-            root.AppendChild(q);
+            XmlElement serverAddressElement = doc.CreateElement("ServerAddress");
+            serverAddressElement.AppendChild(doc.CreateTextNode(ServerAddress.ToString()));
+            root.AppendChild(serverAddressElement);
 
-            XmlElement xe2 = doc.CreateElement("ServerPort");
-            xe2.AppendChild(doc.CreateTextNode(ServerPort.ToString()));
-            root.AppendChild(xe2);
+            XmlElement serverPortElement = doc.CreateElement("ServerPort");
+            serverPortElement.AppendChild(doc.CreateTextNode(ServerPort.ToString()));
+            root.AppendChild(serverPortElement);
 
-            XmlElement x = doc.CreateElement("Port");
-            x.AppendChild(doc.CreateTextNode(Port.ToString()));
-            root.AppendChild(x);
+            XmlElement portElement = doc.CreateElement("Port");
+            portElement.AppendChild(doc.CreateTextNode(Port.ToString()));
+            root.AppendChild(portElement);
 
-            XmlElement xe = doc.CreateElement("Delay");
-            xe.AppendChild(doc.CreateTextNode(Delay.ToString()));
-            root.AppendChild(xe);
+            XmlElement delayElement = doc.CreateElement("Delay");
+            delayElement.AppendChild(doc.CreateTextNode(Delay.ToString()));
+            root.AppendChild(delayElement);
 
-            XmlElement xe1 = doc.CreateElement("Map");
-            xe1.AppendChild(doc.CreateTextNode(Map.ToString()));
-            root.AppendChild(xe1);
+            XmlElement mapElement = doc.CreateElement("Map");
+            mapElement.AppendChild(doc.CreateTextNode(Map.ToString()));
+            root.AppendChild(mapElement);
 
-            XmlElement xe5 = doc.CreateElement("Faction");
-            xe5.AppendChild(doc.CreateTextNode(Faction.ToString()));
-            root.AppendChild(xe5);
+            XmlElement factionElement = doc.CreateElement("Faction");
+            factionElement.AppendChild(doc.CreateTextNode(Faction.ToString()));
+            root.AppendChild(factionElement);
 
-            XmlElement xe6 = doc.CreateElement("ComDifficulty");
-            xe6.AppendChild(doc.CreateTextNode(ComDifficulty.ToString()));
-            root.AppendChild(xe6);
+            XmlElement comDifficultyElement = doc.CreateElement("ComDifficulty");
+            comDifficultyElement.AppendChild(doc.CreateTextNode(ComDifficulty.ToString()));
+            root.AppendChild(comDifficultyElement);
 
-            XmlElement xe8 = doc.CreateElement("StoryDifficulty");
-            xe8.AppendChild(doc.CreateTextNode(StoryDifficulty.ToString()));
-            root.AppendChild(xe8);
+            XmlElement storyDifficultyElement = doc.CreateElement("StoryDifficulty");
+            storyDifficultyElement.AppendChild(doc.CreateTextNode(StoryDifficulty.ToString()));
+            root.AppendChild(storyDifficultyElement);
             
-            XmlElement xe2_1 = doc.CreateElement("Bomb1");
-            xe2_1.AppendChild(doc.CreateTextNode(Bomb1.ToString()));
-            root.AppendChild(xe2_1);
+            XmlElement bomb1Element = doc.CreateElement("Bomb1");
+            bomb1Element.AppendChild(doc.CreateTextNode(Bomb1.ToString()));
+            root.AppendChild(bomb1Element);
 
-            XmlElement xe2_2 = doc.CreateElement("Bomb2");
-            xe2_2.AppendChild(doc.CreateTextNode(Bomb2.ToString()));
-            root.AppendChild(xe2_2);
+            XmlElement bomb2Element = doc.CreateElement("Bomb2");
+            bomb2Element.AppendChild(doc.CreateTextNode(Bomb2.ToString()));
+            root.AppendChild(bomb2Element);
 
-            XmlElement xe2_3 = doc.CreateElement("Bomb3");
-            xe2_3.AppendChild(doc.CreateTextNode(Bomb3.ToString()));
-            root.AppendChild(xe2_3);
+            XmlElement bomb3Element = doc.CreateElement("Bomb3");
+            bomb3Element.AppendChild(doc.CreateTextNode(Bomb3.ToString()));
+            root.AppendChild(bomb3Element);
 
-            XmlElement xe3 = doc.CreateElement("Mission");
-            xe3.AppendChild(doc.CreateTextNode(Mission.ToString()));
-            root.AppendChild(xe3);
+            XmlElement missionElement = doc.CreateElement("Mission");
+            missionElement.AppendChild(doc.CreateTextNode(Mission.ToString()));
+            root.AppendChild(missionElement);
 
-            XmlElement xe4 = doc.CreateElement("Cheat");
-            xe4.AppendChild(doc.CreateTextNode(Cheat.ToString()));
-            root.AppendChild(xe4);
+            XmlElement cheatElement = doc.CreateElement("Cheat");
+            cheatElement.AppendChild(doc.CreateTextNode(Cheat.ToString()));
+            root.AppendChild(cheatElement);
 
-            XmlElement xe7 = doc.CreateElement("SaveReplay");
-            xe7.AppendChild(doc.CreateTextNode(SaveReplay.ToString()));
-            root.AppendChild(xe7);
+            XmlElement saveReplayElement = doc.CreateElement("SaveReplay");
+            saveReplayElement.AppendChild(doc.CreateTextNode(SaveReplay.ToString()));
+            root.AppendChild(saveReplayElement);
             doc.AppendChild(root);
 
             //ファイル保存
