@@ -217,8 +217,8 @@ namespace thrts
 
                 if (e is OutOfMemoryException)
                 {
-                    string now2 = System.DateTime.Now.Year.ToString("0000") + "_" + System.DateTime.Now.Month.ToString("00") + "_" + System.DateTime.Now.Day.ToString("00") + "_" + System.DateTime.Now.Hour.ToString("00") + "_" + System.DateTime.Now.Minute.ToString("00") + "_" + System.DateTime.Now.Second.ToString("00");
-                    string dumpFileName = string.Format("{0}_{1}_{2}", now2, GameNetwork.Instance.SelfUID, "Minidump.dmp");
+                    string timestamp = System.DateTime.Now.Year.ToString("0000") + "_" + System.DateTime.Now.Month.ToString("00") + "_" + System.DateTime.Now.Day.ToString("00") + "_" + System.DateTime.Now.Hour.ToString("00") + "_" + System.DateTime.Now.Minute.ToString("00") + "_" + System.DateTime.Now.Second.ToString("00");
+                    string dumpFileName = string.Format("{0}_{1}_{2}", timestamp, GameNetwork.Instance.SelfUID, "Minidump.dmp");
                     using (FileStream fs = File.Create(dumpFileName))
                     {
                         CancellationTokenSource ct = new CancellationTokenSource();
