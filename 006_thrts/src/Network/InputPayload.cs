@@ -159,39 +159,39 @@ namespace thrts.Network
 
         public static InputPayload Deserialize(byte[] data, int startIndex)
         {
-            var tempType = (InputPayloadType)BitConverter.ToInt32(data, startIndex);
-            switch (tempType)
+            var type = (InputPayloadType)BitConverter.ToInt32(data, startIndex);
+            switch (type)
             {
                 case InputPayloadType.MouseInput:
-                    var temp1 = new MouseInputPayload();
-                    temp1.localDeserialize(data, startIndex);
-                    temp1.DeserializeInputData();
-                    return temp1;
+                    var mouse = new MouseInputPayload();
+                    mouse.localDeserialize(data, startIndex);
+                    mouse.DeserializeInputData();
+                    return mouse;
 
                 case InputPayloadType.KeyboardInput:
-                    var temp2 = new KeyboardInputPayload(null);
-                    temp2.localDeserialize(data, startIndex);
-                    temp2.DeserializeInputData();
-                    return temp2;
+                    var keyboard = new KeyboardInputPayload(null);
+                    keyboard.localDeserialize(data, startIndex);
+                    keyboard.DeserializeInputData();
+                    return keyboard;
 
                 case InputPayloadType.CommandInput:
                 case InputPayloadType.NetworkInternalCommandInput:
-                    var temp3 = new CommandInputPayload(null);
-                    temp3.localDeserialize(data, startIndex);
-                    temp3.DeserializeInputData();
-                    return temp3;
+                    var command = new CommandInputPayload(null);
+                    command.localDeserialize(data, startIndex);
+                    command.DeserializeInputData();
+                    return command;
 
                 case InputPayloadType.HashInput:
-                    var temp4 = new HashInputPayload(null);
-                    temp4.localDeserialize(data, startIndex);
-                    temp4.DeserializeInputData();
-                    return temp4;
+                    var hash = new HashInputPayload(null);
+                    hash.localDeserialize(data, startIndex);
+                    hash.DeserializeInputData();
+                    return hash;
                     
                 default:
-                    var temp = new InputPayload();
-                    temp.localDeserialize(data, startIndex);
-                    temp.DeserializeInputData();
-                    return temp;
+                    var payload = new InputPayload();
+                    payload.localDeserialize(data, startIndex);
+                    payload.DeserializeInputData();
+                    return payload;
             }
         }
 
