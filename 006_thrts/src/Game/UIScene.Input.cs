@@ -26,7 +26,7 @@ namespace thrts.Game
                 }
                 else if (ViewStatus.EventTarget.IsTargetingMode)
                 {
-                    TargetModeLogic_仮称(mouseInput, keyInput.GetState(KeyCode.L_SHIFT) == KeyState.Hold || keyInput.GetState(KeyCode.R_SHIFT) == KeyState.Hold);
+                    TargetModeLogic(mouseInput, keyInput.GetState(KeyCode.L_SHIFT) == KeyState.Hold || keyInput.GetState(KeyCode.R_SHIFT) == KeyState.Hold);
                 }
                 else if (keyInput.GetState(KeyCode.L_CONTROL) == KeyState.Hold || keyInput.GetState(KeyCode.R_CONTROL) == KeyState.Hold)
                 {

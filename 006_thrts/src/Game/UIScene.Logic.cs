@@ -186,7 +186,7 @@ namespace thrts.Game
                             {
                                 if (ViewStatus.EventTarget.IsTargetingMode)
                                 {
-                                    TargetModeLogic_仮称(input.Mouse, input.Keyboard.GetState(KeyCode.LeftShift) == KeyState.Push || input.Keyboard.GetState(KeyCode.RightShift) == KeyState.Push);
+                                    TargetModeLogic(input.Mouse, input.Keyboard.GetState(KeyCode.LeftShift) == KeyState.Push || input.Keyboard.GetState(KeyCode.RightShift) == KeyState.Push);
                                     preventMoving = true;
                                 }
                             }

@@ -9,7 +9,7 @@ namespace thrts.Game
 {
     sealed partial class UIScene : Scene2D
     {
-        private void TargetModeLogic_仮称(MouseInfo mouseInfo, bool isAppend = false)
+        private void TargetModeLogic(MouseInfo mouseInfo, bool isAppend = false)
         {
             Faction viewFaction = ViewStatus.Faction;
 
