@@ -17,7 +17,7 @@ namespace thrts.Game
 
     sealed partial class UIScene : Scene2D
     {
-        NetworkCommandBase ButtonEventIfNeedCore<IBomb>(ButtonCoreMember<IBomb> button, Bomb bomb, bool isAppend)
+        NetworkCommandBase ButtonEventIfNeedCore<ButtonHolder>(ButtonCoreMember<ButtonHolder> button, Bomb bomb, bool isAppend)
         {
             var neetFarmer = World.UnitManager_.GetKindIDofUniqueUnitWithFactionID(ViewStatus.Faction.Index).Take(1).SelectMany(i => World.UnitManager_.GetUnitsWithFactionIDAndKindID(ViewStatus.Faction.Index, i)).FirstOrDefault();
             if (button != null && button.Visible && button.Parameter.SameButtonVisible)
