@@ -1420,11 +1420,12 @@ namespace thrts.Game
 
         public int BeDamaged(Bullet src)
         {
+            int damage = Parameter.IsFarmer ? (int)Math.Ceiling(src.Attack * src.Parameter.FarmerDamageRatio) : src.Attack;
             if (TakeBullet == null)
             {
-                return BeDamaged(src.Generator, Parameter.IsFarmer ? (int)Math.Ceiling(src.Attack * src.Parameter.FarmerDamageRatio) : src.Attack, src.Parameter.DamageBonus, src.Parameter.IgnoreArmor);
+                return BeDamaged(src.Generator, damage, src.Parameter.DamageBonus, src.Parameter.IgnoreArmor);
             }
-            int dealt = BeDamaged(src.Generator, Parameter.IsFarmer ? (int)Math.Ceiling(src.Attack * src.Parameter.FarmerDamageRatio) : src.Attack, src.Parameter.DamageBonus, src.Parameter.IgnoreArmor);
+            int dealt = BeDamaged(src.Generator, damage, src.Parameter.DamageBonus, src.Parameter.IgnoreArmor);
             TakeBullet(src, this, dealt, src.Attack);
             return dealt;
         }
