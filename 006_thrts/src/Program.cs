@@ -506,12 +506,10 @@ namespace thrts
             {
                 using (var mos = new ManagementObjectSearcher("SELECT * FROM Win32_Processor"))
                 using (var results = mos.Get())
+                foreach (ManagementObject managementObject in results)
                 {
-                    foreach (ManagementObject managementObject in results)
-                    {
-                        var obj = managementObject;
-                        ErrorLog.WriteLine("Processeor : " + obj.Properties["Name"].Value.ToString());
-                    }
+                    var obj = managementObject;
+                    ErrorLog.WriteLine("Processeor : " + obj.Properties["Name"].Value.ToString());
                 }
             }
 	catch
