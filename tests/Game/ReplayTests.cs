@@ -105,8 +105,9 @@ namespace Tests.Game
 
             // From the Title as a player goes: the replay button, the list of this version's replays (11, two pages), the
             // second page's first;
-            // during the playback (at 200 frames a second) 2 views the second player, F1 frees the camera, Ctrl holds
-            // the turbo; a second (200 frames) past the judgement a right click leads back to SelectReplay.
+            // during the playback (at 200 frames a second) 9 (past the players) changes nothing, 2 views the second
+            // player, F1 frees the camera, Ctrl holds the turbo; a second (200 frames) past the judgement a right click
+            // leads back to SelectReplay.
             var recorded = Directory.GetFiles(Path.Combine(folder, "replay"), "*.rpy").Single();
             for (int i = 0; i < 10; i++) File.Copy(recorded, Path.Combine(folder, "replay", "copy" + i + ".rpy")); // 11: a page of 9 and a second of 2
             var states = new System.Collections.Generic.Dictionary<int, string>();
@@ -120,6 +121,7 @@ namespace Tests.Game
                 "300 click left 605 423",       // Title: replay (600, 418)
                 "430 click left 197 440",       // SelectReplay: the second page (195, 436)
                 "450 click left 150 153",       // SelectReplay: its first file (145, 148); played from frame 468, judged at 869
+                "580 key Num9",                 // no ninth player: the view stays
                 "600 key Num2",
                 "620 key F1",
                 "640 keydown CONTROL_L",
@@ -144,56 +146,6 @@ namespace Tests.Game
             int played = Array.FindIndex(scenes, s => s.Contains("BattleReplay"));
             Assert.True(played > select);
             Assert.Contains(scenes.Skip(played).SkipWhile(s => s.Contains("BattleReplay")), s => s.Contains("SelectReplay"));
-        }
-
-        [Fact]
-        public void ANumberKeyPastTheTwoPlayersOfAReplayLeavesTheViewAsItWas()
-        {
-            // a VS battle the player gives up at once, saved as a replay; played back from the Title, 9 (no ninth
-            // player) changes nothing, 2 still views the second player
-            var folder = BehindTheLicenceCheck.NewGameFolder();
-            var previous = Environment.CurrentDirectory;
-            Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", "100000");
-            Environment.CurrentDirectory = folder;
-            try
-            {
-                Assert.True(umw.Core.Initialize("test", new umw.Point2D(800, 600), false));
-                umw.Core.TargetFPS = 100000;
-                thrts.VersionDefault.LoadDefault();
-                var mission = thrts.Script.Cache.MissionInstance.Single(m => m.FullName == "LotusCraft.LotusCraft1v1MissionForMultiplayer").Create();
-                var initParam = new InitializeParameter();
-                initParam.Players.Add(Player("LotusCraft.Faction.White", 0, false));
-                initParam.Players.Add(Player("LotusCraft.Faction.Red", 1, true));
-                var battle = new BattleOffline(mission, initParam, true, BattleOffline.ReturnTarget.Title);
-                umw.Core.AddScene(battle);
-                while (umw.Core.DoEvent() && !battle.World.HasJudgedWinner())
-                {
-                    umw.Core.Update();
-                    if (battle.World.CurrentTime == 100) battle.World.UIScene.CommandQueue.Enqueue(new thrts.Network.GiveUpCommand(0));
-                }
-                battle.BeVanished();
-                umw.Core.Update();
-                umw.Core.Update();
-            }
-            finally
-            {
-                umw.Core.FinalizeCore();
-                umw.FileManager.SetRootDirectories(new[] { "./" });
-                thrts.Script.Cache.Clear();
-                Environment.CurrentDirectory = previous;
-                Environment.SetEnvironmentVariable("UMW_FRAME_LIMIT", null);
-            }
-            var states = new System.Collections.Generic.Dictionary<int, int>();
-            int frame = 0;
-            BehindTheLicenceCheck.Run(folder, 700, 200, () =>
-            {
-                var playing = TitleScreensTests.Alive<BattleReplay>();
-                if (playing != null) states[frame] = playing.World.PlayerID;
-                frame++;
-            }, "300 click left 605 423", "450 click left 150 153", "600 key Num9", "620 key Num2");
-            Assert.Equal(0, states[590]);
-            Assert.Equal(0, states[610]);
-            Assert.Equal(1, states[630]);
         }
     }
 }
