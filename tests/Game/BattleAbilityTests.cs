@@ -80,6 +80,38 @@ namespace Tests.Game
             Assert.True(FighterButtonOnEnemy("684 411", 25, fighter => fighter.GetSpellWithName("LotusCraft.Spell.Blast").CoolTimeCounter > 0));
         }
 
+        /// <summary>An ability as a mod writes one: it counts how often it vanishes.</summary>
+        class CountingAbility : thrts.AbilityTemplate
+        {
+            public int Vanished;
+
+            public CountingAbility()
+            {
+                Name = "Tests.Counting";
+                DurationTime = 100;
+            }
+
+            public override bool OnVanish(thrts.IUnit unit)
+            {
+                Vanished++;
+                return true;
+            }
+        }
+
+        [Fact]
+        public void AnAbilityRemovedBeforeTheFrameThatWouldAddItVanishesOnce()
+        {
+            var ability = new CountingAbility();
+            int frames = 0;
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                var worker = BattleMouseTests.Units(world, 0).First();
+                Assert.True(worker.AbilityManager.AppendAbility(ability));
+                Assert.True(worker.AbilityManager.RemoveAbility(ability.Name));
+            }, world => ++frames > 10));
+            Assert.Equal(1, ability.Vanished);
+        }
+
         /// <summary>Where a bomb's button stands on the screen (its middle), as Bomb.Load places it.</summary>
         static string BombButtonAt(object world, int index)
         {

@@ -193,7 +193,8 @@ namespace thrts.Game
                     abilities.Add(ma.Key, ma.Value);
                 }
 
-                mayAppendAbilities.Clear();
+                // 消失予定のものは FlushAbilities で OnVanish されるまで残す
+                mayAppendAbilities = mayAppendAbilities.Where(ma => removedAbilities.ContainsKey(ma.Key)).ToDictionary(ma => ma.Key, ma => ma.Value);
 
                 ResetNowUpdating();
             }
