@@ -116,6 +116,29 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void ButtonsAStoryHidAndShowedAgainStandAndWorkOnAClick()
+        {
+            // the story UI hides, then shows, the hurt fighter's Regeneration button and the headquarters' train button
+            thrts.IUnit fighter = null;
+            thrts.IBuilding headquarters = null;
+            DefaultShortcuts();
+            Assert.True(BattleMouseTests.Battle(1000, (world, uiScene) =>
+            {
+                var story = ((thrts.IWorld)world).StoryUI;
+                headquarters = Headquarters(world);
+                fighter = ((thrts.IWorld)world).PutUnitAroundBuilding(headquarters.Faction, "LotusCraft.White.Fighter", headquarters);
+                fighter.HP = 40;
+                story.HideButton(fighter, thrts.ButtonPosition._1, thrts.ButtonPosition._0);
+                story.ShowButton(fighter, thrts.ButtonPosition._1, thrts.ButtonPosition._0);
+                story.HideButton(headquarters, thrts.ButtonPosition._0, thrts.ButtonPosition._0);
+                story.ShowButton(headquarters, thrts.ButtonPosition._0, thrts.ButtonPosition._0);
+                var at = BattleMouseTests.OnScreen(uiScene, headquarters);
+                BattleMouseTests.InputFromNextFrame("0 move " + at, "2 click left " + at, "6 move 590 410", "8 click left 590 410",
+                    "12 key E", "16 move 638 411", "18 click right 638 411");
+            }, world => fighter.HP > 40 && headquarters.HasProductionQueue()));
+        }
+
+        [Fact]
         public void RPressedWithTheHurtFighterSelectedCastsItsRegeneration()
         {
             // a unit's Normal button (the building's Normal and CreateUnit buttons: the research and train tests)

@@ -311,7 +311,7 @@ namespace thrts.Game {
 			var thrtsUnit = unit as Unit;
 			var holder = thrtsUnit.TryGetButtonParameterHolder(column, row);
 			if (holder != null) {
-				holder.Current.SameButtonVisible = true;
+				holder.Visible = true;
 			}
 		}
 
@@ -319,7 +319,7 @@ namespace thrts.Game {
 			var thrtsBuilding = building as Building;
 			var holder = thrtsBuilding.TryGetButtonParameterHolder(column, row);
 			if (holder != null) {
-				holder.Visible = true;
+				holder.Current.SameButtonVisible = true;
 			}
 		}
 
