@@ -332,7 +332,7 @@ namespace Tests.Game
             return umw.Core.TargetFPS == 100000 && loungeStep == 3;
         }
 
-        static System.Collections.Generic.IEnumerable<umw.SceneBase> AliveScenes()
+        internal static System.Collections.Generic.IEnumerable<umw.SceneBase> AliveScenes()
         {
             var scenes = (System.Collections.Generic.IEnumerable<umw.SceneBase>)typeof(umw.Core).GetField("scenes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             return scenes.Where(scene => scene.IsAlive).ToList();

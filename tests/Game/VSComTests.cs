@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using Xunit;
 
 namespace Tests.Game
@@ -51,6 +53,53 @@ namespace Tests.Game
             Assert.Equal("LotusCraft.Bomb.Attack", player.Bomb[0]);
             Assert.Equal(thrts.COMDifficulty.Hard, chosen.Players.Single(p => p.IsEnable && p.IsCom).COMDifficulty);
             Assert.Single(Directory.GetFiles(Path.Combine(folder, "replay"), "offline_vs_*.rpy"));
+        }
+
+        /// <summary>Thirty maps in MOD/Map (their headers) for the VS missions beside the mission's own: the map choice
+        /// opened by the map button and scrolled down twice offers the maps of its third page, and a click chooses one.</summary>
+        [Fact]
+        public void TheMapChoiceScrolledDownAPageStillOffersTheMapsBelow()
+        {
+            var folder = BehindTheLicenceCheck.NewGameFolder();
+            var mapFolder = Directory.CreateDirectory(Path.Combine(folder, "MOD", "Map")).FullName;
+            for (int i = 0; i < 30; i++)
+            {
+                using (var writer = new BinaryWriter(File.Create(Path.Combine(mapFolder, "map" + i + ".map"))))
+                {
+                    writer.Write(4);
+                    foreach (var text in new[] { "Map " + i, "", "LotusCraft.LotusCraft1v1MissionForMultiplayer\nLotusCraft.LotusCraft2v2MissionForMultiplayer\nLotusCraft.Skirmish", "key" + i })
+                    {
+                        var bytes = Encoding.Unicode.GetBytes(text);
+                        writer.Write(bytes.Length);
+                        writer.Write(bytes);
+                    }
+                }
+            }
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            thrts.Script.MapInformation[] maps = null;
+            thrts.Game.InitializeParameter chosen = null;
+            bool downShown = false;
+            int frame = 0;
+            BehindTheLicenceCheck.Run(folder, 500, 1000, () =>
+            {
+                // the down button (the lower of the map choice's two) a page down, before the second click
+                var choice = OnlinePeer.AliveScenes().OfType<umw.Scene2D>().FirstOrDefault(scene => scene.GetType().Name == "SelectMap");
+                if (++frame == 345 && choice != null) downShown = choice.AllActors.OfType<thrts.Actor.ImageButtonActor>().OrderBy(b => b.Position.Y).Last().IsShown;
+                var select = TitleScreensTests.Alive<thrts.Scene.VSComSelect>();
+                if (select == null) return;
+                maps = (thrts.Script.MapInformation[])typeof(thrts.Scene.VSSelect).GetField("selectableMaps", flags).GetValue(select);
+                chosen = (thrts.Game.InitializeParameter)typeof(thrts.Scene.VSSelect).GetField("initParam", flags).GetValue(select);
+            },
+                "100 click left 460 392",   // Title: VS COM
+                "150 click left 305 85",    // the VS mission list
+                "300 click left 420 170",   // VSComSelect: the map button (ランダム at 396, 162)
+                "330 click left 530 225",   // the map choice's down button: a page (550) down
+                "360 click left 530 225",   // and another
+                "390 click left 310 95");   // the 29th map (75 + 40 * 28 - 1100)
+            Assert.True(downShown);
+            Assert.Equal(31, maps.Length);
+            Assert.True(chosen.IsMapExternal);
+            Assert.Equal(maps[28].Key, chosen.MapString);
         }
 
         /// <summary>A battleConfig.xml without a ComDifficulty element (the others as the game saves them): the COM level

@@ -556,8 +556,8 @@ namespace thrts.Scene
                     foreach (TextButtonActor ac in maptexts)
                     {
                         ac.Position.Y += scrollStep;
-                        scroll -= scrollStep;
                     }
+                    scroll -= scrollStep;
                 });
                 scrollUpButton.Update += new Action<Actor2D>((actor) =>
                 {
@@ -586,8 +586,8 @@ namespace thrts.Scene
                     foreach (TextButtonActor ac in maptexts)
                     {
                         ac.Position.Y -= scrollStep;
-                        scroll += scrollStep ;
                     }
+                    scroll += scrollStep ;
                 });
                 scrollDownButton.Update += new Action<Actor2D>((actor) =>
                 {
