@@ -110,6 +110,7 @@ namespace thrts.Game {
             Resource resource = new Resource(this.World, uniqueID, parameter, parameter.ResourceKindID, area, gridX, gridY);
             resources[area].Add(resource);
             this.uniqueIDtoResource.Add(uniqueID, resource);
+            this.allResources.Add(resource);
 
             parameter.Parameter.OnCreated(resource);
 
@@ -127,8 +128,6 @@ namespace thrts.Game {
 
             var param = this.World.Map_.ResourceParameters.FirstOrDefault(r => r.Parameter.GetType().FullName == parameter);
             var ret = this.Create(param, gridX, gridY);
-
-            this.allResources.Add((Resource)ret);
 
             return ret;
         }
